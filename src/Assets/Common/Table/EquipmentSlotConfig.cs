@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+
+public class EquipmentSlotConfig : ItemHeroConfig.ItemHeroCategoryParameters {
+
+  [XmlElement(typeof(ItemDatatableReference), ElementName = "DefaultEquippedItem")]
+  public ItemDatatableReference DefaultEquippedItem { get; private set; }
+}

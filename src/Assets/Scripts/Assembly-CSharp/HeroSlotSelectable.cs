@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HeroSlotSelectable : AGESelectable
+{
+	[SerializeField]
+	private CompetitorSlot competitorSlot;
+}

@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+public class SteleTypeEventConfig : DynamicEventConfig {
+}

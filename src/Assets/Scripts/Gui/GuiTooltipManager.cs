@@ -1,0 +1,7 @@
+using Cyrotor;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+
+public class GuiTooltipManager : Cyrotor.Unity.Gui.GuiTooltipManager
+{
+}

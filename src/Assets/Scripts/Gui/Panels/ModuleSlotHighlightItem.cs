@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ModuleSlotHighlightItem : MonoBehaviour
+{
+    public AgeTransform AgeTransform;
+
+    public GameToScreenPositionSync GameToScreenPositionSync;
+}

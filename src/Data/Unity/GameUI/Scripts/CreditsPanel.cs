@@ -1,0 +1,22 @@
+namespace GameUI.Scripts
+{
+    using Influence;
+    using UnityEngine;
+
+    public class CreditsPanel : PopupMenuPanel
+    {
+        #region Methods
+
+        private void OnQuitButtonClick(GameObject obj)
+        {
+            this.Hide(false);
+        }
+
+        private void OnOverlayClick()
+        {
+        }
+        #endregion
+
+    }
+
+}

@@ -1,0 +1,7 @@
+public class DestroyerIfMouseKeyboard : DestroyerByControlScheme
+{
+    protected override bool CheckCondition()
+    {
+        return currentControlScheme == ControlScheme.MouseAndKeyboard;
+    }
+}

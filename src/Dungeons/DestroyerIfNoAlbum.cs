@@ -1,0 +1,7 @@
+public class DestroyerIfNoAlbum : DestroyerByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return false;
+    }
+}

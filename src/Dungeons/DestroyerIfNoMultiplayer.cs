@@ -1,0 +1,7 @@
+public class DestroyerIfNoMultiplayer : DestroyerByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,7 @@
+public class DestroyerIfNotSteam : DestroyerByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return false;
+    }
+}

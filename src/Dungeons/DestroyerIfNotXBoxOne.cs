@@ -1,0 +1,7 @@
+public class DestroyerIfNotXBoxOne : DestroyerByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return true;
+    }
+}

@@ -1,0 +1,7 @@
+public class DestroyerIfXB1Controller : DestroyerByControlScheme
+{
+    protected override bool CheckCondition()
+    {
+        return currentControlScheme == ControlScheme.XboxOne;
+    }
+}

@@ -1,0 +1,7 @@
+public class DestroyerIfXBoxOne : DestroyerByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return false;
+    }
+}

@@ -1,0 +1,28 @@
+using System.Collections;
+
+using Cyrotor.Unity.Framework;
+
+using UnityEngine;
+
+public abstract class InstantiatorByControlScheme : InstantiatorByCondition
+{
+    private IInputService inputManager;
+
+    protected ControlScheme currentControlScheme;
+
+    protected override void Init()
+    {
+        StartCoroutine(RetrieveControlSchemeCoroutine());
+    }
+
+    private IEnumerator RetrieveControlSchemeCoroutine()
+    {
+        while (inputManager == null)
+        {
+            inputManager = Services.GetService<IInputService>();
+            yield return null;
+        }
+        currentControlScheme = inputManager.CurrentControlScheme;
+        CheckInstantiation();
+    }
+}

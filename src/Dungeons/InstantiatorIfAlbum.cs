@@ -1,0 +1,7 @@
+public class InstantiatorIfAlbum : InstantiatorByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return true;
+    }
+}

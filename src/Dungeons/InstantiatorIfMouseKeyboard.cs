@@ -1,0 +1,7 @@
+public class InstantiatorIfMouseKeyboard : InstantiatorByControlScheme
+{
+    protected override bool CheckCondition()
+    {
+        return currentControlScheme == ControlScheme.MouseAndKeyboard;
+    }
+}

@@ -1,0 +1,7 @@
+public class InstantiatorIfNotXBoxOne : InstantiatorByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return true;
+    }
+}

@@ -1,0 +1,7 @@
+public class InstantiatorIfSteam : InstantiatorByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return true;
+    }
+}

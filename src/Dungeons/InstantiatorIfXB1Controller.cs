@@ -1,0 +1,7 @@
+public class InstantiatorIfXB1Controller : InstantiatorByControlScheme
+{
+    protected override bool CheckCondition()
+    {
+        return currentControlScheme == ControlScheme.XboxOne;
+    }
+}

@@ -1,0 +1,9 @@
+using Cyrotor.Unity.Framework;
+
+public class InstantiatorIfXBoxOne : InstantiatorByCondition
+{
+    protected override bool CheckCondition()
+    {
+        return false;
+    }
+}

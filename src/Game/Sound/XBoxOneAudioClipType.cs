@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public enum XBoxOneAudioClipType
+{
+	None,
+	MainMenuTheme,
+	InGame,
+	CrystalPhase,
+	Defeat,
+	LevelVictory,
+	GameVictory
+}

@@ -1,0 +1,8 @@
+using Cyrotor;
+
+public struct UnlockingHeroData
+{
+	public StaticString ConfigName;
+
+	public int UnlockLevel;
+}

@@ -1,0 +1,8 @@
+public struct SteleSaveData
+{
+	public int RoomID;
+
+	public float Health;
+
+	public string SteleTypeName;
+}

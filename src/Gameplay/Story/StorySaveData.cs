@@ -1,0 +1,9 @@
+using Cyrotor;
+using UnityEngine;
+
+public struct StorySaveData
+{
+	public string StoryName;
+	public int StepIndex;
+
+}

@@ -1,0 +1,14 @@
+using Sim;
+using UnityEngine;
+using Cyrotor;
+
+public struct TemporarySimDescriptor
+{
+	public string SimObjType;
+
+	public int SimObjID;
+
+	public StaticString DescName;
+
+	public int EndTurn;
+}

@@ -1,0 +1,7 @@
+public class GameClientState_DungeonFilled : GameClientState
+{
+    public GameClientState_DungeonFilled(GameClient gameClient)
+        : base(gameClient)
+    {
+    }
+}

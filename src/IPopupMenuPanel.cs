@@ -1,0 +1,4 @@
+public interface IPopupMenuPanel
+{
+    void OnEscapeBehavior();
+}

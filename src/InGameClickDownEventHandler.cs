@@ -1,0 +1,3 @@
+using Cyrotor.Unity.View;
+
+public delegate void InGameClickDownEventHandler(MouseButton mouseButton);

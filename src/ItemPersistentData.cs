@@ -1,0 +1,7 @@
+using Cyrotor;
+
+public struct ItemPersistentData
+{
+    public StaticString ItemDescName;
+    public StaticString RarityDescName;
+}

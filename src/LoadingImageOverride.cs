@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct LoadingImageOverride
+{
+    public Texture Texture;
+    public string DateStr;
+}

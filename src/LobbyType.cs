@@ -1,0 +1,6 @@
+public enum LobbyType
+{
+    Private,
+    Friends,
+    Public
+}

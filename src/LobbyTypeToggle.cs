@@ -1,0 +1,7 @@
+[System.Serializable]
+public struct LobbyTypeToggle
+{
+    public LobbyType Type;
+
+    public AgeControlToggle Toggle;
+}

@@ -1,0 +1,5 @@
+public struct LocalStatData
+{
+    public string Name;
+    public float Value;
+}

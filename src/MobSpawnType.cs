@@ -1,0 +1,6 @@
+public enum MobSpawnType
+{
+    Room,
+    Wave,
+    ExitWave,
+}

@@ -1,0 +1,44 @@
+using System.Collections;
+using Cyrotor;
+using Cyrotor.Unity.Messaging;
+
+public class GameServerState_AllDungeonsCreated : GameServerState
+{
+	private Coroutine coroutine;
+
+	public GameServerState_AllDungeonsCreated(GameServer gameServer) : base(gameServer)
+	{
+	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_AllDungeonsCreated));
+		GameServer.SendMessageToClients(ref message);
+		coroutine = Coroutine.StartCoroutine(RunAsync());
+	}
+
+	public override void Run()
+	{
+		base.Run();
+		coroutine.Run();
+		if (coroutine.IsFinished)
+		{
+			GameServer.PostStateChange(typeof(GameServerState_AllDungeonsPreFilled), new object[0]);
+		}
+	}
+
+	private IEnumerator RunAsync()
+	{
+		while (!Player.AreAllPlayersDungeonPreFilled())
+		{
+			yield return null;
+		}
+	}
+
+	public override void End(bool abort)
+	{
+		coroutine = null;
+		base.End(abort);
+	}
+}

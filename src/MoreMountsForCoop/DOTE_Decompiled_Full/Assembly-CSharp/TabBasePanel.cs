@@ -1,0 +1,7 @@
+public class TabBasePanel : GuiPanel
+{
+	public virtual bool CanNavigate()
+	{
+		return true;
+	}
+}

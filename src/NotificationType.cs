@@ -1,0 +1,11 @@
+public enum NotificationType
+{
+    Message,
+    Error,
+    Alert,
+    Dialogue,
+    Event,
+    AlbumPicture,
+    Backstory,
+    MiscUnlock
+}

@@ -1,0 +1,6 @@
+public enum NPCTypeEnum
+{
+    Default,
+    Merchant,
+    DeathMerchant,
+}

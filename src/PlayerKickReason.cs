@@ -1,0 +1,6 @@
+public enum PlayerKickReason
+{
+    Lobby = 0,
+    InGame,
+    CriticalLag
+}

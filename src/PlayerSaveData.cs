@@ -1,0 +1,11 @@
+using UnityEngine;
+using Cyrotor.Unity.Game;
+
+public struct PlayerSaveData
+{
+    public ulong ID;
+    public float FoodStock;
+    public float IndustryStock;
+    public float ScienceStock;
+    public bool IsStillConnected;
+}

@@ -1,0 +1,8 @@
+using Cyrotor;
+
+public struct ProbabilityConfigOccurrenceCountData
+{
+    public string TypeName;
+    public string Name;
+    public int Count;
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Network RPC mode.
+/// </summary>
+public enum RPCMode
+{
+	All,
+	Others,
+	Server,
+	Player
+}

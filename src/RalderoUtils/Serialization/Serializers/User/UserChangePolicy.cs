@@ -1,0 +1,8 @@
+using MHUtils.Extensions.IListExtensions;
+
+public enum UserChangePolicy
+{
+	Normal,
+	Silent,
+	Ignore
+}

@@ -1,0 +1,6 @@
+public enum ResolutionMode
+{
+    PixelPerfect,
+    SameRatio,
+    NoBorders
+}

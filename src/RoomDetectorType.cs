@@ -1,0 +1,6 @@
+public enum RoomDetectorType
+{
+    Hero,
+    Mob,
+    NPC
+}

@@ -1,0 +1,5 @@
+using Cyrotor;
+
+public class ChatPanelGameOver : ChatPanel
+{
+}

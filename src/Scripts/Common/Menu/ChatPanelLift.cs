@@ -1,0 +1,6 @@
+using Cyrotor;
+using Cyrotor.Unity.Gui;
+
+public class ChatPanelLift : ChatPanel
+{
+}

@@ -1,0 +1,7 @@
+public class ArtifactDestructionCursorTarget : ModuleDestructionCursorTarget
+{
+	protected override Health GetHealthCpnt()
+	{
+		return base.GetComponent<Health>();
+	}
+}

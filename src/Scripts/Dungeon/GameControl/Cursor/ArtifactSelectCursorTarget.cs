@@ -1,0 +1,7 @@
+public class ArtifactSelectCursorTarget : CursorTarget
+{
+	protected override bool IsActive()
+	{
+        return !global::Cyrotor.Unity.Framework.Services.GetService<global::IGameControlService>().ModuleDestructionMode;
+	}
+}

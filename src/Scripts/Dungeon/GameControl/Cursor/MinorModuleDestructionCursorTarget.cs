@@ -1,0 +1,7 @@
+public class MinorModuleDestructionCursorTarget : ModuleDestructionCursorTarget
+{
+	protected override Health GetHealthCpnt()
+	{
+		return base.GetComponentInParent<Health>();
+	}
+}

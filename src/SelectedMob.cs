@@ -1,0 +1,5 @@
+public struct SelectedMob
+{
+    public MobConfig MobCfg;
+    public bool IsNew;
+}

@@ -1,0 +1,7 @@
+using Cyrotor;
+
+public struct SelectedMobSaveData
+{
+    public StaticString MobClassName;
+    public bool IsNew;
+}

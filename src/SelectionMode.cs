@@ -1,0 +1,5 @@
+public enum SelectionMode {
+	StepByStep,
+	Radial,
+	Scroll
+}

@@ -1,0 +1,7 @@
+public enum SituationDialogType
+{
+    OpenDoor,
+    RepairModule,
+    RemoveCrystal,
+    Wounded
+}

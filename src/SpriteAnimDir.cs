@@ -1,0 +1,7 @@
+public enum SpriteAnimDir
+{
+    Down,
+    Up,
+    Left,
+    Right
+}

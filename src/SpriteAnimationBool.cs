@@ -1,0 +1,10 @@
+public enum SpriteAnimationBool
+{
+    IsMoving,
+    IsActionning,
+    IsPowered,
+    IsOccupiedByHeroes,
+    HasModules,
+    IsSelected,
+    NextOrPrevious
+}

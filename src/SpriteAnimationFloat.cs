@@ -1,0 +1,6 @@
+public enum SpriteAnimationFloat
+{
+    Direction,
+    DoorBonus,
+    FIDSType
+}

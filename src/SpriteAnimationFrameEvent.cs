@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpriteAnimationFrameEvent
+{
+    public int FrameIndex;
+    public string EventName;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpriteAnimationFrameSFX
+{
+    public int FrameIndex;
+    public string SFXPath;
+}

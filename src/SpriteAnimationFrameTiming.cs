@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpriteAnimationFrameTiming
+{
+    public int FrameIndex;
+    public int KeyFrameCount;
+}

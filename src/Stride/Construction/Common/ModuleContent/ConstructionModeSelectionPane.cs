@@ -1,0 +1,344 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Framework.Input;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+
+public class ConstructionModeSelectionPane : GuiPanel
+{
+	public override void RefreshContent()
+	{
+		base.RefreshContent();
+		this.RefreshNewIconInCategoryItems();
+		this.RefreshAvailableModules();
+	}
+
+	protected override void Awake()
+	{
+		base.Awake();
+		this.gameControlManager = Services.GetService<IGameControlService>();
+		this.gameEventManager = Services.GetService<IGameEventService>();
+		this.inputService = Services.GetService<IInputService>();
+		this.selectableManager = SingletonManager.Get<SelectableManager>(true);
+	}
+
+	protected override IEnumerator OnHide(bool instant)
+	{
+		this.doUpdate = false;
+		this.gameEventManager.OnDungeonFIDSChanged -= this.OnDungeonFIDSChanged;
+		yield return base.OnHide(instant);
+		yield break;
+	}
+
+	protected override IEnumerator OnLoad()
+	{
+		this.currentCategoryIndex = -1;
+		this.currentModuleIndex = -1;
+		this.moduleCategories = new List<ModuleCategory>();
+		this.moduleCategories.Add(ModuleCategory.MajorModule);
+		this.moduleCategories.Add(ModuleCategory.MinorModule_Support);
+		this.moduleCategories.Add(ModuleCategory.MinorModule_Offense);
+		this.moduleCategories.Add(ModuleCategory.MinorModule_Debuff);
+		yield return base.OnLoad();
+		yield break;
+	}
+
+	protected override IEnumerator OnShow(params object[] parameters)
+	{
+		yield return base.OnShow(parameters);
+		SingletonManager.Get<StelePanel>(true).Hide(true);
+		this.gameEventManager.OnDungeonFIDSChanged += this.OnDungeonFIDSChanged;
+		if (this.currentCategoryIndex < 0)
+		{
+			this.currentCategoryIndex = 0;
+		}
+		this.SelectCategoryByIndex(this.currentCategoryIndex);
+		this.doUpdate = true;
+		base.StartCoroutine(this.UpdateLoop());
+		this.RefreshContent();
+		this.selectionWheel.StartAllModifiers(true, false);
+		yield break;
+	}
+
+	private int GetCurrentCategoryModuleCount()
+	{
+		return this.constructionOptionsContainer.ComputeVisibleChildren();
+	}
+
+	private void OnDungeonFIDSChanged()
+	{
+		this.RefreshContent();
+	}
+
+	private void OnModuleSelected(ConstructibleModuleItem selectedModulePanel)
+	{
+		int currentCategoryModuleCount = this.GetCurrentCategoryModuleCount();
+		for (int i = 0; i < currentCategoryModuleCount; i++)
+		{
+			if (this.constructionOptionsContainer.GetChildren()[i].GetComponent<ConstructibleModuleItem>() == selectedModulePanel)
+			{
+				this.currentModuleIndex = i;
+				break;
+			}
+		}
+		List<AgeTransform> children = this.constructionOptionsContainer.GetChildren();
+		if (children.Count > 0 && this.currentModuleIndex >= 0)
+		{
+			AgeControlToggle component = children[this.currentModuleIndex].GetComponent<AgeControlToggle>();
+			this.checkedModuleNames.Add(component.OnSwitchData);
+			children[this.currentModuleIndex].GetComponent<ConstructibleModuleItem>().HideNewIcon();
+			this.RefreshNewIconInCategoryItems();
+		}
+	}
+
+	private void RefreshAvailableModules()
+	{
+		this.UnbindConstructibleModuleItems();
+		this.constructionOptionsContainer.DestroyAllChildren();
+		if (this.currentCategoryIndex < this.moduleCategories.Count)
+		{
+			Dungeon dungeon = SingletonManager.Get<Dungeon>(true);
+			List<BluePrintConfig> categoryUnlockedBluePrints = dungeon.GetCategoryUnlockedBluePrints(this.moduleCategories[this.currentCategoryIndex]);
+			this.totalItems = categoryUnlockedBluePrints.Count;
+			if (this.totalItems <= 1)
+			{
+				this.moduleInitialAngle = 0f;
+			}
+			else
+			{
+				this.moduleInitialAngle = -this.moduleAngleSpread;
+			}
+			this.constructionOptionsContainer.ReserveChildren(categoryUnlockedBluePrints.Count, this.constructionOptionPrefab, "Module");
+			this.constructionOptionsContainer.RefreshChildrenIList<BluePrintConfig>(categoryUnlockedBluePrints, new AgeTransform.RefreshTableItem<BluePrintConfig>(this.SetupModuleItem), true, false);
+		}
+		else
+		{
+			List<BluePrintConfig> list = new List<BluePrintConfig>();
+			list.Add(null);
+			this.moduleInitialAngle = 0f;
+			this.constructionOptionsContainer.ReserveChildren(1, this.destructionOptionPrefab, "Module");
+			this.constructionOptionsContainer.RefreshChildrenIList<BluePrintConfig>(list, new AgeTransform.RefreshTableItem<BluePrintConfig>(this.SetupModuleItem), true, false);
+		}
+	}
+
+	private void SetupModuleItem(AgeTransform tableItem, BluePrintConfig bpConfig, int index)
+	{
+		ConstructibleModuleItem component = tableItem.GetComponent<ConstructibleModuleItem>();
+		component.Bind(bpConfig);
+		if (component.OnSelected != null)
+		{
+			component.OnSelected -= this.OnModuleSelected;
+		}
+		component.OnSelected += this.OnModuleSelected;
+		if (bpConfig != null)
+		{
+			component.RefreshContent(base.GuiService.GuiPanelHelper, !this.checkedModuleNames.Contains(component.BPConfig.Name));
+		}
+		else
+		{
+			component.RefreshDestructionItem(base.GuiService.GuiPanelHelper);
+		}
+		float num = this.moduleInitialAngle + (float)index * this.moduleAngleSpread;
+		float num2 = 0.017453292f * (90f - num);
+		float num3 = this.constructionOptionsContainer.X + 0.5f * this.constructionOptionsContainer.Width;
+		float num4 = this.constructionOptionsContainer.Y + 0.5f * this.constructionOptionsContainer.Height;
+		float num5 = this.constructionOptionsContainer.Width * 0.5f;
+		float num6 = this.constructionOptionsContainer.Height * 0.5f;
+		tableItem.X = num3 + num5 * Mathf.Cos(num2) - 0.5f * tableItem.Width;
+		tableItem.Y = num4 - num6 * Mathf.Sin(num2) - 0.5f * tableItem.Height;
+		AgeTooltip ageTooltip = tableItem.AgeTooltip;
+		if (ageTooltip != null)
+		{
+			ageTooltip.Anchor = this.tooltipDock;
+			ageTooltip.AnchorMode = AgeTooltipAnchorMode.DOWN_MIDDLE;
+		}
+	}
+
+	private void RefreshNewIconInCategoryItems()
+	{
+		Dungeon dungeon = SingletonManager.Get<Dungeon>(true);
+		int i = 0;
+		foreach (ConstructionCategoryItem constructionCategoryItem in this.constructionCategoryItems)
+		{
+			if (this.moduleCategories == null)
+			{
+				Diagnostics.LogError("null module categories", new object[0]);
+			}
+			if (i < this.moduleCategories.Count)
+			{
+				List<BluePrintConfig> categoryUnlockedBluePrints = dungeon.GetCategoryUnlockedBluePrints(this.moduleCategories[i]);
+				bool newIconVisible = false;
+				foreach (BluePrintConfig bluePrintConfig in categoryUnlockedBluePrints)
+				{
+					if (!this.checkedModuleNames.Contains(bluePrintConfig.Name))
+					{
+						newIconVisible = true;
+						break;
+					}
+				}
+				constructionCategoryItem.GetComponent<ConstructionCategoryItem>().SetNewIcon(newIconVisible);
+				i++;
+			}
+			else
+			{
+				constructionCategoryItem.GetComponent<ConstructionCategoryItem>().SetNewIcon(false);
+			}
+		}
+	}
+
+	public void SelectCategoryByIndex(int categoryIndex)
+	{
+		this.UnselectCategoryByIndex(this.currentCategoryIndex);
+		this.currentCategoryIndex = categoryIndex;
+		this.constructionCategoryItems[this.currentCategoryIndex].Toggle.State = true;
+		GuiElement guiElement;
+		string text;
+		if (this.currentCategoryIndex < this.moduleCategories.Count)
+		{
+			text = this.moduleCategories[this.currentCategoryIndex].ToString();
+		}
+		else
+		{
+			text = "BluePrintCategoryDestruction";
+		}
+		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(text, out guiElement))
+		{
+			this.currentCategoryLabel.Text = guiElement.Title;
+		}
+		if (categoryIndex == 0)
+		{
+			this.gameControlManager.IsMajorModuleCategorySelected = true;
+			this.gameControlManager.IsMinorModuleCategorySelected = false;
+			this.gameEventManager.TriggerMajorModuleCategorySelectedEvent();
+		}
+		else if (categoryIndex < this.moduleCategories.Count)
+		{
+			this.gameControlManager.IsMajorModuleCategorySelected = false;
+			this.gameControlManager.IsMinorModuleCategorySelected = true;
+			this.gameEventManager.TriggerMinorModuleCategorySelectedEvent();
+		}
+		else
+		{
+			this.gameControlManager.IsMajorModuleCategorySelected = false;
+			this.gameControlManager.IsMinorModuleCategorySelected = false;
+		}
+		this.RefreshAvailableModules();
+	}
+
+	private void UnbindConstructibleModuleItems()
+	{
+		List<ConstructibleModuleItem> children = this.constructionOptionsContainer.GetChildren<ConstructibleModuleItem>(true);
+		for (int i = 0; i < children.Count; i++)
+		{
+			children[i].Unbind();
+		}
+	}
+
+	private void UnselectCategoryByIndex(int categoryIndex)
+	{
+		if (this.currentCategoryIndex != -1)
+		{
+			this.constructionCategoryItems[this.currentCategoryIndex].Toggle.State = false;
+			this.currentCategoryIndex = -1;
+			if (categoryIndex == 0)
+			{
+				this.gameEventManager.TriggerMajorModuleCategoryUnselectedEvent();
+				this.gameControlManager.IsMajorModuleCategorySelected = false;
+			}
+			else if (categoryIndex < this.moduleCategories.Count)
+			{
+				this.gameEventManager.TriggerMinorModuleCategoryUnselectedEvent();
+				this.gameControlManager.IsMinorModuleCategorySelected = false;
+			}
+		}
+	}
+
+	private IEnumerator UpdateLoop()
+	{
+		while (this.doUpdate)
+		{
+			if (this.selectableManager.CurrentCategory.Category == SelectionCategory.BuildMenu && (this.inputService.GetControlDown(Control.LeftAnalogStick) || this.inputService.GetControlDown(Control.Menu)) && !base.IsShowing && !base.IsHiding)
+			{
+				this.selectableManager.SetCategory(SelectionCategory.RoomForMove, -1, false);
+			}
+			else if (this.inputService.GetControlDown(Control.RDial))
+			{
+				int distinctModuleCategory = (this.currentCategoryIndex + 1) % this.constructionCategoryItems.Length;
+				this.SelectCategoryByIndex(distinctModuleCategory);
+			}
+			else if (this.inputService.GetControlDown(Control.LDial))
+			{
+				int distinctModuleCategory2 = (this.currentCategoryIndex + this.constructionCategoryItems.Length - 1) % this.constructionCategoryItems.Length;
+				this.SelectCategoryByIndex(distinctModuleCategory2);
+			}
+			this.thumbStickGroup.PixelOffsetLeft = this.thumbRange * this.inputService.GetAxisValue(InputAxis.RAxisX);
+			this.thumbStickGroup.PixelOffsetTop = -this.thumbRange * this.inputService.GetAxisValue(InputAxis.RAxisY);
+			this.vector.Set(this.thumbStickGroup.PixelOffsetLeft, this.thumbStickGroup.PixelOffsetTop);
+			this.selectIcon.Alpha = ((this.vector.magnitude > 0f) ? 1f : 0.5f);
+			yield return null;
+		}
+		yield break;
+	}
+
+	[SerializeField]
+	private AgeTransform selectionWheel;
+
+	[SerializeField]
+	private ConstructionCategoryItem[] constructionCategoryItems;
+
+	[SerializeField]
+	private AgeTransform constructionOptionsContainer;
+
+	[SerializeField]
+	private AgePrimitiveLabel currentCategoryLabel;
+
+	[SerializeField]
+	private Transform constructionOptionPrefab;
+
+	[SerializeField]
+	private Transform destructionOptionPrefab;
+
+	[SerializeField]
+	private AgeTransform thumbStickGroup;
+
+	[SerializeField]
+	private AgeTransform selectIcon;
+
+	[SerializeField]
+	private AgeTransform tooltipDock;
+
+	[SerializeField]
+	private float moduleAngleSpread = 30f;
+
+	[SerializeField]
+	private float thumbRange = 30f;
+
+	private AgeTransform DestructionItem;
+
+	private List<ModuleCategory> moduleCategories;
+
+	private int currentCategoryIndex;
+
+	private int currentModuleIndex;
+
+	private bool doUpdate;
+
+	private int totalItems;
+
+	private float moduleInitialAngle;
+
+	private IGameControlService gameControlManager;
+
+	private IGameEventService gameEventManager;
+
+	private IInputService inputService;
+
+	private SelectableManager selectableManager;
+
+	private List<string> checkedModuleNames = new List<string>();
+
+	private Vector2 vector = default(Vector2);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Template : TemplateCommon 
+{	
+	public GameObject GetContent()
+	{
+		return transform.parent.FindChild("Content").gameObject;
+	}
+}

@@ -1,0 +1,11 @@
+using Cyrotor;
+using UnityEngine;
+
+[System.Serializable]
+public struct TemplateHotSpot
+{
+	public Vector3 RelPosition;
+
+	public string AutoTag;
+
+}

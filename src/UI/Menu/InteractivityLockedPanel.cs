@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+
+public class InteractivityLockedPanel : GuiPanel
+{
+}

@@ -1,0 +1,5 @@
+using Cyrotor.Unity.Framework;
+
+public class GameState : FiniteState
+{
+}

@@ -1,0 +1,5 @@
+using System;
+using Cyrotor.Unity.Steam;
+
+[Serializable]
+public class SteamNetworkingManager : Cyrotor.Unity.Steam.SteamNetworkingManager { }

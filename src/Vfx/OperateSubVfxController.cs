@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+
+public class OperateSubVfxController : SubVfxController
+{
+}

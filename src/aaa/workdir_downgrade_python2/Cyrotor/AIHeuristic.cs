@@ -1,0 +1,14 @@
+using System;
+
+public enum AIHeuristic
+{
+	Closest,
+	ClosestUnpoisoned,
+	MostPopularMob,
+	MostPowerfulMob,
+	MostPopulatedRoom,
+	Random,
+	ClosestFreeTarget,
+	ClosestLowestMaxHealth,
+	ClosestFollowable
+}

@@ -1,0 +1,9 @@
+public enum AIInteraction
+{
+	Attack,
+	Operate,
+	Repair,
+	Loot,
+	Defend,
+	Follow
+}

@@ -1,0 +1,8 @@
+public enum AITargetRPC
+{
+	DoSetActor,
+	DoUnsetActor,
+	DoInflictTrouble,
+	DoInflictPoison,
+	DoInflictAttackBurn
+}

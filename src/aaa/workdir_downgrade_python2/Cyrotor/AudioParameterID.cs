@@ -1,0 +1,4 @@
+public enum AudioParameterID : uint
+{
+	MUSICPARAM_ENDLESSDUNGEON_JINGLE = 1u
+}

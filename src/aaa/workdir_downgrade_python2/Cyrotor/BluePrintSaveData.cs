@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public struct BluePrintSaveData
+{
+	public StaticString BluePrintName;
+}

@@ -1,0 +1,9 @@
+public enum BuildEnvironment
+{
+	PUBLIC,
+	PRESS,
+	QA,
+	VIP,
+	DEV,
+	EXPO
+}

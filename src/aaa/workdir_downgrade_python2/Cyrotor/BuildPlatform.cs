@@ -1,0 +1,8 @@
+public enum BuildPlatform
+{
+	Windows,
+	Mac,
+	Linux,
+	iPad,
+	XBoxOne
+}

@@ -1,0 +1,6 @@
+public enum CommunityEvent
+{
+	EndlessDay,
+	FreeWeekend,
+	Halloween
+}

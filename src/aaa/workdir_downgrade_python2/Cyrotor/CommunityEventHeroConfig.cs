@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public struct CommunityEventHeroConfig
+{
+	public string HeroName;
+
+	public CommunityEvent CommunityEvent;
+}

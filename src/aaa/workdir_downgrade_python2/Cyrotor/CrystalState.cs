@@ -1,0 +1,6 @@
+public enum CrystalState
+{
+	Plugged,
+	Unplugged,
+	PluggedOnExitSlot
+}

@@ -1,0 +1,19 @@
+public enum CurveAbscissa
+{
+	RoomDepth,
+	RoomDepthPercent,
+	RoomOpeningIndex,
+	RoomOpeningIndexPercent,
+	RoomSurface,
+	IsMultiplayer,
+	PlayerCount,
+	Level,
+	Difficulty,
+	ExitWaveNumber,
+	SpaceShip,
+	CrystalPhaseStatus,
+	PlayerWithoutHeroCount,
+	ResetResearchesCount,
+	EventForcingEnabled,
+	CurrentCommunityEvent
+}

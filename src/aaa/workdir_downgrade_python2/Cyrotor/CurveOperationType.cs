@@ -1,0 +1,5 @@
+public enum CurveOperationType
+{
+	Addition,
+	Multiplication
+}

@@ -1,0 +1,9 @@
+public enum DLCObjectType
+{
+	Ship,
+	Hero,
+	Mob,
+	BluePrint,
+	Item,
+	Event
+}

@@ -1,0 +1,6 @@
+public enum DefaultSelectionHeuristic
+{
+	TopLeft,
+	LeftTop,
+	None
+}

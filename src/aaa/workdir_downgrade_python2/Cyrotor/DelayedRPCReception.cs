@@ -1,0 +1,8 @@
+public struct DelayedRPCReception
+{
+	public GameClientRPCMessage Message;
+
+	public float ReceptionTime;
+
+	public ulong SenderID;
+}

@@ -1,0 +1,6 @@
+public struct DoorOpeningData
+{
+	public int DoorID;
+
+	public int OpeningRoomID;
+}

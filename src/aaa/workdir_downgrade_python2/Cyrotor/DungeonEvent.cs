@@ -1,0 +1,5 @@
+public enum DungeonEvent
+{
+	None,
+	MobWaves
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public struct DustLootSaveData
+{
+	public Vector3 Position;
+
+	public float Amount;
+
+	public int ParentRoomID;
+}

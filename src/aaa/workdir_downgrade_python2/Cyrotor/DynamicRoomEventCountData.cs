@@ -1,0 +1,6 @@
+public struct DynamicRoomEventCountData
+{
+	public RoomEvent RoomEvent;
+
+	public int Count;
+}

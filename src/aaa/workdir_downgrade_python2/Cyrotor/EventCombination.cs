@@ -1,0 +1,7 @@
+public enum EventCombination
+{
+	None,
+	DungeonEventOnly,
+	RoomEventOnly,
+	DungeonAndRoomEvent
+}

@@ -1,0 +1,4 @@
+public struct ExitSaveData
+{
+	public int RoomID;
+}

@@ -1,0 +1,7 @@
+public enum FIDS
+{
+	Food,
+	Industry,
+	Dust,
+	Science
+}

@@ -1,0 +1,6 @@
+public enum GameCameraZoom
+{
+	Default,
+	ZoomedIn,
+	ZoomedOut
+}

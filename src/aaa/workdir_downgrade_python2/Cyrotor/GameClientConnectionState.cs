@@ -1,0 +1,11 @@
+public enum GameClientConnectionState
+{
+	ConnectedToServer,
+	ConnectingToServer,
+	ConnectionToServerHasFailed,
+	ConnectionToServerHasTimedOut,
+	AuthenticatingToServer,
+	AuthenticatedToServer,
+	AuthenticationHasFailed,
+	DisconnectedFromServer
+}

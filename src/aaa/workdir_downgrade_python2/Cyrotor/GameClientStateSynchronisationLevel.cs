@@ -1,0 +1,7 @@
+public enum GameClientStateSynchronisationLevel
+{
+	Undefined,
+	A,
+	B,
+	c
+}

@@ -1,0 +1,5 @@
+public enum GameDifficulty
+{
+	Easy,
+	Normal
+}

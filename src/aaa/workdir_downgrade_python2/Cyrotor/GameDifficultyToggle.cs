@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public struct GameDifficultyToggle
+{
+	public GameDifficulty Difficulty;
+
+	public AgeControlToggle Toggle;
+}

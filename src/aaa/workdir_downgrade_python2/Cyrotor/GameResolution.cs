@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public struct GameResolution
+{
+	public ScreenResolution ScreenResolution;
+
+	public bool Fullscreen;
+
+	public ResolutionMode Mode;
+}

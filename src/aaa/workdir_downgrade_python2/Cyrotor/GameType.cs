@@ -1,0 +1,7 @@
+public enum GameType
+{
+	NewGame,
+	NextLevel,
+	UserSavedGame,
+	AutoSavedGame
+}

@@ -1,0 +1,10 @@
+public enum GraphDebugMode
+{
+	Areas,
+	G,
+	H,
+	F,
+	Penalty,
+	Connections,
+	Tags
+}

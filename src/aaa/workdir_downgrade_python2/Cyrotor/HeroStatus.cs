@@ -1,0 +1,6 @@
+public enum HeroStatus
+{
+	Unknown,
+	Discovered,
+	Unlocked
+}

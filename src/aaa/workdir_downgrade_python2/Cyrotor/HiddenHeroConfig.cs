@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public struct HiddenHeroConfig
+{
+	public string HeroName;
+
+	public float RandomSelectionWeight;
+}

@@ -1,0 +1,7 @@
+public interface IDescriptionFeatureProvider
+{
+	string Description
+	{
+		get;
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IGameClient : IDisposable, IGameInterface
+{
+	void Disconnect(GameDisconnectionReason reason = GameDisconnectionReason.Default, int errorCode = 0);
+}

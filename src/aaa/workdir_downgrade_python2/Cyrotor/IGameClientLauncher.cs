@@ -1,0 +1,9 @@
+public interface IGameClientLauncher
+{
+	IGameClient GameClient
+	{
+		get;
+	}
+
+	void Launch();
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum UniqueIDGetError
+{
+	NoError,
+	CategoryNeverUsed,
+	CategoryIsNull,
+	IDOutOfRange,
+	ObjectIsNull
+}

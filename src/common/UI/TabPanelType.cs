@@ -1,0 +1,8 @@
+internal enum TabPanelType
+{
+	Stats,
+	Equipment,
+	Skills,
+	PlayerList,
+	System
+}

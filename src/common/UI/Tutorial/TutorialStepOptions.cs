@@ -1,0 +1,12 @@
+using Cyrotor;
+using Cyrotor.Xml.Serialization;
+
+public enum TutorialCondition
+{
+	NextButtonClick,
+	OpenDoor,
+	HeroMoveToRoom,
+	RoomPower,
+	BuildModule,
+	OpenHeroPanel
+}

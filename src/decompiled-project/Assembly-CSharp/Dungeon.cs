@@ -1,0 +1,621 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Graphics;
+using Cyrotor.Graphics.Camera;
+using Cyrotor.Graphics.Input;
+using Cyrotor.Graphics.Styling;
+using Cyrotor.Graphics.Texture;
+using Cyrotor.Graphics.Widgets;
+using Cyrotor.Mercury;
+using Cyrotor.Mercury.Achievement;
+using Cyrotor.Mercury.Camera;
+using Cyrotor.Mercury.Data;
+using Cyrotor.Mercury.Data.Camera;
+using Cyrotor.Mercury.Data.Simulation;
+using Cyrotor.Mercury.Interop;
+using Cyrotor.Mercury.Localization;
+using Cyrotor.Mercury.Options;
+using Cyrotor.Mercury.Presentation;
+using Cyrotor.Mercury.Simulation;
+using Cyrotor.Mercury.Sound;
+using Cyrotor.Mercury.Sound.Playlist;
+using Cyrotor.Mercury.UI;
+using Cyrotor.Mercury.UI.Extensions;
+using Cyrotor.Mercury.UI.Helpers;
+using Cyrotor.Mercury.UI.Missives;
+using Cyrotor.Mercury.UI.RichPresence;
+using Cyrotor.Mercury.UI.Screens;
+using Cyrotor.Mercury.UI.Screens.Leaderboards;
+using Cyrotor.Mercury.UI.Screens.Session;
+using Cyrotor.Mercury.UI.Screens.Session.Navigator;
+using Cyrotor.Mercury.UI.Sound;
+using Cyrotor.Mercury.UI.Store;
+using Cyrotor.Steam;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Framework.Network;
+using Cyrotor.Unity.Framework.Platform;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Gui.Style;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Scene;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Steam;
+using Cyrotor.Unity.Utilities;
+using Cyrotor.UserAuthentication;
+using Cyrotor.Utilities;
+using Cyrotor.Utilities.Paths;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Context;
+using Cyrotor.Xml.Serialization;
+using ConsoleUtils;
+using Industry;
+using Pathfinding;
+using QFSW.FX.Samples.Custom;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.VFX;
+using UserInterface;
+using QFSW.FX.Scripts.EditorOnly;
+
+public partial class Dungeon : SimMonoBehaviour
+{
+	private bool LoadSavedGame(GameSaveData gameSaveData)
+	{
+		Diagnostics.Log("Loading user save");
+		ulong localPlayerID = gameNetManager.GetLocalPlayerID();
+		ulong serverPlayerID = gameNetManager.GetServerPlayerID();
+		bool flag = gameNetManager.IsServerOrSinglePlayer();
+		Diagnostics.Log("Restoring level data");
+		Turn = gameSaveData.Turn;
+		CurrentLevelDifficulty = gameSaveData.CurrentLevelDifficulty;
+		ExitWaveNumber = gameSaveData.ExitWaveNumber;
+		GameStartTime = Time.time - gameSaveData.CurrentLevelTime;
+		Diagnostics.Log("Restoring stats");
+		Statistics.ImportStatistics(gameSaveData.StatisticsKeys, gameSaveData.StatisticsValues);
+		Diagnostics.Log("Restoring ship: " + (string)gameSaveData.ShipName);
+		SetShip(gameSaveData.ShipName);
+		Diagnostics.Log("Restoring FIDS");
+		if (flag)
+		{
+			AddDust(gameSaveData.DustStock);
+		}
+		PlayerSaveData[] players = gameSaveData.Players;
+		for (int i = 0; i < players.Length; i++)
+		{
+			PlayerSaveData playerSaveData = players[i];
+			if (playerSaveData.ID != localPlayerID)
+			{
+				continue;
+			}
+			Player playerByID = Player.GetPlayerByID(playerSaveData.ID);
+			playerByID.AddFood(playerSaveData.FoodStock);
+			playerByID.AddIndustry(playerSaveData.IndustryStock);
+			playerByID.AddScience(playerSaveData.ScienceStock);
+		}
+		if (gameSaveData.UnlockedBluePrints != null)
+		{
+			Diagnostics.Log("Restoring blueprints");
+			BluePrintSaveData[] unlockedBluePrints = gameSaveData.UnlockedBluePrints;
+			foreach (BluePrintSaveData bluePrintSaveData in unlockedBluePrints)
+			{
+				UnlockBluePrintForSaveRestore(bluePrintSaveData.BluePrintName);
+			}
+		}
+		if (gameSaveData.ResearchableBluePrints != null)
+		{
+			SetResearchableBluePrintsFromSave(gameSaveData.ResearchableBluePrints);
+		}
+		if (gameSaveData.LockedBluePrints != null)
+		{
+			lockedBluePrints = gameSaveData.LockedBluePrints.ToList();
+		}
+		if (gameSaveData.GeneralInventoryItems != null)
+		{
+			Diagnostics.Log("Restoring shared inventory");
+			InventoryItemData[] generalInventoryItems = gameSaveData.GeneralInventoryItems;
+			foreach (InventoryItemData inventoryItemData in generalInventoryItems)
+			{
+				ulong ownerPlayerID = ((inventoryItemData.OwnerPlayerID > 0) ? inventoryItemData.OwnerPlayerID : localPlayerID);
+				InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, SharedInventory, ownerPlayerID, restored: true);
+			}
+		}
+		if (gameSaveData.BackpackInventoryItems != null)
+		{
+			Diagnostics.Log("Restoring backpack");
+			InventoryItemData[] backpackInventoryItems = gameSaveData.BackpackInventoryItems;
+			foreach (InventoryItemData inventoryItemData2 in backpackInventoryItems)
+			{
+				ulong ownerPlayerID2 = ((inventoryItemData2.OwnerPlayerID > 0) ? inventoryItemData2.OwnerPlayerID : localPlayerID);
+				InventoryItem.BuildInventoryItem(inventoryItemData2.ItemDescName, inventoryItemData2.RarityDescName, BackpackInventory, ownerPlayerID2, restored: true);
+			}
+		}
+		if (gameSaveData.OpenedDoorsHistory != null)
+		{
+			Diagnostics.Log("Restoring doors");
+			DoorOpeningData[] openedDoorsHistory = gameSaveData.OpenedDoorsHistory;
+			for (int j = 0; j < openedDoorsHistory.Length; j++)
+			{
+				DoorOpeningData doorOpeningData = openedDoorsHistory[j];
+				Door door = UniqueIDManager.Get<Door>(doorOpeningData.DoorID);
+				if (door == null)
+				{
+					Diagnostics.LogError("Could not restore {0} door in room {1} (door not found)!", doorOpeningData.DoorID, doorOpeningData.OpeningRoomID);
+					return false;
+				}
+				Room openingRoom = null;
+				if (doorOpeningData.OpeningRoomID >= 0)
+				{
+					openingRoom = UniqueIDManager.Get<Room>(doorOpeningData.OpeningRoomID);
+					if (openingRoom == null)
+					{
+						Diagnostics.LogError("Could not restore {0} door in room {1} (room not found)!", doorOpeningData.DoorID, doorOpeningData.OpeningRoomID);
+						return false;
+					}
+				}
+				door.OpenForSaveRestore(openingRoom);
+			}
+		}
+		if (gameSaveData.PoweredRooms != null)
+		{
+			Diagnostics.Log("Restoring rooms power");
+			List<Room> list = new List<Room>();
+			List<Room> list2 = new List<Room>();
+			Dictionary<int, RoomPowerData> dictionary = new Dictionary<int, RoomPowerData>();
+			RoomPowerData[] poweredRooms = gameSaveData.PoweredRooms;
+			Room room;
+			foreach (RoomPowerData roomPowerData in poweredRooms)
+			{
+				room = UniqueIDManager.Get<Room>(roomPowerData.RoomID);
+				if (room == null)
+				{
+					Diagnostics.LogError("Could not restore {0} room power (not found)!", roomPowerData.RoomID);
+					return false;
+				}
+				dictionary.Add(roomPowerData.RoomID, roomPowerData);
+				if (roomPowerData.EmpTurnsRemaining > 0)
+				{
+					room.DoApplyEMP(isEmpAfterMovement: true, roomPowerData.EmpTurnsRemaining, restoringSave: true);
+				}
+				if (roomPowerData.IsPowered)
+				{
+					list.Add(room);
+					if (roomPowerData.IsUnpoweringWithDelay)
+					{
+						list2.Add(room);
+					}
+				}
+			}
+			list = list.OrderBy((Room r) => r.Depth).ToList();
+			int num = 0;
+			while (list.Count > 0 && num < 100)
+			{
+				room = list.PullAt(0);
+				RoomPowerData roomPowerData2 = dictionary[room.UniqueID.ID];
+				if (roomPowerData2.IsPowerForced)
+				{
+					room.DoAutoPower(isParentRoomPowered: true, roomPowerData2.IsPowerForcedFromEvent, roomPowerData2.NEW_PowerPlayerID);
+				}
+				else
+				{
+					room.DoPower(roomPowerData2.NEW_PowerPlayerID, powerAnim: false);
+				}
+				if (!room.IsPowered)
+				{
+					list.Add(room);
+					num++;
+				}
+			}
+			if (list.Count > 0)
+			{
+				Diagnostics.LogError("Couldn't restore all rooms to power (" + list.Count + " remaining)");
+			}
+			foreach (Room item in list2)
+			{
+				item.DoUnpower(localPlayerID);
+			}
+		}
+		if (gameSaveData.Heroes != null)
+		{
+			Diagnostics.Log("Restoring {0} heroes", gameSaveData.Heroes.Length);
+			HeroSaveData[] heroes = gameSaveData.Heroes;
+			foreach (HeroSaveData heroSaveData in heroes)
+			{
+				if (gameSaveData.Version.Serial >= 19 && heroSaveData.OwnerPlayerID != localPlayerID)
+				{
+					continue;
+				}
+				Room room2 = UniqueIDManager.Get<Room>(heroSaveData.ParentRoomID);
+				if (room2 == null)
+				{
+					Diagnostics.LogError("Could not restore {0} hero in room {1} (room not found)! Restoring in start room...", heroSaveData.SimDescName, heroSaveData.ParentRoomID);
+					return false;
+				}
+				ulong ownerPlayerID3 = heroSaveData.OwnerPlayerID;
+				if (gameSaveData.Version.Serial < 19)
+				{
+					ownerPlayerID3 = localPlayerID;
+				}
+				Diagnostics.Log("Restoring {0}", heroSaveData.SimDescName);
+				NetSyncElement.SendRPCToAll(SingletonRPC.Dungeon_InstantiateSavedHero, new object[] { ownerPlayerID3, heroSaveData.SimDescName, heroSaveData.Level, heroSaveData.UnlockLevel, heroSaveData.HasOperatingBonus, heroSaveData.ParentRoomID, heroSaveData.Position, heroSaveData.Items, heroSaveData.IsRecruited, heroSaveData.FloorRecruited, heroSaveData.PermanentDescriptors, heroSaveData.IsStartingHero, heroSaveData.ActiveSkills, heroSaveData.HealthValue, heroSaveData.PermanantHealthMalus, heroSaveData.TamedMob, heroSaveData.CurrentRespawnRoomCount, !heroSaveData.IsUnrecruitable });
+			}
+		}
+		if (gameSaveData.HeroConfigNamePool != null)
+		{
+			discoverableHeroPool = gameSaveData.HeroConfigNamePool.ToList();
+		}
+		if (flag && gameSaveData.SelectedHeroIndexes != null)
+		{
+			int[] selectedHeroIndexes = gameSaveData.SelectedHeroIndexes;
+			foreach (int num2 in selectedHeroIndexes)
+			{
+				if (Hero.LocalPlayerActiveRecruitedHeroes.Count >= num2 + 1)
+				{
+					Hero.LocalPlayerActiveRecruitedHeroes[num2].Select(notify: false, triggerEvents: false);
+				}
+			}
+		}
+		if (gameSaveData.LevelSelectedMobs != null)
+		{
+			Diagnostics.Log("Restoring {0} selected mobs", gameSaveData.LevelSelectedMobs.Length);
+			LevelSelectedMobs = new List<SelectedMob>();
+			for (int num3 = 0; num3 < gameSaveData.LevelSelectedMobs.Length; num3++)
+			{
+				SelectedMobSaveData selectedMobSaveData = gameSaveData.LevelSelectedMobs[num3];
+				MobConfig mobCfg = null;
+				for (int num4 = 0; num4 < gameConfig.FilteredMobConfigs.Length; num4++)
+				{
+					if (gameConfig.FilteredMobConfigs[num4].Name == selectedMobSaveData.MobClassName)
+					{
+						mobCfg = gameConfig.FilteredMobConfigs[num4];
+						break;
+					}
+				}
+				if (mobCfg == null)
+				{
+					Diagnostics.LogError("Enable to find {0} mob config!", selectedMobSaveData.MobClassName);
+					continue;
+				}
+				SelectedMob item2 = new SelectedMob
+				{
+					IsNew = selectedMobSaveData.IsNew,
+					MobCfg = mobCfg
+				};
+				LevelSelectedMobs.Add(item2);
+			}
+		}
+		if (gameSaveData.MinorModules != null)
+		{
+			Diagnostics.Log("Restoring {0} minor modules", gameSaveData.MinorModules.Length);
+			MinorModuleSaveData[] minorModules = gameSaveData.MinorModules;
+			foreach (MinorModuleSaveData minorModuleSaveData in minorModules)
+			{
+				MinorModuleSlot minorModuleSlot = UniqueIDManager.Get<MinorModuleSlot>(minorModuleSaveData.SlotID);
+				if (minorModuleSlot == null)
+				{
+					Diagnostics.LogError("Could not restore {0} minor module on #{1} slot (slot not found)!", minorModuleSaveData.BPName, minorModuleSaveData.SlotID);
+					return false;
+				}
+				ulong ownerPlayerID4 = minorModuleSaveData.OwnerPlayerID;
+				if (gameSaveData.Version.Serial < 19)
+				{
+					ownerPlayerID4 = localPlayerID;
+				}
+				Diagnostics.Log("Restoring {0}", minorModuleSaveData.BPName);
+				minorModuleSlot.ParentRoom.DoBuildMinorModule(ownerPlayerID4, minorModuleSaveData.BPName, minorModuleSlot, buildAnimation: true, restoringSaveGame: true, notify: false, minorModuleSaveData.Health, minorModuleSaveData.KillCount, isInvestigateSiteReward: false);
+			}
+		}
+		if (gameSaveData.MajorModules != null)
+		{
+			Diagnostics.Log("Restoring {0} major modules", gameSaveData.MajorModules.Length);
+			MajorModuleSaveData[] majorModules = gameSaveData.MajorModules;
+			foreach (MajorModuleSaveData majorModuleSaveData in majorModules)
+			{
+				Room room3 = UniqueIDManager.Get<Room>(majorModuleSaveData.RoomID);
+				if (room3 == null)
+				{
+					Diagnostics.LogError("Could not restore {0} major module in room {1} (room not found)!", majorModuleSaveData.BPName, majorModuleSaveData.RoomID);
+					return false;
+				}
+				ulong ownerPlayerID5 = majorModuleSaveData.OwnerPlayerID;
+				if (gameSaveData.Version.Serial < 19)
+				{
+					ownerPlayerID5 = localPlayerID;
+				}
+				Diagnostics.Log("Restoring {0}", majorModuleSaveData.BPName);
+				room3.DoBuildMajorModule(ownerPlayerID5, majorModuleSaveData.BPName, buildAnimation: true, restoringSaveGame: true, notify: false, majorModuleSaveData.Health, isInvestigateSiteReward: false);
+			}
+		}
+		if (gameSaveData.ModuleSlots != null)
+		{
+			Diagnostics.Log("Restoring module slots");
+			ModuleSlotSaveData[] moduleSlots = gameSaveData.ModuleSlots;
+			foreach (ModuleSlotSaveData moduleSlotSaveData in moduleSlots)
+			{
+				StaticString slotCategory = moduleSlotSaveData.SlotCategory;
+				if (slotCategory == "MinorModuleSlot")
+				{
+					Diagnostics.LogWarning("Converting old format slot category! ({0})", slotCategory);
+					slotCategory = 14.ToString();
+				}
+				else if (slotCategory == "MajorModuleSlot")
+				{
+					Diagnostics.LogWarning("Converting old format slot category! ({0})", slotCategory);
+					slotCategory = 12.ToString();
+				}
+				ModuleSlot moduleSlot = UniqueIDManager.Get(slotCategory, moduleSlotSaveData.SlotID) as ModuleSlot;
+				if (moduleSlot == null)
+				{
+					Diagnostics.LogError("Could not restore {0}#{1} minor module slot (not found)!", slotCategory, moduleSlotSaveData.SlotID);
+					return false;
+				}
+				moduleSlot.DisplayDestroyedModule(moduleSlotSaveData.ModuleCategory, moduleSlotSaveData.ModuleConfigName, moduleSlotSaveData.ModuleLevel);
+			}
+		}
+		if (gameSaveData.Artifacts != null)
+		{
+			Diagnostics.Log("Restoring artifacts");
+			ArtifactSaveData[] artifacts = gameSaveData.Artifacts;
+			foreach (ArtifactSaveData artifactSaveData in artifacts)
+			{
+				Room room4 = UniqueIDManager.Get<Room>(artifactSaveData.RoomID);
+				if (room4 == null)
+				{
+					Diagnostics.LogError("Could not restore artifact in room {0} (room not found)!", artifactSaveData.RoomID);
+					return false;
+				}
+				room4.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Artifact, buildAnimation: true, restoringSaveGame: true, notify: false, artifactSaveData.Health, isInvestigateSiteReward: false);
+				if (room4.MajorModule == null)
+				{
+					Diagnostics.LogError("Could not restore artifact in room {0} (build denied)!", artifactSaveData.RoomID);
+					return false;
+				}
+				Artifact artifact = room4.MajorModule as Artifact;
+				if (!string.IsNullOrEmpty(artifactSaveData.ResearchedBPName))
+				{
+					artifact.DoResearchBluePrint(artifactSaveData.ResearchedBPName, serverPlayerID, artifactSaveData.ResearchStartTurn);
+				}
+			}
+		}
+		if (gameSaveData.Steles != null)
+		{
+			Diagnostics.Log("Restoring stele");
+			Dictionary<StaticString, SteleTypeEventConfig> dictionary2 = gameConfig.SteleTypeEventConfigs.ToDictionary((SteleTypeEventConfig s) => s.Name, (SteleTypeEventConfig s) => s);
+			SteleSaveData[] steles = gameSaveData.Steles;
+			foreach (SteleSaveData steleSaveData in steles)
+			{
+				Room room5 = UniqueIDManager.Get<Room>(steleSaveData.RoomID);
+				if (room5 == null)
+				{
+					Diagnostics.LogError("Could not restore stele in room {0} (room not found)!", steleSaveData.RoomID);
+					return false;
+				}
+				room5.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Stele, buildAnimation: true, restoringSaveGame: true, notify: false, steleSaveData.Health, isInvestigateSiteReward: false);
+				if (room5.MajorModule == null)
+				{
+					Diagnostics.LogError("Could not restore stele in room {0} (build denied)!", steleSaveData.RoomID);
+					return false;
+				}
+				Stele stele = room5.MajorModule as Stele;
+				if (!string.IsNullOrEmpty(steleSaveData.SteleTypeName))
+				{
+					if (!dictionary2.ContainsKey(steleSaveData.SteleTypeName))
+					{
+						Diagnostics.Log("Cannot load stele type " + steleSaveData.SteleTypeName);
+						return false;
+					}
+					stele.SetType(dictionary2[steleSaveData.SteleTypeName]);
+					if (flag)
+					{
+						stele.HealthCpnt.SetHealth(steleSaveData.Health, notify: false, notifyInstances: true);
+					}
+				}
+			}
+		}
+		if (gameSaveData.RoomsCleanedFromModuleSlotsIDs != null)
+		{
+			Diagnostics.Log("Restoring rooms cleaned from module slots");
+			int[] roomsCleanedFromModuleSlotsIDs = gameSaveData.RoomsCleanedFromModuleSlotsIDs;
+			foreach (int id in roomsCleanedFromModuleSlotsIDs)
+			{
+				Room room6 = UniqueIDManager.Get<Room>(id);
+				if (room6 == null)
+				{
+					Diagnostics.LogError("Could not restore module slots destruction on room {0} (room not found)!", id);
+					return false;
+				}
+				room6.DestroyAllModuleSlots();
+			}
+		}
+		if (gameSaveData.Merchants != null)
+		{
+			Diagnostics.Log("Restoring merchants");
+			MerchantSaveData[] merchants = gameSaveData.Merchants;
+			foreach (MerchantSaveData merchantSaveData in merchants)
+			{
+				Room room7 = UniqueIDManager.Get<Room>(merchantSaveData.ParentRoomID);
+				if (room7 == null)
+				{
+					Diagnostics.LogError("Could not restore merchant in room {0} (room not found)!", merchantSaveData.ParentRoomID);
+					return false;
+				}
+				NPCConfig nPCConfig = Databases.GetDatabase<NPCConfig>().GetValue(merchantSaveData.ConfigName ?? "NPC_Merchant");
+				GameObject nPCPrefab = GetNPCPrefab(nPCConfig);
+				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(nPCPrefab, merchantSaveData.Position, Quaternion.identity);
+				AddDynamicElementForScaling(gameObject.transform);
+				NPCMerchant component = gameObject.GetComponent<NPCMerchant>();
+				component.GiftCost = merchantSaveData.GiftCost;
+				component.InitForSaveRestore(serverPlayerID, nPCConfig, room7, merchantSaveData.CurrencyConfig, merchantSaveData.IsInShop);
+				component.HealthCpnt.SetHealth(merchantSaveData.Health, notify: false, notifyInstances: false);
+				InventoryItemData[] items = merchantSaveData.Items;
+				foreach (InventoryItemData inventoryItemData in items)
+				{
+					InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, component.CurrentInventory, serverPlayerID, serverPlayerID == inventoryItemData.OwnerPlayerID, inventoryItemData.IsGift);
+				}
+			}
+		}
+		if (gameSaveData.LootItems != null)
+		{
+			Diagnostics.Log("Restoring {0} lootable items", gameSaveData.LootItems.Length);
+			IDatabase<ItemConfig> itemConfigDb = Databases.GetDatabase<ItemConfig>();
+			LootItemSaveData[] lootItems = gameSaveData.LootItems;
+			foreach (LootItemSaveData lootItemSaveData in lootItems)
+			{
+				Room room8 = UniqueIDManager.Get<Room>(lootItemSaveData.ParentRoomID);
+				if (room8 == null)
+				{
+					Diagnostics.LogError("Could not restore lootable item in room {0} (room not found)!", lootItemSaveData.ParentRoomID);
+					return false;
+				}
+				GameObject itemPrefab = GetItemPrefab(lootItemSaveData.Type);
+				GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(itemPrefab, lootItemSaveData.Position, Quaternion.identity);
+				AddDynamicElementForScaling(gameObject2.transform);
+				Item component2 = gameObject2.GetComponent<Item>();
+				if (lootItemSaveData.Type == ItemType.ItemHero || lootItemSaveData.Type == ItemType.Chest)
+				{
+					if (lootItemSaveData.ChestItems != null && lootItemSaveData.ChestItems.Length != 0)
+					{
+						ItemHero itemHero = component2 as ItemHero;
+						itemHero.ItemElements = new List<ItemHeroElement>();
+						InventoryItemData[] chestItems = lootItemSaveData.ChestItems;
+						foreach (InventoryItemData inventoryItemData2 in chestItems)
+						{
+							ItemHeroConfig itemHeroConfig = itemConfigDb.GetValue(inventoryItemData2.ItemDescName) as ItemHeroConfig;
+							RarityConfig rarity = ((!(inventoryItemData2.RarityDescName != null)) ? null : itemHeroConfig.GetRandomRarityParametersByName(inventoryItemData2.RarityDescName));
+							itemHero.ItemElements.Add(new ItemHeroElement(itemHeroConfig, rarity));
+						}
+					}
+				}
+				component2.Init(localPlayerID, lootItemSaveData.ItemName, null, room8, lootItemSaveData.Type);
+			}
+		}
+		if (gameSaveData.DustLoots != null)
+		{
+			Diagnostics.Log("Restoring dust loots");
+			DustLootSaveData[] dustLoots = gameSaveData.DustLoots;
+			foreach (DustLootSaveData dustLootSaveData in dustLoots)
+			{
+				Room room9 = UniqueIDManager.Get<Room>(dustLootSaveData.ParentRoomID);
+				if (room9 == null)
+				{
+					Diagnostics.LogError("Could not restore dust loot in room {0} (room not found)!", dustLootSaveData.ParentRoomID);
+					return false;
+				}
+				SpawnDustLoot(dustLootSaveData.Amount, room9, dustLootSaveData.Position);
+			}
+		}
+		if (gameSaveData.Exits != null)
+		{
+			Diagnostics.Log("Restoring exits");
+			ExitSaveData[] exits = gameSaveData.Exits;
+			foreach (ExitSaveData exitSaveData in exits)
+			{
+				Room room10 = UniqueIDManager.Get<Room>(exitSaveData.RoomID);
+				if (room10 == null)
+				{
+					Diagnostics.LogError("Could not restore exit in room {0} (room not found)!", exitSaveData.RoomID);
+					return false;
+				}
+				room10.DoAddCrystalSlot(serverPlayerID, restoringSave: true);
+			}
+		}
+		if (gameSaveData.ProbabilityConfigOccurrenceCounts != null)
+		{
+			Diagnostics.Log("Restoring probability config occurence counts");
+			ProbabilityConfig.ResetAllOccurrenceCounts();
+			ProbabilityConfigOccurrenceCountData[] probabilityConfigOccurrenceCounts = gameSaveData.ProbabilityConfigOccurrenceCounts;
+			foreach (ProbabilityConfigOccurrenceCountData probabilityConfigOccurrenceCountData in probabilityConfigOccurrenceCounts)
+			{
+				ProbabilityConfig.SetOccurrenceCount(probabilityConfigOccurrenceCountData.TypeName, probabilityConfigOccurrenceCountData.Name, probabilityConfigOccurrenceCountData.Count);
+			}
+		}
+		if (gameSaveData.MaxedProbabilityConfigPickedElementCounts != null)
+		{
+			MaxedProbabilityConfig.ResetAllPickedElementCounts();
+			MaxedProbabilityConfigPickedElementCountData[] maxedProbabilityConfigPickedElementCounts = gameSaveData.MaxedProbabilityConfigPickedElementCounts;
+			foreach (MaxedProbabilityConfigPickedElementCountData maxedProbabilityConfigPickedElementCountData in maxedProbabilityConfigPickedElementCounts)
+			{
+				MaxedProbabilityConfig.SetPickedElementCount(maxedProbabilityConfigPickedElementCountData.TypeName, maxedProbabilityConfigPickedElementCountData.Name, maxedProbabilityConfigPickedElementCountData.Count);
+			}
+		}
+		if (gameSaveData.DynamicRoomEventCounts != null)
+		{
+			DynamicRoomEventCounts = new Dictionary<RoomEvent, int>();
+			DynamicRoomEventCountData[] dynamicRoomEventCounts = gameSaveData.DynamicRoomEventCounts;
+			foreach (DynamicRoomEventCountData dynamicRoomEventCountData in dynamicRoomEventCounts)
+			{
+				DynamicRoomEventCounts.Add(dynamicRoomEventCountData.RoomEvent, dynamicRoomEventCountData.Count);
+			}
+		}
+		if (gameSaveData.StoriesInProgress != null)
+		{
+			StoryDialogConfig[] values = Databases.GetDatabase<StoryDialogConfig>().GetValues();
+			StorySaveData[] storiesInProgress = gameSaveData.StoriesInProgress;
+			for (int i = 0; i < storiesInProgress.Length; i++)
+			{
+				StorySaveData savedStory = storiesInProgress[i];
+				StoryDialogConfig storyDialogConfig = values.FirstOrDefault((StoryDialogConfig s) => s.Name == savedStory.StoryName);
+				if (storyDialogConfig != null)
+				{
+					storyDialogConfig.CurrentStepIndex = savedStory.StepIndex;
+				}
+			}
+		}
+		StoryDialogManager storyDialogManager = SingletonManager.Get<StoryDialogManager>();
+		if (storyDialogManager != null)
+		{
+			storyDialogManager.LastStoryPlayed = gameSaveData.LastStoryPlayed;
+		}
+		if (gameSaveData.TempSimDescs != null)
+		{
+			Diagnostics.Log("Restoring temporary simulation descriptors");
+			RestoreTempSimDescs(gameSaveData.TempSimDescs);
+		}
+		if (OpenedRooms != null)
+		{
+			foreach (Room openedRoom in OpenedRooms)
+			{
+				openedRoom.ShowFog(!openedRoom.IsPowered && !openedRoom.IsOccupied());
+			}
+		}
+		foreach (Hero item3 in Hero.LocalPlayerActiveRecruitedHeroes)
+		{
+			if (item3.HasOperatingBonus && item3.RoomElement != null && item3.RoomElement.ParentRoom != null)
+			{
+				item3.PreviousOperatedModule = item3.RoomElement.ParentRoom.MajorModule;
+			}
+		}
+		foreach (Hero item4 in Hero.RemotePlayersActiveRecruitedHeroes)
+		{
+			if (item4.HasOperatingBonus && item4.RoomElement != null && item4.RoomElement.ParentRoom != null)
+			{
+				item4.PreviousOperatedModule = item4.RoomElement.ParentRoom.MajorModule;
+			}
+		}
+		if (gameSaveData.HeroGroups != null)
+		{
+			gameControlManager.HeroGroups = gameSaveData.HeroGroups;
+		}
+		if (flag)
+		{
+			SingletonManager.Get<LogPanel>().SwitchDisplay(gameSaveData.ReducedLogPanel);
+		}
+		if (flag)
+		{
+			Diagnostics.Log("Restoring camera position");
+			Services.GetService<IGameCameraService>().MoveTo(gameSaveData.CameraSupportPosition, immediate: true);
+		}
+		TotalMissedDoorCount = gameSaveData.TotalMissedDoorCount;
+		ResetResearchesCount = gameSaveData.ResetResearchesCount;
+		Diagnostics.Log("User save load success!");
+		return true;
+	}
+}

@@ -1,0 +1,6 @@
+using Cyrotor;
+using UnityEngine;
+
+public class LowLight : DirtyLight
+{
+}

@@ -1,0 +1,9 @@
+public interface IGameServerLauncher
+{
+    IGameServer GameServer
+    {
+        get;
+    }
+
+    void Launch();
+}

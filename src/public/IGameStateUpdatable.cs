@@ -1,0 +1,4 @@
+public interface IGameStateUpdatable<T> where T : GameState
+{
+    void Update(GameInterface gameInterface);
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+
+public interface IGuiSettingsService : IService
+{
+    bool HighDefinitionUI { get; set; }
+
+    bool CanUseHighDefinitionUI(List<GuiError> guiErrors = null);
+
+    void RestoreSavedHighDefinitionUI();
+
+    void SaveCurrentGameResolution();
+}

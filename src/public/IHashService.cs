@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Framework;
+
+public interface IHashService : IService
+{
+    string HashGame(bool resetHash = true);
+
+    string GetCurrentHash();
+}

@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void ILightManagerServiceOnUpdateEvent(Camera camera, Vector3 minBBox, Vector3 maxBBox);
