@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Extensions;
 using UnityEngine;
 
 public enum TemplateTagCategory
