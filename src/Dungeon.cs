@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 
 
 using Cyrotor;
+using GameUI.Scripts;
 
 
 

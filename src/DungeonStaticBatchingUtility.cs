@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Graphics;
 
 /// <summary>
 /// A static batching utility dedicated to dungeon.

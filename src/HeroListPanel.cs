@@ -5,8 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.UI;
-using Cyrotor.UI;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Game;
 using UnityEngine;

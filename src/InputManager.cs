@@ -9,17 +9,13 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.XboxOne;
-using Cyrotor.Utilities;
-using Cyrotor.Xml.Serialization;
 using ConsoleUtils;
-using Eppy;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Users;
 
 using System.Linq;

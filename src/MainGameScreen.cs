@@ -10,6 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class MainGameScreen : GuiScreen
 {

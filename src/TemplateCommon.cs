@@ -1,4 +1,3 @@
-using Cyrotor.Graphics.Text;
 using System;
 using UnityEngine;
 

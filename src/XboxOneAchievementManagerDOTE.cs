@@ -4,7 +4,6 @@ using Cyrotor.Unity.Achievement;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Xboxone.Session;
 using Cyrotor;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.XboxOne;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 
 using Cyrotor;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 

@@ -1,7 +1,6 @@
 using System;
 
 using Cyrotor;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 

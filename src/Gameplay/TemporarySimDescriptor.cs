@@ -1,4 +1,3 @@
-using Sim;
 using UnityEngine;
 using Cyrotor;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class HeroesPadPanel : HeroPanel
 {

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Xml;
 using Cyrotor.Unity.Audio;
 using System.Linq;
 using UnityEngine;

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using GameUI.Scripts;
 
 
 /// <summary>

@@ -1,9 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Desktop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;

@@ -4,7 +4,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Xml;
 using UnityEngine;
 
 public interface IGameInterface : IDisposable

@@ -4,15 +4,14 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Crashes;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Runtime;
-using ConsoleUtilsImport;
 using UnityEngine;
+using GameUI.Scripts;
 
 public partial class Dungeon : SimMonoBehaviour
 {

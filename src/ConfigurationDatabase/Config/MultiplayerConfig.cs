@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.Interaction;
 
 public class MultiplayerConfig
 {

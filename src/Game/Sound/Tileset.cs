@@ -1,7 +1,6 @@
 using System;
 using Cyrotor;
 using UnityEngine;
-using Cyrotor.Xml;
 
 public enum Tileset
 {

@@ -1,7 +1,6 @@
 using System;
 using Cyrotor;
 using UnityEngine;
-using Cyrotor.Xml;
 
 [Serializable]
 public struct XBoxOneAudioClip

@@ -1,9 +1,4 @@
 using Cyrotor;
-using Cyrotor.Extensions;
-using MHUtils;
-using MHUtils.CriteriaTree;
-using MHUtils.Database;
-using Scenarios;
 
 public struct StoryStepSaveData
 {

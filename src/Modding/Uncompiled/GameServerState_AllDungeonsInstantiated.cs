@@ -1,7 +1,6 @@
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.State;
 
 public class GameServerState_AllDungeonsInstantiated : GameServerState
 {

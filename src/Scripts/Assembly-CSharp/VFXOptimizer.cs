@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using System.Linq;
-using ConfigEnums;
 using Cyrotor.Unity.Audio;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Achievement;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.XboxOne;
-using Cyrotor.ValueWithHistory;
 #if UNITY_XBOXONE
 using Microsoft.Xbox;
 using Microsoft.Xbox.Services.Achievements;

@@ -1,4 +1,3 @@
-using MHUtils.Database;
 
 public enum UniqueIDRPC
 {

@@ -1,6 +1,7 @@
 using Cyrotor.Unity.Framework;
 using System.Collections;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class ConstructibleModuleCategorySelectable : AGESelectable
 {

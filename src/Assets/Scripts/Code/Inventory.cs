@@ -5,7 +5,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using ConfigEnums;
 
 /// <summary>
 /// Used by playable characters and merchants

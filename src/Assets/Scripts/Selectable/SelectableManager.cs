@@ -7,10 +7,8 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.LLState;
 using Cyrotor.Unity.Game;
-
-public delegate void SelectionCategoryChangedHandler(SelectionCategoryData newCategory);
+using GameUI.Scripts;
 
 public class SelectableManager : MonoBehaviour
 {

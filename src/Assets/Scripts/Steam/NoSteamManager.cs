@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

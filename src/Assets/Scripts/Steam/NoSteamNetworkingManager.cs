@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Interop;
-using Cyrotor.Unity.Net;
 using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Steam;
 using UnityEngine; 

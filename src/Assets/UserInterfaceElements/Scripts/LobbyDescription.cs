@@ -2,7 +2,6 @@ using System;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Application;
 using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;

@@ -7,12 +7,8 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Ges;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Multiplayer;
 
-using DuneNetworkProtocol;
 
 [RequireComponent(typeof(Health))]
 [RequireComponent(typeof(SimMonoBehaviour))]

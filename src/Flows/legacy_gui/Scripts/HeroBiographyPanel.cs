@@ -3,7 +3,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor;
 using UnityEngine;
-using Cyrotor.Unity.Event;
 using System.Collections;
 
 public class HeroBiographyPanel : GuiPanel

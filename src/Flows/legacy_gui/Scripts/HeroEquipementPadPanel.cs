@@ -1,7 +1,6 @@
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
-using Cyrotor.Unity.Event;
 
 public class HeroEquipementPadPanel : HeroEquipementBasePanel
 {

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Networking;
@@ -11,6 +10,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class MainMenuPanel : GuiPanel
 {

@@ -9,6 +9,7 @@ using ConsoleUtils;
 using UnityEngine;
 using Users;
 using Cyrotor.Unity.XboxOne;
+using GameUI.Scripts;
 
 public class XboxGameControlManager : global::Cyrotor.Unity.Framework.Manager, global::IXboxGameControlService, global::Cyrotor.Unity.Framework.IService
 {

@@ -4,7 +4,6 @@ using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Net;
 using Cyrotor.Unity.Steam;
 using UnityEngine;
 

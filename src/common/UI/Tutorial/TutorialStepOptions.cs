@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Xml.Serialization;
 
 public enum TutorialCondition
 {

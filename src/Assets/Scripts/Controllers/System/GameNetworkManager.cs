@@ -6,7 +6,6 @@ using System.Reflection;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Networking;

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Steam;
 using UnityEngine;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor;
+using GameUI.Scripts;
 
 public class GameSelectionPanel : PopupMenuPanel
 {

@@ -6,7 +6,6 @@ namespace GameUI.Scripts
     using Cyrotor.Unity.Framework;
     using Cyrotor.Unity.Gui;
     using Cyrotor.Unity.View;
-    using Influence;
     using UnityEngine;
     using Cyrotor.Unity.Audio;
     using Cyrotor;

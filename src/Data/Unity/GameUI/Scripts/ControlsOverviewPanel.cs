@@ -1,7 +1,6 @@
 namespace GameUI.Scripts
 {
     using System.Collections;
-    using Influence;
     using UnityEngine;
     using Cyrotor.Unity.Framework;
 

@@ -1,6 +1,5 @@
 namespace GameUI.Scripts
 {
-    using Influence;
     using UnityEngine;
 
     public class CreditsPanel : PopupMenuPanel

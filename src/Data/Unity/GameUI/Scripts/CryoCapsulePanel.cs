@@ -1,7 +1,6 @@
 namespace GameUI.Scripts
 {
     using System.Collections;
-    using Influence;
     using Cyrotor.Unity.Framework;
     using UnityEngine;
 

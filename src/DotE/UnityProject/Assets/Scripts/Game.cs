@@ -3,6 +3,7 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class Game : Cyrotor.Unity.Game.Game
 {

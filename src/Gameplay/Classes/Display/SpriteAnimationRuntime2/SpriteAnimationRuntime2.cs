@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Sprites;
 using Cyrotor;
 
 public class SpriteAnimationRuntime2 : MonoBehaviour {

@@ -1,4 +1,3 @@
-using MHUtils.Extensions.IListExtensions;
 
 public enum UserChangePolicy
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Input;
 using UnityEngine;
 
 public class ConstructionModePlacementPane : GuiPanel

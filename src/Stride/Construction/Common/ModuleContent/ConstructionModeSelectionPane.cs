@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Input;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 

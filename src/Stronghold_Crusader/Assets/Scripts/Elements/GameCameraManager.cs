@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class GameCameraManager : Manager, IService, IGameCameraService
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class InventoryPanel : PopupMenuPanel
 {

@@ -2,13 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Scene;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Scene;
 using Cyrotor.Unity.Audio;
 
 public class NPC : SimMonoBehaviour

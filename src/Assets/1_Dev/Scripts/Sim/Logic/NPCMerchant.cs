@@ -3,13 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Scene;
 using Cyrotor.Unity;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Audio;
 

@@ -9,18 +9,6 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Video;
 
-public delegate void ILightManagerServiceOnUpdateEvent(Camera camera, Vector3 encodingLightAndSpriteBBoxMin, Vector3 encodingLightAndSpriteBBoxMax);
-
-public interface ILightManagerService : IService {
-    event ILightManagerServiceOnUpdateEvent onUpdateEvents;
-    bool Loaded { get; }
-    bool Enabled { get; }
-    int MaxLightWithShadowCount { get; set; }
-    int MaxLightWithoutShadowCount { get; set; }
-    Vector3 EncodingLightAndSpriteBBoxMin { get; }
-    Vector3 EncodingLightAndSpriteBBoxMax { get; }
-}
-
 public class LightManager : MonoBehaviour, ILightManagerService {
     // Shader param
     #region ShaderParamName

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Event;
 using Cyrotor;
 
 using InputDevices = Cyrotor.Unity.Framework.InputDevices;

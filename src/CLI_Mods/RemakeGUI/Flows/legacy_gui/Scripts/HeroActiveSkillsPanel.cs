@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 using System.Collections;
-using Cyrotor.Unity.Event;
 using Cyrotor;
 
 public class HeroActiveSkillsPanel : GuiPanel

@@ -8,7 +8,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Utils;
 using Cyrotor.Unity.View;
 using FMOD;
 using UnityEngine;

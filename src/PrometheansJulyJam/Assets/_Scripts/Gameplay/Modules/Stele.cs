@@ -4,14 +4,8 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Event;
-using Cyrotor.Unity.Camera;
-using Cyrotor.Unity.VFX;
 using Cyrotor.Unity.Simulation;
-using Game.AMS;
 using Cyrotor.Unity.Localization;
-using Game.AMS.GUI;
-using Game.Simulation;
 
 
 public class Stele : SpecialMajorModule

@@ -3,8 +3,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 
-using Game.AMS;
-using Game.Simulation;
 
 
 public class ModuleSlot : MonoBehaviour

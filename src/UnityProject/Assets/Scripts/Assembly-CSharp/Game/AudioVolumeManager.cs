@@ -7,7 +7,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Game;
-using Cyrotor.Xml.Serialization;
 
 public class AudioVolumeManager : Manager, IAudioVolumeService, IService
 {

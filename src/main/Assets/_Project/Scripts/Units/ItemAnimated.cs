@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Collections;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Framework;
 

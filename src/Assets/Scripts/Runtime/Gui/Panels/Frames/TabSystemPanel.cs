@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using GameUI.Scripts;
 
 public class TabSystemPanel : TabBasePanel
 {

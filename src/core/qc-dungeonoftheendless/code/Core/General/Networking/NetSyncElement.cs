@@ -1,7 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Collections;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Session;

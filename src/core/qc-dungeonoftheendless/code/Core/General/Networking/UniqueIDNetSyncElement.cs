@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

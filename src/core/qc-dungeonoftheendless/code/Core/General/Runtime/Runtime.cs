@@ -1,5 +1,4 @@
 using System;
-using Cyrotor.Unity.Framework.Application;
 using Cyrotor.Unity.Runtime;
 
 public class Runtime : Cyrotor.Unity.Runtime.Runtime

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Unity.Event;
 
 public class HeroEquipementBasePanel : GuiPanel
 {
