@@ -6,4 +6,5 @@ public enum ItemType
     FIDS = 0,
     ItemHero = 5,
     Chest = 6,
+    AutomaticFIDS = FIDS,
 }

@@ -2,5 +2,6 @@ public enum LobbyType
 {
     Private,
     Friends,
-    Public
+    Public,
+	Invisible
 }

@@ -3,4 +3,5 @@ public enum MobSpawnType
     Room,
     Wave,
     ExitWave,
+    Random,
 }

@@ -1,6 +1,7 @@
 public enum RoomEvent
 {
     None,
+    Empty = None,
     Mobs,
     Item,
     Hero,

@@ -1,8 +1,10 @@
 public enum SelectionCategory
 {
     None = -1,
+	Nothing = None,
     RoomForMove,
     BuildMenu = 2,
+	ConstructionMode = BuildMenu,
     Module,
     RoomForBuild,
     HeroStatsPanel,

@@ -38,4 +38,6 @@ public enum SpriteAnimationTrigger
     OnConfirm,
     OnSelect,
     OnUnselect,
+    OnLureActivation,
+    OnLureDesactivation,
 }

@@ -42,7 +42,7 @@ public partial class Dungeon : SimMonoBehaviour
 		dungeonGenerationSaveData.ResetResearchesCount = this.ResetResearchesCount;
 		BluePrintSaveData bluePrintSaveData = default(BluePrintSaveData);
 		List<BluePrintSaveData> list = new List<BluePrintSaveData>();
-		using (Dictionary<string, List<BluePrintConfig>>.ValueCollection.Enumerator enumerator = this.unlockedBPsByCategory.Values.GetEnumerator())
+		using (Dictionary<ModuleCategory, List<BluePrintConfig>>.ValueCollection.Enumerator enumerator = this.unlockedBPsByCategory.Values.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
@@ -452,7 +452,7 @@ public partial class Dungeon : SimMonoBehaviour
         this.lift = SingletonManager.Get<Lift>(true);
         this.selectableManager = SingletonManager.Get<SelectableManager>(true);
         this.OnSimChildAdded += this.SimMB_OnSimChildAdded;
-		this.generationParams = this.nextDungeonGenerationParams;
+		this.generationParams = Dungeon.nextDungeonGenerationParams;
         this.Level = this.generationParams.Level;
         this.gameConfig = GameConfig.GetGameConfig();
         for (int i = 0; i < GameControlManager.HeroGroupCount; i++)

@@ -11,4 +11,5 @@ public enum Tileset
 	Drakken,
     Ice,
     Jungle,
+    None,
 }

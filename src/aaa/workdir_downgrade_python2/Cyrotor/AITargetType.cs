@@ -26,5 +26,8 @@ public enum AITargetType
 	Hero,
 	Mob,
 	DustFactory,
-	Tamer
+	Tamer,
+	MobOnlyLure,
+	Module,
+	All
 }

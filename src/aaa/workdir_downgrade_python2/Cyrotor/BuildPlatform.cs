@@ -4,5 +4,6 @@ public enum BuildPlatform
 	Mac,
 	Linux,
 	iPad,
-	XBoxOne
+	XBoxOne,
+	NoSteam
 }

@@ -2,5 +2,6 @@ public enum CrystalState
 {
 	Plugged,
 	Unplugged,
-	PluggedOnExitSlot
+	PluggedOnExitSlot,
+	OnTrolley = Plugged
 }

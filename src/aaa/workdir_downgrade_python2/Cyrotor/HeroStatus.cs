@@ -1,6 +1,8 @@
 public enum HeroStatus
 {
 	Unknown,
+	Undiscovered = Unknown,
+	NotDiscovered = Unknown,
 	Discovered,
 	Unlocked
 }

@@ -19,7 +19,7 @@ public partial class Dungeon : SimMonoBehaviour
     public delegate void TurnChangedEventHandler();
 
     // Fills the dungeon with its starting state: stocks, items, heroes, blueprints, GUI and camera
-    private IEnumerator FillDungeonAsync()
+    public IEnumerator FillDungeonAsync()
     {
         Diagnostics.Log( "FillDungeonAsync");
         // Get network data
