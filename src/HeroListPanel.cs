@@ -240,7 +240,7 @@ public class HeroListPanel : GuiPanel
                 if (this.heroStatsPanel.IsVisible)
                 {
                     this.heroStatsPanel.Unbind();
-                    this.heroStatsPanel.Bind(Hero.SelectedHeroes[0]);
+                    this.heroStatsPanel.Bind(Hero.SelectedHeroes[0], 0);
                     this.heroStatsPanel.RefreshContent();
                 }
             }

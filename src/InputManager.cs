@@ -444,7 +444,7 @@ public class InputManager : Manager, IInputService, IService {
 		}
 		if (e.IsAnyGamepadDetected)
 		{
-			((GuiPanel)this.xboxErrorModalPanel).Hide(false);
+			((Cyrotor.Unity.Gui.GuiPanel)this.xboxErrorModalPanel).Hide(false);
 			this.xboxErrorModalPanel = null;
 		}
 		else

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Framework;
 public class DestroyerIfMouseKeyboard : DestroyerByControlScheme
 {
     protected override bool CheckCondition()

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Framework;
 public class DestroyerIfXB1Controller : DestroyerByControlScheme
 {
     protected override bool CheckCondition()

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Framework;
 public class InstantiatorIfMouseKeyboard : InstantiatorByControlScheme
 {
     protected override bool CheckCondition()

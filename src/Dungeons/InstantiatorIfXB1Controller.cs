@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Framework;
 public class InstantiatorIfXB1Controller : InstantiatorByControlScheme
 {
     protected override bool CheckCondition()

@@ -13,7 +13,7 @@ public class MultiplayerAgeTransformModifier : AgeTransformModifier
 
     private void OnGameStarted()
     {
-        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(fatalErrorIfMissing: true);
+        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(throwOnError: true);
         bool isMultiplayerSession = gameNetworkManager.IsMultiplayerSession();
         SetModifierApplication(isMultiplayerSession == multiplayer);
     }

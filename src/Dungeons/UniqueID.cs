@@ -79,7 +79,7 @@ public class UniqueID : MonoBehaviour
     {
         if (gameNetManager == null)
         {
-            gameNetManager = SingletonManager.Get<GameNetworkManager>(fatalErrorIfMissing: true);
+            gameNetManager = SingletonManager.Get<GameNetworkManager>(throwOnError: true);
         }
 
         // category > setting it up now so that its value is still available on destroy
@@ -133,7 +133,7 @@ public class UniqueID : MonoBehaviour
         {
             if (gameNetManager == null)
             {
-                gameNetManager = SingletonManager.Get<GameNetworkManager>(fatalErrorIfMissing: true);
+                gameNetManager = SingletonManager.Get<GameNetworkManager>(throwOnError: true);
             }
             if (gameNetManager != null)
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using System;
-using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Framework;
 using Microsoft.Win32;
 

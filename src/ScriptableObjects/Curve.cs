@@ -155,7 +155,7 @@ public class Curve
             case CurveAbscissa.CrystalPhaseStatus:
                 if (_dungeon.ExitRoom != null)
                 {
-                    if (_dungeon.CurrentCrystalState == SpawnerCrystalStates.Needed)
+                    if (_dungeon.CurrentCrystalState == CrystalState.Plugged)
                     {
                         abscissaValue = 1;
                     }

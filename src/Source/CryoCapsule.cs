@@ -129,7 +129,7 @@ public class CryoCapsule : ActivableSpecialMajorModule
 
                     float foodQty = RandomGenerator.RangeFloat(gameConfigManager.CryoCapsuleMinFood, gameConfigManager.CryoCapsuleMaxFood).RoundHalfAwayFromZero();
 
-                    (Player.LocalPlayer as Player).AddFood(foodQty, displayNotification: true);
+                    (Player.LocalPlayer as Player).AddFood(foodQty, displayFeedback: true);
                     SingletonManager.Get<MainGameScreen>().DisplayFIDSGameFeedback(foodQty, SimulationProperties.Food, this.transform);
 
                     this.audioEventManager.Play2DEvent("Master/Jingles/Ressource");

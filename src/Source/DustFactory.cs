@@ -98,7 +98,7 @@ public class DustFactory : ActivableSpecialMajorModule
             {
                 float dustQty = RandomGenerator.RangeFloat(gameConfigManager.DustFactoryMinDust, gameConfigManager.DustFactoryMaxDust).RoundHalfAwayFromZero();
 
-                this.dungeon.AddDust(dustQty, displayNotification: true);
+                this.dungeon.AddDust(dustQty, displayFeedback: true);
                 SingletonManager.Get<MainGameScreen>().DisplayFIDSGameFeedback(dustQty, SimulationProperties.Dust, this.transform);
 
                 this.NetSyncElement.SendRPCToAll(UniqueIDRPC.DustFactory_ProduceDustLoot);

@@ -247,11 +247,11 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			if (inputManager.GetControlDown(Control.RoomPower))
 			{
-				gameControlManager.SetRoomPowerToggleMode(truth: true);
+				gameControlManager.SetRoomPowerToggleMode(on: true);
 			}
 			else if (inputManager.GetControlUp(Control.RoomPower))
 			{
-				gameControlManager.SetRoomPowerToggleMode(truth: false);
+				gameControlManager.SetRoomPowerToggleMode(on: false);
 			}
 		}
 		if (inputManager.CurrentControlScheme == ControlScheme.Default)
@@ -514,6 +514,6 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			Diagnostics.LogError("Exception raised while saving game: {0}\n{1}", ex.Message, ex.StackTrace);
 		}
-		Services.GetService<IGameControlService>().GoBackToMainMenu(quickExit: true);
+		Services.GetService<IGameControlService>().GoBackToMainMenu();
 	}
 }

@@ -278,7 +278,7 @@ public class MinorModule : Module
 			if (fidsQuantity > 0 && MobKillCount % this.GetSimPropertyValue(SimulationProperties.FIDSRewardKillCount) == 0)
 			{
 				FIDS fidsResourceType = (FIDS)((int)this.GetSimPropertyValue(SimulationProperties.FIDSResourcePerKill));
-				Player.LocalPlayer.AddFIDS(fidsQuantity / Player.GetPlayerIDs().Length, fidsResourceType, uiNotification : true, fidsMarkers : true, spreadEquallyToPlayers : true);
+				Player.LocalPlayer.AddFIDS(fidsQuantity / Player.GetPlayerIDs().Length, fidsResourceType, displayFeedback : true);
 				if (this.debug)
 				{
 					Diagnostics.Log($"{base.name} has recycled {fidsQuantity} {fidsResourceType.ToString()} because of the death of {mob.name}");

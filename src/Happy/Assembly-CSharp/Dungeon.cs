@@ -31,7 +31,7 @@ public partial class Dungeon : SimMonoBehaviour
         StopExitWaves();
         if (Time.timeScale == 0f)
         {
-            gameControlManager.SetGamePause(pause: false);
+            gameControlManager.SetGamePause(paused: false);
         }
 
         IAudioService service = Services.GetService<IAudioService>();
@@ -123,7 +123,7 @@ public partial class Dungeon : SimMonoBehaviour
         {
             while (Mob.ActiveMobs.Count > 0)
             {
-                Mob.ActiveMobs[0].HealthCpnt.Kill(rewardWithLoot: false);
+                Mob.ActiveMobs[0].HealthCpnt.Kill();
             }
         }
         CheckVictoryAchievements();
@@ -303,7 +303,7 @@ public partial class Dungeon : SimMonoBehaviour
 
     private void OnLevelEndDisplay()
     {
-        gameCameraManager.ActivateCamera(active: false);
+        gameCameraManager.ActivateCamera(on: false);
         gameCameraManager.UnAnchorSupport();
         gameCameraManager.Unzoom();
         Time.timeScale = 1f;
@@ -322,7 +322,7 @@ public partial class Dungeon : SimMonoBehaviour
         for (int i = 0; i < num; i++)
         {
             GameObjectPoolManager gameObjectPoolManager = SingletonManager.Get<GameObjectPoolManager>();
-            GameObject gameObject = gameObjectPoolManager.Instantiate(powerPulseVFXPfb, StartRoom.CrystalModuleSlots.GetRandom().transform.position);
+            GameObject gameObject = gameObjectPoolManager.Instantiate(powerPulseVFXPfb, StartRoom.CrystalModuleSlots.GetRandom().transform.position, Quaternion.identity);
             AddDynamicElementForScaling(gameObject.transform);
             RoomPowerVFX component = gameObject.GetComponent<RoomPowerVFX>();
             Room room = list.PullRandom();
@@ -501,7 +501,7 @@ public partial class Dungeon : SimMonoBehaviour
         if (gameCameraManager != null)
         {
             gameCameraManager.UnAnchorSupport();
-            gameCameraManager.ActivateCamera(active: false);
+            gameCameraManager.ActivateCamera(on: false);
         }
     }
 

@@ -37,7 +37,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
 
             if (this.GameInterface is IGameClient)
             {
-                ((this.GameInterface as IGameClient) as IGameInterface).Trace(order, out ticket, eventHandler);
+                ((this.GameInterface as IGameClient) as IGameInterface).Trace((Order)order, out ticket, eventHandler);
             }
         }
     }

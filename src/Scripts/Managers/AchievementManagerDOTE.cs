@@ -384,7 +384,7 @@ public class AchievementManagerDOTE : MonoBehaviour
                 {
                     if (dungeon != null && picture.UnlockingAchievement.ToString() == newAchievementName)                        
                     {
-                        dungeon.EnqueueUnlockNotification(AgeLocalizer.Instance.LocalizeString("%Notification_AlbumPictureUnlocked"), NotificationType.AlbumPicture, OnPictureNotificationClick, "AlbumPicture", messageInformation: ((PictureAchievementUnlock)picture).name);
+                        dungeon.EnqueueUnlockNotification(AgeLocalizer.Instance.LocalizeString("%Notification_AlbumPictureUnlocked"), NotificationType.AlbumPicture, OnPictureNotificationClick, "AlbumPicture", notificationInformation: ((PictureAchievementUnlock)picture).name);
                         unlockMade = true;
                     }
                 }

@@ -127,7 +127,7 @@ public class XboxMainMenuPanel : GuiPanel
             this.requesterPanel.Display(this.MessageOnShow, this.OnMessageOnShowConfirmed, RequesterPanel.ButtonsMode.OK, "%RequesterPanelTitle");
             this.MessageOnShow = StaticString.Empty;
 
-            this.xboxGameControlService.UserChangePolicy = Cyrotor.Unity.XboxOne.UserChangePolicy.Normal;
+            this.xboxGameControlService.UserChangePolicy = global::UserChangePolicy.Normal;
         }
     }
 

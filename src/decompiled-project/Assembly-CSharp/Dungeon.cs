@@ -73,7 +73,7 @@ public partial class Dungeon : SimMonoBehaviour
 			foreach (InventoryItemData inventoryItemData in generalInventoryItems)
 			{
 				ulong ownerPlayerID = ((inventoryItemData.OwnerPlayerID > 0) ? inventoryItemData.OwnerPlayerID : localPlayerID);
-				InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, SharedInventory, ownerPlayerID, restored: true);
+				InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, SharedInventory, ownerPlayerID);
 			}
 		}
 		if (gameSaveData.BackpackInventoryItems != null)
@@ -83,7 +83,7 @@ public partial class Dungeon : SimMonoBehaviour
 			foreach (InventoryItemData inventoryItemData2 in backpackInventoryItems)
 			{
 				ulong ownerPlayerID2 = ((inventoryItemData2.OwnerPlayerID > 0) ? inventoryItemData2.OwnerPlayerID : localPlayerID);
-				InventoryItem.BuildInventoryItem(inventoryItemData2.ItemDescName, inventoryItemData2.RarityDescName, BackpackInventory, ownerPlayerID2, restored: true);
+				InventoryItem.BuildInventoryItem(inventoryItemData2.ItemDescName, inventoryItemData2.RarityDescName, BackpackInventory, ownerPlayerID2);
 			}
 		}
 		if (gameSaveData.OpenedDoorsHistory != null)
@@ -131,7 +131,7 @@ public partial class Dungeon : SimMonoBehaviour
 				dictionary.Add(roomPowerData.RoomID, roomPowerData);
 				if (roomPowerData.EmpTurnsRemaining > 0)
 				{
-					room.DoApplyEMP(isEmpAfterMovement: true, roomPowerData.EmpTurnsRemaining, restoringSave: true);
+					room.DoApplyEMP(emp: true, roomPowerData.EmpTurnsRemaining, silent: true);
 				}
 				if (roomPowerData.IsPowered)
 				{
@@ -150,11 +150,11 @@ public partial class Dungeon : SimMonoBehaviour
 				RoomPowerData roomPowerData2 = dictionary[room.UniqueID.ID];
 				if (roomPowerData2.IsPowerForced)
 				{
-					room.DoAutoPower(isParentRoomPowered: true, roomPowerData2.IsPowerForcedFromEvent, roomPowerData2.NEW_PowerPlayerID);
+					room.DoAutoPower(power: true, roomPowerData2.IsPowerForcedFromEvent, roomPowerData2.NEW_PowerPlayerID);
 				}
 				else
 				{
-					room.DoPower(roomPowerData2.NEW_PowerPlayerID, powerAnim: false);
+					room.DoPower(roomPowerData2.NEW_PowerPlayerID, playPowerVFX: false, checkCrystalState: true, consumeDust: true, checkIfCanBePowered: true);
 				}
 				if (!room.IsPowered)
 				{
@@ -258,7 +258,7 @@ public partial class Dungeon : SimMonoBehaviour
 					ownerPlayerID4 = localPlayerID;
 				}
 				Diagnostics.Log("Restoring {0}", minorModuleSaveData.BPName);
-				minorModuleSlot.ParentRoom.DoBuildMinorModule(ownerPlayerID4, minorModuleSaveData.BPName, minorModuleSlot, buildAnimation: true, restoringSaveGame: true, notify: false, minorModuleSaveData.Health, minorModuleSaveData.KillCount, isInvestigateSiteReward: false);
+				minorModuleSlot.ParentRoom.DoBuildMinorModule(ownerPlayerID4, minorModuleSaveData.BPName, minorModuleSlot, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, minorModuleSaveData.Health, minorModuleSaveData.KillCount);
 			}
 		}
 		if (gameSaveData.MajorModules != null)
@@ -279,7 +279,7 @@ public partial class Dungeon : SimMonoBehaviour
 					ownerPlayerID5 = localPlayerID;
 				}
 				Diagnostics.Log("Restoring {0}", majorModuleSaveData.BPName);
-				room3.DoBuildMajorModule(ownerPlayerID5, majorModuleSaveData.BPName, buildAnimation: true, restoringSaveGame: true, notify: false, majorModuleSaveData.Health, isInvestigateSiteReward: false);
+				room3.DoBuildMajorModule(ownerPlayerID5, majorModuleSaveData.BPName, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, majorModuleSaveData.Health);
 			}
 		}
 		if (gameSaveData.ModuleSlots != null)
@@ -320,7 +320,7 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Could not restore artifact in room {0} (room not found)!", artifactSaveData.RoomID);
 					return false;
 				}
-				room4.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Artifact, buildAnimation: true, restoringSaveGame: true, notify: false, artifactSaveData.Health, isInvestigateSiteReward: false);
+				room4.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Artifact, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, artifactSaveData.Health);
 				if (room4.MajorModule == null)
 				{
 					Diagnostics.LogError("Could not restore artifact in room {0} (build denied)!", artifactSaveData.RoomID);
@@ -329,7 +329,7 @@ public partial class Dungeon : SimMonoBehaviour
 				Artifact artifact = room4.MajorModule as Artifact;
 				if (!string.IsNullOrEmpty(artifactSaveData.ResearchedBPName))
 				{
-					artifact.DoResearchBluePrint(artifactSaveData.ResearchedBPName, serverPlayerID, artifactSaveData.ResearchStartTurn);
+					artifact.DoResearchBluePrint(artifactSaveData.ResearchedBPName, serverPlayerID, artifactSaveData.ResearchStartTurn, false);
 				}
 			}
 		}
@@ -346,7 +346,7 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Could not restore stele in room {0} (room not found)!", steleSaveData.RoomID);
 					return false;
 				}
-				room5.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Stele, buildAnimation: true, restoringSaveGame: true, notify: false, steleSaveData.Health, isInvestigateSiteReward: false);
+				room5.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Stele, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, steleSaveData.Health);
 				if (room5.MajorModule == null)
 				{
 					Diagnostics.LogError("Could not restore stele in room {0} (build denied)!", steleSaveData.RoomID);
@@ -363,7 +363,7 @@ public partial class Dungeon : SimMonoBehaviour
 					stele.SetType(dictionary2[steleSaveData.SteleTypeName]);
 					if (flag)
 					{
-						stele.HealthCpnt.SetHealth(steleSaveData.Health, notify: false, notifyInstances: true);
+						stele.HealthCpnt.SetHealth(steleSaveData.Health);
 					}
 				}
 			}
@@ -402,7 +402,7 @@ public partial class Dungeon : SimMonoBehaviour
 				NPCMerchant component = gameObject.GetComponent<NPCMerchant>();
 				component.GiftCost = merchantSaveData.GiftCost;
 				component.InitForSaveRestore(serverPlayerID, nPCConfig, room7, merchantSaveData.CurrencyConfig, merchantSaveData.IsInShop);
-				component.HealthCpnt.SetHealth(merchantSaveData.Health, notify: false, notifyInstances: false);
+				component.HealthCpnt.SetHealth(merchantSaveData.Health);
 				InventoryItemData[] items = merchantSaveData.Items;
 				foreach (InventoryItemData inventoryItemData in items)
 				{
@@ -472,7 +472,7 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Could not restore exit in room {0} (room not found)!", exitSaveData.RoomID);
 					return false;
 				}
-				room10.DoAddCrystalSlot(serverPlayerID, restoringSave: true);
+				room10.DoAddCrystalSlot(serverPlayerID, isExitSlot: true);
 			}
 		}
 		if (gameSaveData.ProbabilityConfigOccurrenceCounts != null)
@@ -559,7 +559,7 @@ public partial class Dungeon : SimMonoBehaviour
 		if (flag)
 		{
 			Diagnostics.Log("Restoring camera position");
-			Services.GetService<IGameCameraService>().MoveTo(gameSaveData.CameraSupportPosition, immediate: true);
+			Services.GetService<IGameCameraService>().MoveTo(gameSaveData.CameraSupportPosition);
 		}
 		TotalMissedDoorCount = gameSaveData.TotalMissedDoorCount;
 		ResetResearchesCount = gameSaveData.ResetResearchesCount;

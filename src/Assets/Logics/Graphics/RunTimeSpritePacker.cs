@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Video;
 using UnityEngine;
 
 
@@ -267,6 +266,14 @@ public class RunTimeSpritePacker : Manager, IRunTimeSpritePackerService
     public void Update()
     {
         this.usageIndex++;
+    }
+
+    public void GetBlackOpaqueSpriteInfo(out Vector2 texCoord, out Vector2 sizeInPixels, out Vector2 centerPosRelativeToHotSpot)
+    {
+        // slot 1 holds the opaque black texture (see ClearAtlas); a zero size marks the blocker as an occluder
+        texCoord                = new Vector2((float)this.slotW / this.atlasSize, 0f);
+        sizeInPixels            = Vector2.zero;
+        centerPosRelativeToHotSpot = Vector2.zero;
     }
 
     public int UseSprite(Sprite sprite, Shader shader, Vector2 hotSpotIn01, out Vector2 texCoord, out Vector2 sizeInPixels, out Vector2 centerPosRelativeToHotSpot, out bool transparent)

@@ -440,12 +440,12 @@ public class SelectableManager : MonoBehaviour
 			{
 				if (dungeon != null && !dungeon.IsLevelOver)
 				{
-					gameControlManager.SetHeroStatsPanelDisplay(display: true, updateSelectableCategory: true, focusOnMainButton: true);
+					gameControlManager.SetHeroStatsPanelDisplay(on: true);
 				}
 			}
 			else
 			{
-				gameControlManager.SetHeroStatsPanelDisplay(display: false, updateSelectableCategory: true, focusOnMainButton: true);
+				gameControlManager.SetHeroStatsPanelDisplay(on: false);
 			}
 		}
 	}

@@ -246,7 +246,7 @@ public partial class Dungeon : SimMonoBehaviour
 		Diagnostics.Log("Spawning an exit in " + spawnRoom.name);
 		
 		// Build the slot that will receive the exit
-		spawnRoom.AddCrystalSlot(isCrystalExit: true);
+		spawnRoom.AddCrystalSlot(isExitSlot: true);
 
 		EnqueueEventNotification(RoomEvent.Exit);
 		
@@ -329,8 +329,7 @@ public partial class Dungeon : SimMonoBehaviour
 				int emp_RoomCount = (int)current.EMPRoomCount.GetValue(currentRoom);
 				int emp_duration = (int)current.EMPDuration.GetValue(currentRoom);
 
-				List<Room> eligibleRooms = OpenedRooms.Where(r => r.CanApplyEMP).OrderByDescending(r => r.DistanceMeasurement).ToList();
-				eligibleRooms.Sort((r1, r2) => r1.RoomPriority.CompareTo(r2.RoomPriority));
+				List<Room> eligibleRooms = OpenedRooms.Where(r => !r.SuffersEMP && r.ModulesCount > 0).OrderByDescending(r => r.Depth).ToList();
 				
 				// Select %best rooms
 				int roomsToDelete = (int)Mathf.Ceil(eligibleRooms.Count * current.EMPSelectionPct);
@@ -344,7 +343,7 @@ public partial class Dungeon : SimMonoBehaviour
 					int index = RandomGenerator.RangeInt(0, eligibleRooms.Count - 1);
 					
 					// Apply EMP
-					eligibleRooms[index].ApplyEMP(temporary: true, temporaryTurnCount: emp_duration);
+					eligibleRooms[index].ApplyEMP(emp: true, remainingTurns: emp_duration);
 					
 					// Remove from list
 					 eligibleRooms.RemoveAt(index);

@@ -253,7 +253,7 @@ public class Attacker : MonoBehaviour
 		AITarget target = null;
 		for (int i = 0; i < targets.Length; i++)
 		{
-			if (targets[i].Interaction == AITarget.InteractionType.ATTACK)
+			if (targets[i].Interaction == AIInteraction.Attack)
 			{
 				target = targets[i];
 				break;
@@ -566,7 +566,7 @@ public class Attacker : MonoBehaviour
 			_target = null;
 			for (int i = 0; i < _aiTargets.Length; i++)
 			{
-				if (_aiTargets[i].Interaction == AITarget.InteractionType.ATTACK)
+				if (_aiTargets[i].Interaction == AIInteraction.Attack)
 				{
 					_target = _aiTargets[i];
 					break;

@@ -35,7 +35,7 @@ public class DisclaimerPanel : GuiPanel
 	{
 		if (!string.IsNullOrEmpty(this.moreInfoURL))
 		{
-			Application.OpenURL(this.moreInfoURL);
+			UnityEngine.Application.OpenURL(this.moreInfoURL);
 		}
 	}
 }

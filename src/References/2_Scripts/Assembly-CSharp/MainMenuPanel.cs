@@ -211,7 +211,7 @@ public class MainMenuPanel : GuiPanel
     {
         Services.GetService<IInputService>().SetInputMode(InputMode.Game);
         this.Hide(false);
-        ((Behaviour)SingletonManager.Get<MainMenuCamera>(true).GetComponent<Camera>()).enabled = false;
+        ((UnityEngine.Behaviour)SingletonManager.Get<MainMenuCamera>(true).GetComponent<Camera>()).enabled = false;
     }
 
     public void StartNewGame()

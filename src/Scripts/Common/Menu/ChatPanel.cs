@@ -35,7 +35,7 @@ public class ChatPanel : GuiPanel
     
     public override void RefreshContent()
     {
-        this.ChatLineLabelsContainer.RefreshChildrenIList<string>(this.chatManager.ChatLines, setupChatLineDelegate, recreateChildren: true);
+        this.ChatLineLabelsContainer.RefreshChildrenIList<string>(this.chatManager.ChatLines, setupChatLineDelegate, forceRefresh: true);
         this.ChatLineLabelsContainer.Height = 0.0f;
 
         var buffer = this.ChatLineLabelsContainer.GetChildren<AgeTransform>(includeInvisible: true);

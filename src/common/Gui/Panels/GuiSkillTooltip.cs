@@ -75,7 +75,7 @@ public class GuiSkillTooltip : GuiPanelFeature
 	{
 		List<string> list = new List<string>();
 		Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
-		using (IEnumerator<SimulationModifierDescriptor> enumerator = simDesc.SimulationModifierDescriptors.GetEnumerator())
+		using (IEnumerator<SimulationModifierDescriptor> enumerator = ((IEnumerable<SimulationModifierDescriptor>)simDesc.SimulationModifierDescriptors).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{

@@ -153,7 +153,7 @@ public class PanelFeatureEffects_DescriptorProvider : PanelFeatureEffects
 		if (effectProvider != null)
 		{
 			this.simulationEffectMapperElements.Clear();
-            System.Collections.Generic.IEnumerable<SimulationDescriptor> effectDescriptors = effectProvider.GetEffectDescriptors();
+            System.Collections.Generic.IEnumerable<SimulationDescriptor> effectDescriptors = effectProvider.GetDescriptors();
             foreach (SimulationDescriptor current in effectDescriptors)
             {
                 EffectDescription item = this.simulationEffectParser.Parse(current);

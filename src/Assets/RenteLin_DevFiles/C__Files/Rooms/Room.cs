@@ -2477,7 +2477,7 @@ public class Room : SimMonoBehaviour
 
 		if (MajorModule != null && MajorModule is SpecialMajorModule)
 		{
-			(MajorModule as SpecialMajorModule).Interact();
+			(MajorModule as SpecialMajorModule).Interact(null);
 		}
 	}
 	#endregion
@@ -2736,7 +2736,7 @@ public class Room : SimMonoBehaviour
 					OffscreenMarker curPriorityMarker = notificationMarkersPriorities[0].Marker;
 					if (prevPriorityMarker != curPriorityMarker)
 					{
-						curPriorityMarker.Show();
+						curPriorityMarker.Show(true);
 					}
 				}
 			}

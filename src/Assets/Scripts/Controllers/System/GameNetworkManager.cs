@@ -975,12 +975,12 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(Int2Position) && actualType == typeof(string))
 		{
-			Int2Position int2Position = GenericUtilities.StringToInt2Position((string)param);
+			Int2Position int2Position = (Int2Position)GenericUtilities.StringToVector3((string)param);
 			return int2Position;
 		}
 		else if (targetType == typeof(Int2Position[]) && actualType == typeof(List<object>))
 		{
-			Int2Position[] array6 = ((List<object>)param).ConvertAll<Int2Position>(o => GenericUtilities.StringToInt2Position((string)o)).ToArray();
+			Int2Position[] array6 = ((List<object>)param).ConvertAll<Int2Position>(o => (Int2Position)GenericUtilities.StringToVector3((string)o)).ToArray();
 			return array6;
 		}
 		else if (targetType == typeof(object[]) && actualType == typeof(List<object>))

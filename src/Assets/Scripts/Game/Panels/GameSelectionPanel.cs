@@ -658,7 +658,7 @@ public class GameSelectionPanel : PopupMenuPanel
         this.mpSaveData = null;
         if (this.IsSavedMPGame && this.gameNetManager.IsServer())
         {
-            this.mpSaveData = GameSave.GetBestSaveData(mpSaveKey);
+            this.mpSaveData = GameSave.GetBestSaveData(mpSaveKey, true);
         }
 
         this.MPMinPlayerCount = this.gameNetManager.GetMultiplayerMinPlayerCount();
@@ -1081,7 +1081,7 @@ public class GameSelectionPanel : PopupMenuPanel
 
         SpriteAnimationRuntime2 shipAnimation = this.GetShipAnimation(this.selectedShipName);
         shipAnimation.MonitorAnimEvent("OnConfirmEnd", this.OnConfirmEndAnimEvent);
-        shipAnimation.Trigger(SpriteAnimationTrigger.OnConfirm, launchAnimIfDisabled: true);
+        shipAnimation.Trigger(SpriteAnimationTrigger.OnConfirm, autoPlayIfStopped: true);
 
         if (this.currentShipSFX != null)
         {

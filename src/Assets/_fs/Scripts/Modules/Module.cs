@@ -624,7 +624,7 @@ public abstract class Module : SimMonoBehaviour
 		{
 			return;
 		}
-		if (this.dungeon.CurrentGamePhase == GamePhaseType.Map)
+		if (this.dungeon.CurrentGamePhase == GamePhase.Strategy)
 		{
 			deltaTime *= this.instantBuildSpeedMultiplier;
 		}

@@ -262,7 +262,7 @@ namespace GameUI.Scripts
             {
                 if(this.selectableManager.CurrentCategory.Category == SelectionCategory.Module)
                 {
-                    if(this.inputService.GetControlDown(Control.Cancel) || (this.selectableManager.SelectedRoom != null && this.selectableManager.GetCurrentCategorySelectedElement() ==  null && !this.selectableManager.SelectedRoom.Room.HasDestructibleModules()))
+                    if(this.inputService.GetControlDown(global::Control.Cancel) || (this.selectableManager.SelectedRoom != null && this.selectableManager.GetCurrentCategorySelectedElement() ==  null && !this.selectableManager.SelectedRoom.Room.HasDestructibleModules()))
                     {
                         this.moduleDestructionToggle.State = false;
                         this.selectableManager.SetCategory(SelectionCategory.RoomForMove);

@@ -130,7 +130,7 @@ namespace GameUI.Scripts
                 this.inputManager = Services.GetService<IInputService>();
             }
 
-            if(this.inputManager.GetControlDown(Control.Validation))
+            if(this.inputManager.GetControlDown(global::Control.Validation))
             {
                 this.OnActivateButtonClick();
             }

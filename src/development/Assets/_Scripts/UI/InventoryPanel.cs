@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
 using GameUI.Scripts;
 
 public class InventoryPanel : PopupMenuPanel

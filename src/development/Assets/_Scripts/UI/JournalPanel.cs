@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Cyrotor.Unity.Framework;
 
 public class JournalPanel : PopupMenuPanel
 {

@@ -1,4 +1,6 @@
 using Cyrotor.Unity.Gui;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
 using System.Collections;
 using System.Text;
 using UnityEngine;

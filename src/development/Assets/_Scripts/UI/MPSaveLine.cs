@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cyrotor.Unity.Framework;
 
 public class MPSaveLine : MonoBehaviour
 {

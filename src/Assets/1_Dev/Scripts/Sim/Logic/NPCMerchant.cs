@@ -189,7 +189,7 @@ public class NPCMerchant : NPC
 				{
 					for (int j = 0; j < this.merchantConfig.ConstantItems.Length; j++)
 					{
-						itemDatas.Add(new InventoryItemData(this.merchantConfig.ConstantItems[j].Name, merchantConfig.ConstantItems[j].Rarity, this.NetSyncElement.OwnerPlayerID));
+						itemDatas.Add(new InventoryItemData(this.merchantConfig.ConstantItems[j].Name, merchantConfig.ConstantItems[j].Rarity, this.NetSyncElement.OwnerPlayerID, false));
 					}
 				}
 
@@ -353,7 +353,7 @@ public class NPCMerchant : NPC
 			}
 
 			SingletonManager.Get<DialogPanel>().Display(AgeLocalizer.Instance.LocalizeString(this.merchantConfig.IntroDialogs.GetRandom().Text),
-				this.transform, Vector2.zero, this.RoomElement.ParentRoom.CenterPosition, durationInSeconds: this.introDialogDuration);
+				this.transform, Vector2.zero, this.RoomElement.ParentRoom.CenterPosition, duration: this.introDialogDuration);
 			audioEventService.Play2DEvent("Master/Jingles/Merchant");
 
 			this.RoomElement.ParentRoom.SelectableForMove.Select();

@@ -7,7 +7,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Video;
 
 public class LightManager : MonoBehaviour, ILightManagerService {
     // Shader param

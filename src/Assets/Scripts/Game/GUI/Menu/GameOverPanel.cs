@@ -72,7 +72,7 @@ public class GameOverPanel : GuiPanel
 		{
 			inputManager = global::Cyrotor.Unity.Framework.Services.GetService<IInputService>();
 		}
-		if (base.IsVisible && inputManager.KeyboardShortcutEnabled && inputManager.GetControlDown(Cyrotor.Unity.Framework.Control.Chat))
+		if (base.IsVisible && inputManager.KeyboardShortcutEnabled && inputManager.GetControlDown(Control.Chat))
 		{
 			chatPanelGameOver.Focus();
 		}

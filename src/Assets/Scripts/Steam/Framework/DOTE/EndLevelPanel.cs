@@ -170,13 +170,13 @@ public class EndLevelPanel : GuiPanel
         this.tutorialPanel.Hide(false);
         this.levelTimeLabel.Text = statistics.GetStat(DungeonStatistics.Stat_LevelTime).DurationToString("HH:mm:ss");
         this.totalTimeLabel.Text = statistics.GetStat(DungeonStatistics.Stat_GameTime).DurationToString("HH:mm:ss");
-        int stat = statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
+        int stat = (int)statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
         this.mobCountLabel.Text = stat.ToString();
         this.foodStockLabel.Text = Mathf.Floor(Player.LocalPlayer.FoodStock).ToString();
         this.industryStockLabel.Text = Mathf.Floor(Player.LocalPlayer.IndustryStock).ToString();
         this.scienceStockLabel.Text = Mathf.Floor(Player.LocalPlayer.ScienceStock).ToString();
         this.scoreLabel.Text = Mathf.Floor(this.dungeon.GetScore()).ToString();
-        int num = statistics.GetStat(DungeonStatistics.Stat_OpenedDoors) + statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors);
+        int num = (int)(statistics.GetStat(DungeonStatistics.Stat_OpenedDoors) + statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors));
         this.doorCountLabel.Text = AgeLocalizer.Instance.LocalizeString("%TurnCount").Replace("$Turn", num.ToString());
         this.widget.Visible = (this.gameNetManager == null || this.gameNetManager.IsServerOrSinglePlayer());
         this.NextButtonLabel.Text = "%LiftNextDialogTitle";

@@ -4,7 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor;
 
-using InputDevices = Cyrotor.Unity.Framework.InputDevices;
+using InputDevices = Cyrotor.Unity.Framework;
 
 public abstract class GuiItem : MonoBehaviour
 {

@@ -390,12 +390,12 @@ public partial class Dungeon : SimMonoBehaviour
         RefreshSim(true, false);
 
         // Add default inventories
-        base.SharedInventory = new Inventory(Inventory.SharedInventoryName, this);
+        this.SharedInventory = new Inventory(Inventory.SharedInventoryName, this);
         this.BackpackInventory = new Inventory(Inventory.BackpackInventoryName, this, this.gameConfig.BackPackCapacity);
-        base.Inventories = new Inventory[] 
+        this.Inventories = new Inventory[] 
         {
             this.BackpackInventory,
-            base.SharedInventory
+            this.SharedInventory
         };
 
         if (this.forcedPositiveEvents == null)
@@ -639,7 +639,7 @@ public partial class Dungeon : SimMonoBehaviour
         // else we keep the focus on whatever camera position got saved
 
         // switch to gameplay cameras
-        this.gameCameraManager.ActivateCamera();      
+        this.gameCameraManager.ActivateCamera(true);      
         this.gameCameraManager.AnchorSupport(this.dynamicContainer);
 
         Diagnostics.Log("Display game view");

@@ -87,7 +87,7 @@ public class Stele : SpecialMajorModule
 				// add that type to it
 				this.SetType(chosenSteleTypeConfig);
 
-				this.HealthCpnt.SetHealthRatio(1f, silent:false, tryingToStepDown:false, forceAmsUpdate:true);
+				this.HealthCpnt.SetHealthRatio(1f);
 			}
 		}
 	}
@@ -194,7 +194,7 @@ public class Stele : SpecialMajorModule
 	private void OnDungeonTurnChanged()
 	{
 		// count down one turn
-		this.HealthCpnt.AddHealth(-1f, attackerOwnerPlayerID:0, tryingToStepDown:true, forceAmsUpdate:true);
+		this.HealthCpnt.AddHealth(-1f, attackerOwnerPlayerID:0);
 
 		this.UpdateTimerLabel();
 	}

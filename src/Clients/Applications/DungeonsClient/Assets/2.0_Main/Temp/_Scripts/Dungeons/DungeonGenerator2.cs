@@ -817,15 +817,7 @@ public class DungeonGenerator2 : MonoBehaviour
 		// open doors for player to pass when arriving on this level
 		dungeonStartRoom.Open(null, true);
 		dungeonStartRoom.InitAgents();
-		dungeonStartRoom.PowerByLocalPlayer(
-			computeLigths: false,
-			instantLights: false,
-			computeEchoes: true,
-			instantEchoes: true,
-			fxFeedback: false,
-			playSfx: true,
-			isStartRoom: true
-		);
+		dungeonStartRoom.PowerByLocalPlayer(playPowerVFX: false);
 
 		if (NeedToWaitForNextFrame())
 		{

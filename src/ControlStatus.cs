@@ -1,0 +1,6 @@
+public enum ControlStatus
+{
+	Pressed,
+	Down,
+	Up
+}

@@ -1,0 +1,6 @@
+public class GameGraphicSettings
+{
+	public bool HxLightTotallyDeactivated { get; }
+
+	public bool HxDungeonMeshPackingDeactivated { get; }
+}

@@ -1,0 +1,30 @@
+public class GameClientAuthTicketMessage : GameClientMessage
+{
+    #region Constructor & Destructor
+
+    public GameClientAuthTicketMessage()
+        : base(GameClientMessageID.AuthTicket)
+    {
+    }
+
+    #endregion Constructor & Destructor
+
+    #region Properties
+
+    public int Length { get; private set; }
+
+    public byte[] Ticket { get; private set; }
+
+    #endregion Properties
+
+    #region Methods
+
+    protected override void Unpack(Cyrotor.Unity.Messaging.BinaryReader reader)
+    {
+        base.Unpack(reader);
+        this.Length = reader.ReadInt32();
+        this.Ticket = reader.ReadBytes(this.Length);
+    }
+
+    #endregion Methods
+}

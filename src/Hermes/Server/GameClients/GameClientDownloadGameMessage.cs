@@ -1,0 +1,11 @@
+public class GameClientDownloadGameMessage : GameClientMessage
+{
+    #region Constructor & Destructor
+
+    public GameClientDownloadGameMessage()
+        : base(GameClientMessageID.DownloadGame)
+    {
+    }
+
+    #endregion Constructor & Destructor
+}

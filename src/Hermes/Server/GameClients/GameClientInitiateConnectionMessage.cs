@@ -1,0 +1,11 @@
+public class GameClientInitiateConnectionMessage : GameClientMessage
+{
+    #region Constructor & Destructor
+
+    public GameClientInitiateConnectionMessage()
+        : base(GameClientMessageID.InitiateConnection)
+    {
+    }
+
+    #endregion Constructor & Destructor
+}

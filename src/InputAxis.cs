@@ -1,0 +1,14 @@
+public enum InputAxis
+{
+	LeftStickHorizontal,
+	LeftStickVertical,
+	RightStickHorizontal,
+	RightStickVertical,
+	DPadHorizontal,
+	DPadVertical,
+	DPadVerticalWindows10,
+	LeftTrigger,
+	RightTrigger,
+	RAxisX,
+	RAxisY
+}

@@ -1,0 +1,5 @@
+public enum InteractivityLockReason
+{
+	Authentication,
+	NetworkConnectionLost
+}

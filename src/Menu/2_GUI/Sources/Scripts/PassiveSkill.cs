@@ -1,0 +1,6 @@
+public class PassiveSkill : Skill
+{
+	public PassiveSkill(Hero owner, SkillConfig config) : base(owner, config)
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using Cyrotor;
+
+public class DungeonGenerationSaveData : DungeonPersistentGameData
+{
+    public int Level;
+
+    public StaticString ShipName;
+
+    public GameDifficulty GameDifficulty;
+}

@@ -1,0 +1,43 @@
+// Replacement for the framework's input enums: the two control schemes (every spelling the code uses is an alias) and the framework controls.
+namespace Cyrotor.Unity.Framework
+{
+	public enum ControlScheme
+	{
+		MouseKeyboard,
+		XBoxController,
+		BackToBasics = XBoxController,
+		Console = XBoxController,
+		Controller = XBoxController,
+		Core1 = XBoxController,
+		ControlScheme_Player = XBoxController,
+		Default = MouseKeyboard,
+		Gamepad = XBoxController,
+		GamePad = XBoxController,
+		GamepadAnyPlatform = XBoxController,
+		GamepadWin = XBoxController,
+		Joystick = XBoxController,
+		Keyboard = MouseKeyboard,
+		KeyboardAndMouse = MouseKeyboard,
+		KeyboardMouse = MouseKeyboard,
+		Minimalist = MouseKeyboard,
+		Mouse = MouseKeyboard,
+		MouseAndKeyboard = MouseKeyboard,
+		Pad = XBoxController,
+		PadScheme = XBoxController,
+		Pc = MouseKeyboard,
+		Tactile = XBoxController,
+		Touch = XBoxController,
+		XBox = XBoxController,
+		Xbox360 = XBoxController,
+		XBox360 = XBoxController,
+		XboxOne = XBoxController,
+		Xbox360Pad = XBoxController,
+	}
+
+	public enum Control
+	{
+		Cancel,
+		Chat,
+		Validation,
+	}
+}

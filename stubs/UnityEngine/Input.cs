@@ -1,0 +1,240 @@
+// Stand-in for the Unity engine: input state set from outside (keys, mouse buttons, axes), the cursor, layers and the pointed collider of Physics.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum KeyCode
+	{
+		None = 0,
+		Escape = 27,
+		Alpha1 = 49,
+		Alpha2 = 50,
+		Alpha3 = 51,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+		RightAlt = 307,
+		LeftAlt = 308,
+		RightCommand = 309,
+		LeftCommand = 310,
+		Mouse0 = 323
+	}
+
+	public class Input
+	{
+		internal static readonly Dictionary<string, float> wantedAxes = new Dictionary<string, float>();
+		private static readonly HashSet<KeyCode> wanted = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> released = new HashSet<KeyCode>();
+		private static Dictionary<string, float> axes = new Dictionary<string, float>();
+		private static Dictionary<string, float> lastAxes = new Dictionary<string, float>();
+
+		public static bool anyKeyDown { get { return Input.pressed.Count > 0; } }
+		public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2f, Screen.height / 2f, 0f); } }
+
+		public static float GetAxis(string axisName)
+		{
+			float value;
+			return Input.axes.TryGetValue(axisName, out value) ? value : 0f;
+		}
+
+		public static bool GetButton(string buttonName)
+		{
+			return Input.GetAxis(buttonName) != 0f;
+		}
+
+		public static bool GetButtonDown(string buttonName)
+		{
+			float last;
+			return Input.GetButton(buttonName) && (!Input.lastAxes.TryGetValue(buttonName, out last) || last == 0f);
+		}
+
+		public static bool GetButtonUp(string buttonName)
+		{
+			float last;
+			return !Input.GetButton(buttonName) && Input.lastAxes.TryGetValue(buttonName, out last) && last != 0f;
+		}
+
+		public static string[] GetJoystickNames()
+		{
+			return new string[0];
+		}
+
+		public static bool GetKey(KeyCode key)
+		{
+			return Input.held.Contains(key);
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return Input.pressed.Contains(key);
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return Input.released.Contains(key);
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return Input.held.Contains(KeyCode.Mouse0 + button);
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return Input.pressed.Contains(KeyCode.Mouse0 + button);
+		}
+
+		public static bool GetMouseButtonUp(int button)
+		{
+			return Input.released.Contains(KeyCode.Mouse0 + button);
+		}
+
+		internal static void Set(KeyCode key, bool down)
+		{
+			if (down)
+			{
+				Input.wanted.Add(key);
+			}
+			else
+			{
+				Input.wanted.Remove(key);
+			}
+		}
+
+		internal static void NextFrame()
+		{
+			Input.pressed.Clear();
+			Input.released.Clear();
+			foreach (KeyCode key in Input.wanted)
+			{
+				if (Input.held.Add(key))
+				{
+					Input.pressed.Add(key);
+				}
+			}
+			foreach (KeyCode key in new List<KeyCode>(Input.held))
+			{
+				if (!Input.wanted.Contains(key))
+				{
+					Input.held.Remove(key);
+					Input.released.Add(key);
+				}
+			}
+			Input.lastAxes = Input.axes;
+			Input.axes = new Dictionary<string, float>(Input.wantedAxes);
+		}
+	}
+
+	public enum CursorLockMode
+	{
+		Locked = 1,
+		Confined = 2
+	}
+
+	public enum CursorMode
+	{
+		Auto = 0
+	}
+
+	public class Cursor
+	{
+		public static bool visible { get; set; } = true;
+		public static CursorLockMode lockState { get; set; }
+	}
+
+#pragma warning disable 649
+	public struct LayerMask
+	{
+		private static readonly List<string> layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", string.Empty, "Water", "UI", string.Empty, string.Empty };
+		private int mask;
+
+		public static int NameToLayer(string layerName)
+		{
+			if (!LayerMask.layers.Contains(layerName))
+			{
+				LayerMask.layers.Add(layerName);
+			}
+			return LayerMask.layers.IndexOf(layerName);
+		}
+
+		public static implicit operator LayerMask(int value)
+		{
+			return new LayerMask { mask = value };
+		}
+
+		public static implicit operator int(LayerMask mask)
+		{
+			return mask.mask;
+		}
+	}
+#pragma warning restore 649
+
+	public class Physics
+	{
+		internal static Collider pointed;
+
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+		{
+			Collider target = Physics.pointed;
+			if (target == null || !target.enabled || !PlayerLoop.Running(target.gameObject))
+			{
+				return new RaycastHit[0];
+			}
+			RaycastHit hit = new RaycastHit(target);
+			hit.point = target.bounds.center;
+			hit.distance = Vector3.Distance(ray.origin, hit.point);
+			return new RaycastHit[] { hit };
+		}
+	}
+
+	public struct RaycastHit
+	{
+		private Collider hitCollider;
+
+		internal RaycastHit(Collider collider)
+		{
+			this.hitCollider = collider;
+			this.point = Vector3.zero;
+			this.distance = 0f;
+		}
+
+		public Collider collider { get { return this.hitCollider; } }
+		public Vector3 point { get; set; }
+		public float distance { get; set; }
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+
+		public virtual Bounds bounds
+		{
+			get { return new Bounds(this.transform.position, Vector3.zero); }
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+
+		public override Bounds bounds
+		{
+			get { return new Bounds(this.transform.TransformPoint(this.center), Vector3.Scale(this.size, this.transform.lossyScale)); }
+		}
+	}
+
+	public class Rigidbody : Component
+	{
+	}
+
+	public class Collision
+	{
+		public Rigidbody rigidbody { get; }
+	}
+}
