@@ -509,7 +509,7 @@ public class InputManager : Manager, IInputService, IService {
 		this.EnableKeyboardShortcuts();
 		this.gameEventManager.OnInGameClickDown += this.OnInGameClickDown;
 		StringBuilder keyboardLayoutNameBuilder = new StringBuilder(InputManager.KL_NAMELENGTH);
-		InputManager.GetKeyboardLayoutName(keyboardLayoutNameBuilder);
+		if (System.OperatingSystem.IsWindows()) InputManager.GetKeyboardLayoutName(keyboardLayoutNameBuilder);
 		this.KeyboardLayoutName = keyboardLayoutNameBuilder.ToString();
 		Cyrotor.Diagnostics.Log("Keyboard layout name: " + this.KeyboardLayoutName, new object[0]);
 		Services.AddService<IInputService>(this);

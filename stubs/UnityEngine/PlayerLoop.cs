@@ -424,6 +424,11 @@ namespace UnityEngine
 				{
 					Type type = field.FieldType;
 					bool part = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour);
+					if (PlayerLoop.Serialized(field, false) && field.GetValue(component) == null && (type.IsArray || type.IsGenericType || type == typeof(string)))
+					{
+						field.SetValue(component, type == typeof(string) ? string.Empty : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+						continue;
+					}
 					if (!PlayerLoop.Serialized(field, false) || field.GetValue(component) != null || (type != typeof(GameObject) && !part))
 					{
 						continue;

@@ -104,10 +104,41 @@ namespace Cyrotor.Unity.Framework
 			XmlSerializer serializer;
 			if (!DataFileManager.serializers.TryGetValue(type, out serializer))
 			{
-				serializer = new XmlSerializer(type, new XmlRootAttribute("Data"));
+				XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+				DataFileManager.IgnoreWriteOnly(type, overrides, new HashSet<Type>());
+				serializer = new XmlSerializer(type, overrides, new Type[0], new XmlRootAttribute("Data"), null);
 				DataFileManager.serializers.Add(type, serializer);
 			}
 			return serializer;
+		}
+
+		// A public property whose getter or setter is private (a setter kept for old files, a datatable value) is left out: .NET's generated serializer cannot read it.
+		private static void IgnoreWriteOnly(Type type, XmlAttributeOverrides overrides, HashSet<Type> seen)
+		{
+			if (type.IsArray || type.IsGenericType)
+			{
+				foreach (Type part in type.IsArray ? new Type[] { type.GetElementType() } : type.GetGenericArguments())
+				{
+					DataFileManager.IgnoreWriteOnly(part, overrides, seen);
+				}
+				return;
+			}
+			if (type.Assembly == typeof(object).Assembly || !seen.Add(type))
+			{
+				return;
+			}
+			foreach (PropertyInfo property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if ((property.GetGetMethod() == null || (property.CanWrite && property.GetSetMethod() == null)) && overrides[property.DeclaringType, property.Name] == null)
+				{
+					overrides.Add(property.DeclaringType, property.Name, new XmlAttributes { XmlIgnore = true });
+				}
+				DataFileManager.IgnoreWriteOnly(property.PropertyType, overrides, seen);
+			}
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				DataFileManager.IgnoreWriteOnly(field.FieldType, overrides, seen);
+			}
 		}
 	}
 }

@@ -80,8 +80,10 @@ namespace Cyrotor.Unity.Framework
 
 		internal IEnumerator Bind()
 		{
+			this.enabled = false;
 			yield return this.BindServices();
 			this.IsBound = true;
+			this.enabled = true;
 		}
 	}
 

@@ -1,0 +1,128 @@
+// The host's part (a stand-in for the Unity player): it builds the first scene, runs frames of 1/30 s and carries out typed commands.
+using System;
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+namespace UnityPlayer
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			Scene.Build();
+			string line;
+			while ((line = Console.ReadLine()) != null && Program.Execute(line))
+			{
+			}
+			PlayerLoop.Quit();
+			return 0;
+		}
+
+		// Carries out one typed command; false once the player has quit.
+		public static bool Execute(string line)
+		{
+			string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				return true;
+			}
+			Console.WriteLine("> " + line.Trim());
+			switch (words[0])
+			{
+			case "frames":
+				for (int i = int.Parse(words[1]); i > 0; i--)
+				{
+					if (!PlayerLoop.Frame())
+					{
+						return false;
+					}
+				}
+				return true;
+			case "key":
+				PlayerLoop.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), true);
+				bool running = PlayerLoop.Frame();
+				PlayerLoop.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), false);
+				return running;
+			case "click":
+				GameObject target = Program.Find(words[1]);
+				if (target != null)
+				{
+					target.SendMessage(words[2], target, SendMessageOptions.RequireReceiver);
+				}
+				return true;
+			case "point":
+				GameObject pointed = Program.Find(words[1]);
+				if (pointed != null)
+				{
+					Collider collider = pointed.GetComponent<Collider>();
+					PlayerLoop.PointAt(collider != null ? collider : pointed.AddComponent<BoxCollider>());
+				}
+				return true;
+			case "mouse":
+				PlayerLoop.SetMouseButton(int.Parse(words[1]), true);
+				bool pressed = PlayerLoop.Frame();
+				PlayerLoop.SetMouseButton(int.Parse(words[1]), false);
+				return pressed && PlayerLoop.Frame();
+			case "dump":
+				GameObject dumped = Program.Find(words[1]);
+				if (dumped != null)
+				{
+					Program.Dump(dumped.transform, string.Empty);
+				}
+				return true;
+			case "quit":
+				return false;
+			default:
+				Console.WriteLine("Unknown command: " + words[0]);
+				return true;
+			}
+		}
+
+		private static GameObject Find(string name)
+		{
+			GameObject found = null;
+			foreach (UnityEngine.Object candidate in Resources.FindObjectsOfTypeAll(typeof(GameObject)))
+			{
+				GameObject go = (GameObject)candidate;
+				if (go.name == name && (found == null || (go.activeInHierarchy && !found.activeInHierarchy)))
+				{
+					found = go;
+				}
+			}
+			if (found == null)
+			{
+				Console.WriteLine("No object is named " + name + ".");
+			}
+			return found;
+		}
+
+		private static void Dump(Transform transform, string indent)
+		{
+			List<string> components = new List<string>();
+			foreach (Component component in transform.GetComponents<Component>())
+			{
+				if (!(component is Transform))
+				{
+					components.Add(component.GetType().Name);
+				}
+			}
+			StringBuilder text = new StringBuilder(indent + transform.name + (transform.gameObject.activeSelf ? string.Empty : " (inactive)") + " [" + string.Join(", ", components) + "]");
+			AgePrimitiveLabel label = transform.GetComponent<AgePrimitiveLabel>();
+			if (label != null)
+			{
+				text.Append(" text: \"" + label.Text + "\"");
+			}
+			AgeControlToggle toggle = transform.GetComponent<AgeControlToggle>();
+			if (toggle != null)
+			{
+				text.Append(" state: " + toggle.State);
+			}
+			Console.WriteLine(text);
+			foreach (Transform child in transform)
+			{
+				Program.Dump(child, indent + "  ");
+			}
+		}
+	}
+}
