@@ -61,13 +61,18 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>()
 		{
-			List<T> found = new List<T>();
+			return Array.ConvertAll(Object.FindObjectsOfType(typeof(T)), obj => (T)(object)obj);
+		}
+
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = new List<Object>();
 			foreach (Object obj in PlayerLoop.objects.ToArray())
 			{
 				GameObject owner = obj is Component ? ((Component)obj).go : obj as GameObject;
-				if (obj is T && owner != null && PlayerLoop.Running(owner))
+				if (type.IsInstanceOfType(obj) && owner != null && PlayerLoop.Running(owner))
 				{
-					found.Add((T)(object)obj);
+					found.Add(obj);
 				}
 			}
 			return found.ToArray();

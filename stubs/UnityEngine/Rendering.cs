@@ -201,9 +201,17 @@ namespace UnityEngine
 		}
 	}
 
+	public class AnimationEvent
+	{
+		public string functionName { get; set; }
+		public string stringParameter { get; set; }
+		public float time { get; set; }
+	}
+
 	public class AnimationClip : Object
 	{
 		public float length { get; }
+		public AnimationEvent[] events { get; set; }
 	}
 
 	public class Animation : Behaviour, IEnumerable
@@ -226,6 +234,7 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		public AnimationClip[] animationClips { get; set; }
 	}
 
 	public class AnimatorOverrideController : RuntimeAnimatorController
@@ -250,6 +259,8 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
+		private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+
 		public float speed { get; set; } = 1f;
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -264,6 +275,12 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value)
 		{
+			bool old;
+			if (value && (!this.bools.TryGetValue(name, out old) || !old))
+			{
+				this.Enter(name);
+			}
+			this.bools[name] = value;
 		}
 
 		public void SetFloat(string name, float value)
@@ -272,10 +289,41 @@ namespace UnityEngine
 
 		public void SetTrigger(string name)
 		{
+			this.Enter(name);
 		}
 
 		public void ResetTrigger(string name)
 		{
+		}
+
+		// The controller's state machine, reduced: a trigger, or a bool turning true, plays the controller's clip named after it,
+		// whose events call their function on the GameObject's scripts at their time.
+		private void Enter(string parameter)
+		{
+			MonoBehaviour script = this.GetComponent<MonoBehaviour>();
+			if (this.runtimeAnimatorController == null || this.runtimeAnimatorController.animationClips == null || script == null)
+			{
+				return;
+			}
+			foreach (AnimationClip clip in this.runtimeAnimatorController.animationClips)
+			{
+				if (clip.name == parameter && clip.events != null)
+				{
+					foreach (AnimationEvent animationEvent in clip.events)
+					{
+						script.StartCoroutine(this.Fire(animationEvent));
+					}
+				}
+			}
+		}
+
+		private IEnumerator Fire(AnimationEvent animationEvent)
+		{
+			yield return new WaitForSeconds(animationEvent.time);
+			if (this.enabled)
+			{
+				this.gameObject.SendMessage(animationEvent.functionName, animationEvent.stringParameter, SendMessageOptions.DontRequireReceiver);
+			}
 		}
 
 		public static int StringToHash(string name)

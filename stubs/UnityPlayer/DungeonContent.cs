@@ -47,8 +47,8 @@ public static class DungeonContent
 		hero.gameObject.AddComponent<Seeker>();
 		hero.gameObject.AddComponent<HeroAI>();
 		hero.gameObject.AddComponent<MovableAITarget>();
-		hero.gameObject.AddComponent<Attacker>();
 		DungeonContent.Set(dungeon, "heroPfb", DungeonContent.Unit(hero));
+		hero.gameObject.AddComponent<Attacker>();
 
 		GameObject lighting = (GameObject)Resources.Load("HxLight/PostGenerationDungeon");
 		HxDungeonMeshPacker packer = lighting.AddComponent<HxDungeonMeshPacker>();
@@ -75,7 +75,6 @@ public static class DungeonContent
 				slot.MandatoryTags = tags;
 			}
 		}
-		Resources.Load<GameObject>("DungeonGeneratorContent/RoomPacks");
 
 		content = DungeonContent.Template("Props", "DoorStep", "DoorStep");
 		DungeonContent.Part<DoorStep>(content, "DoorStep", Vector3.zero);
@@ -83,7 +82,6 @@ public static class DungeonContent
 
 		foreach (Tileset tileset in Enum.GetValues(typeof(Tileset)))
 		{
-			Resources.Load<GameObject>("DungeonGeneratorContent/Props_" + tileset);
 			content = DungeonContent.Template("Rooms_" + tileset, "Room_" + tileset, "Room");
 			DungeonContent.Part<FloorTile>(content, "Floor", Vector3.zero).transform.localScale = new Vector3(RoomSize, 1f, RoomSize);
 			DungeonContent.Part<RoomCenter>(content, "RoomCenter", Vector3.zero);

@@ -1,6 +1,7 @@
 // The host's part (a stand-in for the Unity player): it builds the first scene, runs frames of 1/30 s and carries out typed commands.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -64,6 +65,28 @@ namespace UnityPlayer
 				bool pressed = PlayerLoop.Frame();
 				PlayerLoop.SetMouseButton(int.Parse(words[1]), false);
 				return pressed && PlayerLoop.Frame();
+			case "press":
+				string[] path = words[1].Split(new char[] { '/' }, 2);
+				GameObject owner = Program.Find(path[0]);
+				Transform part = owner == null ? null : (path.Length == 1 ? owner.transform : owner.transform.FindChild(path[1]));
+				AgeControl control = part != null ? part.GetComponent<AgeControl>() : null;
+				if (control == null)
+				{
+					Console.WriteLine("No GUI control is at " + words[1] + ".");
+					return true;
+				}
+				PlayerLoop.SetMouseButton(0, true);
+				if (words.Length > 2)
+				{
+					((AgeControlSlider)control).MouseDrag(new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), 0f));
+				}
+				else
+				{
+					control.MouseUp(default(AgeMouseEventData));
+				}
+				bool clicked = PlayerLoop.Frame();
+				PlayerLoop.SetMouseButton(0, false);
+				return clicked && PlayerLoop.Frame();
 			case "dump":
 				GameObject dumped = Program.Find(words[1]);
 				if (dumped != null)

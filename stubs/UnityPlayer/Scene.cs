@@ -22,7 +22,7 @@ namespace UnityPlayer
 
 		private static readonly Type[] Singletons =
 		{
-			typeof(AgeManager), typeof(GameNetworkManager), typeof(Dungeon), typeof(DungeonGenerator2), typeof(TemplateManager),
+			typeof(AgeManager), typeof(GameNetworkManager), typeof(DungeonGenerator2), typeof(TemplateManager),
 			typeof(SelectableManager), typeof(DLCController), typeof(PrivateGameConfigManager), typeof(ChatManager), typeof(StoryDialogManager),
 			typeof(TutorialManager), typeof(Album), typeof(Lift), typeof(Ending), typeof(CameraDragSupport), typeof(GameObjectPoolManager),
 			typeof(MainMenuCamera), typeof(ShipSelectionCamera), typeof(GoogleAnalyticsManager), typeof(UpdateManager), typeof(VFXOptimizerManager),
@@ -98,24 +98,135 @@ namespace UnityPlayer
 			Scene.Set(pad, "tabTogglesArray", toggles);
 			scene[typeof(MoviePanel)].gameObject.AddComponent<AgePrimitiveMovie>();
 			List<SpriteAnimationRuntime2> ships = new List<SpriteAnimationRuntime2>();
+			RuntimeAnimatorController shipController = new RuntimeAnimatorController();
+			shipController.animationClips = new AnimationClip[] { Scene.Clip("IsSelected", "OnShipArrived"), Scene.Clip("OnConfirm", "OnConfirmEnd") };
 			foreach (ShipConfig ship in Databases.GetDatabase<ShipConfig>(true).GetValues())
 			{
 				ships.Add(PlayerLoop.Make<SpriteAnimationRuntime2>((string)ship.Name, false));
 				ships[ships.Count - 1].transform.SetParent(scene[typeof(ShipSelectionCamera)].transform);
-				ships[ships.Count - 1].gameObject.AddComponent<Animator>();
+				ships[ships.Count - 1].gameObject.AddComponent<Animator>().runtimeAnimatorController = shipController;
 				Scene.Set(ships[ships.Count - 1], "renderers", new Renderer[] { ships[ships.Count - 1].gameObject.AddComponent<SpriteRenderer>() });
 			}
 			Scene.Set(scene[typeof(ShipSelectionCamera)], "shipAnimations", ships.ToArray());
+			Component selection = scene[typeof(GameSelectionPanel)];
+			HeroSelectionItem hero = PlayerLoop.Make<HeroSelectionItem>("HeroSelectionItem", true);
+			AgeTransform[] highlights = new AgeTransform[(int)Scene.Field(typeof(GameSelectionPanel), "maxHeroCount").GetValue(selection)];
+			for (int i = 0; i < highlights.Length; i++)
+			{
+				highlights[i] = new GameObject("heroHighlight" + i).AddComponent<AgeTransform>();
+				highlights[i].transform.SetParent(hero.transform);
+			}
+			Scene.Set(hero, "heroHighlights", highlights);
+			Scene.Set(selection, "heroSelectionPfb", hero.transform);
+			Scene.Get(scene[typeof(LoadingPanel)], "levelImage").gameObject.AddComponent<DynamicTextureLoader>();
+			Transform inventoryList = PlayerLoop.Make<InventoryListPanel>("InventoryListPanel", true).transform;
+			foreach (Component inventory in new List<Component>(scene.Values))
+			{
+				if (inventory is InventoryPanel)
+				{
+					Scene.Set(inventory, "inventoryListPrefab", inventoryList);
+				}
+			}
+			Scene.Get(scene[typeof(CrystalLiftPanel)], "buttonImage").gameObject.AddComponent<DynamicTextureLoader>();
+			Scene.Get(scene[typeof(CrystalLiftPanel)], "buttonHightlightImage").gameObject.AddComponent<DynamicTextureLoader>();
+			Scene.Get(scene[typeof(DustBarPanel)], "roomEnergyBackground").gameObject.AddComponent<AgePrimitiveImage>();
+			Scene.Set(scene[typeof(DustBarPanel)], "roomEnergyPfb", PlayerLoop.Make<RoomEnergyItem>("RoomEnergyItem", true).transform);
+			Scene.Get(scene[typeof(NotificationPanel)], "notificationArea").gameObject.AddComponent<AgeModifierAlpha>();
+			HeroItem heroItem = PlayerLoop.Make<HeroItem>("HeroItem", true);
+			heroItem.gameObject.AddComponent<AgeControlToggle>();
+			Scene.Get(heroItem, "backgroundPortrait").gameObject.AddComponent<AgeModifierColorSwitch>();
+			Scene.Get(heroItem, "operateIcon").gameObject.AddComponent<AgePrimitiveImage>();
+			Scene.Set(scene[typeof(HeroListPanel)], "heroPanelPrefab", heroItem.transform);
+			foreach (string feedback in new string[] { "foodFeedbackLabels", "industryFeedbackLabels", "scienceFeedbackLabels", "dustFeedbackLabels" })
+			{
+				AgePrimitiveLabel label = new GameObject(feedback + "0").AddComponent<AgePrimitiveLabel>();
+				label.transform.SetParent(scene[typeof(MainGameScreen)].transform);
+				Scene.Set(scene[typeof(MainGameScreen)], feedback, new AgePrimitiveLabel[] { label });
+			}
+			CompetitorSlot slot = PlayerLoop.Make<CompetitorSlot>("CompetitorSlot", true);
+			foreach (string bar in new string[] { "damagesStatBar", "lifeStatBar", "speedStatBar", "witStatBar" })
+			{
+				Scene.Get(slot, bar).gameObject.AddComponent<AgePrimitiveImage>();
+			}
+			Scene.Set(selection, "competitorSlotPrefab", slot.gameObject);
+			foreach (string loader in new string[] { "shipLockedIconAutoLoader", "shipPreviousIconAutoLoader", "shipNextIconAutoLoader" })
+			{
+				Scene.Get(selection, loader).gameObject.AddComponent<AgePrimitiveImage>();
+			}
 			scene[typeof(MainMenuCamera)].gameObject.AddComponent<Camera>();
 			scene[typeof(ShipSelectionCamera)].gameObject.AddComponent<Camera>();
-			scene[typeof(Dungeon)].gameObject.AddComponent<SingletonNetSyncElement>();
 			Player player = PlayerLoop.Make<Player>("Player", true);
-			player.gameObject.AddComponent<UniqueIDNetSyncElement>();
-			Scene.Set(player.gameObject.AddComponent<UniqueID>(), "instance", player);
+			Scene.Set(player.gameObject.AddComponent<UniqueIDNetSyncElement>().GetComponent<UniqueID>(), "instance", player);
 			Game game = PlayerLoop.Make<Game>("Game", true);
+			Dungeon dungeon = PlayerLoop.Make<Dungeon>("Dungeon", true);
+			Scene.Set(dungeon.GetComponent<UniqueID>(), "instance", dungeon);
+			dungeon.gameObject.AddComponent<SingletonNetSyncElement>();
+			dungeon.gameObject.AddComponent<Singleton>();
+			dungeon.transform.SetParent(game.transform);
+			foreach (BluePrintConfig bluePrint in Databases.GetDatabase<BluePrintConfig>(true).GetValues())
+			{
+				((GameObject)Resources.Load("VFX/Modules/" + bluePrint.ModuleName + "/LVL" + bluePrint.ModuleLevel, typeof(GameObject))).AddComponent<ParticleSystem>();
+			}
+			foreach (AttackTypeConfig attack in Databases.GetDatabase<AttackTypeConfig>(true).GetValues())
+			{
+				((GameObject)Resources.Load("VFX/Attack/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
+				((GameObject)Resources.Load("VFX/Impact/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
+			}
+			DungeonContent.Wire((DungeonGenerator2)scene[typeof(DungeonGenerator2)], (TemplateManager)scene[typeof(TemplateManager)], dungeon);
 			Scene.Set(game, "playerPfb", player.gameObject);
 			Scene.Set(scene[typeof(GameManager)], "gamePrefab", game.gameObject);
+			Scene.Menus(scene);
 			Scene.Link(scene);
+		}
+
+		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers.
+		private static void Menus(Dictionary<Type, Component> scene)
+		{
+			Scene.Set(scene[typeof(GameResolutionManager)], "gameplayResolution", new ScreenResolution { Width = 960, Height = 540 });
+			Component options = scene[typeof(OptionsPanel)];
+			Scene.Set(options, "displayedVolumeMultiplier", 100f);
+			string[] controls = { "resolutionDropList", "resolutionModeDropList", "fullscreenToggle", "highDefinitionUIToggle", "vSyncToggle", "controlSchemeToggle", "masterVolSlider", "bgmVolSlider", "ambianceVolSlider", "sfxVolSlider", "guiVolSlider" };
+			string[] handlers = { "OnSelectResolution", "OnSelectResolutionMode", "OnToggleFullscreen", "OnToggleHighDefinitionUI", "OnToggleVSync", "OnToggleControlScheme", "OnMasterVolumeSliderDrag", "OnBGMVolumeSliderDrag", "OnAmbianceVolumeSliderDrag", "OnSFXVolumeSliderDrag", "OnGUIVolumeSliderDrag" };
+			for (int i = 0; i < controls.Length; i++)
+			{
+				AgeControl control = (AgeControl)Scene.Get(options, controls[i]);
+				string kind = control is AgeControlDropList ? "Selection" : (control is AgeControlToggle ? "Switch" : "Drag");
+				Scene.Set(control, "On" + kind + "Object", options.gameObject);
+				Scene.Set(control, "On" + kind + "Method", handlers[i]);
+				control.AgeTransform.Width = 100f;
+			}
+			GameUI.Scripts.ControlBindingLine line = PlayerLoop.Make<GameUI.Scripts.ControlBindingLine>("ControlBindingLine", true);
+			line.gameObject.AddComponent<AgeTransform>();
+			line.BindingTextFields = new KeyBindingTextField[2];
+			for (int i = 0; i < line.BindingTextFields.Length; i++)
+			{
+				GameObject field = new GameObject("Binding" + i);
+				field.transform.SetParent(line.transform);
+				line.BindingTextFields[i] = field.AddComponent<KeyBindingTextField>();
+				line.BindingTextFields[i].OnKeyDownObject = line.BindingTextFields[i].OnFocusGainObject = line.BindingTextFields[i].OnFocusLossObject = line.gameObject;
+				line.BindingTextFields[i].OnKeyDownMethod = "OnBindingKeyDown";
+				line.BindingTextFields[i].OnFocusGainMethod = "OnBindingGainFocus";
+				line.BindingTextFields[i].OnFocusLossMethod = "OnBindingLooseFocus";
+			}
+			Scene.Set(options, "controlBindingLinePrefab", line.transform);
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject page = new GameObject("Page" + i);
+				page.transform.SetParent(Scene.Get(scene[typeof(Album)], "pageContainer").transform);
+				page.SetActive(false);
+				GameObject picture = new GameObject("Picture" + i);
+				picture.transform.SetParent(page.transform);
+				picture.AddComponent<SpriteRenderer>();
+				Scene.Set(picture.AddComponent<PictureAchievementUnlock>(), "unlockingAchievement", i == 0 ? AchievementName.HERO_H0001_UNLOCKER : AchievementName.HERO_H0003_UNLOCKER);
+			}
+			CompetitorSlot slot = ((GameObject)Scene.Field(typeof(GameSelectionPanel), "competitorSlotPrefab").GetValue(scene[typeof(GameSelectionPanel)])).GetComponent<CompetitorSlot>();
+			AgeTransform[] numbers = new AgeTransform[4];
+			for (int i = 0; i < numbers.Length; i++)
+			{
+				numbers[i] = new GameObject("slotNumber" + i).AddComponent<AgeTransform>();
+				numbers[i].transform.SetParent(slot.transform);
+			}
+			Scene.Set(slot, "slotNumbers", numbers);
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)
@@ -124,6 +235,15 @@ namespace UnityPlayer
 			component.transform.SetParent(parent);
 			scene[type] = component;
 			return component;
+		}
+
+		// A one-second clip of the state that the animator parameter leads to, ending with the sprite animation event.
+		private static AnimationClip Clip(string parameter, string spriteAnimEvent)
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.name = parameter;
+			clip.events = new AnimationEvent[] { new AnimationEvent { functionName = "SpriteAnimEvent", stringParameter = spriteAnimEvent, time = 1f } };
+			return clip;
 		}
 
 		private static FieldInfo Field(Type type, string name)

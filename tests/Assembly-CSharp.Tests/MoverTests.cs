@@ -23,6 +23,7 @@ namespace AssemblyCSharp.Tests
 			GameObject dungeonObject = MoverTests.Child(scene, Vector3.zero);
 			dungeonObject.SetActive(false);
 			Dungeon dungeon = dungeonObject.AddComponent<Dungeon>();
+			SingletonManager.RegisterInstance(dungeon);
 			foreach (string field in new[] { "containerScale", "tileSize" })
 			{
 				typeof(Dungeon).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dungeon, Vector3.one);

@@ -164,6 +164,14 @@ public class AgeControlTextField : AgeControl
 
 	public GameObject OnValidateObject;
 
+	public string OnFocusGainMethod;
+
+	public GameObject OnFocusGainObject;
+
+	public string OnFocusLossMethod;
+
+	public GameObject OnFocusLossObject;
+
 	private const KeyCode Return = (KeyCode)13;
 
 	public AgePrimitiveLabel AgePrimitiveLabel
@@ -181,10 +189,12 @@ public class AgeControlTextField : AgeControl
 
 	public virtual void FocusGain()
 	{
+		this.SendHandlerMessage(this.OnFocusGainObject, this.OnFocusGainMethod);
 	}
 
 	public virtual void FocusLoss()
 	{
+		this.SendHandlerMessage(this.OnFocusLossObject, this.OnFocusLossMethod);
 	}
 
 	public virtual void KeyDown()

@@ -72,7 +72,7 @@ namespace Cyrotor.Unity.Framework
 		public void Export(string path)
 		{
 			XElement root = new XElement("Registry");
-			foreach (KeyValuePair<string, string> pair in this.values)
+			foreach (KeyValuePair<string, string> pair in this.values.Where(pair => pair.Value.Length > 0))
 			{
 				XElement element = root;
 				foreach (string name in pair.Key.Split('/').Select(XmlConvert.EncodeLocalName))

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 namespace Cyrotor.Unity.Framework
@@ -133,13 +134,32 @@ namespace Cyrotor.Unity.Framework
 				MonoBehaviour[] behaviours = base.GetComponents<MonoBehaviour>();
 				for (int i = 0; i < behaviours.Length; i++)
 				{
-					if (!(behaviours[i] is Singleton))
+					if (!(behaviours[i] is Singleton) && !Singleton.IsRequired(behaviours, behaviours[i].GetType()))
 					{
 						return behaviours[i];
 					}
 				}
 				return null;
 			}
+		}
+
+		// A behaviour that another one on the GameObject requires ([RequireComponent]) is a helper, not the singleton.
+		private static bool IsRequired(MonoBehaviour[] behaviours, Type type)
+		{
+			foreach (MonoBehaviour behaviour in behaviours)
+			{
+				for (Type t = behaviour.GetType(); t != null; t = t.BaseType)
+				{
+					foreach (CustomAttributeData data in t.GetCustomAttributesData())
+					{
+						if (data.AttributeType == typeof(RequireComponentAttribute) && (Type)data.ConstructorArguments[0].Value == type)
+						{
+							return true;
+						}
+					}
+				}
+			}
+			return false;
 		}
 
 		private void Awake()

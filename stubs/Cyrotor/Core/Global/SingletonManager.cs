@@ -21,13 +21,9 @@ public class SingletonManager
 			return instance;
 		}
 		instance = null;
-		foreach (UnityEngine.Object candidate in Resources.FindObjectsOfTypeAll(type))
+		foreach (UnityEngine.Object candidate in UnityEngine.Object.FindObjectsOfType(type))
 		{
-			Component component = candidate as Component;
-			if (component != null && (instance == null || component.gameObject.activeInHierarchy))
-			{
-				instance = component;
-			}
+			instance = instance ?? candidate as Component;
 		}
 		if (instance != null)
 		{
