@@ -284,9 +284,12 @@ namespace UnityEngine
 		{
 			foreach (Component component in this.go.components)
 			{
-				if (component.GetType().Name == type || component.GetType().FullName == type)
+				for (Type t = component.GetType(); t != null; t = t.BaseType)
 				{
-					return component;
+					if (t.Name == type || t.FullName == type)
+					{
+						return component;
+					}
 				}
 			}
 			return null;

@@ -45,10 +45,42 @@ public static class DungeonContent
 		Hero hero = PlayerLoop.Make<Hero>("Hero", true);
 		hero.gameObject.AddComponent<Mover>();
 		hero.gameObject.AddComponent<Seeker>();
-		hero.gameObject.AddComponent<HeroAI>();
+		DungeonContent.CombatExcluder(hero.gameObject.AddComponent<HeroAI>());
 		hero.gameObject.AddComponent<MovableAITarget>();
+		hero.gameObject.AddComponent<AudioEmitter>();
+		DungeonContent.Updates(hero.gameObject, "HealthRegenUpdate", "HealthDOTUpdate", "HealthSyncUpdate", "SimEffectUpdate");
 		DungeonContent.Set(dungeon, "heroPfb", DungeonContent.Unit(hero));
-		hero.gameObject.AddComponent<Attacker>();
+		DungeonContent.Set(hero.gameObject.AddComponent<Attacker>(), "anim", hero.SpriteAnim);
+		GameObject fidsItem = DungeonContent.Item(PlayerLoop.Make<ItemAnimated>("ItemAnimated", true));
+		GameObject heroItem = DungeonContent.Item(PlayerLoop.Make<ItemHero>("ItemHero", true));
+		DungeonContent.Set(dungeon, "itemsPfb", new[]
+		{
+			new ItemConfig.ItemConfigPrefab { Type = ItemType.FIDS, Prefab = fidsItem },
+			new ItemConfig.ItemConfigPrefab { Type = ItemType.ItemHero, Prefab = heroItem },
+			new ItemConfig.ItemConfigPrefab { Type = ItemType.Chest, Prefab = heroItem }
+		});
+		Mob mob = PlayerLoop.Make<Mob>("Mob", true);
+		mob.SpriteAnim.gameObject.AddComponent<SpriteRenderer>();
+		mob.gameObject.AddComponent<MobMover>();
+		mob.gameObject.AddComponent<Seeker>();
+		DungeonContent.CombatExcluder(mob.gameObject.AddComponent<MobAI>());
+		mob.gameObject.AddComponent<MovableAITarget>();
+		mob.gameObject.AddComponent<AudioEmitter>();
+		GameObject selfLight = new GameObject("SelfLight");
+		selfLight.transform.parent = mob.transform;
+		selfLight.AddComponent<CleanLight>();
+		selfLight.AddComponent<Light>();
+		DungeonContent.Set(dungeon, "mobPfb", DungeonContent.Unit(mob));
+		DungeonContent.Set(mob.gameObject.AddComponent<MobAttacker>(), "anim", mob.SpriteAnim);
+		OffscreenMarker marker = PlayerLoop.Make<OffscreenMarker>("OffscreenMarker", true);
+		marker.transform.FindChild("iconAnim").gameObject.AddComponent<SpriteRenderer>();
+		marker.transform.FindChild("timerGUIPrefab").gameObject.AddComponent<HealthValue>().gameObject.AddComponent<SpriteRenderer>();
+		DungeonContent.Set(dungeon, "offscreenMarkerPfb", DungeonContent.Animated(marker.gameObject));
+		MobDustLoot mobDust = PlayerLoop.Make<MobDustLoot>("MobDustLoot", true);
+		mobDust.gameObject.AddComponent<AudioEmitter>();
+		DungeonContent.Set(mobDust, "moveSpeed", 10f);
+		DungeonContent.Set(mobDust, "captureDist", 0.5f);
+		DungeonContent.Set(dungeon, "dustLootPfb", mobDust.gameObject);
 
 		GameObject lighting = (GameObject)Resources.Load("HxLight/PostGenerationDungeon");
 		HxDungeonMeshPacker packer = lighting.AddComponent<HxDungeonMeshPacker>();
@@ -77,13 +109,18 @@ public static class DungeonContent
 		}
 
 		content = DungeonContent.Template("Props", "DoorStep", "DoorStep");
-		DungeonContent.Part<DoorStep>(content, "DoorStep", Vector3.zero);
+		content.gameObject.AddComponent<DoorStep>();
+		content.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
 		DungeonContent.Template("Props", "Door", "Door");
 
+		RoomDustLootVFX dustLoot = PlayerLoop.Make<RoomDustLootVFX>("RoomDustLootVFX", true);
+		DungeonContent.Set(dustLoot, "vfxPfbs", new[] { PlayerLoop.Make<ParticleSystem>("DustLootVFX", true).gameObject });
 		foreach (Tileset tileset in Enum.GetValues(typeof(Tileset)))
 		{
 			content = DungeonContent.Template("Rooms_" + tileset, "Room_" + tileset, "Room");
-			DungeonContent.Part<FloorTile>(content, "Floor", Vector3.zero).transform.localScale = new Vector3(RoomSize, 1f, RoomSize);
+			FloorTile floor = DungeonContent.Part<FloorTile>(content, "Floor", Vector3.zero);
+			floor.transform.localScale = new Vector3(RoomSize, 1f, RoomSize);
+			DungeonContent.Set(floor, "dustLootPfb", dustLoot.gameObject);
 			DungeonContent.Part<RoomCenter>(content, "RoomCenter", Vector3.zero);
 			DungeonContent.Unique(DungeonContent.Part<MajorModuleSlot>(content, "MajorModuleSlot", Vector3.zero)).gameObject.AddComponent<BoxCollider>();
 			for (int i = 0; i < 4; i++)
@@ -93,6 +130,13 @@ public static class DungeonContent
 				RoomDefenseSpot spot = DungeonContent.Unique(DungeonContent.Part<RoomDefenseSpot>(content, "RoomDefenseSpot", DungeonContent.SideDirections[i] * (RoomSize / 4f)));
 				spot.gameObject.AddComponent<RoomElement>();
 				spot.gameObject.AddComponent<AITarget>();
+			}
+			foreach (ModuleSlot moduleSlot in content.GetComponentsInChildren<ModuleSlot>(true))
+			{
+				ModuleSlotHighlightItem highlight = PlayerLoop.Make<ModuleSlotHighlightItem>("ModuleSlotHighlightItem", true);
+				DungeonContent.Set(highlight, "AgeTransform", highlight.gameObject.AddComponent<AgeTransform>());
+				DungeonContent.Set(highlight, "GameToScreenPositionSync", highlight.gameObject.AddComponent<GameToScreenPositionSync>());
+				DungeonContent.Set(moduleSlot, "highlightPanelPfb", highlight.gameObject);
 			}
 			DungeonContent.Animated(content.gameObject);
 		}
@@ -124,15 +168,47 @@ public static class DungeonContent
 		crystalSlot.gameObject.AddComponent<BoxCollider>();
 		DungeonContent.Set(room, "crystalModuleSlotPfb", DungeonContent.Animated(crystalSlot.gameObject));
 		GameObject majorModule = DungeonContent.Unit(PlayerLoop.Make<MajorModule>("MajorModule", true));
-		foreach (string field in new[] { "majorModulePfb", "crystalPfb", "artifactPfb", "stelePfb", "dustFactoryPfb", "cryoCapsulePfb" })
+		majorModule.AddComponent<AudioEmitter>();
+		DungeonContent.Updates(majorModule, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
+		DungeonContent.Set(majorModule.GetComponent<MajorModule>(), "instantBuildSpeedMultiplier", 10f);
+		foreach (string field in new[] { "majorModulePfb", "crystalPfb" })
 		{
 			DungeonContent.Set(room, field, majorModule);
 		}
-		DungeonContent.Set(room, "minorModulePfb", DungeonContent.Unit(PlayerLoop.Make<MinorModule>("MinorModule", true)));
+		DungeonContent.Set(room, "artifactPfb", DungeonContent.SpecialModule(PlayerLoop.Make<Artifact>("Artifact", true)));
+		Stele stele = PlayerLoop.Make<Stele>("Stele", true);
+		GameObject steleTimer = PlayerLoop.Make<GameToScreenPositionSync>("SteleTimer", true).gameObject;
+		steleTimer.AddComponent<AgePrimitiveLabel>();
+		DungeonContent.Set(stele, "steleTimerPrefab", steleTimer);
+		DungeonContent.Set(room, "stelePfb", DungeonContent.SpecialModule(stele));
+		DungeonContent.Set(room, "dustFactoryPfb", DungeonContent.SpecialModule(PlayerLoop.Make<DustFactory>("DustFactory", true)));
+		DungeonContent.Set(room, "cryoCapsulePfb", DungeonContent.SpecialModule(PlayerLoop.Make<CryoCapsule>("CryoCapsule", true)));
+		MinorModule minorModule = PlayerLoop.Make<MinorModule>("MinorModule", true);
+		DungeonContent.Set(room, "minorModulePfb", DungeonContent.Unit(minorModule));
+		DungeonContent.Set(minorModule, "health", minorModule.GetComponent<Health>());
+		DungeonContent.Set(minorModule, "energy", minorModule.gameObject.AddComponent<Energy>());
+		minorModule.gameObject.AddComponent<AudioEmitter>();
+		DungeonContent.Updates(minorModule.gameObject, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
+		DungeonContent.Set(minorModule, "instantBuildSpeedMultiplier", 10f);
 		GameObject map = room.GetComponentInChildren<RoomTacticalMapElement>().gameObject;
 		map.AddComponent<BoxCollider>();
 		map.AddComponent<SpriteAnimationRuntime2>();
 		return DungeonContent.Animated(room.gameObject);
+	}
+
+	// The prefab's UpdateGenerator: each named update sent four times a second.
+	private static void Updates(GameObject prefab, params string[] names)
+	{
+		Type type = typeof(UpdateGenerator).GetNestedType("UpdateConfig", BindingFlags.NonPublic);
+		Array configs = Array.CreateInstance(type, names.Length);
+		for (int i = 0; i < names.Length; i++)
+		{
+			object config = Activator.CreateInstance(type);
+			type.GetField("Name").SetValue(config, names[i]);
+			type.GetField("Period").SetValue(config, 0.25f);
+			configs.SetValue(config, i);
+		}
+		DungeonContent.Set(prefab.AddComponent<UpdateGenerator>(), "configs", configs);
 	}
 
 	private static GameObject Unit<T>(T unit) where T : Component
@@ -140,9 +216,37 @@ public static class DungeonContent
 		DungeonContent.Unique(unit);
 		unit.gameObject.AddComponent<UniqueIDNetSyncElement>();
 		unit.gameObject.AddComponent<Health>();
+		unit.gameObject.AddComponent<HealthBarDisplayer>();
 		unit.gameObject.AddComponent<RoomElement>();
 		unit.gameObject.AddComponent<BoxCollider>();
+		foreach (string field in unit is MajorModule ? new[] { "attackTargetCpnt", "repairTargetCpnt", "operateTargetCpnt" } : unit is Module ? new[] { "attackTargetCpnt", "repairTargetCpnt" } : new string[0])
+		{
+			DungeonContent.Set(unit, field, unit.gameObject.AddComponent<AITarget>());
+		}
 		return DungeonContent.Animated(unit.gameObject);
+	}
+
+	private static GameObject SpecialModule<T>(T module) where T : SpecialMajorModule
+	{
+		module.gameObject.AddComponent<AudioEmitter>();
+		return DungeonContent.Unit(module);
+	}
+
+	private static void CombatExcluder(MovableAI ai)
+	{
+		CombatExcluderDetector detector = new GameObject("CombatExcluderDetector").AddComponent<CombatExcluderDetector>();
+		detector.transform.parent = ai.transform;
+		detector.gameObject.AddComponent<BoxCollider>();
+		DungeonContent.Set(ai, "combatExcluderDetector", detector);
+	}
+
+	private static GameObject Item<T>(T item) where T : Component
+	{
+		DungeonContent.Unique(item);
+		item.gameObject.AddComponent<RoomElement>();
+		item.gameObject.AddComponent<AITarget>();
+		item.gameObject.AddComponent<BoxCollider>();
+		return DungeonContent.Animated(item.gameObject);
 	}
 
 	private static GameObject DoorPrefab()

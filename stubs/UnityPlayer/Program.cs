@@ -105,13 +105,20 @@ namespace UnityPlayer
 		private static GameObject Find(string name)
 		{
 			GameObject found = null;
+			HashSet<UnityEngine.Object> running = new HashSet<UnityEngine.Object>(UnityEngine.Object.FindObjectsOfType(typeof(GameObject)));
 			foreach (UnityEngine.Object candidate in Resources.FindObjectsOfTypeAll(typeof(GameObject)))
 			{
 				GameObject go = (GameObject)candidate;
-				if (go.name == name && (found == null || (go.activeInHierarchy && !found.activeInHierarchy)))
+				if (go.name == name && (found == null || (go.activeInHierarchy && !found.activeInHierarchy) || (running.Contains(go) && !running.Contains(found))))
 				{
 					found = go;
 				}
+			}
+			if (found == null && name.IndexOf('/') > 0)
+			{
+				GameObject owner = Program.Find(name.Substring(0, name.IndexOf('/')));
+				Transform part = owner == null ? null : owner.transform.FindChild(name.Substring(name.IndexOf('/') + 1));
+				return part == null ? null : part.gameObject;
 			}
 			if (found == null)
 			{
@@ -140,6 +147,10 @@ namespace UnityPlayer
 			if (toggle != null)
 			{
 				text.Append(" state: " + toggle.State);
+			}
+			if (transform.GetComponent<Collider>() != null)
+			{
+				text.Append(" at " + transform.position);
 			}
 			Console.WriteLine(text);
 			foreach (Transform child in transform)

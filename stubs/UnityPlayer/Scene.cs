@@ -143,6 +143,9 @@ namespace UnityPlayer
 				label.transform.SetParent(scene[typeof(MainGameScreen)].transform);
 				Scene.Set(scene[typeof(MainGameScreen)], feedback, new AgePrimitiveLabel[] { label });
 			}
+			FIDSLootFeedbackItem lootFeedback = PlayerLoop.Make<FIDSLootFeedbackItem>("FIDSLootFeedbackItem", true);
+			lootFeedback.gameObject.AddComponent<GameToScreenPositionSync>();
+			Scene.Set(scene[typeof(MainGameScreen)], "fidsLootFeedbackPfb", lootFeedback.gameObject);
 			CompetitorSlot slot = PlayerLoop.Make<CompetitorSlot>("CompetitorSlot", true);
 			foreach (string bar in new string[] { "damagesStatBar", "lifeStatBar", "speedStatBar", "witStatBar" })
 			{
@@ -172,14 +175,16 @@ namespace UnityPlayer
 				((GameObject)Resources.Load("VFX/Attack/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
 				((GameObject)Resources.Load("VFX/Impact/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
 			}
+			Scene.Set(scene[typeof(SelectableManager)], "defaultCategoryConfig", new SelectionCategoryConfig { EnableNonContextualControl = true, EnableGameMenuOrCloseTopMenuControl = true });
 			DungeonContent.Wire((DungeonGenerator2)scene[typeof(DungeonGenerator2)], (TemplateManager)scene[typeof(TemplateManager)], dungeon);
 			Scene.Set(game, "playerPfb", player.gameObject);
 			Scene.Set(scene[typeof(GameManager)], "gamePrefab", game.gameObject);
 			Scene.Menus(scene);
+			Scene.InGame(scene);
 			Scene.Link(scene);
 		}
 
-		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers.
+		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers and the ready toggle, the chat panels' input field and line.
 		private static void Menus(Dictionary<Type, Component> scene)
 		{
 			Scene.Set(scene[typeof(GameResolutionManager)], "gameplayResolution", new ScreenResolution { Width = 960, Height = 540 });
@@ -227,6 +232,71 @@ namespace UnityPlayer
 				numbers[i].transform.SetParent(slot.transform);
 			}
 			Scene.Set(slot, "slotNumbers", numbers);
+			Component ready = Scene.Get(scene[typeof(GameSelectionPanel)], "startReadyToggle");
+			Scene.Set(ready, "OnSwitchObject", scene[typeof(GameSelectionPanel)].gameObject);
+			Scene.Set(ready, "OnSwitchMethod", "OnStartReadyToggleCB");
+			AgePrimitiveLabel chatLine = PlayerLoop.Make<AgePrimitiveLabel>("ChatLineLabel", true);
+			foreach (Component chat in new List<Component>(scene.Values))
+			{
+				if (chat is ChatPanel)
+				{
+					Scene.Set(chat, "ChatLineLabelPrefab", chatLine.transform);
+					string[] events = { "Validate", "FocusGain", "FocusLoss", "KeyDown" };
+					string[] chatHandlers = { "OnChatFieldValidate", "OnChatFieldGainFocus", "OnChatFieldLoseFocus", "OnKeyDown" };
+					for (int i = 0; i < events.Length; i++)
+					{
+						Scene.Set(((ChatPanel)chat).InputTextField, "On" + events[i] + "Object", chat.gameObject);
+						Scene.Set(((ChatPanel)chat).InputTextField, "On" + events[i] + "Method", chatHandlers[i]);
+					}
+				}
+			}
+		}
+
+		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment and skill items.
+		private static void InGame(Dictionary<Type, Component> scene)
+		{
+			Scene.Set(scene[typeof(SelectableManager)], "defaultCategoryConfig", new SelectionCategoryConfig { EnableNonContextualControl = true, EnableGameMenuOrCloseTopMenuControl = true });
+			Component construction = scene[typeof(GameUI.Scripts.ConstructionPanel)];
+			ConstructionCategoryItem[] categories = new ConstructionCategoryItem[4];
+			for (int i = 0; i < categories.Length; i++)
+			{
+				categories[i] = PlayerLoop.Make<ConstructionCategoryItem>("ConstructionCategoryItem" + i, false);
+				categories[i].transform.SetParent(construction.transform);
+				categories[i].gameObject.AddComponent<AgeTransform>();
+				AgeControlToggle category = categories[i].gameObject.AddComponent<AgeControlToggle>();
+				category.OnSwitchObject = construction.gameObject;
+				category.OnSwitchMethod = "OnToggleConstructionCategoryCB";
+			}
+			Scene.Set(construction, "constructionCategoryItems", categories);
+			ConstructibleModuleItem module = PlayerLoop.Make<ConstructibleModuleItem>("ConstructibleModuleItem", true);
+			module.gameObject.AddComponent<AgeTransform>();
+			AgeControlToggle toggle = module.gameObject.AddComponent<AgeControlToggle>();
+			toggle.OnSwitchObject = module.gameObject;
+			toggle.OnSwitchMethod = "OnClick";
+			Scene.Set(module, "toggle", toggle);
+			Scene.Set(construction, "constructionOptionPrefab", module.transform);
+			Component destruction = Scene.Get(construction, "moduleDestructionToggle");
+			Scene.Set(destruction, "OnSwitchObject", construction.gameObject);
+			Scene.Set(destruction, "OnSwitchMethod", "OnModuleDestructionButtonClick");
+			Scene.Get(scene[typeof(GameMenuPanel)], "saveQuitButton").gameObject.AddComponent<AgeTooltip>();
+			scene[typeof(SubInventoryPanel)].transform.SetParent(scene[typeof(InventoryPanel)].transform);
+			Scene.Set(scene[typeof(SubInventoryPanel)], "subInventoryPanel", null);
+			InventoryGuiItem inventoryItem = PlayerLoop.Make<InventoryGuiItem>("InventoryGuiItem", true);
+			inventoryItem.gameObject.AddComponent<AgeTooltip>();
+			Scene.Set(((Transform)Scene.Get(scene[typeof(InventoryPanel)], "inventoryListPrefab")).GetComponent<InventoryListPanel>(), "InventoryItemPrefabMouse", inventoryItem.transform);
+			EquipmentSlotItem equipmentSlot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
+			equipmentSlot.gameObject.AddComponent<AgeTooltip>();
+			Scene.Set(Scene.Get(scene[typeof(HeroStatsPanel)], "equipmentPanel"), "equipmentSlotPrefab", equipmentSlot.transform);
+			ActiveSkillItem activeSkill = PlayerLoop.Make<ActiveSkillItem>("ActiveSkillItem", true);
+			activeSkill.gameObject.AddComponent<AgeTooltip>();
+			AgeControlButton skillButton = activeSkill.gameObject.AddComponent<AgeControlButton>();
+			skillButton.OnActivateObject = activeSkill.gameObject;
+			skillButton.OnActivateMethod = "OnClick";
+			PassiveSkillItem passiveSkill = PlayerLoop.Make<PassiveSkillItem>("PassiveSkillItem", true);
+			passiveSkill.gameObject.AddComponent<AgeTooltip>();
+			Scene.Set(scene[typeof(HeroStatsPanel)], "activeSkillPfb", activeSkill.transform);
+			Scene.Set(scene[typeof(HeroStatsPanel)], "passiveSkillPfb", passiveSkill.transform);
+			Scene.Set(scene[typeof(HeroActiveSkillsPanel)], "activeSkillPfb", activeSkill.transform);
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)

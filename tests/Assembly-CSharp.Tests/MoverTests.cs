@@ -30,7 +30,7 @@ namespace AssemblyCSharp.Tests
 			}
 			MoverTests.Floor<Room>(scene, new Vector3(0f, 0f, 0f), new Vector3(8f, 1f, 8f));
 			MoverTests.Floor<Room>(scene, new Vector3(16f, 0f, 0f), new Vector3(8f, 1f, 8f));
-			MoverTests.Floor<Door>(scene, new Vector3(8f, 0f, 3f), new Vector3(8f, 1f, 2f));
+			MoverTests.Floor<DoorStep>(scene, new Vector3(8f, 0f, 3f), new Vector3(8f, 1f, 2f));
 			AstarPath astar = MoverTests.Child(scene, Vector3.zero).AddComponent<AstarPath>();
 			GridGraph grid = astar.astarData.gridGraph;
 			grid.width = 24;

@@ -11,6 +11,8 @@ namespace UnityPlayer.Tests
 	{
 		private static readonly StringWriter output = new StringWriter();
 
+		private static string newGame;
+
 		static Player()
 		{
 			string userDirectory = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
@@ -29,6 +31,16 @@ namespace UnityPlayer.Tests
 				Program.Execute(command);
 			}
 			return Player.output.GetStringBuilder().ToString(start, Player.output.GetStringBuilder().Length - start);
+		}
+
+		// Makes sure a new single-player game runs on its first floor: the first call starts one from the main menu; returns the log of that start.
+		public static string NewGame()
+		{
+			if (Player.newGame == null)
+			{
+				Player.newGame = Player.Run("click MainMenuPanel OnNewGameButtonClick", "frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
+			}
+			return Player.newGame;
 		}
 
 		public static string Log

@@ -1,4 +1,5 @@
 // Replacement for the framework's Age GUI library: controls keep their state and send their handler message (the control's GameObject as argument) to their target.
+using System;
 using UnityEngine;
 
 public struct AgeMouseEventData
@@ -205,8 +206,31 @@ public class AgeControlTextField : AgeControl
 		}
 		else
 		{
+			this.Type();
 			this.SendHandlerMessage(this.OnKeyDownObject, this.OnKeyDownMethod);
 		}
+	}
+
+	private void Type()
+	{
+		string text = this.AgePrimitiveLabel.Text;
+		foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
+		{
+			char typed = (char)key;
+			if (!Input.GetKeyDown(key))
+			{
+				continue;
+			}
+			if (key == KeyCode.Backspace)
+			{
+				text = text.Substring(0, Math.Max(text.Length - 1, 0));
+			}
+			else if (key < KeyCode.Delete && (char.IsLetterOrDigit(typed) || typed == ' ') && (string.IsNullOrEmpty(this.ValidChars) || this.ValidChars.IndexOf(typed) >= 0))
+			{
+				text += typed;
+			}
+		}
+		this.AgePrimitiveLabel.ForceText(text);
 	}
 
 	public void ReplaceInputText(string text)

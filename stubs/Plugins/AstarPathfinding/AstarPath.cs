@@ -1,4 +1,4 @@
-// Stand-in for the A* Pathfinding Project: the scene's pathfinder, whose grid graph walks on the rooms' and doors' floor colliders
+// Stand-in for the A* Pathfinding Project: the scene's pathfinder, whose grid graph walks on the rooms' and door steps' floor colliders, closed doors' colliders blocking
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,13 +23,13 @@ public class AstarPath : MonoBehaviour
 
 	public NNInfo GetNearest(Vector3 position, NNConstraint constraint)
 	{
-		return new NNInfo(this.astarData.gridGraph.GetNearest(position, constraint));
+		return new NNInfo(this.astarData.gridGraph.GetNearest(position, constraint, 0u));
 	}
 
 	public void Scan()
 	{
 		this.queuedGraphUpdates.Clear();
-		this.astarData.gridGraph.Scan(AstarPath.GetFloors(), null);
+		this.astarData.gridGraph.Scan(AstarPath.GetColliders("Room", "DoorStep"), AstarPath.GetColliders("Door"), null);
 		if (AstarPath.OnLatePostScan != null)
 		{
 			AstarPath.OnLatePostScan(this);
@@ -45,17 +45,18 @@ public class AstarPath : MonoBehaviour
 		this.queuedGraphUpdates.Add(bounds);
 	}
 
-	private static List<Bounds> GetFloors()
+	// The bounds of the enabled colliders of the objects carrying one of these components.
+	private static List<Bounds> GetColliders(params string[] components)
 	{
-		List<Bounds> floors = new List<Bounds>();
+		List<Bounds> areas = new List<Bounds>();
 		foreach (Collider collider in UnityEngine.Object.FindObjectsOfType<Collider>())
 		{
-			if (collider.enabled && (collider.GetComponent("Room") != null || collider.GetComponent("Door") != null))
+			if (collider.enabled && Array.Exists(components, (string component) => collider.GetComponent(component) != null))
 			{
-				floors.Add(collider.bounds);
+				areas.Add(collider.bounds);
 			}
 		}
-		return floors;
+		return areas;
 	}
 
 	private void Awake()
@@ -69,7 +70,7 @@ public class AstarPath : MonoBehaviour
 		{
 			return;
 		}
-		this.astarData.gridGraph.Scan(AstarPath.GetFloors(), this.queuedGraphUpdates);
+		this.astarData.gridGraph.Scan(AstarPath.GetColliders("Room", "DoorStep"), AstarPath.GetColliders("Door"), this.queuedGraphUpdates);
 		this.queuedGraphUpdates.Clear();
 		if (AstarPath.OnGraphsUpdated != null)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the A* Pathfinding Project: a grid graph, walkable over the floors, searched with A* (eight neighbours, no corner cutting)
+// Stand-in for the A* Pathfinding Project: a grid graph, walkable over the floors less the obstacles, searched with A* (eight neighbours, no corner cutting)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -33,13 +33,14 @@ namespace Pathfinding
 			}
 		}
 
-		internal void Scan(List<Bounds> floors, List<Bounds> updatedAreas)
+		// An update checks again the nodes within the updated areas grown by one node, as the real graph's collision margin does.
+		internal void Scan(List<Bounds> floors, List<Bounds> obstacles, List<Bounds> updatedAreas)
 		{
 			foreach (GraphNode node in this.nodes)
 			{
-				if (updatedAreas == null || GridGraph.Contains(updatedAreas, node.position))
+				if (updatedAreas == null || GridGraph.Contains(updatedAreas, node.position, this.nodeSize))
 				{
-					node.Walkable = GridGraph.Contains(floors, node.position);
+					node.Walkable = GridGraph.Contains(floors, node.position, 0f) && !GridGraph.Contains(obstacles, node.position, 0f);
 				}
 			}
 			uint area = 0u;
@@ -70,11 +71,12 @@ namespace Pathfinding
 			}
 		}
 
-		internal GraphNode GetNearest(Vector3 position, NNConstraint constraint)
+		// Area 0 accepts any area; a path's end node is the nearest one in its start node's area, as the real path's constraint does.
+		internal GraphNode GetNearest(Vector3 position, NNConstraint constraint, uint area)
 		{
 			int x = Mathf.FloorToInt((position.x - this.center.x) / (this.nodeSize * this.aspectRatio) + this.width / 2f);
 			int z = Mathf.FloorToInt((position.z - this.center.z) / this.nodeSize + this.depth / 2f);
-			if (x >= 0 && x < this.width && z >= 0 && z < this.depth && (this.nodes[z * this.width + x].Walkable || !constraint.constrainWalkability))
+			if (x >= 0 && x < this.width && z >= 0 && z < this.depth && this.Accepts(this.nodes[z * this.width + x], constraint, area))
 			{
 				return this.nodes[z * this.width + x];
 			}
@@ -83,7 +85,7 @@ namespace Pathfinding
 			foreach (GraphNode node in this.nodes)
 			{
 				float sqrDistance = (node.position - position).sqrMagnitude;
-				if (sqrDistance < nearestSqrDistance && (node.Walkable || !constraint.constrainWalkability))
+				if (sqrDistance < nearestSqrDistance && this.Accepts(node, constraint, area))
 				{
 					nearest = node;
 					nearestSqrDistance = sqrDistance;
@@ -95,9 +97,9 @@ namespace Pathfinding
 		internal void FindPath(Vector3 start, Vector3 end, List<Vector3> vectorPath)
 		{
 			NNConstraint walkable = new NNConstraint();
-			GraphNode startNode = this.GetNearest(start, walkable);
-			GraphNode endNode = this.GetNearest(end, walkable);
-			if (startNode == null || endNode == null || startNode.Area != endNode.Area)
+			GraphNode startNode = this.GetNearest(start, walkable, 0u);
+			GraphNode endNode = startNode != null ? this.GetNearest(end, walkable, startNode.Area) : null;
+			if (endNode == null)
 			{
 				return;
 			}
@@ -155,16 +157,21 @@ namespace Pathfinding
 			}
 		}
 
+		private bool Accepts(GraphNode node, NNConstraint constraint, uint area)
+		{
+			return (node.Walkable || !constraint.constrainWalkability) && (area == 0u || node.Area == area);
+		}
+
 		private bool IsWalkable(int x, int z)
 		{
 			return x >= 0 && x < this.width && z >= 0 && z < this.depth && this.nodes[z * this.width + x].Walkable;
 		}
 
-		private static bool Contains(List<Bounds> areas, Vector3 point)
+		private static bool Contains(List<Bounds> areas, Vector3 point, float margin)
 		{
 			foreach (Bounds area in areas)
 			{
-				if (Mathf.Abs(point.x - area.center.x) <= area.extents.x && Mathf.Abs(point.z - area.center.z) <= area.extents.z)
+				if (Mathf.Abs(point.x - area.center.x) <= area.extents.x + margin && Mathf.Abs(point.z - area.center.z) <= area.extents.z + margin)
 				{
 					return true;
 				}

@@ -155,6 +155,10 @@ public class GameClient : GameInterface, IGameClient
             if (disposing)
             {
                 this.Disconnect(GameDisconnectionReason.ClientLeft, 0);
+                if (this.Game != null && this.GameService != null)
+                {
+                    this.GameService.ReleaseGame();
+                }
             }
 
             this.disposed = true;

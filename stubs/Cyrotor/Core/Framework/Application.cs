@@ -83,6 +83,14 @@ namespace Cyrotor.Unity.Framework
 		{
 			Application.hasFocus = focus;
 		}
+
+		private void OnApplicationQuit()
+		{
+			if (Application.registry != null)
+			{
+				Application.registry.Export(Application.RegistryFilePath);
+			}
+		}
 	}
 
 	public class Version

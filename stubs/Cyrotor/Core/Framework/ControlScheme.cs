@@ -5,7 +5,7 @@ namespace Cyrotor.Unity.Framework
 	{
 		MouseKeyboard,
 		XBoxController,
-		BackToBasics = XBoxController,
+		BackToBasics = MouseKeyboard,
 		Console = XBoxController,
 		Controller = XBoxController,
 		Core1 = XBoxController,
@@ -19,7 +19,7 @@ namespace Cyrotor.Unity.Framework
 		Keyboard = MouseKeyboard,
 		KeyboardAndMouse = MouseKeyboard,
 		KeyboardMouse = MouseKeyboard,
-		Minimalist = MouseKeyboard,
+		Minimalist = XBoxController,
 		Mouse = MouseKeyboard,
 		MouseAndKeyboard = MouseKeyboard,
 		Pad = XBoxController,

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using Cyrotor;
+using UnityEngine;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class HeroTests
+	{
+		[Fact]
+		public void AHeroLevellingUpPaysTheFoodCostAndGainsTheLevelsModifiers()
+		{
+			Player.NewGame();
+			Player.Run("click HeroItem0 OnLeftClick", "click HeroItem0 OnHeroesButtonClick");
+			Hero hero = Hero.SelectedHeroes[0];
+			int level = hero.Level;
+			float food = global::Player.LocalPlayer.FoodStock - hero.GetNextLevelConfig().FoodCost;
+			Dictionary<StaticString, float> modifiers = hero.GetLevelUpModifiers();
+			Dictionary<StaticString, float> values = new Dictionary<StaticString, float>();
+			foreach (KeyValuePair<StaticString, float> modifier in modifiers)
+			{
+				values[modifier.Key] = hero.GetSimPropertyValue(modifier.Key) + modifier.Value;
+			}
+			Player.Run("click HeroStatsPanel OnLevelUpButtonClick", "frames 5");
+			Assert.Equal(level + 1, hero.Level);
+			Assert.Equal(food, global::Player.LocalPlayer.FoodStock);
+			Assert.NotEmpty(values);
+			foreach (KeyValuePair<StaticString, float> value in values)
+			{
+				Assert.Equal(value.Value, hero.GetSimPropertyValue(value.Key));
+			}
+		}
+
+		[Fact]
+		public void ASelectedHeroOrderedToARoomWalksThereAndChangesRoom()
+		{
+			Player.NewGame();
+			Door door = Door.OpenableDoors.Find(candidate => candidate.Room1.IsVisible != candidate.Room2.IsVisible);
+			Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
+			door.OpenForCrystalPhase(door.Room1.IsVisible ? door.Room1 : door.Room2);
+			Player.Run("click HeroItem1 OnLeftClick", "frames 10");
+			Hero hero = Hero.SelectedHeroes[0];
+			Assert.NotSame(room, hero.RoomElement.ParentRoom);
+			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			Player.Run("mouse 1", "frames 300");
+			Assert.Same(room, hero.RoomElement.ParentRoom);
+			Assert.True(Vector3.Distance(room.CenterPosition, hero.transform.position) < 1f);
+		}
+	}
+}
