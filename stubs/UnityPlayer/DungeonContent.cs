@@ -157,9 +157,20 @@ public static class DungeonContent
 			}
 		}
 		GameObject particles = PlayerLoop.Make<ParticleSystem>("Particles", true).gameObject;
-		foreach (string field in new[] { "fogOfWarVFXPfb", "toxicCloudVFXPfb", "autoPowerVFXPfb", "powerVFXPfb", "powerAlternativeVFXPfb" })
+		foreach (string field in new[] { "fogOfWarVFXPfb", "toxicCloudVFXPfb", "autoPowerVFXPfb" })
 		{
 			DungeonContent.Set(room, field, particles);
+		}
+		room.gameObject.AddComponent<AudioEmitter>();
+		RoomPowerVFX powerVFX = PlayerLoop.Make<RoomPowerVFX>("RoomPowerVFX", true);
+		powerVFX.gameObject.AddComponent<Seeker>();
+		foreach (string field in new[] { "minMoveSpeed", "maxMoveSpeed", "destroyDelay" })
+		{
+			DungeonContent.Set(powerVFX, field, field == "destroyDelay" ? 1f : 10f);
+		}
+		foreach (string field in new[] { "powerVFXPfb", "powerAlternativeVFXPfb" })
+		{
+			DungeonContent.Set(room, field, powerVFX.gameObject);
 		}
 		VFXZone zone = PlayerLoop.Make<VFXZone>("VFXZone", true);
 		zone.gameObject.AddComponent<BoxCollider>();

@@ -39,6 +39,15 @@ namespace UnityPlayer
 		// The Bootstrapper with the application, its managers and the views; the rest of the scene wakes up once the runtime starts.
 		public static void Build()
 		{
+			// The player runs in the game's folder, the one holding Public/ (HashManager reads it by relative path).
+			for (string folder = AppContext.BaseDirectory; folder != null; folder = System.IO.Path.GetDirectoryName(folder))
+			{
+				if (System.IO.Directory.Exists(System.IO.Path.Combine(folder, "Public")))
+				{
+					Environment.CurrentDirectory = folder;
+					break;
+				}
+			}
 			Dictionary<Type, Component> scene = new Dictionary<Type, Component>();
 			Transform bootstrapper = PlayerLoop.Make<Bootstrapper>("Bootstrapper", false).transform;
 			bootstrapper.gameObject.AddComponent<DungeonsApplication>();
@@ -297,6 +306,10 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(HeroStatsPanel)], "activeSkillPfb", activeSkill.transform);
 			Scene.Set(scene[typeof(HeroStatsPanel)], "passiveSkillPfb", passiveSkill.transform);
 			Scene.Set(scene[typeof(HeroActiveSkillsPanel)], "activeSkillPfb", activeSkill.transform);
+			foreach (Type anchored in new Type[] { typeof(CrystalPanel), typeof(SituationDialogPanel), typeof(DialogPanel) })
+			{
+				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();
+			}
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)

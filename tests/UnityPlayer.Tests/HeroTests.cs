@@ -21,7 +21,7 @@ namespace UnityPlayer.Tests
 			{
 				values[modifier.Key] = hero.GetSimPropertyValue(modifier.Key) + modifier.Value;
 			}
-			Player.Run("click HeroStatsPanel OnLevelUpButtonClick", "frames 5");
+			Assert.DoesNotContain("Error:", Player.Run("click HeroStatsPanel OnLevelUpButtonClick", "frames 5"));
 			Assert.Equal(level + 1, hero.Level);
 			Assert.Equal(food, global::Player.LocalPlayer.FoodStock);
 			Assert.NotEmpty(values);
