@@ -269,7 +269,7 @@ public static class DungeonContent
 		return door.gameObject;
 	}
 
-	private static GameObject Animated(GameObject prefab)
+	internal static GameObject Animated(GameObject prefab)
 	{
 		foreach (SpriteAnimationRuntime2 animation in prefab.GetComponentsInChildren<SpriteAnimationRuntime2>(true))
 		{

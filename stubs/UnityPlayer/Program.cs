@@ -53,7 +53,7 @@ namespace UnityPlayer
 				}
 				return true;
 			case "point":
-				GameObject pointed = Program.Find(words[1]);
+				GameObject pointed = words.Length > 3 ? Program.FindNear(words[1], float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)) : Program.Find(words[1]);
 				if (pointed != null)
 				{
 					Collider collider = pointed.GetComponent<Collider>();
@@ -123,6 +123,28 @@ namespace UnityPlayer
 			if (found == null)
 			{
 				Console.WriteLine("No object is named " + name + ".");
+			}
+			return found;
+		}
+
+		// Of the running objects named so (rooms, doors and slots share names), the one nearest the floor point (x, z).
+		private static GameObject FindNear(string name, float x, float z)
+		{
+			GameObject found = null;
+			float best = float.PositiveInfinity;
+			foreach (UnityEngine.Object candidate in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)))
+			{
+				GameObject go = (GameObject)candidate;
+				float distance = new Vector2(go.transform.position.x - x, go.transform.position.z - z).magnitude;
+				if (go.name == name && distance < best)
+				{
+					found = go;
+					best = distance;
+				}
+			}
+			if (found == null)
+			{
+				Console.WriteLine("No running object is named " + name + ".");
 			}
 			return found;
 		}

@@ -179,6 +179,10 @@ namespace UnityPlayer
 			{
 				((GameObject)Resources.Load("VFX/Modules/" + bluePrint.ModuleName + "/LVL" + bluePrint.ModuleLevel, typeof(GameObject))).AddComponent<ParticleSystem>();
 			}
+			for (int stage = 2; stage <= 4; stage++)
+			{
+				((GameObject)Resources.Load("VFX/Modules/SpecialModule_Artifact/LVL1_" + stage, typeof(GameObject))).AddComponent<ParticleSystem>();
+			}
 			foreach (AttackTypeConfig attack in Databases.GetDatabase<AttackTypeConfig>(true).GetValues())
 			{
 				((GameObject)Resources.Load("VFX/Attack/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
@@ -190,6 +194,7 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(GameManager)], "gamePrefab", game.gameObject);
 			Scene.Menus(scene);
 			Scene.InGame(scene);
+			Scene.LevelEnd(scene);
 			Scene.Link(scene);
 		}
 
@@ -306,10 +311,60 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(HeroStatsPanel)], "activeSkillPfb", activeSkill.transform);
 			Scene.Set(scene[typeof(HeroStatsPanel)], "passiveSkillPfb", passiveSkill.transform);
 			Scene.Set(scene[typeof(HeroActiveSkillsPanel)], "activeSkillPfb", activeSkill.transform);
-			foreach (Type anchored in new Type[] { typeof(CrystalPanel), typeof(SituationDialogPanel), typeof(DialogPanel) })
+			Scene.Set(scene[typeof(ResearchPanel)], "researchableBPPfb", PlayerLoop.Make<ResearchableBPItem>("ResearchableBPItem", true).gameObject.AddComponent<AgeTransform>().transform);
+			foreach (Type anchored in new Type[] { typeof(CrystalPanel), typeof(SituationDialogPanel), typeof(DialogPanel), typeof(HeroRecruitmentPanel), typeof(DustFactoryPanel), typeof(GameUI.Scripts.CryoCapsulePanel) })
 			{
 				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();
 			}
+		}
+
+		// What the lift's prefab wires: a slot for each of the four heroes and the crystal, animated, and the story dialogs, enabled by the lift; the end-level panel's floor markers and moving labels, the story dialog's anchor and fade; the ending scene: a camera and the heroes walking out; the victory panel's background, the journal's highscore line.
+		private static void LevelEnd(Dictionary<Type, Component> scene)
+		{
+			((StoryDialogManager)scene[typeof(StoryDialogManager)]).enabled = false;
+			Component lift = scene[typeof(Lift)];
+			LiftHero[] liftHeroes = new LiftHero[4];
+			for (int i = 0; i < liftHeroes.Length; i++)
+			{
+				liftHeroes[i] = PlayerLoop.Make<LiftHero>("LiftHero" + i, false);
+				liftHeroes[i].transform.SetParent(lift.transform);
+			}
+			Scene.Set(lift, "liftHeroes", liftHeroes);
+			PlayerLoop.Make<LiftCrystal>("LiftCrystal", false).transform.SetParent(lift.transform);
+			DungeonContent.Animated(lift.gameObject);
+			Component endLevel = scene[typeof(EndLevelPanel)];
+			int floors = 0;
+			foreach (ShipConfig ship in Databases.GetDatabase<ShipConfig>(true).GetValues())
+			{
+				floors = ship.LevelCount < 999 ? Math.Max(floors, ship.LevelCount) : floors;
+			}
+			AgeTransform[] floorMarkers = new AgeTransform[floors + 1];
+			for (int i = 0; i < floorMarkers.Length; i++)
+			{
+				floorMarkers[i] = new GameObject("floorMarker" + i).AddComponent<AgeTransform>();
+				floorMarkers[i].transform.SetParent(endLevel.transform);
+			}
+			Scene.Set(endLevel, "floorMarkers", floorMarkers);
+			foreach (string moving in new string[] { "previousFloorLabel", "nextFloorLabel", "floorCursor" })
+			{
+				Scene.Get(endLevel, moving).gameObject.AddComponent<AgeModifierPosition>();
+			}
+			scene[typeof(StoryDialogPanel)].gameObject.AddComponent<GameToScreenPositionSync>();
+			scene[typeof(StoryDialogPanel)].gameObject.AddComponent<AgeModifierAlpha>();
+			Camera ending = PlayerLoop.Make<Camera>("EndingScene", true);
+			for (int i = 0; i < liftHeroes.Length; i++)
+			{
+				EndingHero hero = PlayerLoop.Make<EndingHero>("EndingHero" + i, true);
+				hero.transform.SetParent(ending.transform);
+				hero.gameObject.AddComponent<SpriteAnimationRuntime2>();
+				Scene.Set(hero, "animDatas", new EndingEntityAnimData[] { new EndingEntityAnimData { IsMoving = true, AnimDirection = Vector3.forward, Duration = 5f, Movement = Vector3.forward, AnimSpeed = 1f } });
+			}
+			Scene.Set(scene[typeof(Ending)], "endingPrefab", DungeonContent.Animated(ending.gameObject));
+			Scene.Get(scene[typeof(VictoryPanel)], "bgImageLoader").gameObject.AddComponent<AgePrimitiveImage>();
+			HighscoreItem highscore = PlayerLoop.Make<HighscoreItem>("HighscoreItem", true);
+			highscore.gameObject.AddComponent<AgeTransform>();
+			Scene.Set(highscore, "heroPortraitPfb", PlayerLoop.Make<HeroHighScorePortraitPanel>("HeroHighScorePortrait", true).transform);
+			Scene.Set(scene[typeof(HighscoresPanel)], "highScoreItemPfb", highscore.transform);
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)

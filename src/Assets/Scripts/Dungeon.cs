@@ -110,7 +110,7 @@ public partial class Dungeon : SimMonoBehaviour
 					}
 				}
 				heroPersistentData.Items = list4.ToArray();
-				MobSaveData tamedMobData = default(MobSaveData);
+				MobSaveData tamedMobData = new MobSaveData();
 				if (hero.TamedMob != null && !hero.TamedMob.Config.Immobile && hero.TamedMob.HealthCpnt.IsAlive())
 				{
 					tamedMobData.SimDescName = hero.TamedMob.Config.Name;

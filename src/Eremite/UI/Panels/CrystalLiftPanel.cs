@@ -182,7 +182,7 @@ public class CrystalLiftPanel : GuiPanel
 
 	private void ExitDungeon()
 	{
-		this.dungeon.LevelOver();
+		this.dungeon.LevelOver(true);
 	}
 
 	private void OnExitToggleClick()

@@ -190,7 +190,7 @@ public class Hero : HeroMobCommon
 		this.Init(ownerPlayerID, heroConfigName, startRoom, 1);
 		this.IsStartingHero = true;
 		this.IsRecruitable = true;
-		this.dungeon.RegisterHeroSpawn(this, false);
+		this.dungeon.RegisterHeroSpawn(this, true);
 		this.DoRecruit(false, true);
 	}
 
@@ -249,6 +249,7 @@ public class Hero : HeroMobCommon
 
 	private void Init(ulong ownerPlayerID, StaticString heroConfigName, Room room, int level)
 	{
+		this.UniqueID.RequestUniqueIDForPlayer(ownerPlayerID);
 		this.Config = Databases.GetDatabase<HeroConfig>(false).GetValue(heroConfigName);
 		this.AddSimDescriptor("Hero", false);
 		this.AddSimDescriptor(SimMonoBehaviour.GetDBDescriptorByName(heroConfigName), true);
@@ -342,6 +343,7 @@ public class Hero : HeroMobCommon
 		{
 			Diagnostics.LogWarning("{0} > carries the crystal to {1}", this.name, room.name);
 		}
+		this.StopCurrentActions();
 		this.autoExplore = !forbidAutoExplore;
 		this.OrderMove(room, room.CenterPosition, 0f, null);
 		if (!silent)
@@ -356,6 +358,7 @@ public class Hero : HeroMobCommon
 		{
 			return;
 		}
+		this.StopCurrentActions();
 		this.OrderMove(room, room.CenterPosition, 0f, new MoveTargetReachedHandler(room.InteractWithRoomInteractible));
 	}
 
@@ -377,6 +380,7 @@ public class Hero : HeroMobCommon
 		{
 			openingRoom = (door.Room1 == this.RoomElement.ParentRoom || door.Room2 == null || !door.Room2.IsFullyOpened) ? door.Room1 : door.Room2;
 		}
+		this.StopCurrentActions();
 		this.targetDoor = door;
 		this.OrderMove(openingRoom, door.transform.position, this.InteractionDist, new MoveTargetReachedHandler(this.OnDoorReached));
 	}
@@ -387,6 +391,7 @@ public class Hero : HeroMobCommon
 		{
 			return;
 		}
+		this.StopCurrentActions();
 		this.targetNPC = npc;
 		this.OrderMove(npc.RoomElement.ParentRoom, npc.transform.position, this.InteractionDist, new MoveTargetReachedHandler(this.OnNPCReached));
 	}
@@ -397,6 +402,7 @@ public class Hero : HeroMobCommon
 		{
 			return;
 		}
+		this.StopCurrentActions();
 		this.targetSpecialModule = specialMajorModule;
 		this.OrderMove(specialMajorModule.RoomElement.ParentRoom, specialMajorModule.transform.position, specialMajorModule.OperatingDist, new MoveTargetReachedHandler(this.OnSpecialModuleReached));
 	}
@@ -407,6 +413,7 @@ public class Hero : HeroMobCommon
 		{
 			return;
 		}
+		this.StopCurrentActions();
 		this.OrderMove(hero.RoomElement.ParentRoom, hero.transform.position, this.InteractionDist, null);
 	}
 
@@ -421,6 +428,7 @@ public class Hero : HeroMobCommon
 			Diagnostics.LogWarning("{0} > cannot carry the crystal", this.name);
 			return;
 		}
+		this.StopCurrentActions();
 		this.targetCrystal = crystal;
 		this.OrderMove(crystal.RoomElement.ParentRoom, crystal.transform.position, crystal.OperatingDist, new MoveTargetReachedHandler(this.OnCrystalReached));
 	}
@@ -826,7 +834,6 @@ public class Hero : HeroMobCommon
 
 	private void OrderMove(Room targetRoom, Vector3 targetPosition, float approachDistance, MoveTargetReachedHandler onArrival)
 	{
-		this.StopCurrentActions();
 		this.targetRoom = targetRoom;
 		this.onArrival = onArrival;
 		this.AICpnt.AllowMoveInterruption(false, targetRoom);
