@@ -21,6 +21,7 @@ namespace UnityEngine
 		private static readonly Dictionary<ValueTuple<Type, string>, MethodInfo[]> methods = new Dictionary<ValueTuple<Type, string>, MethodInfo[]>();
 		private static readonly Assembly engine = typeof(Object).Assembly;
 		private static bool quit;
+		private static HashSet<ValueTuple<Collider, Collider>> contacts = new HashSet<ValueTuple<Collider, Collider>>();
 
 		public static bool Frame()
 		{
@@ -44,6 +45,7 @@ namespace UnityEngine
 				PlayerLoop.Refresh(root);
 			}
 			PlayerLoop.Send("Start", m => !m.started);
+			PlayerLoop.Triggers();
 			PlayerLoop.Send("Update", m => m.started);
 			foreach (Invocation invocation in PlayerLoop.invocations.ToArray())
 			{
@@ -448,6 +450,70 @@ namespace UnityEngine
 						PlayerLoop.Wire(value, path);
 						path.RemoveAt(path.Count - 1);
 					}
+				}
+			}
+		}
+
+		// The physics step's trigger messages: a collider on a GameObject carrying a Rigidbody meets each other collider its bounds overlap.
+		private static void Triggers()
+		{
+			List<Collider> colliders = new List<Collider>();
+			foreach (Object obj in PlayerLoop.objects)
+			{
+				Collider collider = obj as Collider;
+				if (collider != null && collider.enabled && !collider.destroyed && PlayerLoop.Running(collider.gameObject))
+				{
+					colliders.Add(collider);
+				}
+			}
+			HashSet<ValueTuple<Collider, Collider>> touching = new HashSet<ValueTuple<Collider, Collider>>();
+			for (int i = 0; i < colliders.Count; i++)
+			{
+				if (colliders[i].GetComponent<Rigidbody>() == null)
+				{
+					continue;
+				}
+				Bounds a = colliders[i].bounds;
+				for (int j = 0; j < colliders.Count; j++)
+				{
+					Bounds b = colliders[j].bounds;
+					Vector3 gap = a.center - b.center;
+					Vector3 reach = a.extents + b.extents;
+					if (colliders[j].gameObject == colliders[i].gameObject || Mathf.Abs(gap.x) >= reach.x || Mathf.Abs(gap.y) >= reach.y || Mathf.Abs(gap.z) >= reach.z)
+					{
+						continue;
+					}
+					ValueTuple<Collider, Collider> pair = j < i && colliders[j].GetComponent<Rigidbody>() != null ? ValueTuple.Create(colliders[j], colliders[i]) : ValueTuple.Create(colliders[i], colliders[j]);
+					if (touching.Add(pair) && !PlayerLoop.contacts.Contains(pair))
+					{
+						PlayerLoop.Touch(pair, "OnTriggerEnter");
+					}
+				}
+			}
+			foreach (ValueTuple<Collider, Collider> pair in PlayerLoop.contacts)
+			{
+				if (!touching.Contains(pair) && colliders.Contains(pair.Item1) && colliders.Contains(pair.Item2))
+				{
+					PlayerLoop.Touch(pair, "OnTriggerExit");
+				}
+			}
+			PlayerLoop.contacts = touching;
+		}
+
+		private static void Touch(ValueTuple<Collider, Collider> pair, string message)
+		{
+			foreach (Component component in pair.Item1.gameObject.components.ToArray())
+			{
+				if (component is MonoBehaviour && !component.destroyed)
+				{
+					PlayerLoop.Call((MonoBehaviour)component, message, pair.Item2, true);
+				}
+			}
+			foreach (Component component in pair.Item2.gameObject.components.ToArray())
+			{
+				if (component is MonoBehaviour && !component.destroyed)
+				{
+					PlayerLoop.Call((MonoBehaviour)component, message, pair.Item1, true);
 				}
 			}
 		}

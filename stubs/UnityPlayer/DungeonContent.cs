@@ -64,6 +64,12 @@ public static class DungeonContent
 		mob.gameObject.AddComponent<MobMover>();
 		mob.gameObject.AddComponent<Seeker>();
 		DungeonContent.CombatExcluder(mob.gameObject.AddComponent<MobAI>());
+		RoomDetector detector = new GameObject("RoomDetector").AddComponent<RoomDetector>();
+		detector.transform.parent = mob.transform;
+		detector.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
+		detector.gameObject.AddComponent<Rigidbody>();
+		DungeonContent.Set(detector, "type", RoomDetectorType.Mob);
+		DungeonContent.Set(detector, "mob", mob);
 		mob.gameObject.AddComponent<MovableAITarget>();
 		mob.gameObject.AddComponent<AudioEmitter>();
 		GameObject selfLight = new GameObject("SelfLight");
@@ -72,6 +78,7 @@ public static class DungeonContent
 		selfLight.AddComponent<Light>();
 		DungeonContent.Set(dungeon, "mobPfb", DungeonContent.Unit(mob));
 		DungeonContent.Set(mob.gameObject.AddComponent<MobAttacker>(), "anim", mob.SpriteAnim);
+		DungeonContent.Set(dungeon, "npcPfb", DungeonContent.Unit(PlayerLoop.Make<NPCMerchant>("NPCMerchant", true)));
 		OffscreenMarker marker = PlayerLoop.Make<OffscreenMarker>("OffscreenMarker", true);
 		marker.transform.FindChild("iconAnim").gameObject.AddComponent<SpriteRenderer>();
 		marker.transform.FindChild("timerGUIPrefab").gameObject.AddComponent<HealthValue>().gameObject.AddComponent<SpriteRenderer>();
@@ -255,7 +262,10 @@ public static class DungeonContent
 	{
 		DungeonContent.Unique(item);
 		item.gameObject.AddComponent<RoomElement>();
-		item.gameObject.AddComponent<AITarget>();
+		AITarget loot = item.gameObject.AddComponent<AITarget>();
+		DungeonContent.Set(loot, "type", AITargetType.Item);
+		DungeonContent.Set(loot, "interaction", AIInteraction.Loot);
+		item.gameObject.AddComponent<AudioEmitter>();
 		item.gameObject.AddComponent<BoxCollider>();
 		return DungeonContent.Animated(item.gameObject);
 	}

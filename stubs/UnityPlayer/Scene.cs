@@ -266,7 +266,7 @@ namespace UnityPlayer
 			}
 		}
 
-		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment and skill items.
+		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface).
 		private static void InGame(Dictionary<Type, Component> scene)
 		{
 			Scene.Set(scene[typeof(SelectableManager)], "defaultCategoryConfig", new SelectionCategoryConfig { EnableNonContextualControl = true, EnableGameMenuOrCloseTopMenuControl = true });
@@ -312,6 +312,8 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(HeroStatsPanel)], "passiveSkillPfb", passiveSkill.transform);
 			Scene.Set(scene[typeof(HeroActiveSkillsPanel)], "activeSkillPfb", activeSkill.transform);
 			Scene.Set(scene[typeof(ResearchPanel)], "researchableBPPfb", PlayerLoop.Make<ResearchableBPItem>("ResearchableBPItem", true).gameObject.AddComponent<AgeTransform>().transform);
+			scene[typeof(MerchantPadPanel)].gameObject.SetActive(false);
+			((MerchantPanel)scene[typeof(MerchantPanel)]).FIDSImages = Array.ConvertAll(Enum.GetNames(typeof(FIDS)), currency => Resources.Load<Texture2D>("FIDS/" + currency));
 			foreach (Type anchored in new Type[] { typeof(CrystalPanel), typeof(SituationDialogPanel), typeof(DialogPanel), typeof(HeroRecruitmentPanel), typeof(DustFactoryPanel), typeof(GameUI.Scripts.CryoCapsulePanel) })
 			{
 				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();

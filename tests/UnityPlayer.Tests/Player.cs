@@ -33,14 +33,28 @@ namespace UnityPlayer.Tests
 			return Player.output.GetStringBuilder().ToString(start, Player.output.GetStringBuilder().Length - start);
 		}
 
-		// Makes sure a new single-player game runs on its first floor: the first call starts one from the main menu; returns the log of that start.
+		// Makes sure a single-player game runs on its first floor: unless one runs, starts a new one from the main menu; returns the log of the last start.
 		public static string NewGame()
 		{
-			if (Player.newGame == null)
+			if (global::Player.LocalPlayer == null)
 			{
-				Player.newGame = Player.Run("click MainMenuPanel OnNewGameButtonClick", "frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
+				Player.newGame = Player.Run("click MainMenuPanel OnNewGameButtonClick");
+				if (SingletonManager.Get<RequesterPanel>().IsVisible)
+				{
+					Player.newGame += Player.Run("click RequesterPanel OnYesButtonClicked");
+				}
+				Player.newGame += Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
 			}
 			return Player.newGame;
+		}
+
+		// Makes sure the main menu shows: a running game goes back to it through the game menu.
+		public static void MainMenu()
+		{
+			if (global::Player.LocalPlayer != null)
+			{
+				Player.Run("key Escape", "click GameMenuPanel OnMainMenuButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
+			}
 		}
 
 		public static string Log

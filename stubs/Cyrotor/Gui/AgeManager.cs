@@ -73,16 +73,12 @@ public class AgeManager : MonoBehaviour
 		AgeManager.Instance = this;
 	}
 
-	protected void Update()
+	protected void LateUpdate()
 	{
 		if (this.focusedControl != null && Input.anyKeyDown)
 		{
 			this.focusedControl.KeyDown();
 		}
-	}
-
-	protected void LateUpdate()
-	{
 		AgeManager.LastRealtimeSinceStartup = Time.realtimeSinceStartup;
 	}
 }

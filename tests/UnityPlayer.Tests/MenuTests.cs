@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class MenuTests
+	{
+		[Fact]
+		public void AConfirmedGraphicsOptionIsSavedInTheRegistry()
+		{
+			Player.MainMenu();
+			bool vSync = Application.Registry.GetValue<bool>("Settings/Video/VSync");
+			Player.Run("click MainMenuPanel OnOptionsButtonClick", "frames 3", "press OptionsPanel/vSyncToggle", "click OptionsPanel OnConfirmButtonClick", "frames 3");
+			Assert.Equal(!vSync, Application.Registry.GetValue<bool>("Settings/Video/VSync"));
+		}
+
+		[Fact]
+		public void AKeyTypedIntoAControlsBindingIsSavedInTheRegistry()
+		{
+			Player.MainMenu();
+			Player.Run("click MainMenuPanel OnOptionsButtonClick", "frames 3", "press ControlBinding4/Binding0", "key H", "click RequesterPanel OnYesButtonClicked", "click OptionsPanel OnConfirmButtonClick", "frames 3");
+			Assert.Equal("H", Application.Registry.GetValue<string>("Settings/Controls/Keyboard/Default/Bivouac"));
+		}
+
+		[Fact]
+		public void CreatingAMultiplayerGameOpensItsLobbyAndCancellingLeavesIt()
+		{
+			Player.MainMenu();
+			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90");
+			Assert.IsType<RuntimeState_Lobby>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
+			Assert.True(SingletonManager.Get<GameSelectionPanel>().IsVisible);
+			Player.Run("click GameSelectionPanel OnCancelButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
+			Assert.IsType<RuntimeState_OutGame>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
+		}
+
+		[Fact]
+		public void AMessageTypedInTheLobbyChatComesBackIntoItsLinesAndGivesTheKeysBackToTheGame()
+		{
+			Player.MainMenu();
+			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90", "press ChatPanelLobby/InputTextField", "key H", "key I", "key Return", "frames 5");
+			string lines = Player.Run("dump ChatPanelLobby");
+			bool keyboardShortcuts = Services.GetService<IInputService>().KeyboardShortcutEnabled;
+			Player.Run("click GameSelectionPanel OnCancelButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
+			Assert.Contains("Player > hi", lines);
+			Assert.True(keyboardShortcuts);
+		}
+
+		[Fact]
+		public void ConfirmingQuitInTheMainMenuStopsThePlayer()
+		{
+			// Quitting ends a player for good, so this test starts a player of its own.
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+			start.Environment["DUNGEONS_USER_DIR"] = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
+			using (Process player = Process.Start(start))
+			{
+				player.StandardInput.Write("frames 60\nclick MainMenuPanel OnQuitButtonClick\nclick RequesterPanel OnYesButtonClicked\nframes 1\ndump MainMenuPanel\n");
+				player.StandardInput.Close();
+				string log = player.StandardOutput.ReadToEnd();
+				player.WaitForExit();
+				Assert.Contains("> frames 1", log);
+				Assert.DoesNotContain("> dump", log);
+			}
+		}
+	}
+}
