@@ -46,5 +46,55 @@ namespace UnityPlayer.Tests
 			Assert.Same(room, hero.RoomElement.ParentRoom);
 			Assert.True(Vector3.Distance(room.CenterPosition, hero.transform.position) < 1f);
 		}
+
+		[Fact]
+		public void TheSelectAllKeySelectsEveryHeroAndAHeroItemClickedSelectsOnlyItsHero()
+		{
+			Player.NewGame();
+			Player.Run("key BackQuote");
+			Assert.Equal(2, Hero.SelectedHeroes.Count);
+			Player.Run("click HeroItem1 OnLeftClick");
+			Assert.Single(Hero.SelectedHeroes);
+			Assert.Equal("HeroItem1", SingletonManager.Get<HeroListPanel>().GetHeroItem(Hero.SelectedHeroes[0]).name);
+		}
+
+		[Fact]
+		public void TheFirstSkillKeyActivatesTheSelectedHerosActiveSkill()
+		{
+			Hero hero = HeroTests.HeroWithAnActiveSkill();
+			ActiveSkill skill = hero.FilteredActiveSkills[0];
+			Assert.Contains("skill " + skill.Config.Name + " activated", Player.Run("key Z"));
+			Assert.True(skill.IsActivated);
+		}
+
+		[Fact]
+		public void TheBivouacKeyEndsAUsedSkillsCooldownForItsScienceCost()
+		{
+			Hero hero = HeroTests.HeroWithAnActiveSkill();
+			ActiveSkill skill = hero.FilteredActiveSkills[0];
+			Player.Run("key Z", "frames 310");
+			Assert.True(skill.GetRemainingTurns() > 0);
+			float science = global::Player.LocalPlayer.ScienceStock - hero.GetRestScienceCost();
+			Player.Run("key B");
+			Assert.Equal(0, skill.GetRemainingTurns());
+			Assert.Equal(science, global::Player.LocalPlayer.ScienceStock);
+		}
+
+		// The first hero selected alone, levelled up if it has no active skill yet, its skill ready.
+		private static Hero HeroWithAnActiveSkill()
+		{
+			Player.NewGame();
+			Player.Run("click HeroItem0 OnLeftClick");
+			if (Hero.SelectedHeroes[0].FilteredActiveSkills.Count == 0)
+			{
+				Player.Run("click HeroItem0 OnHeroesButtonClick", "click HeroStatsPanel OnLevelUpButtonClick", "frames 5", "click HeroItem0 OnHeroesButtonClick");
+			}
+			Player.Run("frames 310");
+			if (!Hero.SelectedHeroes[0].FilteredActiveSkills[0].CanBeActivated())
+			{
+				Player.Run("key B");
+			}
+			return Hero.SelectedHeroes[0];
+		}
 	}
 }

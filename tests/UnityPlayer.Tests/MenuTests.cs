@@ -50,6 +50,40 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
+		public void TheAlbumOpensOnItsFirstPageAndTurnsToTheNext()
+		{
+			Player.MainMenu();
+			UnityEngine.Transform pages = SingletonManager.Get<Album>().transform.FindChild("pageContainer");
+			Player.Run("click MainMenuPanel OnAlbumButtonClick");
+			bool opened = pages.GetChild(0).gameObject.activeSelf;
+			Player.Run("click AlbumPanel NextPage");
+			bool first = pages.GetChild(0).gameObject.activeSelf;
+			bool second = pages.GetChild(1).gameObject.activeSelf;
+			Player.Run("click AlbumPanel OnExitButtonCB");
+			Assert.True(opened);
+			Assert.False(first);
+			Assert.True(second);
+		}
+
+		[Fact]
+		public void TheJournalShowsTheHighscores()
+		{
+			Player.MainMenu();
+			string log = Player.Run("click MainMenuPanel OnJournalButtonClick");
+			Player.Run("click JournalPanel OnCloseButtonClick");
+			Assert.Contains("shown: HighscoresPanel", log);
+			Assert.Contains("shown: JournalPanel", log);
+		}
+
+		[Fact]
+		public void TheCreditsShowAndTheirQuitButtonHidesThem()
+		{
+			Player.MainMenu();
+			Assert.Contains("shown: CreditsPanel", Player.Run("click MainMenuPanel OnCreditsButtonClick"));
+			Assert.Contains("hidden: CreditsPanel", Player.Run("click CreditsPanel OnQuitButtonClick"));
+		}
+
+		[Fact]
 		public void ConfirmingQuitInTheMainMenuStopsThePlayer()
 		{
 			// Quitting ends a player for good, so this test starts a player of its own.
