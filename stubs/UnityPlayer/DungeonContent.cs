@@ -196,6 +196,7 @@ public static class DungeonContent
 		DungeonContent.Set(room, "artifactPfb", DungeonContent.SpecialModule(PlayerLoop.Make<Artifact>("Artifact", true)));
 		Stele stele = PlayerLoop.Make<Stele>("Stele", true);
 		GameObject steleTimer = PlayerLoop.Make<GameToScreenPositionSync>("SteleTimer", true).gameObject;
+		steleTimer.AddComponent<AgeTransform>();
 		steleTimer.AddComponent<AgePrimitiveLabel>();
 		DungeonContent.Set(stele, "steleTimerPrefab", steleTimer);
 		DungeonContent.Set(room, "stelePfb", DungeonContent.SpecialModule(stele));
@@ -239,7 +240,11 @@ public static class DungeonContent
 		unit.gameObject.AddComponent<BoxCollider>();
 		foreach (string field in unit is MajorModule ? new[] { "attackTargetCpnt", "repairTargetCpnt", "operateTargetCpnt" } : unit is Module ? new[] { "attackTargetCpnt", "repairTargetCpnt" } : new string[0])
 		{
-			DungeonContent.Set(unit, field, unit.gameObject.AddComponent<AITarget>());
+			AITarget target = unit.gameObject.AddComponent<AITarget>();
+			DungeonContent.Set(target, "type", AITargetType.MinorModule);
+			DungeonContent.Set(target, "interaction", field == "repairTargetCpnt" ? AIInteraction.Repair : field == "operateTargetCpnt" ? AIInteraction.Operate : AIInteraction.Attack);
+			DungeonContent.Set(target, "uniqueActor", field == "operateTargetCpnt");
+			DungeonContent.Set(unit, field, target);
 		}
 		return DungeonContent.Animated(unit.gameObject);
 	}

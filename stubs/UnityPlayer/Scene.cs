@@ -183,6 +183,10 @@ namespace UnityPlayer
 			{
 				((GameObject)Resources.Load("VFX/Modules/SpecialModule_Artifact/LVL1_" + stage, typeof(GameObject))).AddComponent<ParticleSystem>();
 			}
+			foreach (SteleTypeEventConfig steleType in Databases.GetDatabase<GameConfig>(true).GetValues()[0].SteleTypeEventConfigs)
+			{
+				((GameObject)Resources.Load("VFX/Modules/SpecialModule_Stele/LVL1_" + steleType.Name, typeof(GameObject))).AddComponent<ParticleSystem>();
+			}
 			foreach (AttackTypeConfig attack in Databases.GetDatabase<AttackTypeConfig>(true).GetValues())
 			{
 				((GameObject)Resources.Load("VFX/Attack/" + attack.Name, typeof(GameObject))).AddComponent<ParticleSystem>();

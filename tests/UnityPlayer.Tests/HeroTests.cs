@@ -70,6 +70,7 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheBivouacKeyEndsAUsedSkillsCooldownForItsScienceCost()
 		{
+			Player.MainMenu();
 			Hero hero = HeroTests.HeroWithAnActiveSkill();
 			ActiveSkill skill = hero.FilteredActiveSkills[0];
 			Player.Run("key Z", "frames 310");
