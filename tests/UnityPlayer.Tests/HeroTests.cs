@@ -67,6 +67,20 @@ namespace UnityPlayer.Tests
 			Assert.True(skill.IsActivated);
 		}
 
+		[Fact]
+		public void TheBivouacKeyEndsAUsedSkillsCooldownForItsScienceCost()
+		{
+			Player.MainMenu();
+			Hero hero = HeroTests.HeroWithAnActiveSkill();
+			ActiveSkill skill = hero.FilteredActiveSkills[0];
+			Player.Run("key Z", "frames 310");
+			Assert.True(skill.GetRemainingTurns() > 0);
+			float science = global::Player.LocalPlayer.ScienceStock - hero.GetRestScienceCost();
+			Player.Run("key B");
+			Assert.Equal(0, skill.GetRemainingTurns());
+			Assert.Equal(science, global::Player.LocalPlayer.ScienceStock);
+		}
+
 		// The first hero selected alone, levelled up if it has no active skill yet, its skill ready.
 		private static Hero HeroWithAnActiveSkill()
 		{

@@ -24,6 +24,7 @@ namespace UnityPlayer.Tests
 			Player.MainMenu();
 			Player.Run("click MainMenuPanel OnOptionsButtonClick", "frames 3", "press ControlBinding4/Binding0", "key H", "click RequesterPanel OnYesButtonClicked", "click OptionsPanel OnConfirmButtonClick", "frames 3");
 			Assert.Equal("H", Application.Registry.GetValue<string>("Settings/Controls/Keyboard/Default/Bivouac"));
+			Player.Run("click MainMenuPanel OnOptionsButtonClick", "frames 3", "click OptionsPanel OnResetButtonClick", "click RequesterPanel OnYesButtonClicked", "click OptionsPanel OnConfirmButtonClick", "frames 3");
 		}
 
 		[Fact]
