@@ -38,6 +38,8 @@ namespace UnityPlayer.Tests
 		{
 			if (global::Player.LocalPlayer == null)
 			{
+				// Every new game gets the floor of a freshly started player, whatever ran before it.
+				RandomGenerator.SetSeed(1);
 				Player.newGame = Player.Run("click MainMenuPanel OnNewGameButtonClick");
 				if (SingletonManager.Get<RequesterPanel>().IsVisible)
 				{

@@ -1,0 +1,26 @@
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class EventTests
+	{
+		[Fact]
+		public void TheSteleFoundBehindTheFirstDoorOpensItsPanelWhenClicked()
+		{
+			Player.MainMenu();
+			Player.NewGame();
+			Player.Run("click HeroItem0 OnLeftClick", "point Door[local] 0 -8", "mouse 1", "frames 400");
+			Assert.Contains("shown: StelePanel", Player.Run("point SpecialModule_Stele_Stele(Clone)[local]", "mouse 1", "frames 300"));
+		}
+
+		[Fact]
+		public void TheDustFactoryFoundBehindTheFirstDoorIsActivatedFromItsPanel()
+		{
+			Player.MainMenu();
+			Player.NewGame();
+			Player.Run("click HeroItem0 OnLeftClick", "point Door[local] 0 8", "mouse 1", "frames 400");
+			Assert.Contains("shown: DustFactoryPanel", Player.Run("point SpecialModule_DustFactory_DustFactory(Clone)[local]", "mouse 1", "frames 300"));
+			Assert.Contains("Dust factory activation", Player.Run("click DustFactoryPanel OnActivateButtonClick", "frames 30"));
+		}
+	}
+}
