@@ -1,4 +1,4 @@
-// Replacement for the framework's input enums: the two control schemes (every spelling the code uses is an alias) and the framework controls.
+// Replacement for the framework's control schemes: the two real schemes, every other spelling the code uses as an alias.
 namespace Cyrotor.Unity.Framework
 {
 	public enum ControlScheme
@@ -32,12 +32,5 @@ namespace Cyrotor.Unity.Framework
 		XBox360 = XBoxController,
 		XboxOne = XBoxController,
 		Xbox360Pad = XBoxController,
-	}
-
-	public enum Control
-	{
-		Cancel,
-		Chat,
-		Validation,
 	}
 }
