@@ -8,7 +8,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void ABlueprintPlacedOnARoomFloorBuildsAMinorModuleForItsIndustryCost()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Room room = SingletonManager.Get<Dungeon>().StartRoom;
 			float industry = global::Player.LocalPlayer.IndustryStock;
@@ -20,7 +19,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void AModuleClickedInDestructionModeIsRemovedFromItsRoom()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Room room = SingletonManager.Get<Dungeon>().StartRoom;
 			Player.Run("key F4", "point Room_Sewer[StartRoom]/Template_Content/Floor", "mouse 0", "frames 150", "key Delete");

@@ -7,7 +7,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheSteleFoundBehindTheFirstDoorOpensItsPanelWhenClicked()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Player.Run("click HeroItem0 OnLeftClick", "point Door[local] 0 -8", "mouse 1", "frames 400");
 			Assert.Contains("shown: StelePanel", Player.Run("point SpecialModule_Stele_Stele(Clone)[local]", "mouse 1", "frames 300"));
@@ -16,7 +15,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheDustFactoryFoundBehindTheFirstDoorIsActivatedFromItsPanel()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Player.Run("click HeroItem0 OnLeftClick", "point Door[local] 0 8", "mouse 1", "frames 400");
 			Assert.Contains("shown: DustFactoryPanel", Player.Run("point SpecialModule_DustFactory_DustFactory(Clone)[local]", "mouse 1", "frames 300"));

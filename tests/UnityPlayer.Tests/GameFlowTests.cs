@@ -38,7 +38,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void ContinueRestoresTheSavedGameWithTheModuleBuiltBeforeSaving()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Player.Run("key F4", "point Room_Sewer[StartRoom]/Template_Content/Floor", "mouse 0", "frames 150");
 			Player.Run("key Escape", "click GameMenuPanel OnSaveQuitButtonClick", "frames 60", "click MainMenuPanel OnContinueButtonClick", "frames 400");

@@ -70,7 +70,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheBivouacKeyEndsAUsedSkillsCooldownForItsScienceCost()
 		{
-			Player.MainMenu();
 			Hero hero = HeroTests.HeroWithAnActiveSkill();
 			ActiveSkill skill = hero.FilteredActiveSkills[0];
 			Player.Run("key Z", "frames 310");

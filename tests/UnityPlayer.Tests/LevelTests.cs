@@ -20,7 +20,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheCrystalCarriedToTheExitEndsTheLevelAndContinueStartsTheNextFloor()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Player.Run("key BackQuote", "frames 2");
 			for (int door = 0; door < 6; door++)
@@ -37,7 +36,6 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void HeroesKilledByTheMonstersEndTheGameAndContinueGoesBackOutOfTheGame()
 		{
-			Player.MainMenu();
 			Player.NewGame();
 			Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
 			Assert.Contains("shown: GameOverPanel", LevelTests.FramesUntil("shown: GameOverPanel", 3000));

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,8 +12,6 @@ namespace UnityPlayer.Tests
 	public static class Player
 	{
 		private static readonly StringWriter output = new StringWriter();
-
-		private static string newGame;
 
 		static Player()
 		{
@@ -33,29 +33,35 @@ namespace UnityPlayer.Tests
 			return Player.output.GetStringBuilder().ToString(start, Player.output.GetStringBuilder().Length - start);
 		}
 
-		// Makes sure a single-player game runs on its first floor: unless one runs, starts a new one from the main menu; returns the log of the last start.
+		// Starts a new single-player game on its first floor from the main menu, whatever ran before; returns the log of the start.
 		public static string NewGame()
 		{
-			if (global::Player.LocalPlayer == null)
+			Player.MainMenu();
+			// Every new game gets the floor of a freshly started player, whatever ran before it.
+			RandomGenerator.SetSeed(1);
+			string log = Player.Run("click MainMenuPanel OnNewGameButtonClick");
+			if (SingletonManager.Get<RequesterPanel>().IsVisible)
 			{
-				// Every new game gets the floor of a freshly started player, whatever ran before it.
-				RandomGenerator.SetSeed(1);
-				Player.newGame = Player.Run("click MainMenuPanel OnNewGameButtonClick");
-				if (SingletonManager.Get<RequesterPanel>().IsVisible)
-				{
-					Player.newGame += Player.Run("click RequesterPanel OnYesButtonClicked");
-				}
-				Player.newGame += Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
+				log += Player.Run("click RequesterPanel OnYesButtonClicked");
 			}
-			return Player.newGame;
+			return log + Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
 		}
 
-		// Makes sure the main menu shows: a running game goes back to it through the game menu.
+		// Makes sure the main menu shows: a floor still loading is let finish, then a running or ended game goes back through the game menu, a lobby through its cancel.
 		public static void MainMenu()
 		{
+			GameView gameView = UnityEngine.Object.FindObjectsOfType<GameView>()[0];
+			for (int frame = 0; frame < 900 && global::Player.LocalPlayer != null && !gameView.IsFocused; frame += 30)
+			{
+				Player.Run("frames 30");
+			}
 			if (global::Player.LocalPlayer != null)
 			{
-				Player.Run("key Escape", "click GameMenuPanel OnMainMenuButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
+				Player.Run("click GameMenuPanel OnMainMenuButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
+			}
+			if (Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState is RuntimeState_Lobby)
+			{
+				Player.Run("click GameSelectionPanel OnCancelButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 60");
 			}
 		}
 
