@@ -4,13 +4,14 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 
+// Linear is not the default (first) value: GameCameraManager's zoom keeps the default type until its first zoom out, and only a type other than Linear leaves its starting scale as set.
 public enum LerpType
 {
-	Linear,
 	EaseInEaseOut,
-	Smoothed,
+	Linear,
 	Log,
 	OverSpeed,
+	Smoothed,
 }
 
 public enum AgeTooltipAnchorMode
