@@ -646,14 +646,19 @@ namespace UnityEngine
 		public static int height { get { return Screen.screenHeight; } }
 		public static bool fullScreen { get; set; } = true;
 
+		// The modes the display offers, smallest first as Unity lists them.
 		public static Resolution[] resolutions
 		{
 			get
 			{
-				Resolution resolution = new Resolution();
-				resolution.width = 1920;
-				resolution.height = 1080;
-				return new Resolution[] { resolution };
+				int[,] sizes = { { 1024, 768 }, { 1280, 720 }, { 1280, 1024 }, { 1366, 768 }, { 1600, 900 }, { 1920, 1080 } };
+				Resolution[] modes = new Resolution[sizes.GetLength(0)];
+				for (int i = 0; i < modes.Length; i++)
+				{
+					modes[i].width = sizes[i, 0];
+					modes[i].height = sizes[i, 1];
+				}
+				return modes;
 			}
 		}
 
