@@ -103,6 +103,11 @@ namespace UnityEngine
 			Input.Set(KeyCode.Mouse0 + button, down);
 		}
 
+		public static void MoveMouse(float dx, float dy)
+		{
+			Input.MoveMouse(dx, dy);
+		}
+
 		public static void SetAxis(string axisName, float value)
 		{
 			Input.wantedAxes[axisName] = value;

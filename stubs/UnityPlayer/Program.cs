@@ -41,10 +41,29 @@ namespace UnityPlayer
 				}
 				return true;
 			case "key":
-				PlayerLoop.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), true);
+			case "hold":
+			case "release":
+				KeyCode key;
+				if (!Enum.TryParse(words[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key))
+				{
+					Console.WriteLine("No key is named " + words[1] + ".");
+					return true;
+				}
+				PlayerLoop.SetKey(key, words[0] != "release");
 				bool running = PlayerLoop.Frame();
-				PlayerLoop.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), false);
+				if (words[0] == "key")
+				{
+					PlayerLoop.SetKey(key, false);
+				}
 				return running;
+			case "move":
+				PlayerLoop.MoveMouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+				return PlayerLoop.Frame();
+			case "wheel":
+				PlayerLoop.SetAxis("MouseWheel", float.Parse(words[1], CultureInfo.InvariantCulture));
+				bool turned = PlayerLoop.Frame();
+				PlayerLoop.SetAxis("MouseWheel", 0f);
+				return turned;
 			case "click":
 				GameObject target = Program.Find(words[1]);
 				if (target != null)
@@ -58,6 +77,7 @@ namespace UnityPlayer
 				{
 					Collider collider = pointed.GetComponent<Collider>();
 					PlayerLoop.PointAt(collider != null ? collider : pointed.AddComponent<BoxCollider>());
+					AgeManager.PointAt(null);
 				}
 				return true;
 			case "mouse":
@@ -75,6 +95,7 @@ namespace UnityPlayer
 					Console.WriteLine("No GUI control is at " + words[1] + ".");
 					return true;
 				}
+				AgeManager.PointAt(control);
 				PlayerLoop.SetMouseButton(0, true);
 				if (words.Length > 2)
 				{

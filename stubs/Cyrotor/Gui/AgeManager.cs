@@ -1,4 +1,4 @@
-// Replacement for the framework's Age GUI library: the GUI root (focus, cursor, textures), its utilities, localizer, tooltips and enums.
+// Replacement for the framework's Age GUI library: the GUI root (focus, the control under the mouse, cursor, textures), its utilities, localizer, tooltips and enums.
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
@@ -29,6 +29,8 @@ public class AgeManager : MonoBehaviour
 	public Vector2 ForcedCursorPosition;
 
 	private AgeControlTextField focusedControl;
+
+	private static AgeControl pointedControl;
 
 	public static AgeManager Instance { get; private set; }
 
@@ -64,6 +66,30 @@ public class AgeManager : MonoBehaviour
 		return Resources.Load<Texture2D>(texturePath);
 	}
 
+	// The mouse goes onto a GUI control (null: onto the game world); over a shown control it is covered.
+	public static void PointAt(AgeControl control)
+	{
+		AgeManager.pointedControl = control;
+		AgeManager.IsMouseCovered = AgeManager.IsShown(control);
+	}
+
+	private static bool IsShown(AgeControl control)
+	{
+		if (control == null || !control.gameObject.activeInHierarchy)
+		{
+			return false;
+		}
+		for (Transform transform = control.transform; transform != null; transform = transform.parent)
+		{
+			AgeTransform ageTransform = transform.GetComponent<AgeTransform>();
+			if (ageTransform != null && !ageTransform.Visible)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
 	public void SwitchHighDefinition(bool value)
 	{
 		AgeUtils.HighDefinition = value;
@@ -81,6 +107,7 @@ public class AgeManager : MonoBehaviour
 			this.focusedControl.KeyDown();
 		}
 		AgeManager.LastRealtimeSinceStartup = Time.realtimeSinceStartup;
+		AgeManager.IsMouseCovered = AgeManager.IsShown(AgeManager.pointedControl);
 	}
 }
 
