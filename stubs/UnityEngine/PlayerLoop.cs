@@ -83,14 +83,17 @@ namespace UnityEngine
 			}
 			PlayerLoop.Send("OnApplicationQuit", m => true);
 			PlayerLoop.quit = true;
+			// The scene unloads as a whole: every behaviour is disabled, then every one destroyed, so none outlives the singletons it reaches.
+			List<Object> parts = new List<Object>();
 			foreach (Object obj in PlayerLoop.objects.ToArray())
 			{
 				GameObject go = obj as GameObject;
 				if (go != null && go.transform.parent == null)
 				{
-					PlayerLoop.DestroyNow(go);
+					PlayerLoop.Gather(go, parts);
 				}
 			}
+			PlayerLoop.Teardown(parts);
 		}
 
 		public static void SetKey(KeyCode key, bool down)
@@ -261,11 +264,19 @@ namespace UnityEngine
 				PlayerLoop.Gather(go, parts);
 				go.transform.Attach(null);
 			}
-			else if (obj is Component)
+			else
 			{
-				parts.Add((Component)obj);
-				((Component)obj).go.components.Remove((Component)obj);
+				parts.Add(obj);
+				if (obj is Component)
+				{
+					((Component)obj).go.components.Remove((Component)obj);
+				}
 			}
+			PlayerLoop.Teardown(parts);
+		}
+
+		private static void Teardown(List<Object> parts)
+		{
 			foreach (Object part in parts)
 			{
 				MonoBehaviour m = part as MonoBehaviour;
@@ -278,7 +289,7 @@ namespace UnityEngine
 			foreach (Object part in parts)
 			{
 				MonoBehaviour m = part as MonoBehaviour;
-				if (m != null && m.awoken)
+				if (m != null && m.awoken && !m.destroyed)
 				{
 					PlayerLoop.Call(m, "OnDestroy", null, false);
 				}
@@ -287,7 +298,6 @@ namespace UnityEngine
 			{
 				part.destroyed = true;
 			}
-			obj.destroyed = true;
 			PlayerLoop.objects.RemoveAll(o => o.destroyed);
 			PlayerLoop.coroutines.RemoveAll(c => c.owner.destroyed);
 			PlayerLoop.invocations.RemoveAll(i => i.owner.destroyed);
