@@ -234,7 +234,7 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
-		public AnimationClip[] animationClips { get; set; }
+		public virtual AnimationClip[] animationClips { get; set; }
 	}
 
 	public class AnimatorOverrideController : RuntimeAnimatorController
@@ -242,6 +242,19 @@ namespace UnityEngine
 		private readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+		// The overridden controller's clips, each replaced by the clip set under its name.
+		public override AnimationClip[] animationClips
+		{
+			get
+			{
+				if (this.runtimeAnimatorController == null || this.runtimeAnimatorController.animationClips == null)
+				{
+					return null;
+				}
+				return Array.ConvertAll(this.runtimeAnimatorController.animationClips, clip => this[clip.name] ?? clip);
+			}
+		}
 
 		public AnimationClip this[string name]
 		{

@@ -382,7 +382,7 @@ namespace UnityPlayer
 		}
 
 		// A one-second clip of the state that the animator parameter leads to, ending with the sprite animation event.
-		private static AnimationClip Clip(string parameter, string spriteAnimEvent)
+		internal static AnimationClip Clip(string parameter, string spriteAnimEvent)
 		{
 			AnimationClip clip = new AnimationClip();
 			clip.name = parameter;
