@@ -140,7 +140,16 @@ namespace UnityPlayer
 			Scene.Get(scene[typeof(CrystalLiftPanel)], "buttonHightlightImage").gameObject.AddComponent<DynamicTextureLoader>();
 			Scene.Get(scene[typeof(DustBarPanel)], "roomEnergyBackground").gameObject.AddComponent<AgePrimitiveImage>();
 			Scene.Set(scene[typeof(DustBarPanel)], "roomEnergyPfb", PlayerLoop.Make<RoomEnergyItem>("RoomEnergyItem", true).transform);
-			Scene.Get(scene[typeof(NotificationPanel)], "notificationArea").gameObject.AddComponent<AgeModifierAlpha>();
+			AgeControlToggle dustBar = scene[typeof(DustBarPanel)].gameObject.AddComponent<AgeControlToggle>();
+			dustBar.OnSwitchObject = scene[typeof(DustBarPanel)].gameObject;
+			dustBar.OnSwitchMethod = "OnDustBarClick";
+			Component notification = scene[typeof(NotificationPanel)];
+			AgeModifierAlpha fade = Scene.Get(notification, "notificationArea").gameObject.AddComponent<AgeModifierAlpha>();
+			fade.StartAlpha = 1f;
+			fade.Duration = 4f;
+			Scene.Set(notification, "minDisplayDuration", 2f);
+			Scene.Set(notification, "maxDisplayDuration", 4f);
+			Scene.Bind(notification, "button", "OnNotifClick");
 			HeroItem heroItem = PlayerLoop.Make<HeroItem>("HeroItem", true);
 			heroItem.gameObject.AddComponent<AgeControlToggle>();
 			Scene.Get(heroItem, "backgroundPortrait").gameObject.AddComponent<AgeModifierColorSwitch>();
@@ -153,6 +162,7 @@ namespace UnityPlayer
 				Scene.Set(scene[typeof(MainGameScreen)], feedback, new AgePrimitiveLabel[] { label });
 			}
 			FIDSLootFeedbackItem lootFeedback = PlayerLoop.Make<FIDSLootFeedbackItem>("FIDSLootFeedbackItem", true);
+			lootFeedback.gameObject.AddComponent<AgeTransform>();
 			lootFeedback.gameObject.AddComponent<GameToScreenPositionSync>();
 			Scene.Set(scene[typeof(MainGameScreen)], "fidsLootFeedbackPfb", lootFeedback.gameObject);
 			CompetitorSlot slot = PlayerLoop.Make<CompetitorSlot>("CompetitorSlot", true);
