@@ -212,7 +212,8 @@ namespace UnityPlayer
 			Scene.Link(scene);
 		}
 
-		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers and the ready toggle, the chat panels' input field and line.
+		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers and the ready toggle, the chat panels' input field and line;
+		// the main menu's selection category, the multiplayer save list's line, the session list's line and filter, the lobby's difficulty and lobby type toggles and a slot's invite button.
 		private static void Menus(Dictionary<Type, Component> scene)
 		{
 			Scene.Set(scene[typeof(GameResolutionManager)], "gameplayResolution", new ScreenResolution { Width = 960, Height = 540 });
@@ -278,6 +279,48 @@ namespace UnityPlayer
 					}
 				}
 			}
+			Scene.Set(scene[typeof(MainMenuPanel)].gameObject.AddComponent<AGESelectableCategorySetter>(), "category", SelectionCategory.MainMenu);
+			MPSaveLine saveLine = PlayerLoop.Make<MPSaveLine>("MPSaveLine", true);
+			Scene.Line(saveLine, "OnClick");
+			Scene.Set(scene[typeof(MPSaveListPanel)], "linePrefab", saveLine.transform);
+			GameSessionLine sessionLine = PlayerLoop.Make<GameSessionLine>("GameSessionLine", true);
+			Scene.Line(sessionLine, "OnClickLineCB");
+			Scene.Set(scene[typeof(SessionListPanel)], "gameSessionLinePrefab", sessionLine.transform);
+			Component filter = Scene.Get(scene[typeof(SessionListPanel)], "filterDropList");
+			Scene.Set(filter, "OnSelectionObject", scene[typeof(SessionListPanel)].gameObject);
+			Scene.Set(filter, "OnSelectionMethod", "OnSelectFilter");
+			Component lobby = scene[typeof(GameSelectionPanel)];
+			GameDifficultyToggle[] difficulties = new GameDifficultyToggle[] { new GameDifficultyToggle { Difficulty = GameDifficulty.Easy }, new GameDifficultyToggle { Difficulty = GameDifficulty.Normal } };
+			for (int i = 0; i < difficulties.Length; i++)
+			{
+				difficulties[i].Toggle = Scene.Toggle(Scene.Get(lobby, "difficultyGroup"), difficulties[i].Difficulty + "DifficultyToggle", lobby, "On" + difficulties[i].Difficulty + "DifficultyToggleClick");
+			}
+			Scene.Set(lobby, "gameDifficultyToggles", difficulties);
+			LobbyTypeToggle[] lobbyTypes = new LobbyTypeToggle[] { new LobbyTypeToggle { Type = LobbyType.Private }, new LobbyTypeToggle { Type = LobbyType.Friends }, new LobbyTypeToggle { Type = LobbyType.Public } };
+			for (int i = 0; i < lobbyTypes.Length; i++)
+			{
+				lobbyTypes[i].Toggle = Scene.Toggle(Scene.Get(lobby, "lobbyTypeGroup"), lobbyTypes[i].Type + "LobbyToggle", lobby, "On" + lobbyTypes[i].Type + "LobbyToggleClick");
+			}
+			Scene.Set(lobby, "lobbyTypeToggles", lobbyTypes);
+			Scene.Bind(slot, "inviteButton", "OnInviteButtonClick");
+		}
+
+		// A table line: a GUI transform clicked as a button bound to the line's handler.
+		private static void Line(Component line, string method)
+		{
+			line.gameObject.AddComponent<AgeTransform>();
+			AgeControlButton button = line.gameObject.AddComponent<AgeControlButton>();
+			button.OnActivateObject = line.gameObject;
+			button.OnActivateMethod = method;
+		}
+
+		private static AgeControlToggle Toggle(Component group, string name, Component owner, string method)
+		{
+			AgeControlToggle toggle = new GameObject(name).AddComponent<AgeControlToggle>();
+			toggle.transform.SetParent(group.transform);
+			toggle.OnSwitchObject = owner.gameObject;
+			toggle.OnSwitchMethod = method;
+			return toggle;
 		}
 
 		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface).
