@@ -23,7 +23,7 @@ namespace UnityPlayer.Tests
 			Room room = SingletonManager.Get<Dungeon>().StartRoom;
 			Player.Run("key F4", "point Room_Sewer[StartRoom]/Template_Content/Floor", "mouse 0", "frames 150", "key Delete");
 			MinorModule module = room.MinorModules[0];
-			PlayerLoop.PointAt(module.GetComponent<Collider>());
+			Player.PointAt(module.GetComponent<Collider>());
 			Player.Run("mouse 0", "frames 30", "key Delete");
 			Assert.DoesNotContain(module, room.MinorModules);
 		}
@@ -35,7 +35,7 @@ namespace UnityPlayer.Tests
 			Door door = Door.OpenableDoors.Find(candidate => candidate.Room1.IsVisible != candidate.Room2.IsVisible);
 			Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
 			door.OpenForCrystalPhase(door.Room1.IsVisible ? door.Room1 : door.Room2);
-			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			Player.PointAt(room.GetComponent<Collider>());
 			Player.Run("frames 30", "mouse 2");
 			Assert.True(room.IsPowered);
 			Player.Run("mouse 2");

@@ -14,7 +14,7 @@ namespace UnityPlayer.Tests
 			Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
 			int turn = dungeon.Turn;
 			Player.Run("click HeroItem0 OnLeftClick");
-			PlayerLoop.PointAt(door.GetComponent<Collider>());
+			Player.PointAt(door.GetComponent<Collider>());
 			Player.Run("mouse 1", "frames 300");
 			Assert.Contains(room, dungeon.OpenedRooms);
 			Assert.Equal(turn + 1, dungeon.Turn);

@@ -41,7 +41,7 @@ namespace UnityPlayer.Tests
 			Player.Run("click HeroItem1 OnLeftClick", "frames 10");
 			Hero hero = Hero.SelectedHeroes[0];
 			Assert.NotSame(room, hero.RoomElement.ParentRoom);
-			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			Player.PointAt(room.GetComponent<Collider>());
 			Player.Run("mouse 1", "frames 300");
 			Assert.Same(room, hero.RoomElement.ParentRoom);
 			Assert.True(Vector3.Distance(room.CenterPosition, hero.transform.position) < 1f);

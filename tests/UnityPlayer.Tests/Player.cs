@@ -65,6 +65,13 @@ namespace UnityPlayer.Tests
 			}
 		}
 
+		// The mouse goes onto the game world at the collider, off any GUI control.
+		public static void PointAt(UnityEngine.Collider collider)
+		{
+			UnityEngine.PlayerLoop.PointAt(collider);
+			AgeManager.PointAt(null);
+		}
+
 		public static string Log
 		{
 			get { return Player.output.ToString(); }

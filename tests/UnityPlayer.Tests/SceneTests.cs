@@ -15,7 +15,7 @@ namespace UnityPlayer.Tests
 			door.OpenForCrystalPhase(door.Room1.IsVisible ? door.Room1 : door.Room2);
 			Player.Run("frames 30", "press DustBarPanel");
 			bool powerMode = Services.GetService<IGameControlService>().RoomPowerMode;
-			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			Player.PointAt(room.GetComponent<Collider>());
 			Player.Run("mouse 0");
 			bool powered = room.IsPowered;
 			Player.Run("press DustBarPanel");
