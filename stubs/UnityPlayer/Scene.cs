@@ -82,6 +82,7 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(OutGameView)], "screenName", "MainMenuScreen");
 			Scene.Set(scene[typeof(GameLoadingView)], "screenName", "GameLoadingScreen");
 			Scene.Set(scene[typeof(GameView)], "screenName", "MainGameScreen");
+			scene[typeof(CameraDragSupport)].gameObject.AddComponent<CamDragSupportCursorTarget>();
 			Component camera = scene[typeof(GameCameraManager)];
 			string[] names = { "controlsMoveSpeed", "defaultSmoothedFocusMoveSpeed", "defaultLinearFocusMoveSpeed", "visibilityMaxXDelta", "visibilityMaxZDelta", "positionTolerance", "defaultScale", "zoomInSpeed", "zoomInScale", "zoomOutDuration", "scaleTargetTolerance", "zoomMinDuration", "tacticalMapCameraSizeFactor", "tacticalMapCameraInitSize" };
 			float[] values = { 10f, 10f, 20f, 10f, 10f, 0.1f, 1f, 2f, 2f, 0.5f, 0.01f, 1f, 1.1f, 540f };
@@ -251,7 +252,7 @@ namespace UnityPlayer
 				GameObject picture = new GameObject("Picture" + i);
 				picture.transform.SetParent(page.transform);
 				picture.AddComponent<SpriteRenderer>();
-				Scene.Set(picture.AddComponent<PictureAchievementUnlock>(), "unlockingAchievement", i == 0 ? AchievementName.HERO_H0001_UNLOCKER : AchievementName.HERO_H0003_UNLOCKER);
+				Scene.Set(picture.AddComponent<PictureAchievementUnlock>(), "unlockingAchievement", i == 0 ? AchievementName.HERO_H0001_UNLOCKER : AchievementName.OPENER);
 			}
 			CompetitorSlot slot = ((GameObject)Scene.Field(typeof(GameSelectionPanel), "competitorSlotPrefab").GetValue(scene[typeof(GameSelectionPanel)])).GetComponent<CompetitorSlot>();
 			AgeTransform[] numbers = new AgeTransform[4];
@@ -392,6 +393,7 @@ namespace UnityPlayer
 			PlayerLoop.Make<LiftCrystal>("LiftCrystal", false).transform.SetParent(lift.transform);
 			DungeonContent.Animated(lift.gameObject);
 			Component endLevel = scene[typeof(EndLevelPanel)];
+			Scene.Get(endLevel, "portraitPfb").gameObject.AddComponent<AgePrimitiveImage>();
 			int floors = 0;
 			foreach (ShipConfig ship in Databases.GetDatabase<ShipConfig>(true).GetValues())
 			{
