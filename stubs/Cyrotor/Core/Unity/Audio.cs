@@ -1,4 +1,4 @@
-// Replacement for the framework's audio (plain stand-in, no sound): keeps volumes and what plays, logs the events it is asked to play.
+// Replacement for the framework's audio (plain stand-in, no sound): keeps the volumes in the settings registry and what plays, logs the events it is asked to play.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,15 +72,36 @@ namespace Cyrotor.Unity.Audio
 
 		private readonly Dictionary<string, LayeredEvent> musics = new Dictionary<string, LayeredEvent>();
 
-		public float MasterVolume { get; set; } = 1f;
+		// The volumes are settings: kept in the registry (saved with it, read back at start).
+		public float MasterVolume
+		{
+			get { return Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/MasterVolume", 1f); }
+			set { Cyrotor.Unity.Framework.Application.Registry.SetValue<float>("Settings/Audio/MasterVolume", value); }
+		}
 
-		public float MusicVolume { get; set; } = 1f;
+		public float MusicVolume
+		{
+			get { return Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/MusicVolume", 1f); }
+			set { Cyrotor.Unity.Framework.Application.Registry.SetValue<float>("Settings/Audio/MusicVolume", value); }
+		}
 
-		public float SFXVolume { get; set; } = 1f;
+		public float SFXVolume
+		{
+			get { return Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/SFXVolume", 1f); }
+			set { Cyrotor.Unity.Framework.Application.Registry.SetValue<float>("Settings/Audio/SFXVolume", value); }
+		}
 
-		public float AmbianceVolume { get; set; } = 1f;
+		public float AmbianceVolume
+		{
+			get { return Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/AmbianceVolume", 1f); }
+			set { Cyrotor.Unity.Framework.Application.Registry.SetValue<float>("Settings/Audio/AmbianceVolume", value); }
+		}
 
-		public float GUIVolume { get; set; } = 1f;
+		public float GUIVolume
+		{
+			get { return Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/GUIVolume", 1f); }
+			set { Cyrotor.Unity.Framework.Application.Registry.SetValue<float>("Settings/Audio/GUIVolume", value); }
+		}
 
 		public string CurrentLayeredMusicName { get; private set; }
 
