@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Reflection;
 using Cyrotor;
 using UnityEngine;
 
@@ -39,14 +40,20 @@ public class DungeonsApplication : Cyrotor.Unity.Framework.Application
 		}
 	}
 
-	// The hash of the data folders, taken the way HashManager takes it, the first time it is asked for.
+	// The hash of the shipped data folders, taken by the build the way HashManager takes it and fixed in the program (Assembly-CSharp.csproj).
 	public static string Hash
 	{
 		get
 		{
 			if (DungeonsApplication.hash == null)
 			{
-				DungeonsApplication.hash = HashManager.HashGame(true);
+				foreach (AssemblyMetadataAttribute metadata in typeof(DungeonsApplication).Assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), false))
+				{
+					if (metadata.Key == "DataHash")
+					{
+						DungeonsApplication.hash = metadata.Value;
+					}
+				}
 			}
 			return DungeonsApplication.hash;
 		}
