@@ -1,0 +1,51 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class EquipmentTests
+	{
+		private static float AttackPowerAndDefense(SimMonoBehaviour unit)
+		{
+			return unit.GetSimPropertyValue(SimulationProperties.AttackPower) + unit.GetSimPropertyValue(SimulationProperties.Defense);
+		}
+
+		[Fact]
+		public void AnItemFoundBehindADoorIsEquippedFromTheBackpackAndUnequippedWithTheGuiClicks()
+		{
+			// A new game from the main menu on the floor of seed 2, where the first room opened holds a hero item.
+			Player.MainMenu();
+			RandomGenerator.SetSeed(2);
+			Player.Run("click MainMenuPanel OnNewGameButtonClick");
+			if (SingletonManager.Get<RequesterPanel>().IsVisible)
+			{
+				Player.Run("click RequesterPanel OnYesButtonClicked");
+			}
+			Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
+			Door door = Door.OpenableDoors[0];
+			Player.Run("key BackQuote", "frames 2", string.Format(CultureInfo.InvariantCulture, "point Door[local] {0} {1}", door.transform.position.x, door.transform.position.z), "mouse 1", "frames 300");
+			ItemHero found = UnityEngine.Object.FindObjectsOfType<ItemHero>().Single();
+			Player.Run(string.Format(CultureInfo.InvariantCulture, "point Room_Sewer {0} {1}", found.transform.position.x, found.transform.position.z), "mouse 1", "frames 400");
+			InventoryItem item = SingletonManager.Get<Dungeon>().BackpackInventory.Items.Single();
+
+			// The status panel shows the first selected hero's slots beside the backpack; the item, then the slot that holds it, are clicked.
+			Player.Run("key K", "frames 10");
+			Hero hero = Hero.SelectedHeroes[0];
+			int slot = Array.FindIndex(hero.EquipmentSlots, equipmentSlot => equipmentSlot.CanHoldItem(item));
+			float before = EquipmentTests.AttackPowerAndDefense(hero);
+			float bonus = item.SimulationObject.GetPropertyValue(SimulationProperties.AttackPower) + item.SimulationObject.GetPropertyValue(SimulationProperties.Defense);
+			Player.Run("click SubInventoryPanel/iventoryListContainer/InventoryList/InventoryTable/InventoryItem0 OnItemButtonClick", "frames 5", "click HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + " OnSlotButtonClick", "frames 30");
+			Assert.Same(item, hero.EquipmentSlots[slot].EquippedItem);
+			Assert.Empty(SingletonManager.Get<Dungeon>().BackpackInventory.Items);
+			Assert.True(bonus > 0f);
+			Assert.Equal(before + bonus, EquipmentTests.AttackPowerAndDefense(hero));
+
+			Player.Run("click HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + " OnUnequipButtonClick", "frames 30");
+			Assert.Null(hero.EquipmentSlots[slot].EquippedItem);
+			Assert.Same(item, SingletonManager.Get<Dungeon>().BackpackInventory.Items.Single());
+			Assert.Equal(before, EquipmentTests.AttackPowerAndDefense(hero));
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class ProfileTests
+	{
+		// The scores the journal's table shows.
+		private static string[] ShownScores()
+		{
+			return SingletonManager.Get<HighscoresPanel>().GetComponentsInChildren<HighscoreItem>().Where(item => item.GetComponent<AgeTransform>().Visible).Select(item => item.transform.FindChild("scoreLabel").GetComponent<AgePrimitiveLabel>().Text.Trim()).ToArray();
+		}
+
+		[Fact]
+		public void TheJournalListsTheNewHighScoreOfAGameOverInTheSameRun()
+		{
+			Player.NewGame();
+			string log = Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
+			for (int frame = 0; frame < 3000 && !log.Contains("shown: GameOverPanel"); frame += 30)
+			{
+				log += Player.Run("frames 30");
+			}
+			string score = Regex.Match(log, "New high score: (\\d+)").Groups[1].Value;
+			Assert.NotEqual(string.Empty, score);
+
+			Assert.Contains("shown: JournalPanel", Player.Run("click GameOverPanel OnClickContinue", "frames 200"));
+			Assert.Contains(score, ProfileTests.ShownScores());
+			Player.Run("click JournalPanel OnCloseButtonClick", "frames 10", "click MainMenuPanel OnJournalButtonClick", "frames 10");
+			Assert.Contains(score, ProfileTests.ShownScores());
+			Player.Run("click JournalPanel OnCloseButtonClick");
+		}
+	}
+}
