@@ -49,10 +49,16 @@ namespace Cyrotor.Unity.Messaging
 		}
 	}
 
+	// Writes a missing string as an empty one.
 	public class BinaryWriter : System.IO.BinaryWriter
 	{
 		public BinaryWriter(Stream output) : base(output)
 		{
+		}
+
+		public override void Write(string value)
+		{
+			base.Write(value ?? string.Empty);
 		}
 	}
 

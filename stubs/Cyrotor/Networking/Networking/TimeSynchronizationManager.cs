@@ -1,4 +1,5 @@
-// Replacement for the framework's time synchronization: one process, one clock, always in sync.
+// Replacement for the framework's time synchronization: the players' processes share this machine's clock, so they are always in sync.
+using System;
 using System.Collections;
 using Cyrotor.Unity.Framework;
 
@@ -25,7 +26,8 @@ namespace Cyrotor.Unity.Networking
 		{
 			get
 			{
-				return UnityEngine.Time.realtimeSinceStartup;
+				// The seconds of the current day (UTC): small enough that the float times of the RPCs keep their hundredths.
+				return DateTime.UtcNow.TimeOfDay.TotalSeconds;
 			}
 		}
 

@@ -1,5 +1,6 @@
-// Replacement for the framework's Steam session: the session's lobby, its lobby and member data, its slots and its chat.
+// Replacement for the framework's Steam session: the session's lobby (hosted or joined), its lobby and member data, its slots, its kicks and its chat.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using Cyrotor.Interop.Steamworks;
 
@@ -7,6 +8,10 @@ namespace Cyrotor.Unity.Session
 {
 	public abstract class SessionSteam : Session
 	{
+		private readonly List<ulong> slottedMembers = new List<ulong>();
+
+		private bool joining;
+
 		protected SessionSteam()
 		{
 			this.UserID = (ulong)SteamAPI.SteamUser.SteamID;
@@ -34,10 +39,30 @@ namespace Cyrotor.Unity.Session
 			this.IsAborted = false;
 			this.IsHosting = true;
 			this.SteamIDLobby = MatchMaking.CreateLobby((sessionMode == SessionMode.Single) ? SteamMatchMaking.ELobbyType.k_ELobbyTypePrivate : SteamMatchMaking.ELobbyType.k_ELobbyTypePublic, maxPlayerCount);
+			Diagnostics.Log("[Session] Created the lobby {0}.", this.SteamIDLobby);
 			MatchMaking.LobbyDataUpdate += this.MatchMaking_LobbyDataUpdate;
 			MatchMaking.LobbyChatMessage += this.MatchMaking_LobbyChatMessage;
 			this.AssignSlots();
 			this.PostStateChange(typeof(SessionState_Opened));
+		}
+
+		// Joins another host's lobby; the session opens once the host has given the local user a slot.
+		public bool Join(SessionMode sessionMode, ulong lobbyID)
+		{
+			this.SessionMode = sessionMode;
+			this.IsAborted = false;
+			this.IsHosting = false;
+			if (!MatchMaking.JoinLobby(new SteamID(lobbyID)))
+			{
+				return false;
+			}
+			this.SteamIDLobby = new SteamID(lobbyID);
+			Diagnostics.Log("[Session] Joined the lobby {0} of {1}.", lobbyID, this.GetOwnerId());
+			this.joining = true;
+			MatchMaking.LobbyDataUpdate += this.MatchMaking_LobbyDataUpdate;
+			MatchMaking.LobbyChatMessage += this.MatchMaking_LobbyChatMessage;
+			this.MatchMaking_LobbyDataUpdate(lobbyID, lobbyID);
+			return true;
 		}
 
 		public override ulong[] GetActiveLobbyMembers()
@@ -136,12 +161,25 @@ namespace Cyrotor.Unity.Session
 			{
 				return;
 			}
-			foreach (ulong member in this.GetActiveLobbyMembers())
+			ulong[] members = this.GetActiveLobbyMembers();
+			// A member gone frees its slot, and a kick from that slot is done with.
+			foreach (ulong member in this.slottedMembers.ToArray())
+			{
+				if (Array.IndexOf(members, member) < 0)
+				{
+					string slotKey = string.Format(LOBBYDATA_SLOT_INDEX_BY_PLAYER_ID, member);
+					this.slottedMembers.Remove(member);
+					this.SetLobbyData(string.Format(LOBBYDATA_KICK_BY_SLOT_INDEX, this.GetLobbyDataString(slotKey)), string.Empty);
+					this.SetLobbyData(slotKey, string.Empty);
+				}
+			}
+			foreach (ulong member in members)
 			{
 				if (this.GetLobbyDataObject(string.Format(LOBBYDATA_SLOT_INDEX_BY_PLAYER_ID, member)) != null)
 				{
 					continue;
 				}
+				this.slottedMembers.Add(member);
 				int slotIndex = 0;
 				while (this.GetPlayerIdFromSlotIndex(slotIndex) != null)
 				{
@@ -176,6 +214,21 @@ namespace Cyrotor.Unity.Session
 			}
 			this.ServerId = MatchMaking.GetLobbyGameServer(this.SteamIDLobby);
 			this.AssignSlots();
+			string slotIndex = this.GetLobbyDataString(string.Format(LOBBYDATA_SLOT_INDEX_BY_PLAYER_ID, this.UserID));
+			if (!this.IsHosting && this.GetLobbyDataObject(string.Format(LOBBYDATA_KICK_BY_SLOT_INDEX, slotIndex)) != null)
+			{
+				// The host has kicked the local user: it leaves the lobby and the session is aborted.
+				Diagnostics.Log("[Session] Kicked from the lobby {0} ({1}).", this.SteamIDLobby, this.GetLobbyDataString(string.Format(LOBBYDATA_KICK_BY_SLOT_INDEX, slotIndex)));
+				this.IsAborted = true;
+				this.Close();
+				this.OnSessionChange(new SessionChangeEventArgs(SessionChangeAction.Aborted, this));
+				return;
+			}
+			if (this.joining && !string.IsNullOrEmpty(slotIndex))
+			{
+				this.joining = false;
+				this.PostStateChange(typeof(SessionState_Opened));
+			}
 			if (this.LobbyDataChange != null)
 			{
 				this.LobbyDataChange(this, new LobbyDataChangeEventArgs());

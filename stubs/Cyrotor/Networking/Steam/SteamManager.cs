@@ -1,4 +1,4 @@
-// Stand-in for Steam: the platform manager; it starts the in-process Steam, signs in its one local user and runs the callbacks each frame.
+// Stand-in for Steam: the platform manager; it starts Steam, signs in the local user of this user folder and runs the callbacks each frame.
 using System;
 using System.Collections;
 using Cyrotor.Interop.Steamworks;

@@ -1,4 +1,4 @@
-// Stand-in for Steam: the match-making manager; it lists the in-process lobbies and answers lobby queries.
+// Stand-in for Steam: the match-making manager; it lists the lobbies of the shared folder and answers lobby queries.
 using System;
 using System.Collections;
 using Cyrotor.Interop.Steamworks;

@@ -1,7 +1,8 @@
-// Stand-in for Steam: P2P networking; the packets of the local user and of the local game server loop back inside the process.
+// Stand-in for Steam: P2P networking; the packets between the local user and the local game server loop back inside the process, the others go through the inboxes of the shared folder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
@@ -13,6 +14,7 @@ namespace Cyrotor.Unity.Steam
 	{
 		private readonly Dictionary<short, Func<Message>> messageClasses = new Dictionary<short, Func<Message>>();
 		private readonly List<Packet> packets = new List<Packet>();
+		private long sentCount;
 
 		public event EventHandler<ConnectionStateChangedEventArgs> ConnectionStateChanged;
 
@@ -48,7 +50,12 @@ namespace Cyrotor.Unity.Steam
 			packet.ToGameServer = !isHost && steamIDRemote == gameServerID && gameServerID != 0UL;
 			if (steamIDRemote != SteamUser.LocalSteamID && !packet.ToGameServer)
 			{
-				return false;
+				// Named by the time it was sent, so that the receiver takes the packets of all its senders in order.
+				string name = string.Format("{0:D19}-{1:D9}-{2}.p2p", DateTime.UtcNow.Ticks, this.sentCount++, packet.Sender);
+				Directory.CreateDirectory(SteamAPI.Inbox(steamIDRemote));
+				File.WriteAllBytes(Path.Combine(SteamAPI.Inbox(steamIDRemote), name + ".tmp"), message);
+				File.Move(Path.Combine(SteamAPI.Inbox(steamIDRemote), name + ".tmp"), Path.Combine(SteamAPI.Inbox(steamIDRemote), name));
+				return true;
 			}
 			this.packets.Add(packet);
 			return true;
@@ -61,6 +68,11 @@ namespace Cyrotor.Unity.Steam
 
 		private void Update()
 		{
+			this.Receive(SteamUser.LocalSteamID, false);
+			if (SteamAPI.SteamGameServer != null)
+			{
+				this.Receive((ulong)SteamAPI.SteamGameServer.SteamID, true);
+			}
 			while (this.packets.Count > 0)
 			{
 				Packet packet = this.packets[0];
@@ -78,6 +90,26 @@ namespace Cyrotor.Unity.Steam
 				{
 					handler(this, new NetworkingMessageReceivedEventArgs(message, packet.Sender));
 				}
+			}
+		}
+
+		// Takes the packets that other processes left in the inbox of the local user or of the local game server.
+		private void Receive(ulong steamID, bool toGameServer)
+		{
+			if (!Directory.Exists(SteamAPI.Inbox(steamID)))
+			{
+				return;
+			}
+			string[] paths = Directory.GetFiles(SteamAPI.Inbox(steamID), "*.p2p");
+			Array.Sort(paths, StringComparer.Ordinal);
+			foreach (string path in paths)
+			{
+				Packet packet = new Packet();
+				packet.Data = File.ReadAllBytes(path);
+				packet.Sender = ulong.Parse(Path.GetFileNameWithoutExtension(path).Split('-')[2]);
+				packet.ToGameServer = toGameServer;
+				this.packets.Add(packet);
+				File.Delete(path);
 			}
 		}
 

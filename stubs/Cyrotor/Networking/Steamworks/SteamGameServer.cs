@@ -1,4 +1,5 @@
-// Stand-in for Steam: the game server of this process; it logs on at once and accepts the auth ticket of the local user.
+// Stand-in for Steam: the game server of this process, with an id of its user's; it logs on at once and accepts the auth ticket that names its sender.
+using System;
 using System.Collections.Generic;
 
 namespace Cyrotor.Interop.Steamworks
@@ -33,7 +34,7 @@ namespace Cyrotor.Interop.Steamworks
 
 	public class SteamGameServer
 	{
-		public const ulong LocalGameServerSteamID = 90071992547409921UL;
+		public static readonly ulong LocalGameServerSteamID = 90071992547409920UL + SteamUser.AccountID;
 
 		private readonly HashSet<ulong> authSessions = new HashSet<ulong>();
 
@@ -59,6 +60,7 @@ namespace Cyrotor.Interop.Steamworks
 				return false;
 			}
 			SteamAPI.SteamGameServer = new SteamGameServer();
+			SteamAPI.ClearInbox(LocalGameServerSteamID);
 			return true;
 		}
 
@@ -95,7 +97,7 @@ namespace Cyrotor.Interop.Steamworks
 
 		public EBeginAuthSessionResult BeginAuthSession(ref byte[] ticket, int ticketLength, ulong steamID)
 		{
-			if (steamID != SteamUser.LocalSteamID || ticket == null)
+			if (ticket == null || ticketLength != sizeof(ulong) || BitConverter.ToUInt64(ticket, 0) != steamID)
 			{
 				return EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidTicket;
 			}

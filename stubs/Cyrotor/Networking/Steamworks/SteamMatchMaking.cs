@@ -1,15 +1,18 @@
-// Stand-in for Steam: lobbies kept in memory in the process; data changes and chat reach the members at once.
+// Stand-in for Steam: lobbies kept in the shared folder, a folder a lobby holding the owner's lobby data and, for each member, its member data and its chat lines; the local user's changes reach its session at once, the others' when the lobby is polled.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 
 namespace Cyrotor.Interop.Steamworks
 {
 	public class SteamMatchMaking
 	{
-		private static ulong nextLobbyID = 109775240917155841UL;
+		private static readonly Random random = new Random();
 
 		private readonly Dictionary<ulong, Lobby> lobbies = new Dictionary<ulong, Lobby>();
 		private readonly List<ulong> lobbyList = new List<ulong>();
+		private readonly Dictionary<ulong, string> memberNames = new Dictionary<ulong, string>();
 
 		public enum ELobbyType
 		{
@@ -29,56 +32,78 @@ namespace Cyrotor.Interop.Steamworks
 
 		public SteamID CreateLobby(ELobbyType lobbyType, int maxMembers)
 		{
-			Lobby lobby = new Lobby();
+			Lobby lobby = new Lobby(109775240917155840UL + (ulong)random.Next(1, int.MaxValue));
 			lobby.Owner = SteamUser.LocalSteamID;
 			lobby.Type = lobbyType;
 			lobby.MaxMembers = maxMembers;
-			lobby.Members.Add(SteamUser.LocalSteamID);
-			ulong lobbyID = nextLobbyID++;
-			this.lobbies.Add(lobbyID, lobby);
-			return new SteamID(lobbyID);
+			this.Enter(lobby);
+			lobby.WriteData();
+			return new SteamID(lobby.ID);
 		}
 
 		public bool JoinLobby(SteamID steamIDLobby)
 		{
-			Lobby lobby = this.Find(steamIDLobby);
-			if (lobby == null || lobby.Members.Count >= lobby.MaxMembers)
+			Lobby lobby = Lobby.Read((ulong)steamIDLobby, null, this.memberNames);
+			if (lobby == null || (!lobby.Members.Contains(SteamUser.LocalSteamID) && lobby.Members.Count >= lobby.MaxMembers))
 			{
 				return false;
 			}
-			if (!lobby.Members.Contains(SteamUser.LocalSteamID))
-			{
-				lobby.Members.Add(SteamUser.LocalSteamID);
-				this.OnLobbyDataUpdate((ulong)steamIDLobby, (ulong)steamIDLobby);
-			}
+			this.Enter(lobby);
+			this.OnLobbyDataUpdate(lobby.ID, lobby.ID);
 			return true;
 		}
 
 		public void LeaveLobby(SteamID steamIDLobby)
 		{
 			Lobby lobby = this.Find(steamIDLobby);
-			if (lobby == null || !lobby.Members.Remove(SteamUser.LocalSteamID))
+			if (lobby == null || !lobby.Joined)
 			{
 				return;
 			}
+			lobby = Lobby.Read(lobby.ID, lobby, this.memberNames) ?? lobby;
+			this.lobbies[lobby.ID] = lobby;
+			lobby.Joined = false;
+			lobby.Members.Remove(SteamUser.LocalSteamID);
 			lobby.MemberData.Remove(SteamUser.LocalSteamID);
+			File.Delete(lobby.MemberFile(SteamUser.LocalSteamID));
+			File.Delete(lobby.ChatFile(SteamUser.LocalSteamID));
 			if (lobby.Members.Count == 0)
 			{
-				this.lobbies.Remove((ulong)steamIDLobby);
+				this.lobbies.Remove(lobby.ID);
+				try
+				{
+					Directory.Delete(lobby.Folder, true);
+				}
+				catch (IOException)
+				{
+					// Someone is joining it: the lobby stays theirs.
+				}
 				return;
 			}
-			lobby.Owner = lobby.Members[0];
-			this.OnLobbyDataUpdate((ulong)steamIDLobby, (ulong)steamIDLobby);
+			if (lobby.Owner == SteamUser.LocalSteamID)
+			{
+				lobby.Owner = lobby.Members[0];
+				lobby.WriteData();
+			}
+			this.OnLobbyDataUpdate(lobby.ID, lobby.ID);
 		}
 
 		public int RequestLobbyList()
 		{
 			this.lobbyList.Clear();
-			foreach (KeyValuePair<ulong, Lobby> pair in this.lobbies)
+			string folder = Path.Combine(SteamAPI.Folder, "lobbies");
+			foreach (string path in Directory.Exists(folder) ? Directory.GetDirectories(folder) : new string[0])
 			{
-				if (pair.Value.Type == ELobbyType.k_ELobbyTypePublic && pair.Value.Members.Count < pair.Value.MaxMembers)
+				ulong lobbyID;
+				Lobby lobby = ulong.TryParse(Path.GetFileName(path), out lobbyID) ? Lobby.Read(lobbyID, null, this.memberNames) : null;
+				if (lobby == null || this.lobbies.ContainsKey(lobbyID) && this.lobbies[lobbyID].Joined)
 				{
-					this.lobbyList.Add(pair.Key);
+					continue;
+				}
+				this.lobbies[lobbyID] = lobby;
+				if (lobby.Type == ELobbyType.k_ELobbyTypePublic && lobby.Members.Count > 0 && lobby.Members.Count < lobby.MaxMembers)
+				{
+					this.lobbyList.Add(lobbyID);
 				}
 			}
 			return this.lobbyList.Count;
@@ -102,6 +127,7 @@ namespace Cyrotor.Interop.Steamworks
 			if (lobby != null && lobby.Owner == SteamUser.LocalSteamID)
 			{
 				lobby.Data[key] = value;
+				lobby.WriteData();
 				this.OnLobbyDataUpdate((ulong)steamIDLobby, (ulong)steamIDLobby);
 			}
 		}
@@ -125,13 +151,8 @@ namespace Cyrotor.Interop.Steamworks
 			{
 				return;
 			}
-			Dictionary<string, string> data;
-			if (!lobby.MemberData.TryGetValue(SteamUser.LocalSteamID, out data))
-			{
-				data = new Dictionary<string, string>();
-				lobby.MemberData.Add(SteamUser.LocalSteamID, data);
-			}
-			data[key] = value;
+			lobby.MemberData[SteamUser.LocalSteamID][key] = value;
+			lobby.WriteMember();
 			this.OnLobbyDataUpdate((ulong)steamIDLobby, SteamUser.LocalSteamID);
 		}
 
@@ -165,6 +186,7 @@ namespace Cyrotor.Interop.Steamworks
 			{
 				return false;
 			}
+			File.AppendAllText(lobby.ChatFile(SteamUser.LocalSteamID), Uri.EscapeDataString(message) + "\n");
 			if (this.LobbyChatMessage != null)
 			{
 				this.LobbyChatMessage((ulong)steamIDLobby, SteamUser.LocalSteamID, message);
@@ -178,6 +200,7 @@ namespace Cyrotor.Interop.Steamworks
 			if (lobby != null && lobby.Owner == SteamUser.LocalSteamID)
 			{
 				lobby.GameServer = (ulong)steamIDGameServer;
+				lobby.WriteData();
 				this.OnLobbyDataUpdate((ulong)steamIDLobby, (ulong)steamIDLobby);
 			}
 		}
@@ -194,7 +217,64 @@ namespace Cyrotor.Interop.Steamworks
 			if (lobby != null && lobby.Owner == SteamUser.LocalSteamID)
 			{
 				lobby.Type = lobbyType;
+				lobby.WriteData();
 			}
+		}
+
+		// The persona name of a member of a lobby seen by this user.
+		internal string GetMemberName(ulong steamID)
+		{
+			string name;
+			return this.memberNames.TryGetValue(steamID, out name) ? name : "[unknown]";
+		}
+
+		// Reads the lobbies the local user is in again and reports what the other members changed or said since.
+		internal void Poll()
+		{
+			foreach (Lobby previous in new List<Lobby>(this.lobbies.Values))
+			{
+				Lobby lobby = previous.Joined ? Lobby.Read(previous.ID, previous, this.memberNames) : null;
+				if (lobby == null)
+				{
+					continue;
+				}
+				this.lobbies[lobby.ID] = lobby;
+				if (lobby.Text != previous.Text || string.Join(" ", lobby.Members) != string.Join(" ", previous.Members))
+				{
+					this.OnLobbyDataUpdate(lobby.ID, lobby.ID);
+				}
+				foreach (ulong member in lobby.Members)
+				{
+					string text;
+					if (member != SteamUser.LocalSteamID && (!previous.MemberTexts.TryGetValue(member, out text) || text != lobby.MemberTexts[member]))
+					{
+						this.OnLobbyDataUpdate(lobby.ID, member);
+					}
+				}
+				foreach (ulong member in lobby.Members)
+				{
+					foreach (string message in member != SteamUser.LocalSteamID ? lobby.ReadChat(member) : new List<string>())
+					{
+						if (this.LobbyChatMessage != null)
+						{
+							this.LobbyChatMessage(lobby.ID, member, message);
+						}
+					}
+				}
+			}
+		}
+
+		private void Enter(Lobby lobby)
+		{
+			this.lobbies[lobby.ID] = lobby;
+			lobby.Joined = true;
+			lobby.JoinedAt = DateTime.UtcNow.Ticks;
+			if (!lobby.Members.Contains(SteamUser.LocalSteamID))
+			{
+				lobby.Members.Add(SteamUser.LocalSteamID);
+			}
+			lobby.MemberData[SteamUser.LocalSteamID] = new Dictionary<string, string>();
+			lobby.WriteMember();
 		}
 
 		private Lobby Find(SteamID steamIDLobby)
@@ -211,15 +291,155 @@ namespace Cyrotor.Interop.Steamworks
 			}
 		}
 
+		// A lobby as last read or written. Its file: "owner type maxMembers gameServer", then a "key value" line for each lobby data; a member's file: "joinedAt processID name", then its member data. Names, keys and values are escaped.
 		private class Lobby
 		{
+			public readonly ulong ID;
 			public readonly List<ulong> Members = new List<ulong>();
 			public readonly Dictionary<string, string> Data = new Dictionary<string, string>();
 			public readonly Dictionary<ulong, Dictionary<string, string>> MemberData = new Dictionary<ulong, Dictionary<string, string>>();
+			public readonly Dictionary<ulong, string> MemberTexts = new Dictionary<ulong, string>();
+			public readonly Dictionary<ulong, long> ChatRead = new Dictionary<ulong, long>();
 			public ulong Owner;
 			public ELobbyType Type;
 			public int MaxMembers;
 			public ulong GameServer;
+			public string Text;
+			public bool Joined;
+			public long JoinedAt;
+
+			public Lobby(ulong id)
+			{
+				this.ID = id;
+			}
+
+			public string Folder
+			{
+				get
+				{
+					return Path.Combine(SteamAPI.Folder, "lobbies", this.ID.ToString());
+				}
+			}
+
+			// The lobby in the folder, its members those whose process still runs (a lobby owned by a member gone passes to the next); null if it is no more. Chat lines already there are not read again.
+			public static Lobby Read(ulong lobbyID, Lobby previous, Dictionary<ulong, string> names)
+			{
+				Lobby lobby = new Lobby(lobbyID);
+				lobby.Text = SteamAPI.ReadFile(Path.Combine(lobby.Folder, "lobby"));
+				if (lobby.Text == null)
+				{
+					return null;
+				}
+				string[] header = Lobby.Parse(lobby.Text, lobby.Data);
+				lobby.Owner = ulong.Parse(header[0]);
+				lobby.Type = (ELobbyType)int.Parse(header[1]);
+				lobby.MaxMembers = int.Parse(header[2]);
+				lobby.GameServer = ulong.Parse(header[3]);
+				SortedList<long, ulong> members = new SortedList<long, ulong>();
+				string[] paths;
+				try
+				{
+					paths = Directory.GetFiles(lobby.Folder, "member-*");
+				}
+				catch (DirectoryNotFoundException)
+				{
+					return null;
+				}
+				foreach (string path in paths)
+				{
+					ulong member;
+					string text = ulong.TryParse(Path.GetFileName(path).Substring(7), out member) ? SteamAPI.ReadFile(path) : null;
+					Dictionary<string, string> data = new Dictionary<string, string>();
+					string[] memberHeader = (text != null) ? Lobby.Parse(text, data) : null;
+					if (memberHeader == null || !SteamAPI.IsRunning(int.Parse(memberHeader[1])))
+					{
+						continue;
+					}
+					members[long.Parse(memberHeader[0])] = member;
+					names[member] = Uri.UnescapeDataString(memberHeader[2]);
+					lobby.MemberData[member] = data;
+					lobby.MemberTexts[member] = text;
+					long read;
+					lobby.ChatRead[member] = (previous != null && previous.ChatRead.TryGetValue(member, out read)) ? read : ((previous != null || !File.Exists(lobby.ChatFile(member))) ? 0L : new FileInfo(lobby.ChatFile(member)).Length);
+				}
+				lobby.Members.AddRange(members.Values);
+				if (!lobby.Members.Contains(lobby.Owner) && lobby.Members.Count > 0)
+				{
+					lobby.Owner = lobby.Members[0];
+				}
+				if (previous != null)
+				{
+					lobby.Joined = previous.Joined;
+					lobby.JoinedAt = previous.JoinedAt;
+				}
+				return lobby;
+			}
+
+			public string MemberFile(ulong member)
+			{
+				return Path.Combine(this.Folder, "member-" + member);
+			}
+
+			public string ChatFile(ulong member)
+			{
+				return Path.Combine(this.Folder, "chat-" + member);
+			}
+
+			public void WriteData()
+			{
+				this.Text = Lobby.Format(string.Format("{0} {1} {2} {3}", this.Owner, (int)this.Type, this.MaxMembers, this.GameServer), this.Data);
+				SteamAPI.WriteFile(Path.Combine(this.Folder, "lobby"), this.Text);
+			}
+
+			public void WriteMember()
+			{
+				string header = string.Format("{0} {1} {2}", this.JoinedAt, Environment.ProcessId, Uri.EscapeDataString(SteamFriends.LocalPersonaName));
+				this.MemberTexts[SteamUser.LocalSteamID] = Lobby.Format(header, this.MemberData[SteamUser.LocalSteamID]);
+				SteamAPI.WriteFile(this.MemberFile(SteamUser.LocalSteamID), this.MemberTexts[SteamUser.LocalSteamID]);
+			}
+
+			// The whole lines the member added to its chat file since the last read.
+			public List<string> ReadChat(ulong member)
+			{
+				List<string> messages = new List<string>();
+				if (!File.Exists(this.ChatFile(member)))
+				{
+					return messages;
+				}
+				byte[] bytes = File.ReadAllBytes(this.ChatFile(member));
+				long read = (this.ChatRead[member] <= bytes.Length) ? this.ChatRead[member] : 0L;
+				int end = Array.LastIndexOf(bytes, (byte)'\n');
+				if (end >= read)
+				{
+					foreach (string line in Encoding.ASCII.GetString(bytes, (int)read, end - (int)read).Split('\n'))
+					{
+						messages.Add(Uri.UnescapeDataString(line));
+					}
+					this.ChatRead[member] = end + 1;
+				}
+				return messages;
+			}
+
+			private static string Format(string header, Dictionary<string, string> data)
+			{
+				StringBuilder text = new StringBuilder(header).Append('\n');
+				foreach (KeyValuePair<string, string> pair in data)
+				{
+					text.Append(Uri.EscapeDataString(pair.Key)).Append(' ').Append(Uri.EscapeDataString(pair.Value)).Append('\n');
+				}
+				return text.ToString();
+			}
+
+			private static string[] Parse(string text, Dictionary<string, string> data)
+			{
+				string[] lines = text.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+				for (int index = 1; index < lines.Length; index++)
+				{
+					string[] pair = lines[index].Split(' ');
+					data[Uri.UnescapeDataString(pair[0])] = Uri.UnescapeDataString(pair[1]);
+				}
+				return lines[0].Split(' ');
+			}
 		}
 	}
 }

@@ -1,5 +1,7 @@
-// Stand-in for Steam: the one local user, its persona, its DLC (never owned), its stats and leaderboards in memory.
+// Stand-in for Steam: the local user, whose id comes from its user folder, its persona and the other players' names, its auth tickets, its DLC (never owned), its stats and leaderboards in memory.
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Cyrotor.Interop.Steamworks
 {
@@ -16,7 +18,10 @@ namespace Cyrotor.Interop.Steamworks
 
 	public class SteamUser
 	{
-		public const ulong LocalSteamID = 76561197960265729UL;
+		// Each user folder is a Steam account of its own: its account number is taken from the folder's full path (FNV-1a).
+		internal static readonly uint AccountID = SteamUser.Hash(Path.GetFullPath(Cyrotor.Unity.Framework.Application.UserDirectory));
+
+		public static readonly ulong LocalSteamID = 76561197960265728UL + AccountID;
 
 		public SteamUser()
 		{
@@ -24,6 +29,22 @@ namespace Cyrotor.Interop.Steamworks
 		}
 
 		public SteamID SteamID { get; private set; }
+
+		// The ticket names the user it was issued to; the game server checks it against the sender.
+		public byte[] GetAuthSessionTicket()
+		{
+			return BitConverter.GetBytes(LocalSteamID);
+		}
+
+		private static uint Hash(string text)
+		{
+			uint hash = 2166136261U;
+			foreach (char character in text)
+			{
+				hash = (hash ^ character) * 16777619U;
+			}
+			return hash;
+		}
 	}
 
 	public class SteamFriends
@@ -39,7 +60,7 @@ namespace Cyrotor.Interop.Steamworks
 
 		public string GetFriendPersonaName(SteamID steamID)
 		{
-			return ((ulong)steamID == SteamUser.LocalSteamID) ? LocalPersonaName : "[unknown]";
+			return ((ulong)steamID == SteamUser.LocalSteamID) ? LocalPersonaName : SteamAPI.SteamMatchMaking.GetMemberName((ulong)steamID);
 		}
 
 		public void SetRichPresence(string key, string value)
