@@ -77,6 +77,12 @@ public class Session : SessionSteam
 	{
 		this.SetLobbyData(Session.LOBBYDATA_APPLICATIONVERSION, Cyrotor.Unity.Framework.Application.Version.ToString());
 		this.SetLobbyData(Session.LOBBYDATA_APPLICATION_CHECKSUM, HashManager.GetCurrentHash());
+		this.SetLobbyData(Session.LOBBYDATA_GAME_NAME, this.GetPlayerName(this.UserID));
+		// A saved game's lobby is for the players of the save.
+		string saveKey = this.GetLobbyDataString(Session.LOBBYDATA_SAVE_KEY);
+		SaveInfo saveInfo = UserProfile.Data.SaveInfos.Find(info => info.Key == saveKey);
+		ulong[] playerIDs = (saveInfo != null) ? saveInfo.PlayerIDs : this.GetActiveLobbyMembers();
+		this.SetLobbyData(Session.LOBBYDATA_PLAYER_IDS, string.Join(Session.LOBBYDATA_PLAYER_IDS_SEPARATOR.ToString(), playerIDs));
 	}
 
 	public bool HasPlayerTimedOut(ulong playerID)

@@ -49,6 +49,7 @@ public class GameClient : GameInterface, IGameClient
         networkingService.RegisterMessageClass<GameServerPostOrderResponseMessage>();
         networkingService.RegisterMessageClass<GameServerPlayerUpdateMessage>();
         networkingService.RegisterMessageClass<GameServerDownloadGameResponseMessage>();
+        networkingService.RegisterMessageClass<GameClientRPCMessage>();
         this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
         this.PostStateChange(typeof(GameClientState_WaitingForServer));
     }
@@ -93,8 +94,10 @@ public class GameClient : GameInterface, IGameClient
             return;
         }
 
-        Diagnostics.LogWarning("{0} No Steam authentication ticket is to be had; the authentication has failed.", new object[] { "[GameClient][Net][Auth]" });
-        this.GameClientConnectionState = GameClientConnectionState.AuthenticationHasFailed;
+        Diagnostics.Log("{0} Sending the authentication ticket to the server...", new object[] { "[GameClient][Net][Auth]" });
+        this.GameClientConnectionState = GameClientConnectionState.AuthenticatingToServer;
+        Message message = new GameClientAuthTicketMessage(SteamAPI.SteamUser.GetAuthSessionTicket());
+        this.SendMessageToServer(ref message);
     }
 
     public void Disconnect(GameDisconnectionReason reason = GameDisconnectionReason.Default, int errorCode = 0)

@@ -7,6 +7,13 @@ public class GameClientAuthTicketMessage : GameClientMessage
     {
     }
 
+    public GameClientAuthTicketMessage(byte[] ticket)
+        : base(GameClientMessageID.AuthTicket)
+    {
+        this.Length = ticket.Length;
+        this.Ticket = ticket;
+    }
+
     #endregion Constructor & Destructor
 
     #region Properties
@@ -18,6 +25,13 @@ public class GameClientAuthTicketMessage : GameClientMessage
     #endregion Properties
 
     #region Methods
+
+    protected override void Pack(Cyrotor.Unity.Messaging.BinaryWriter writer)
+    {
+        base.Pack(writer);
+        writer.Write(this.Length);
+        writer.Write(this.Ticket);
+    }
 
     protected override void Unpack(Cyrotor.Unity.Messaging.BinaryReader reader)
     {

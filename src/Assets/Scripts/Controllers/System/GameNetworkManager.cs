@@ -141,6 +141,11 @@ public class GameNetworkManager : MonoBehaviour
 		OnServerLeft = null;
 	}
 
+	private void Update()
+	{
+		MonitoringUpdate();
+	}
+
 	private void MonitoringUpdate()
 	{
 		if (gameManager == null)

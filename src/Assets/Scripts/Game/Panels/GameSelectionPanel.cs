@@ -630,6 +630,7 @@ public class GameSelectionPanel : PopupMenuPanel
         this.gameNetManager = SingletonManager.Get<GameNetworkManager>();
         this.shipSelectionCamera = SingletonManager.Get<ShipSelectionCamera>();
         this.mainMenuPanel = SingletonManager.Get<MainMenuPanel>();
+        this.InvokeRepeating("LobbyPingUpdate", 1f, 1f);
     }
 
     /// <summary>

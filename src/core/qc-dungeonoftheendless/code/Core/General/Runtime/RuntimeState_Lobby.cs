@@ -40,15 +40,6 @@ public class RuntimeState_Lobby : RuntimeState
 			this.playerCount = (int)parameters[index + 1];
 		}
 
-		if (this.lobbyID != 0UL)
-		{
-			// The session service creates and opens lobbies; it has no way to join another host's lobby.
-			Diagnostics.LogWarning("RuntimeState_Lobby: cannot join the lobby {0}.", this.lobbyID);
-			SingletonManager.Get<RequesterPanel>(true).Display("%Error_LobbyJoinAvailability", null, RequesterPanel.ButtonsMode.OK, "%RequesterPanelTitle", -1f, true);
-			Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
-			return;
-		}
-
 		this.sessionService = Services.GetService<ISessionService>();
 		if (this.sessionService != null)
 		{
@@ -88,8 +79,21 @@ public class RuntimeState_Lobby : RuntimeState
 		switch (e.Action)
 		{
 		case SessionChangeAction.SessionCreate:
-			Diagnostics.Log("The session has been created; opening the session in '{0}' mode...", this.sessionMode);
-			e.Session.Open(this.sessionMode, this.GetMaxPlayerCount());
+			if (this.lobbyID == 0UL)
+			{
+				Diagnostics.Log("The session has been created; opening the session in '{0}' mode...", this.sessionMode);
+				e.Session.Open(this.sessionMode, this.GetMaxPlayerCount());
+			}
+			else if (!((Session)e.Session).Join(this.sessionMode, this.lobbyID))
+			{
+				Diagnostics.LogWarning("RuntimeState_Lobby: cannot join the lobby {0}.", this.lobbyID);
+				SingletonManager.Get<RequesterPanel>(true).Display("%Error_LobbyJoinAvailability", null, RequesterPanel.ButtonsMode.OK, "%RequesterPanelTitle", -1f, true);
+				Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+			}
+			break;
+		case SessionChangeAction.Aborted:
+			// Kicked by the host.
+			Services.GetService<IGameControlService>().GoBackToMainMenu(true);
 			break;
 		case SessionChangeAction.Opened:
 			if (SingletonManager.Get<GameNetworkManager>(true).IsMultiplayerSession())
