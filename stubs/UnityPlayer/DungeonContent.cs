@@ -43,7 +43,9 @@ public static class DungeonContent
 		DungeonContent.Set(dungeon, "containerScale", Vector3.one);
 		DungeonContent.Set(dungeon, "tileSize", 2f * Vector3.one);
 		Hero hero = PlayerLoop.Make<Hero>("Hero", true);
-		hero.gameObject.AddComponent<Mover>();
+		Mover heroMover = hero.gameObject.AddComponent<Mover>();
+		DungeonContent.Set(heroMover, "netSync", true);
+		DungeonContent.Set(heroMover, "netSyncPosCatchingSpeedModifier", 2f);
 		hero.gameObject.AddComponent<Seeker>();
 		DungeonContent.CombatExcluder(hero.gameObject.AddComponent<HeroAI>());
 		hero.gameObject.AddComponent<MovableAITarget>();

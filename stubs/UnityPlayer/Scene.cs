@@ -268,6 +268,18 @@ namespace UnityPlayer
 					}
 				}
 			}
+			Scene.Set(scene[typeof(SessionListPanel)], "gameSessionLinePrefab", PlayerLoop.Make<GameSessionLine>("GameSessionLine", true).transform);
+			Scene.Set(scene[typeof(MPSaveListPanel)], "linePrefab", PlayerLoop.Make<MPSaveLine>("MPSaveLine", true).transform);
+			PlayerLine playerLine = PlayerLoop.Make<PlayerLine>("PlayerLine", true);
+			AgeControlButton transferFood = new GameObject("transferFoodButton").AddComponent<AgeControlButton>();
+			transferFood.transform.SetParent(playerLine.transform);
+			transferFood.OnActivateObject = playerLine.gameObject;
+			transferFood.OnActivateMethod = "OnTransferFood";
+			transferFood.OnActivateData = "10";
+			Scene.Set(playerLine, "transferFoodButtons", new AgeControlButton[] { transferFood });
+			Scene.Set(scene[typeof(PlayerListPanel)], "playerFIDSTransferLinePfb", playerLine.transform);
+			Scene.Set(scene[typeof(GameNetworkManager)], "lagSampleCount", 10);
+			Scene.Set(scene[typeof(GameNetworkManager)], "maxAverageLagBeforeKick", 60f);
 		}
 
 		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface).

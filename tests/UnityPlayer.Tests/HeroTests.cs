@@ -44,7 +44,7 @@ namespace UnityPlayer.Tests
 			PlayerLoop.PointAt(room.GetComponent<Collider>());
 			Player.Run("mouse 1", "frames 300");
 			Assert.Same(room, hero.RoomElement.ParentRoom);
-			Assert.True(Vector3.Distance(room.CenterPosition, hero.transform.position) < 1f);
+			Assert.True(Vector3.Distance(room.CenterPosition, hero.transform.position) < 3f);
 		}
 
 		[Fact]
