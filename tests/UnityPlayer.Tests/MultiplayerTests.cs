@@ -1,0 +1,115 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Cyrotor.Unity.Framework;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class MultiplayerTests
+	{
+		[Fact]
+		public void APlayerJoiningTheHostsLobbyFromTheSessionListLaunchesTheGameWithIt()
+		{
+			using (SecondPlayer second = MultiplayerTests.Launch())
+			{
+				int players = global::Player.GetPlayerIDs().Length;
+				bool displayed = SingletonManager.Get<Dungeon>().IsDisplayed;
+				string[] secondHeroes = second.Run("dump Dungeon").Split("[UniqueID, Hero, ");
+				Player.MainMenu();
+				Assert.Equal(2, players);
+				Assert.True(displayed);
+				Assert.Contains("Display game", second.Log);
+				Assert.Equal(3, secondHeroes.Length);
+			}
+		}
+
+		[Fact]
+		public void FoodSentThroughTheOtherPlayersPlayerListArrivesInTheHostsStock()
+		{
+			using (SecondPlayer second = MultiplayerTests.Launch())
+			{
+				float food = global::Player.LocalPlayer.FoodStock;
+				second.Run("click MainGameScreen OnPlayerListButtonClick", "frames 3", "press PlayerFIDSTransferLine0/transferFoodButton", "frames 5");
+				MultiplayerTests.Both(second, 2);
+				float received = global::Player.LocalPlayer.FoodStock - food;
+				Player.MainMenu();
+				Assert.Equal(10f, received);
+			}
+		}
+
+		// The test's player hosts a game that a second player process finds in its session list and joins; both ready, both launch it.
+		private static SecondPlayer Launch()
+		{
+			Player.MainMenu();
+			SecondPlayer second = new SecondPlayer();
+			second.Run("frames 60");
+			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90", "click GameSelectionPanel OnPublicLobbyToggleClick", "frames 40");
+			second.Run("click MainMenuPanel OnMultiplayerButtonClick", "frames 5", "click gameSessionsTable/Item0 OnClickLineCB", "frames 30");
+			MultiplayerTests.Both(second, 3);
+			Player.Run("click HeroSelectionItem0 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
+			second.Run("click HeroSelectionItem1 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
+			MultiplayerTests.Both(second, 12);
+			return second;
+		}
+
+		// Both players run 30 frames in turn.
+		private static void Both(SecondPlayer second, int times)
+		{
+			for (int i = 0; i < times; i++)
+			{
+				Player.Run("frames 30");
+				second.Run("frames 30");
+			}
+		}
+
+		// A player process of its own user, sharing the test's Steam folder, that runs the commands it is given.
+		private sealed class SecondPlayer : IDisposable
+		{
+			private readonly Process process;
+			private readonly StringBuilder log = new StringBuilder();
+			private readonly string steamFolder = Path.Combine(Path.GetTempPath(), "dungeons-tests-steam-" + Guid.NewGuid().ToString("N"));
+
+			public SecondPlayer()
+			{
+				Environment.SetEnvironmentVariable("DUNGEONS_STEAM_DIR", this.steamFolder);
+				ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
+				start.Environment["DUNGEONS_USER_DIR"] = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
+				start.Environment["DUNGEONS_STEAM_DIR"] = this.steamFolder;
+				this.process = Process.Start(start);
+			}
+
+			public string Log
+			{
+				get { return this.log.ToString(); }
+			}
+
+			// Carries out the commands, waits until the player has run them and returns what it printed meanwhile.
+			public string Run(params string[] commands)
+			{
+				int start = this.log.Length;
+				this.process.StandardInput.Write(string.Join("\n", commands) + "\nframes 0\n");
+				this.process.StandardInput.Flush();
+				string line;
+				while ((line = this.process.StandardOutput.ReadLine()) != null && line != "> frames 0")
+				{
+					this.log.AppendLine(line);
+				}
+				return this.log.ToString(start, this.log.Length - start);
+			}
+
+			public void Dispose()
+			{
+				this.process.StandardInput.Close();
+				this.process.StandardOutput.ReadToEnd();
+				this.process.WaitForExit();
+				this.process.Dispose();
+				if (Directory.Exists(this.steamFolder))
+				{
+					Directory.Delete(this.steamFolder, true);
+				}
+			}
+		}
+	}
+}
