@@ -260,7 +260,6 @@ public class Door : MonoBehaviour
 		}
 		BeginOpening();
 		OpenRoom(GetRoom(openingRoomID));
-		Destroy(gameObject);
 	}
 
 	void BeginOpening()
