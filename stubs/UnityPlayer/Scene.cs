@@ -270,19 +270,9 @@ namespace UnityPlayer
 			}
 			Scene.Set(scene[typeof(SessionListPanel)], "gameSessionLinePrefab", PlayerLoop.Make<GameSessionLine>("GameSessionLine", true).transform);
 			Scene.Set(scene[typeof(MPSaveListPanel)], "linePrefab", PlayerLoop.Make<MPSaveLine>("MPSaveLine", true).transform);
-			PlayerLine playerLine = PlayerLoop.Make<PlayerLine>("PlayerLine", true);
-			AgeControlButton transferFood = new GameObject("transferFoodButton").AddComponent<AgeControlButton>();
-			transferFood.transform.SetParent(playerLine.transform);
-			transferFood.OnActivateObject = playerLine.gameObject;
-			transferFood.OnActivateMethod = "OnTransferFood";
-			transferFood.OnActivateData = "10";
-			Scene.Set(playerLine, "transferFoodButtons", new AgeControlButton[] { transferFood });
-			Scene.Set(scene[typeof(PlayerListPanel)], "playerFIDSTransferLinePfb", playerLine.transform);
-			Scene.Set(scene[typeof(GameNetworkManager)], "lagSampleCount", 10);
-			Scene.Set(scene[typeof(GameNetworkManager)], "maxAverageLagBeforeKick", 60f);
 		}
 
-		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface).
+		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface), the player list's line with its food transfer button, the lag sampling of the network manager.
 		private static void InGame(Dictionary<Type, Component> scene)
 		{
 			Scene.Set(scene[typeof(SelectableManager)], "defaultCategoryConfig", new SelectionCategoryConfig { EnableNonContextualControl = true, EnableGameMenuOrCloseTopMenuControl = true });
@@ -334,6 +324,16 @@ namespace UnityPlayer
 			{
 				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();
 			}
+			PlayerLine playerLine = PlayerLoop.Make<PlayerLine>("PlayerLine", true);
+			AgeControlButton transferFood = new GameObject("transferFoodButton").AddComponent<AgeControlButton>();
+			transferFood.transform.SetParent(playerLine.transform);
+			transferFood.OnActivateObject = playerLine.gameObject;
+			transferFood.OnActivateMethod = "OnTransferFood";
+			transferFood.OnActivateData = "10";
+			Scene.Set(playerLine, "transferFoodButtons", new AgeControlButton[] { transferFood });
+			Scene.Set(scene[typeof(PlayerListPanel)], "playerFIDSTransferLinePfb", playerLine.transform);
+			Scene.Set(scene[typeof(GameNetworkManager)], "lagSampleCount", 10);
+			Scene.Set(scene[typeof(GameNetworkManager)], "maxAverageLagBeforeKick", 60f);
 		}
 
 		// What the lift's prefab wires: a slot for each of the four heroes and the crystal, animated, and the story dialogs, enabled by the lift; the end-level panel's floor markers and moving labels, the story dialog's anchor and fade; the ending scene: a camera and the heroes walking out; the victory panel's background, the journal's highscore line.
