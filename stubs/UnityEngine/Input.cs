@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: input state set from outside (keys, mouse buttons and position, axes), the cursor, layers and the pointed collider of Physics.
+// Stand-in for the Unity engine: input state set from outside (keys, mouse buttons and position, axes, a pad's buttons and axes), the cursor, layers and the pointed collider of Physics.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -143,7 +143,47 @@ namespace UnityEngine
 		Mouse3 = 326,
 		Mouse4 = 327,
 		Mouse5 = 328,
-		Mouse6 = 329
+		Mouse6 = 329,
+		JoystickButton0 = 330,
+		JoystickButton1 = 331,
+		JoystickButton2 = 332,
+		JoystickButton3 = 333,
+		JoystickButton4 = 334,
+		JoystickButton5 = 335,
+		JoystickButton6 = 336,
+		JoystickButton7 = 337,
+		JoystickButton8 = 338,
+		JoystickButton9 = 339,
+		JoystickButton10 = 340,
+		JoystickButton11 = 341,
+		JoystickButton12 = 342,
+		JoystickButton13 = 343,
+		JoystickButton14 = 344,
+		JoystickButton15 = 345,
+		JoystickButton16 = 346,
+		JoystickButton17 = 347,
+		JoystickButton18 = 348,
+		JoystickButton19 = 349,
+		Joystick1Button0 = 350,
+		Joystick1Button1 = 351,
+		Joystick1Button2 = 352,
+		Joystick1Button3 = 353,
+		Joystick1Button4 = 354,
+		Joystick1Button5 = 355,
+		Joystick1Button6 = 356,
+		Joystick1Button7 = 357,
+		Joystick1Button8 = 358,
+		Joystick1Button9 = 359,
+		Joystick1Button10 = 360,
+		Joystick1Button11 = 361,
+		Joystick1Button12 = 362,
+		Joystick1Button13 = 363,
+		Joystick1Button14 = 364,
+		Joystick1Button15 = 365,
+		Joystick1Button16 = 366,
+		Joystick1Button17 = 367,
+		Joystick1Button18 = 368,
+		Joystick1Button19 = 369
 	}
 
 	public class Input
@@ -156,6 +196,11 @@ namespace UnityEngine
 		private static Dictionary<string, float> axes = new Dictionary<string, float>();
 		private static Dictionary<string, float> lastAxes = new Dictionary<string, float>();
 		private static Vector3 mouse = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		// The project's input settings: virtual buttons read from a key (a pad's button), virtual axes read from a pad's axis (-1: inverted).
+		internal static readonly Dictionary<string, KeyCode> buttons = new Dictionary<string, KeyCode>();
+		internal static readonly Dictionary<string, KeyValuePair<string, float>> padAxes = new Dictionary<string, KeyValuePair<string, float>>();
+		// The name the plugged pad reports, null while none is.
+		internal static string pad;
 
 		public static bool anyKeyDown { get { return Input.pressed.Count > 0; } }
 		public static Vector3 mousePosition { get { return Input.mouse; } }
@@ -163,44 +208,80 @@ namespace UnityEngine
 		public static float GetAxis(string axisName)
 		{
 			float value;
+			KeyValuePair<string, float> padAxis;
+			if (Input.padAxes.TryGetValue(axisName, out padAxis))
+			{
+				return Input.axes.TryGetValue(padAxis.Key, out value) ? value * padAxis.Value : 0f;
+			}
 			return Input.axes.TryGetValue(axisName, out value) ? value : 0f;
 		}
 
 		public static bool GetButton(string buttonName)
 		{
-			return Input.GetAxis(buttonName) != 0f;
+			KeyCode key;
+			return Input.buttons.TryGetValue(buttonName, out key) ? Input.GetKey(key) : Input.GetAxis(buttonName) != 0f;
 		}
 
 		public static bool GetButtonDown(string buttonName)
 		{
+			KeyCode key;
 			float last;
+			if (Input.buttons.TryGetValue(buttonName, out key))
+			{
+				return Input.GetKeyDown(key);
+			}
 			return Input.GetButton(buttonName) && (!Input.lastAxes.TryGetValue(buttonName, out last) || last == 0f);
 		}
 
 		public static bool GetButtonUp(string buttonName)
 		{
+			KeyCode key;
 			float last;
+			if (Input.buttons.TryGetValue(buttonName, out key))
+			{
+				return Input.GetKeyUp(key);
+			}
 			return !Input.GetButton(buttonName) && Input.lastAxes.TryGetValue(buttonName, out last) && last != 0f;
 		}
 
 		public static string[] GetJoystickNames()
 		{
-			return new string[0];
+			return Input.pad == null ? new string[0] : new string[] { Input.pad };
 		}
 
 		public static bool GetKey(KeyCode key)
 		{
-			return Input.held.Contains(key);
+			return Input.held.Contains(Input.PadButton(key));
 		}
 
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return Input.pressed.Contains(key);
+			return Input.pressed.Contains(Input.PadButton(key));
 		}
 
 		public static bool GetKeyUp(KeyCode key)
 		{
-			return Input.released.Contains(key);
+			return Input.released.Contains(Input.PadButton(key));
+		}
+
+		// The one pad is joystick 1: its button N is JoystickButtonN (any joystick's) as well as Joystick1ButtonN.
+		internal static KeyCode PadButton(KeyCode key)
+		{
+			return key >= KeyCode.Joystick1Button0 && key <= KeyCode.Joystick1Button19 ? key - KeyCode.Joystick1Button0 + KeyCode.JoystickButton0 : key;
+		}
+
+		// A pad plugged in under its name, or unplugged (null): its buttons and axes let go.
+		internal static void Plug(string name)
+		{
+			Input.pad = name;
+			if (name == null)
+			{
+				Input.wanted.RemoveWhere(key => key >= KeyCode.JoystickButton0 && key <= KeyCode.Joystick1Button19);
+				foreach (KeyValuePair<string, float> axis in Input.padAxes.Values)
+				{
+					Input.wantedAxes.Remove(axis.Key);
+				}
+			}
 		}
 
 		public static bool GetMouseButton(int button)
@@ -220,6 +301,7 @@ namespace UnityEngine
 
 		internal static void Set(KeyCode key, bool down)
 		{
+			key = Input.PadButton(key);
 			if (down)
 			{
 				Input.wanted.Add(key);

@@ -113,6 +113,41 @@ namespace UnityEngine
 			Input.wantedAxes[axisName] = value;
 		}
 
+		// The project's input settings: the virtual button read from a key (a pad's button).
+		public static void AddButton(string buttonName, KeyCode key)
+		{
+			Input.buttons[buttonName] = key;
+		}
+
+		// The project's input settings: the virtual axis read from the pad's axis, inverted or not.
+		public static void AddPadAxis(string axisName, string padAxis, bool invert)
+		{
+			Input.padAxes[axisName] = new KeyValuePair<string, float>(padAxis, invert ? -1f : 1f);
+		}
+
+		public static bool IsPadAxis(string padAxis)
+		{
+			foreach (KeyValuePair<string, float> axis in Input.padAxes.Values)
+			{
+				if (axis.Key == padAxis)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// The pad plugged in under the name it reports, or unplugged (null).
+		public static void PlugPad(string name)
+		{
+			Input.Plug(name);
+		}
+
+		public static bool PadPlugged
+		{
+			get { return Input.pad != null; }
+		}
+
 		public static void PointAt(Collider collider)
 		{
 			Physics.pointed = collider;

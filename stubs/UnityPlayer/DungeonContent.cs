@@ -129,7 +129,8 @@ public static class DungeonContent
 			floor.transform.localScale = new Vector3(RoomSize, 1f, RoomSize);
 			DungeonContent.Set(floor, "dustLootPfb", dustLoot.gameObject);
 			DungeonContent.Part<RoomCenter>(content, "RoomCenter", Vector3.zero);
-			DungeonContent.Unique(DungeonContent.Part<MajorModuleSlot>(content, "MajorModuleSlot", Vector3.zero)).gameObject.AddComponent<BoxCollider>();
+			// The major module (the crystal) stands off the room's centre, so that the pad's stick picks it apart from the room.
+			DungeonContent.Unique(DungeonContent.Part<MajorModuleSlot>(content, "MajorModuleSlot", Vector3.back * (RoomSize / 8f))).gameObject.AddComponent<BoxCollider>();
 			for (int i = 0; i < 4; i++)
 			{
 				Vector3 corner = Quaternion.Euler(0f, 90f * i, 0f) * new Vector3(RoomSize / 4f, 0f, RoomSize / 4f);
@@ -185,12 +186,13 @@ public static class DungeonContent
 		CrystalModuleSlot crystalSlot = DungeonContent.Unique(PlayerLoop.Make<CrystalModuleSlot>("CrystalModuleSlot", true));
 		crystalSlot.gameObject.AddComponent<BoxCollider>();
 		DungeonContent.Set(room, "crystalModuleSlotPfb", DungeonContent.Animated(crystalSlot.gameObject));
-		GameObject majorModule = DungeonContent.Unit(PlayerLoop.Make<MajorModule>("MajorModule", true));
-		majorModule.AddComponent<AudioEmitter>();
-		DungeonContent.Updates(majorModule, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
-		DungeonContent.Set(majorModule.GetComponent<MajorModule>(), "instantBuildSpeedMultiplier", 10f);
+		// The crystal has a prefab of its own: the controller interface makes it selectable.
 		foreach (string field in new[] { "majorModulePfb", "crystalPfb" })
 		{
+			GameObject majorModule = DungeonContent.Unit(PlayerLoop.Make<MajorModule>("MajorModule", true));
+			majorModule.AddComponent<AudioEmitter>();
+			DungeonContent.Updates(majorModule, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
+			DungeonContent.Set(majorModule.GetComponent<MajorModule>(), "instantBuildSpeedMultiplier", 10f);
 			DungeonContent.Set(room, field, majorModule);
 		}
 		DungeonContent.Set(room, "artifactPfb", DungeonContent.SpecialModule(PlayerLoop.Make<Artifact>("Artifact", true)));

@@ -9,6 +9,9 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
+		// What an Xbox One pad on Windows reports to Unity.
+		private const string PadName = "Controller (Xbox One For Windows)";
+
 		public static int Main(string[] args)
 		{
 			Scene.Build();
@@ -49,6 +52,11 @@ namespace UnityPlayer
 					Console.WriteLine("No key is named " + words[1] + ".");
 					return true;
 				}
+				if (key >= KeyCode.JoystickButton0 && !PlayerLoop.PadPlugged)
+				{
+					Console.WriteLine("No pad is plugged in.");
+					return true;
+				}
 				PlayerLoop.SetKey(key, words[0] != "release");
 				bool running = PlayerLoop.Frame();
 				if (words[0] == "key")
@@ -56,6 +64,28 @@ namespace UnityPlayer
 					PlayerLoop.SetKey(key, false);
 				}
 				return running;
+			case "pad":
+				if (words.Length < 2 || (words[1] != "plug" && words[1] != "unplug"))
+				{
+					Console.WriteLine("pad plug or pad unplug.");
+					return true;
+				}
+				PlayerLoop.PlugPad(words[1] == "plug" ? Program.PadName : null);
+				return PlayerLoop.Frame();
+			case "axis":
+				float value;
+				if (words.Length < 3 || !PlayerLoop.IsPadAxis(words[1]) || !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+				{
+					Console.WriteLine("No pad axis is named " + (words.Length > 1 ? words[1] : string.Empty) + ", or no value from -1 to 1 is given.");
+					return true;
+				}
+				if (!PlayerLoop.PadPlugged)
+				{
+					Console.WriteLine("No pad is plugged in.");
+					return true;
+				}
+				PlayerLoop.SetAxis(words[1], Mathf.Clamp(value, -1f, 1f));
+				return PlayerLoop.Frame();
 			case "move":
 				PlayerLoop.MoveMouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
 				return PlayerLoop.Frame();

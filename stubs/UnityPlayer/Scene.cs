@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace UnityPlayer
 {
-	public static class Scene
+	public static partial class Scene
 	{
 		private static readonly Type[] Managers =
 		{
@@ -200,6 +200,7 @@ namespace UnityPlayer
 			Scene.InGame(scene);
 			Scene.LevelEnd(scene);
 			Scene.Link(scene);
+			Scene.Pad(scene);
 		}
 
 		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers and the ready toggle, the chat panels' input field and line.
