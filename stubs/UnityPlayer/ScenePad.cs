@@ -31,6 +31,11 @@ namespace UnityPlayer
 			Scene.PadDungeon();
 			Scene.PadConstruction(scene);
 			Scene.PadHeroTabs(scene);
+			// The merchant's panels as the game's scheme destroyers choose them: the pad's one (which registers as the merchant panel) is destroyed with the keyboard and mouse, the mouse's one with the controller.
+			GameObject padMerchant = scene[typeof(MerchantPadPanel)].gameObject;
+			Scene.Set(padMerchant.AddComponent<DestroyerIfMouseKeyboard>(), "destroyOnAwake", true);
+			Scene.Set(scene[typeof(MerchantPanel)].gameObject.AddComponent<DestroyerIfXB1Controller>(), "destroyOnAwake", true);
+			padMerchant.SetActive(true);
 			// A selectable's marker is a GUI element.
 			foreach (UnityEngine.Object marker in Resources.FindObjectsOfTypeAll(typeof(AGESelectionMarker)))
 			{
@@ -98,7 +103,7 @@ namespace UnityPlayer
 			// The game selection: its heroes, each a button that picks it, selectable in the panel's category.
 			Component selection = scene[typeof(GameSelectionPanel)];
 			Transform hero = (Transform)Scene.Get(selection, "heroSelectionPfb");
-			hero.gameObject.AddComponent<AgeTransform>();
+			hero.gameObject.AddComponent<AgeTransform>().Height = 30f;
 			AgeControlButton heroButton = hero.gameObject.AddComponent<AgeControlButton>();
 			heroButton.OnActivateObject = hero.gameObject;
 			heroButton.OnActivateMethod = "OnLeftClick";
@@ -191,6 +196,28 @@ namespace UnityPlayer
 			line.gameObject.AddComponent<AgeTransform>().Height = 30f;
 			Scene.PadSelectable<AGESelectable>(line.gameObject, SelectionCategory.HeroStatsPanel_Attributes);
 			Scene.Set(scene[typeof(TabHeroesStatsPanel)], "heroStatPrefab", line.transform);
+			// The equipment tab: a hero's line of equipment slots, each selectable; the skills tab: a hero's line of active and passive skills, each selectable.
+			HeroEquipementPadPanel equipment = PlayerLoop.Make<HeroEquipementPadPanel>("HeroEquipementPadPanel", true);
+			equipment.gameObject.AddComponent<AgeTransform>().Height = 30f;
+			EquipmentSlotItem slot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
+			slot.gameObject.AddComponent<AgeTransform>().Width = 30f;
+			slot.gameObject.AddComponent<AgeTooltip>();
+			Scene.PadSelectable<EquipmentSlotItemSelectable>(slot.gameObject, SelectionCategory.HeroStatsPanel_Equipment);
+			Scene.Set(equipment, "equipmentSlotPrefab", slot.transform);
+			Scene.Set(scene[typeof(TabHeroesEquipmentPanel)], "heroEquipementPanelPrefab", equipment.transform);
+			HeroSkillsPadLine skills = PlayerLoop.Make<HeroSkillsPadLine>("HeroSkillsPadLine", true);
+			skills.gameObject.AddComponent<AgeTransform>().Height = 30f;
+			ActiveSkillItem activeSkill = PlayerLoop.Make<ActiveSkillItem>("ActiveSkillItem", true);
+			PassiveSkillItem passiveSkill = PlayerLoop.Make<PassiveSkillItem>("PassiveSkillItem", true);
+			foreach (Component skill in new Component[] { activeSkill, passiveSkill })
+			{
+				skill.gameObject.AddComponent<AgeTransform>().Width = 30f;
+				skill.gameObject.AddComponent<AgeTooltip>();
+				Scene.PadSelectable<AGERowSelectable>(skill.gameObject, SelectionCategory.HeroStatsPanel_Skills);
+			}
+			Scene.Set(skills, "activeSkillPfb", activeSkill.transform);
+			Scene.Set(skills, "passiveSkillPfb", passiveSkill.transform);
+			Scene.Set(scene[typeof(TabHeroesSkillsPanel)], "heroSkillsLinePrefab", skills.transform);
 			Component system = scene[typeof(TabSystemPanel)];
 			Transform frame = Scene.Get(system, "buttonsFrame").transform;
 			string[] handlers = { "OnSaveQuitButtonClick", "OnTutorialButtonClick", "OnOptionsButtonClick", "OnControlsOverviewButtonClick", "OnAlbumButtonClick", "OnMainMenuButtonClick" };

@@ -247,6 +247,9 @@ public class AgeTransform : MonoBehaviour
 		GameObject item = (prefab != null) ? Instantiate(prefab).gameObject : new GameObject(name);
 		item.name = name;
 		item.transform.parent = this.transform;
-		return AgeUtils.Require<AgeTransform>(item.transform);
+		// A table's new item stands under the ones before it.
+		AgeTransform child = AgeUtils.Require<AgeTransform>(item.transform);
+		child.Y = this.VerticalMargin + index * (child.Height + this.VerticalSpacing);
+		return child;
 	}
 }
