@@ -13,8 +13,8 @@ public static class DungeonContent
 
 	public static void Wire(DungeonGenerator2 generator, TemplateManager templateManager, Dungeon dungeon)
 	{
-		// The animations that end with the event their units wait for: a death (a mob or a merchant is then removed), a cryo capsule's opening, a dust factory's disappearance.
-		DungeonContent.Controller.animationClips = new AnimationClip[] { UnityPlayer.Scene.Clip("OnDeath", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnKamikaze", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnOpen", "OnOpenEnd"), UnityPlayer.Scene.Clip("OnDisappear", "OnDisappearEnd") };
+		// The animations that end with the event their units wait for: a death (a mob or a merchant is then removed), a cryo capsule's opening, a dust factory's disappearance, a mob's level up (it attacks again), the crystal unplugged (its module is removed), the merchant's teleport out and in.
+		DungeonContent.Controller.animationClips = new AnimationClip[] { UnityPlayer.Scene.Clip("OnDeath", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnKamikaze", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnOpen", "OnOpenEnd"), UnityPlayer.Scene.Clip("OnDisappear", "OnDisappearEnd"), UnityPlayer.Scene.Clip("OnLevelUp", "OnLevelUpEnd"), UnityPlayer.Scene.Clip("OnUnplug", "OnAnimFinished"), UnityPlayer.Scene.Clip("OnTeleportOut", "OnTeleportOutEnd"), UnityPlayer.Scene.Clip("OnTeleportIn", "OnTeleportInEnd") };
 		DungeonContent.Set(generator, "initSlotType", "Dungeon");
 		DungeonContent.Set(generator, "slotPfb", DungeonContent.Slot(null, "Slot", Vector3.zero).gameObject);
 		foreach (string field in new[] { "mandatoryTags", "forbiddenTags", "recursiveMandatoryTags", "recursiveForbiddenTags" })
