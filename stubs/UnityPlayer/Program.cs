@@ -14,7 +14,7 @@ namespace UnityPlayer
 
 		public static int Main(string[] args)
 		{
-			Scene.Build();
+			Scene.Build(args);
 			string line;
 			while ((line = Console.ReadLine()) != null && Program.Execute(line))
 			{

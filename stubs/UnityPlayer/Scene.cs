@@ -37,7 +37,8 @@ namespace UnityPlayer
 		};
 
 		// The Bootstrapper with the application, its managers and the views; the rest of the scene wakes up once the runtime starts.
-		public static void Build()
+		// Started with --no-steam, the NoSteam managers stand for the Steam ones.
+		public static void Build(params string[] arguments)
 		{
 			// The player runs in the game's folder, the one holding Public/ (HashManager reads it by relative path).
 			for (string folder = AppContext.BaseDirectory; folder != null; folder = System.IO.Path.GetDirectoryName(folder))
@@ -53,7 +54,13 @@ namespace UnityPlayer
 			bootstrapper.gameObject.AddComponent<DungeonsApplication>();
 			bootstrapper.gameObject.AddComponent<LightManager>();
 			bootstrapper.gameObject.AddComponent<VideoStateManager>();
-			foreach (Type type in Scene.Managers)
+			List<Type> managers = new List<Type>(Scene.Managers);
+			if (Array.IndexOf(arguments, "--no-steam") >= 0)
+			{
+				managers[0] = typeof(NoSteamManager);
+				managers[1] = typeof(NoSteamNetworkingManager);
+			}
+			foreach (Type type in managers)
 			{
 				Scene.Make(type, scene, bootstrapper);
 			}

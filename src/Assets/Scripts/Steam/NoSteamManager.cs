@@ -9,7 +9,7 @@ using UnityEngine;
 using Cyrotor.Interop.Steamworks;
 
 [Serializable]
-public class NoSteamManager : Manager, IPlatformService, IService
+public class NoSteamManager : Manager, IPlatformService, Cyrotor.Unity.Steam.ISteamClientService, IService
 {
 	public bool IsPlatformSpecificRunning
 	{
@@ -31,6 +31,7 @@ public class NoSteamManager : Manager, IPlatformService, IService
 	{
 		yield return base.BindServices();
 		Services.AddService<IPlatformService>(this);
+		Services.AddService<Cyrotor.Unity.Steam.ISteamClientService>(this);
 		base.SetLastError(0, "Skipping the Steam API...");
 		yield break;
 	}
@@ -48,6 +49,8 @@ public class NoSteamManager : Manager, IPlatformService, IService
     public event EventHandler<Cyrotor.Unity.Steam.SteamGameRichPresenceJoinRequestedEventArgs> SteamGameRichPresenceJoinRequested;
     public event EventHandler<Cyrotor.Unity.Steam.SteamShutdownRequestedEventArgs> SteamShutdownRequested;
     public event EventHandler<Cyrotor.Unity.Steam.SteamShutdownEventArgs> SteamShutdown;
+    public event EventHandler<PersonaStateChangedEventArgs> ClientPersonaStateChanged;
+    public event EventHandler<SteamServerConnectFailureEventArgs> ClientSteamServerConnectFailure;
 
     public SteamUser SteamUser { get; private set; }
 }

@@ -23,12 +23,14 @@ namespace Cyrotor.Interop.Steamworks
 
 		public static readonly ulong LocalSteamID = 76561197960265728UL + AccountID;
 
-		public SteamUser()
+		// Until Steam is initialised the local user has no Steam ID: the invalid one the game takes for the local player then.
+		public SteamID SteamID
 		{
-			this.SteamID = new SteamID(LocalSteamID);
+			get
+			{
+				return new SteamID(SteamAPI.SteamUtils != null ? LocalSteamID : ulong.MaxValue);
+			}
 		}
-
-		public SteamID SteamID { get; private set; }
 
 		// The ticket names the user it was issued to; the game server checks it against the sender.
 		public byte[] GetAuthSessionTicket()

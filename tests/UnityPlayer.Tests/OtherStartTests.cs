@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	// The game's other starts: each test starts a player of its own with the start's argument and plays it.
+	public class OtherStartTests
+	{
+		[Fact]
+		public void WithoutSteamTheWarningShowsMultiplayerIsOffAndASinglePlayerGameIsPlayedAndSaved()
+		{
+			string log = OtherStartTests.Play("--no-steam", "frames 60", "dump WarningPanel", "click WarningPanel OnOkButtonClicked", "press MainMenuPanel/mainMenu/multiplayerButton", "frames 5",
+				"click MainMenuPanel OnNewGameButtonClick", "frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300",
+				"click HeroItem0 OnLeftClick", "point Door[local] 0 -8", "mouse 1", "frames 300", "key Escape", "click GameMenuPanel OnSaveQuitButtonClick", "frames 60");
+			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"%NoSteam_Message\"", log);
+			Assert.DoesNotContain("shown: SessionListPanel", log);
+			Assert.Contains("Door opening", log);
+			Assert.Contains("(mp=False, auto=False)", log);
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		// Runs a player started with the argument in a process of its own, types the commands and returns what it printed.
+		private static string Play(string argument, params string[] commands)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\" " + argument) { RedirectStandardInput = true, RedirectStandardOutput = true };
+			start.Environment["DUNGEONS_USER_DIR"] = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
+			using (Process player = Process.Start(start))
+			{
+				System.Threading.Tasks.Task<string> output = player.StandardOutput.ReadToEndAsync();
+				player.StandardInput.Write(string.Join("\n", commands) + "\n");
+				player.StandardInput.Close();
+				player.WaitForExit();
+				return output.Result;
+			}
+		}
+	}
+}
