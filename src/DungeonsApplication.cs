@@ -20,7 +20,7 @@ public class DungeonsApplication : Cyrotor.Unity.Framework.Application
 
 	public delegate void UserStorageDataLoadedHandler();
 
-	// Raised once the user's storage has been loaded asynchronously; on this platform the user's files are read when needed, so it is never raised.
+	// Raised once the user's storage has been loaded asynchronously: on the console once the signed-in user's profile is loaded; on a PC the user's files are read when needed, so it is never raised.
 	public static event DungeonsApplication.UserStorageDataLoadedHandler OnUserStorageDataLoaded;
 
 	public static BuildEnvironment Environment
@@ -111,6 +111,26 @@ public class DungeonsApplication : Cyrotor.Unity.Framework.Application
 		finally
 		{
 			DungeonsApplication.freeMemoryCount--;
+		}
+	}
+
+	// The console tells when the signed-in user's profile is loaded.
+	private IEnumerator Start()
+	{
+		while (Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Platform.IPlatformService>() == null)
+		{
+			yield return null;
+		}
+		Cyrotor.Unity.XboxOne.IXboxUserService userService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Platform.IPlatformService>() as Cyrotor.Unity.XboxOne.IXboxUserService;
+		if (userService != null)
+		{
+			userService.OnXboxUserProfileLoaded += (sender, e) =>
+			{
+				if (DungeonsApplication.OnUserStorageDataLoaded != null)
+				{
+					DungeonsApplication.OnUserStorageDataLoaded();
+				}
+			};
 		}
 	}
 

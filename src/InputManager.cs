@@ -500,6 +500,8 @@ public class InputManager : Manager, IInputService, IService {
 			platformManager = service;
 		});
 		platformManager.OnCurrentUserChanged += this.PlatformService_OnCurrentUserChangedButNotRetrieved;
+		if (Services.GetService<IXboxUserService>() != null)
+			Services.GetService<IXboxUserService>().OnGamepadsChanged += this.XboxUserService_OnGamepadsChanged;
 		this.CurrentControlScheme = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(InputManager.EnableXBoxControllerRegistryPath) ? ControlScheme.XBoxController : ControlScheme.MouseKeyboard;
 		UnityEngine.Cursor.visible = this.CurrentControlScheme == ControlScheme.MouseKeyboard;
 		UnityEngine.Cursor.lockState = UnityEngine.Cursor.visible ? CursorLockMode.Confined : CursorLockMode.Locked;

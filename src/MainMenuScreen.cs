@@ -41,7 +41,10 @@ public class MainMenuScreen : GuiScreen
       this.gameCameraService = Services.GetService<IGameCameraService>();
     if (this.gameCameraService.IsTacticalMapActive())
       this.gameCameraService.SwitchToGameCamera(false);
-    if (!SingletonManager.Get<GameSelectionPanel>(true).IsVisible && !SingletonManager.Get<JournalPanel>(true).IsVisible)
+    bool console = Services.GetService<IXboxGameControlService>() != null;
+    if (console && this.mainMenuPanelXbox.IsFirstPrompt)
+      this.mainMenuPanelXbox.Display();
+    else if (!SingletonManager.Get<GameSelectionPanel>(true).IsVisible && !SingletonManager.Get<JournalPanel>(true).IsVisible)
       this.mainMenuPanel.Show();
     Diagnostics.Log("Show main menu screen");
     CommunityEventConfig activeCommunityEventConfig = SingletonManager.Get<PrivateGameConfigManager>(true).GetActiveCommunityEventConfig();
@@ -50,9 +53,16 @@ public class MainMenuScreen : GuiScreen
       SingletonManager.Get<DisclaimerPanel>(true).Display(AgeLocalizer.Instance.LocalizeString(activeCommunityEventConfig.disclaimerTitle), AgeLocalizer.Instance.LocalizeString(activeCommunityEventConfig.disclaimerMessage), activeCommunityEventConfig.disclaimerMoreInfoURL);
       Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>((StaticString) activeCommunityEventConfig.disclaimerAckRegistryKey, true);
     }
-    if ((object) SteamAPI.SteamUtils == null)
+    if ((object) SteamAPI.SteamUtils == null && !console)
       SingletonManager.Get<WarningPanel>(true).SetContentAndShow("%NoSteam_Message", "%NoSteam_Title");
     if (HashManager.IsHashDifferent)
       SingletonManager.Get<WarningPanel>(true).SetContentAndShow("%DifferentHash_Message", "%DifferentHash_Title");
+  }
+
+  protected override IEnumerator OnHide(bool instant)
+  {
+    yield return base.OnHide(instant);
+    if (this.mainMenuPanelXbox.IsVisible)
+      this.mainMenuPanelXbox.Hide();
   }
 }

@@ -14,6 +14,11 @@ namespace UnityPlayer
 
 		public static int Main(string[] args)
 		{
+			if (Array.IndexOf(args, "--xbox-one") >= 0)
+			{
+				// The console's pad is connected.
+				PlayerLoop.PlugPad(Program.PadName);
+			}
 			Scene.Build(args);
 			string line;
 			while ((line = Console.ReadLine()) != null && Program.Execute(line))
@@ -85,6 +90,28 @@ namespace UnityPlayer
 					return true;
 				}
 				PlayerLoop.SetAxis(words[1], Mathf.Clamp(value, -1f, 1f));
+				return PlayerLoop.Frame();
+			case "user":
+			case "suspend":
+			case "resume":
+				Cyrotor.Unity.XboxOne.XboxOneManager[] consoles = UnityEngine.Object.FindObjectsOfType<Cyrotor.Unity.XboxOne.XboxOneManager>();
+				if (consoles.Length == 0 || (words[0] == "user" && words.Length < 2))
+				{
+					Console.WriteLine(consoles.Length == 0 ? "The player was not started as the Xbox One (--xbox-one)." : "user NAME.");
+					return true;
+				}
+				if (words[0] == "user")
+				{
+					Users.UsersManager.SignInOnPad(words[1]);
+				}
+				else if (words[0] == "suspend")
+				{
+					consoles[0].Suspend();
+				}
+				else
+				{
+					consoles[0].Resume();
+				}
 				return PlayerLoop.Frame();
 			case "move":
 				PlayerLoop.MoveMouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));

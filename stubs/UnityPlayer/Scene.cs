@@ -37,9 +37,10 @@ namespace UnityPlayer
 		};
 
 		// The Bootstrapper with the application, its managers and the views; the rest of the scene wakes up once the runtime starts.
-		// Started with --no-steam, the NoSteam managers stand for the Steam ones.
+		// Started with --no-steam, the NoSteam managers stand for the Steam ones; started with --xbox-one, the scene is the console's (Scene.Xbox).
 		public static void Build(params string[] arguments)
 		{
+			bool xbox = Array.IndexOf(arguments, "--xbox-one") >= 0;
 			// The player runs in the game's folder, the one holding Public/ (HashManager reads it by relative path).
 			for (string folder = AppContext.BaseDirectory; folder != null; folder = System.IO.Path.GetDirectoryName(folder))
 			{
@@ -50,7 +51,7 @@ namespace UnityPlayer
 				}
 			}
 			Dictionary<Type, Component> scene = new Dictionary<Type, Component>();
-			Transform bootstrapper = PlayerLoop.Make<Bootstrapper>("Bootstrapper", false).transform;
+			Transform bootstrapper = (xbox ? PlayerLoop.Make<XboxVideoBootstrapper>("Bootstrapper", false) : PlayerLoop.Make<Bootstrapper>("Bootstrapper", false)).transform;
 			bootstrapper.gameObject.AddComponent<DungeonsApplication>();
 			bootstrapper.gameObject.AddComponent<LightManager>();
 			bootstrapper.gameObject.AddComponent<VideoStateManager>();
@@ -60,6 +61,10 @@ namespace UnityPlayer
 				managers[0] = typeof(NoSteamManager);
 				managers[1] = typeof(NoSteamNetworkingManager);
 			}
+			if (xbox)
+			{
+				Scene.XboxManagers(managers);
+			}
 			foreach (Type type in managers)
 			{
 				Scene.Make(type, scene, bootstrapper);
@@ -67,7 +72,7 @@ namespace UnityPlayer
 			Transform achievements = Scene.Make(typeof(AchievementManagerDOTE), scene, bootstrapper).transform;
 			achievements.gameObject.AddComponent<Singleton>();
 			Scene.Make(typeof(LocalAchievementManagerDOTE), scene, achievements);
-			Scene.Make(typeof(SteamAchivementManagerDOTE), scene, achievements);
+			Scene.Make(xbox ? typeof(XboxOneAchievementManagerDOTE) : typeof(SteamAchivementManagerDOTE), scene, achievements);
 			Scene.Make(typeof(OutGameView), scene, null);
 			Scene.Make(typeof(GameLoadingView), scene, null);
 			Scene.Make(typeof(GameView), scene, null);
@@ -219,6 +224,10 @@ namespace UnityPlayer
 			Scene.LevelEnd(scene);
 			Scene.Link(scene);
 			Scene.Pad(scene);
+			if (xbox)
+			{
+				Scene.Xbox(scene);
+			}
 		}
 
 		// What the menus' prefabs wire: the gameplay resolution, the options panel's controls and its key-binding row, the album's pages, a lobby slot's numbers and the ready toggle, the chat panels' input field and line;

@@ -589,6 +589,7 @@ public partial class Dungeon : SimMonoBehaviour
     public static void PrepareForNewGame(bool multiplayer)
     {
         Diagnostics.Log("PrepareForNewGame");
+        SetGameModePresenceString(multiplayer);
         nextDungeonGenerationParams.GameType = GameType.NewGame;
         nextDungeonGenerationParams.Level = 1;
         SetNewGenerationSeed();
@@ -619,6 +620,7 @@ public partial class Dungeon : SimMonoBehaviour
     public static void PrepareForSavedGame(string saveKey, bool multiplayer)
     {
         Diagnostics.Log(nameof(PrepareForSavedGame));
+        SetGameModePresenceString(multiplayer);
         nextDungeonGenerationParams.GameType = GameType.UserSavedGame;
 
         if (saveKey != null)
@@ -647,7 +649,7 @@ public partial class Dungeon : SimMonoBehaviour
 
     private static void SetGameModePresenceString(bool multiplayer)
     {
-        Services.GetService<IXboxEventService>().SetPresenceString(multiplayer ? "MPPresenceString" : "SPPresenceString", null);
+        Services.GetService<IXboxEventService>()?.SetPresenceString(multiplayer ? "MPPresenceString" : "SPPresenceString", null);
     }
 
     private static bool HasModules(Room room)

@@ -1,6 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Achievement;
 using Cyrotor.Unity.Session;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -35,6 +36,12 @@ public class LocalAchievementManagerDOTE : LocalAchievementManager, ILocalAchiev
 
         if (commit)
             this.Commit();
+    }
+
+    public override IEnumerator BindServices()
+    {
+        yield return base.BindServices();
+        DungeonsApplication.OnUserStorageDataLoaded += this.OnUserStorageDataLoaded;
     }
 
     public override void Load()

@@ -1,10 +1,16 @@
 // Replacement for the framework's Xbox One user service interface
+using System;
+using Cyrotor.Unity.Platform;
 using Users;
 
 namespace Cyrotor.Unity.XboxOne
 {
 	public interface IXboxUserService
 	{
+		event EventHandler<GamepadsChangedEventArgs> OnGamepadsChanged;
+
+		event EventHandler<EventArgs> OnXboxUserProfileLoaded;
+
 		User CurrentUser { get; set; }
 
 		string CurrentUserGamertag { get; }

@@ -81,6 +81,12 @@ public class MainMenuPanel : GuiPanel
         DLCController dlcController = SingletonManager.Get<DLCController>(true);
         this.SetDLCIcons(Enumerable.ToArray<DLC>(Enumerable.Where<DLC>(dlcController.GetCheckedDLCs(), (DLC dlc) => dlc.MainMenuIcon)));
         this.RefreshContent();
+        if (Services.GetService<IXboxGameControlService>() != null)
+        {
+            this.mainMenuPanelXbox.Display(false);
+            if (!Users.UsersManager.IsSomeoneSignedIn)
+                SingletonManager.Get<RequesterPanel>(true).Display("%XboxMenuNeedSignIn", this.OnSignInConfirm, RequesterPanel.ButtonsMode.OK, "%RequesterPanelTitle");
+        }
         DungeonsApplication.OnUserStorageDataLoaded += new DungeonsApplication.UserStorageDataLoadedHandler(this.OnUserStorageDataLoaded);
         this.inputService = Services.GetService<IInputService>();
         if (this.inputService != null && this.inputService.CurrentControlScheme == ControlScheme.Pad)

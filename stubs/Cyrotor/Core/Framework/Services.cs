@@ -90,6 +90,15 @@ namespace Cyrotor.Unity.Framework
 
 	public class Bootstrapper : MonoBehaviour
 	{
+		// The managers stay off until their services are bound (a bootstrapper may start binding late).
+		protected virtual void Awake()
+		{
+			foreach (Manager manager in base.GetComponentsInChildren<Manager>(true))
+			{
+				manager.enabled = false;
+			}
+		}
+
 		protected virtual IEnumerator Start()
 		{
 			Manager[] managers = base.GetComponentsInChildren<Manager>(true);

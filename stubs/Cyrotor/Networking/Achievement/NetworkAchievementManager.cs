@@ -1,4 +1,4 @@
-// Replacement for the framework's network achievement managers; the Steam one keeps the stats of the Steam stand-in in memory, the Xbox One one is signed out.
+// Replacement for the framework's network achievement managers; the Steam one keeps the stats of the Steam stand-in in memory, the Xbox One one is off while no console user is signed in.
 using System;
 using System.Collections.Generic;
 using Cyrotor.Interop.Steamworks;
@@ -117,11 +117,13 @@ namespace Cyrotor.Unity.Achievement
 
 	public abstract class XboxOneAchievementManager : NetworkAchievementManager
 	{
+		// Off until a user of the console is signed in.
 		public override bool IsDisabled
 		{
 			get
 			{
-				return true;
+				Cyrotor.Unity.XboxOne.IXboxUserService userService = Services.GetService<Cyrotor.Unity.XboxOne.IXboxUserService>();
+				return userService == null || userService.CurrentUser == null;
 			}
 		}
 
