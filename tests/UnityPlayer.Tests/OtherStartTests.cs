@@ -21,6 +21,35 @@ namespace UnityPlayer.Tests
 			Assert.DoesNotContain("Exception", log);
 		}
 
+		[Fact]
+		public void TheXboxOneStartPlaysTheVideoThenSignsThePadsUserInAndShowsItsName()
+		{
+			string log = OtherStartTests.Play("--xbox-one", OtherStartTests.XboxSignIn);
+			Assert.True(log.IndexOf("hidden: XboxMoviePanel") >= 0 && log.IndexOf("hidden: XboxMoviePanel") < log.IndexOf("shown: MainMenuScreen"), log);
+			Assert.Contains("RequesterPanel message: %XboxMenuNeedSignIn", log);
+			Assert.Contains("currentUserLabel [AgePrimitiveLabel, AgeTransform] text: \"User: Player\"", log);
+			Assert.DoesNotContain("%NoSteam_Message", log);
+			Assert.DoesNotContain("Exception", log);
+		}
+
+		[Fact]
+		public void OnTheXboxOneAPadUnpluggedInPlayShowsTheControllerErrorAndPluggingItBackClosesIt()
+		{
+			string[] play = { "key JoystickButton0", "frames 30", "key JoystickButton0", "frames 60", "key JoystickButton0", "frames 5", "key JoystickButton7", "frames 60", "key JoystickButton0", "frames 300", "pad unplug", "frames 5", "dump XboxModalErrorPanel", "pad plug", "frames 5" };
+			string[] commands = new string[OtherStartTests.XboxSignIn.Length + play.Length];
+			OtherStartTests.XboxSignIn.CopyTo(commands, 0);
+			play.CopyTo(commands, OtherStartTests.XboxSignIn.Length);
+			string log = OtherStartTests.Play("--xbox-one", commands);
+			Assert.Contains("shown: MainGameScreen", log);
+			string lost = log.Substring(log.IndexOf("> pad unplug"));
+			Assert.Contains("shown: XboxModalErrorPanel", lost);
+			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"%XboxNoControllers\"", lost);
+			Assert.Contains("hidden: XboxModalErrorPanel", lost.Substring(lost.IndexOf("> pad plug")));
+		}
+
+		// A skips the intro video, A on the first prompt shows the main menu, which asks to sign in, A signs the pad's user in.
+		private static readonly string[] XboxSignIn = { "frames 30", "key JoystickButton0", "frames 60", "key JoystickButton0", "frames 10", "key JoystickButton0", "frames 10", "dump XboxMainMenuPanel" };
+
 		// Runs a player started with the argument in a process of its own, types the commands and returns what it printed.
 		private static string Play(string argument, params string[] commands)
 		{
