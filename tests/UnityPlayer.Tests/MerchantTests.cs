@@ -1,0 +1,43 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace UnityPlayer.Tests
+{
+	public class MerchantTests
+	{
+		// Clicks the merchant panel's line of the item, then its buy or sell button.
+		private static void Deal(InventoryItem item)
+		{
+			Player.Run("click " + Object.FindObjectsOfType<InventoryGuiItem>().First(line => line.CurrentItem == item).name + " OnItemButtonClick", "click MerchantPanel OnItemActionButtonClick", "frames 5");
+		}
+
+		[Fact]
+		public void AnItemIsBoughtForItsPriceRefusedWithoutEnoughFoodThenSoldBack()
+		{
+			Player.NewGame();
+			// A level up spends food first.
+			Player.Run("click HeroItem0 OnLeftClick", "click HeroItem0 OnHeroesButtonClick", "click HeroStatsPanel OnLevelUpButtonClick", "frames 5", "click HeroItem0 OnHeroesButtonClick");
+			DoorEvents.Open(DoorEvents.Next(), DoorEvents.Merchant);
+			NPCMerchant merchant = Object.FindObjectsOfType<NPCMerchant>()[0];
+			PlayerLoop.PointAt(merchant.GetComponent<Collider>());
+			Player.Run("mouse 1", "frames 300");
+			Assert.True(SingletonManager.Get<MerchantPanel>().IsVisible);
+			Assert.Equal(FIDS.Food, merchant.CurrencyCfg.Currency);
+			InventoryItem bought = merchant.CurrentInventory.Items[0];
+			float food = global::Player.LocalPlayer.FoodStock - bought.GetCost(merchant);
+			MerchantTests.Deal(bought);
+			Assert.Equal(food, global::Player.LocalPlayer.FoodStock);
+			Assert.DoesNotContain(bought, merchant.CurrentInventory.Items);
+			InventoryItem tooDear = merchant.CurrentInventory.Items[0];
+			Assert.True(food < tooDear.GetCost(merchant));
+			MerchantTests.Deal(tooDear);
+			Assert.Equal(food, global::Player.LocalPlayer.FoodStock);
+			Assert.Contains(tooDear, merchant.CurrentInventory.Items);
+			Player.Run("click MerchantPanel OnSwitchSellButtonClick", "frames 2");
+			MerchantTests.Deal(bought);
+			Assert.Equal(food + bought.GetSellingCostForCurrency(FIDS.Food), global::Player.LocalPlayer.FoodStock);
+			Assert.Contains(bought, merchant.CurrentInventory.Items);
+		}
+	}
+}
