@@ -6,10 +6,22 @@ namespace UnityPlayer.Tests
 {
 	public class MerchantTests
 	{
-		// Clicks the merchant panel's line of the item, then its buy or sell button.
+		// Clicks the item's line in the merchant panel (other inventory lists have lines of the same names), then its buy or sell button.
 		private static void Deal(InventoryItem item)
 		{
-			Player.Run("click " + Object.FindObjectsOfType<InventoryGuiItem>().First(line => line.CurrentItem == item).name + " OnItemButtonClick", "click MerchantPanel OnItemActionButtonClick", "frames 5");
+			foreach (InventoryGuiItem line in Object.FindObjectsOfType<InventoryGuiItem>().Where(line => line.CurrentItem == item))
+			{
+				string path = line.name;
+				for (Transform parent = line.transform.parent; parent != null; parent = parent.parent)
+				{
+					if (parent.name == "MerchantPanel")
+					{
+						Player.Run("click MerchantPanel/" + path + " OnItemButtonClick", "click MerchantPanel OnItemActionButtonClick", "frames 5");
+						return;
+					}
+					path = parent.name + "/" + path;
+				}
+			}
 		}
 
 		[Fact]

@@ -53,9 +53,24 @@ namespace UnityPlayer.Tests
 			Assert.Contains(room.MinorModules, module => module.BPConfig == blueprint);
 		}
 
-		// Every hero left goes to the next door (a fight behind it may cost one).
+		// The heroes are sent to the mobs until the fight is over (the events behind the later doors are not the seed's: mobs, waves).
+		private static void AfterTheFight()
+		{
+			for (int frame = 0; frame < 1800 && SingletonManager.Get<Dungeon>().CurrentGamePhase != GamePhase.Strategy; frame += 10)
+			{
+				if (frame % 300 == 0 && Mob.ActiveMobs.Count > 0)
+				{
+					PlayerLoop.PointAt(Mob.ActiveMobs[0].RoomElement.ParentRoom.GetComponent<Collider>());
+					Player.Run("key BackQuote", "mouse 1");
+				}
+				Player.Run("frames 10");
+			}
+		}
+
+		// Every hero left goes to the next door.
 		private static void OpenNextDoor()
 		{
+			ResearchTests.AfterTheFight();
 			Player.Run("key BackQuote");
 			DoorEvents.Open(Door.OpenableDoors[0], DoorEvents.Nothing);
 		}
@@ -63,6 +78,7 @@ namespace UnityPlayer.Tests
 		// A hero walks to the artifact, whose research panel shows; the blueprint at the index is researched.
 		private static void Research(Artifact artifact, int item)
 		{
+			ResearchTests.AfterTheFight();
 			Player.Run("click HeroItem0 OnLeftClick");
 			PlayerLoop.PointAt(artifact.GetComponent<Collider>());
 			Player.Run("mouse 1", "frames 300");
