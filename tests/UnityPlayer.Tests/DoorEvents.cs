@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace UnityPlayer.Tests
@@ -18,12 +19,18 @@ namespace UnityPlayer.Tests
 			return Door.OpenableDoors.Find(door => door.Room1.IsVisible != door.Room2.IsVisible && door.Room1.StaticRoomEvent == RoomEvent.None && door.Room2.StaticRoomEvent == RoomEvent.None);
 		}
 
+		// The typed point command at the object: of the running objects of its name, the one nearest to its floor position.
+		public static void Point(Component target)
+		{
+			Player.Run(string.Format(CultureInfo.InvariantCulture, "point {0} {1} {2}", target.name, target.transform.position.x, target.transform.position.z));
+		}
+
 		// The selected heroes open the door, the event drawn from the seed; returns the room behind it once its events are over (the door is gone then).
 		public static Room Open(Door door, int seed)
 		{
 			Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
 			RandomGenerator.SetSeed(seed);
-			PlayerLoop.PointAt(door.GetComponent<Collider>());
+			DoorEvents.Point(door);
 			Player.Run("mouse 1");
 			for (int frame = 0; frame < 900 && door != null; frame += 10)
 			{

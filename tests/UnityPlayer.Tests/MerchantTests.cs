@@ -32,7 +32,7 @@ namespace UnityPlayer.Tests
 			Player.Run("click HeroItem0 OnLeftClick", "click HeroItem0 OnHeroesButtonClick", "click HeroStatsPanel OnLevelUpButtonClick", "frames 5", "click HeroItem0 OnHeroesButtonClick");
 			DoorEvents.Open(DoorEvents.Next(), DoorEvents.Merchant);
 			NPCMerchant merchant = Object.FindObjectsOfType<NPCMerchant>()[0];
-			PlayerLoop.PointAt(merchant.GetComponent<Collider>());
+			DoorEvents.Point(merchant);
 			Player.Run("mouse 1", "frames 300");
 			Assert.True(SingletonManager.Get<MerchantPanel>().IsVisible);
 			Assert.Equal(FIDS.Food, merchant.CurrencyCfg.Currency);

@@ -19,7 +19,7 @@ namespace UnityPlayer.Tests
 			Assert.False(hero.IsRecruited);
 			Assert.Equal(food, global::Player.LocalPlayer.FoodStock);
 			// Right-clicked, the hero asks again.
-			PlayerLoop.PointAt(hero.GetComponent<Collider>());
+			DoorEvents.Point(hero);
 			Player.Run("mouse 1", "frames 300");
 			Assert.True(SingletonManager.Get<HeroRecruitmentPanel>().IsVisible);
 			Player.Run("click HeroRecruitmentPanel OnRecruitButtonClick", "frames 30");

@@ -1,6 +1,5 @@
 using System;
 using Cyrotor.Unity.Framework;
-using UnityEngine;
 using Xunit;
 
 namespace UnityPlayer.Tests
@@ -15,7 +14,7 @@ namespace UnityPlayer.Tests
 			// A lab in a powered room brings the science in.
 			Player.Run("key BackQuote");
 			Room room = DoorEvents.Open(DoorEvents.Next(), DoorEvents.Nothing);
-			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			DoorEvents.Point(room);
 			Player.Run("mouse 2");
 			ResearchTests.Build(room, "BP_Lab_LVL1", ModuleCategory.MajorModule);
 			DoorEvents.Open(Door.OpenableDoors.Find(door => door.Room1.StaticRoomEvent == RoomEvent.Artifact || door.Room2.StaticRoomEvent == RoomEvent.Artifact), DoorEvents.Nothing);
@@ -60,7 +59,7 @@ namespace UnityPlayer.Tests
 			{
 				if (frame % 300 == 0 && Mob.ActiveMobs.Count > 0)
 				{
-					PlayerLoop.PointAt(Mob.ActiveMobs[0].RoomElement.ParentRoom.GetComponent<Collider>());
+					DoorEvents.Point(Mob.ActiveMobs[0].RoomElement.ParentRoom);
 					Player.Run("key BackQuote", "mouse 1");
 				}
 				Player.Run("frames 10");
@@ -80,7 +79,7 @@ namespace UnityPlayer.Tests
 		{
 			ResearchTests.AfterTheFight();
 			Player.Run("click HeroItem0 OnLeftClick");
-			PlayerLoop.PointAt(artifact.GetComponent<Collider>());
+			DoorEvents.Point(artifact);
 			Player.Run("mouse 1", "frames 300");
 			Assert.True(SingletonManager.Get<ResearchPanel>().IsVisible);
 			Player.Run("click ResearchableBPItem" + item + " OnResearchButtonClick", "frames 5");
@@ -94,8 +93,7 @@ namespace UnityPlayer.Tests
 			{
 				Player.Run(key, "frames 1");
 			}
-			GameObject floor = room.transform.FindChild("Template_Content/Floor").gameObject;
-			PlayerLoop.PointAt(floor.GetComponent<Collider>() != null ? floor.GetComponent<Collider>() : floor.AddComponent<BoxCollider>());
+			DoorEvents.Point(room.transform.FindChild("Template_Content/Floor"));
 			Player.Run("mouse 0", "frames 150");
 		}
 	}

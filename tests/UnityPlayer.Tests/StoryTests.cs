@@ -22,7 +22,7 @@ namespace UnityPlayer.Tests
 			}
 			// Every hero takes the crystal to the exit, then the lift.
 			Player.Run("point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300");
-			PlayerLoop.PointAt(exit.GetComponent<Collider>());
+			DoorEvents.Point(exit);
 			Player.Run("mouse 1", "frames 400", "click CrystalLiftPanel OnExitToggleClick");
 			StoryDialogPanel panel = SingletonManager.Get<StoryDialogPanel>();
 			for (int frame = 0; frame < 900 && !panel.IsVisible; frame += 30)

@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Framework;
-using UnityEngine;
 using Xunit;
 
 namespace UnityPlayer.Tests
@@ -18,7 +17,7 @@ namespace UnityPlayer.Tests
 			Player.Run("click HeroItem0 OnLeftClick");
 			Room room = DoorEvents.Open(DoorEvents.Next(), DoorEvents.Nothing);
 			TutorialTests.AssertStep(steps[2]);
-			PlayerLoop.PointAt(room.GetComponent<Collider>());
+			DoorEvents.Point(room);
 			Player.Run("mouse 2");
 			TutorialTests.AssertStep(steps[3]);
 			Player.Run("key F4", "point Room_Sewer[StartRoom]/Template_Content/Floor", "mouse 0", "frames 150");
