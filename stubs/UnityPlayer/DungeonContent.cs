@@ -37,7 +37,7 @@ public static class DungeonContent
 		DungeonContent.Set(templateManager, "templateCategories", new[]
 		{
 			new TemplateCategoryData { Category = TemplateCategory.Dungeon },
-			new TemplateCategoryData { Category = TemplateCategory.Room, SpecificPfb = DungeonContent.RoomPrefab() },
+			new TemplateCategoryData { Category = TemplateCategory.Room, SpecificPfb = DungeonContent.RoomPrefab(dungeon) },
 			new TemplateCategoryData { Category = TemplateCategory.DoorStep },
 			new TemplateCategoryData { Category = TemplateCategory.Door, SpecificPfb = DungeonContent.DoorPrefab() }
 		});
@@ -154,7 +154,7 @@ public static class DungeonContent
 		}
 	}
 
-	private static GameObject RoomPrefab()
+	private static GameObject RoomPrefab(Dungeon dungeon)
 	{
 		Room room = DungeonContent.Unique(PlayerLoop.Make<Room>("Room", true));
 		room.gameObject.AddComponent<BoxCollider>();
@@ -183,6 +183,10 @@ public static class DungeonContent
 		foreach (string field in new[] { "powerVFXPfb", "powerAlternativeVFXPfb" })
 		{
 			DungeonContent.Set(room, field, powerVFX.gameObject);
+		}
+		foreach (string field in new[] { "powerPulseDefaultVFXPfb", "powerPulseAlternativeVFXPfb" })
+		{
+			DungeonContent.Set(dungeon, field, powerVFX.gameObject);
 		}
 		VFXZone zone = PlayerLoop.Make<VFXZone>("VFXZone", true);
 		zone.gameObject.AddComponent<BoxCollider>();

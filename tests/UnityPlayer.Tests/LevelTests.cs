@@ -1,5 +1,5 @@
+using System.Linq;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Runtime;
 using Xunit;
 
 namespace UnityPlayer.Tests
@@ -18,9 +18,11 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void TheCrystalCarriedToTheExitEndsTheLevelAndContinueStartsTheNextFloor()
+		public void TheCrystalCarriedToTheExitEndsTheLevelTheLiftTellsTheHeroesStoryAndContinueStartsTheNextFloor()
 		{
 			Player.NewGame();
+			string[] heroes = Hero.LocalPlayerActiveRecruitedHeroes.Select(hero => (string)hero.Config.Name).ToArray();
+			StoryDialogConfig story = Databases.GetDatabase<StoryDialogConfig>().GetValues().First(candidate => candidate.Heroes.All(heroes.Contains));
 			Player.Run("key BackQuote", "frames 2");
 			for (int door = 0; door < 6; door++)
 			{
@@ -28,19 +30,11 @@ namespace UnityPlayer.Tests
 			}
 			Player.Run("key BackQuote", "frames 2", "point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300", "point Room_Sewer -16 16", "mouse 1", "frames 400", "click CrystalLiftPanel OnExitToggleClick");
 			Assert.Contains("shown: EndLevelPanel", LevelTests.FramesUntil("shown: EndLevelPanel", 900));
+			LevelTests.FramesUntil("shown: StoryDialogPanel", 300);
+			Assert.Contains("text: \"" + AgeLocalizer.Instance.LocalizeString(story.Steps[0].Sentences[0].Text) + "\"", Player.Run("dump StoryDialogPanel"));
 			Player.Run("click EndLevelPanel OnClickContinue", "frames 30", "click EndLevelPanel OnClickContinue", "frames 30", "click EndLevelPanel OnClickContinue");
 			LevelTests.FramesUntil("Dungeon generation complete!", 600);
 			Assert.Equal(2, SingletonManager.Get<Dungeon>().Level);
-		}
-
-		[Fact]
-		public void HeroesKilledByTheMonstersEndTheGameAndContinueGoesBackOutOfTheGame()
-		{
-			Player.NewGame();
-			Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
-			Assert.Contains("shown: GameOverPanel", LevelTests.FramesUntil("shown: GameOverPanel", 3000));
-			Player.Run("click GameOverPanel OnClickContinue", "frames 200");
-			Assert.IsType<RuntimeState_OutGame>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
 		}
 	}
 }

@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Runtime;
 using Xunit;
 
 namespace UnityPlayer.Tests
@@ -13,9 +17,14 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void TheJournalListsTheNewHighScoreOfAGameOverInTheSameRun()
+		public void ANewGameWritesTheAutosaveAndAGameOverAddsItsHighScoreWhichTheJournalListsInTheSameRun()
 		{
+			DateTime start = DateTime.UtcNow;
 			Player.NewGame();
+			Assert.True(GameSave.HasSPAutoSaveFile());
+			Assert.True(File.GetLastWriteTimeUtc(GameSave.GetSaveFilePath(GameSave.GetSPAutoSaveInfo().Key)) >= start);
+			int highscores = UserProfile.Data.HighscoresSP.Count;
+			// The heroes killed by the monsters end the game.
 			string log = Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
 			for (int frame = 0; frame < 3000 && !log.Contains("shown: GameOverPanel"); frame += 30)
 			{
@@ -23,8 +32,12 @@ namespace UnityPlayer.Tests
 			}
 			string score = Regex.Match(log, "New high score: (\\d+)").Groups[1].Value;
 			Assert.NotEqual(string.Empty, score);
+			Assert.Equal(highscores + 1, UserProfile.Data.HighscoresSP.Count);
+			// The autosave of a lost game is gone.
+			Assert.False(GameSave.HasSPAutoSaveFile());
 
 			Assert.Contains("shown: JournalPanel", Player.Run("click GameOverPanel OnClickContinue", "frames 200"));
+			Assert.IsType<RuntimeState_OutGame>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
 			Assert.Contains(score, ProfileTests.ShownScores());
 			Player.Run("click JournalPanel OnCloseButtonClick", "frames 10", "click MainMenuPanel OnJournalButtonClick", "frames 10");
 			Assert.Contains(score, ProfileTests.ShownScores());
