@@ -67,16 +67,6 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void TheJournalShowsTheHighscores()
-		{
-			Player.MainMenu();
-			string log = Player.Run("click MainMenuPanel OnJournalButtonClick");
-			Player.Run("click JournalPanel OnCloseButtonClick");
-			Assert.Contains("shown: HighscoresPanel", log);
-			Assert.Contains("shown: JournalPanel", log);
-		}
-
-		[Fact]
 		public void TheCreditsShowAndTheirQuitButtonHidesThem()
 		{
 			Player.MainMenu();

@@ -39,7 +39,7 @@ namespace UnityPlayer.Tests
 			Assert.Contains("shown: JournalPanel", Player.Run("click GameOverPanel OnClickContinue", "frames 200"));
 			Assert.IsType<RuntimeState_OutGame>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
 			Assert.Contains(score, ProfileTests.ShownScores());
-			Player.Run("click JournalPanel OnCloseButtonClick", "frames 10", "click MainMenuPanel OnJournalButtonClick", "frames 10");
+			Assert.Contains("shown: HighscoresPanel", Player.Run("click JournalPanel OnCloseButtonClick", "frames 10", "click MainMenuPanel OnJournalButtonClick", "frames 10"));
 			Assert.Contains(score, ProfileTests.ShownScores());
 			Player.Run("click JournalPanel OnCloseButtonClick");
 		}
