@@ -297,7 +297,8 @@ namespace UnityPlayer
 					}
 				}
 			}
-			Scene.Set(scene[typeof(MainMenuPanel)].gameObject.AddComponent<AGESelectableCategorySetter>(), "category", SelectionCategory.MainMenu);
+			// The main menu sets its category while it shows; it is the lowest, so hiding it reverts to none.
+			Scene.Set(Scene.PadCategorySetter(scene[typeof(MainMenuPanel)].gameObject, SelectionCategory.MainMenu), "revertCategoryOnHide", false);
 			MPSaveLine saveLine = PlayerLoop.Make<MPSaveLine>("MPSaveLine", true);
 			Scene.Line(saveLine, "OnClick");
 			Scene.Set(scene[typeof(MPSaveListPanel)], "linePrefab", saveLine.transform);

@@ -99,7 +99,6 @@ namespace UnityPlayer
 				button.AgeTransform.Height = 30f;
 				Scene.Set(Scene.PadSelectable<AGESelectable>(button.gameObject, SelectionCategory.MainMenu), "monitorVisibilityChanges", true);
 			}
-			Scene.Set(Scene.PadCategorySetter(menu.gameObject, SelectionCategory.MainMenu), "revertCategoryOnHide", false);
 			// The game selection: its heroes, each a button that picks it, selectable in the panel's category.
 			Component selection = scene[typeof(GameSelectionPanel)];
 			Transform hero = (Transform)Scene.Get(selection, "heroSelectionPfb");
