@@ -159,6 +159,8 @@ public static class DungeonContent
 		Room room = DungeonContent.Unique(PlayerLoop.Make<Room>("Room", true));
 		room.gameObject.AddComponent<BoxCollider>();
 		room.gameObject.AddComponent<UniqueIDNetSyncElement>();
+		// Where the room's modules and visitors stand: off its origin, where its selectables are, so that the stick tells a merchant from its room.
+		DungeonContent.Part<RoomCenter>(room.transform, "RoomCenter", new Vector3(2f, 0f, 2f));
 		foreach (RoomSelectable selectable in new RoomSelectable[] { room.gameObject.AddComponent<RoomForMoveSelectable>(), room.gameObject.AddComponent<RoomForBuildSelectable>() })
 		{
 			foreach (string field in new[] { "markerBottomLeft", "markerBottomRight", "markerUpLeft", "markerUpRight" })

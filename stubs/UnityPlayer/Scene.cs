@@ -389,7 +389,12 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(HeroActiveSkillsPanel)], "activeSkillPfb", activeSkill.transform);
 			Scene.Set(scene[typeof(ResearchPanel)], "researchableBPPfb", PlayerLoop.Make<ResearchableBPItem>("ResearchableBPItem", true).gameObject.AddComponent<AgeTransform>().transform);
 			scene[typeof(MerchantPadPanel)].gameObject.SetActive(false);
-			((MerchantPanel)scene[typeof(MerchantPanel)]).FIDSImages = Array.ConvertAll(Enum.GetNames(typeof(FIDS)), currency => Resources.Load<Texture2D>("FIDS/" + currency));
+			// The merchant's panels list the inventories themselves (the dungeon's when selling), with no backpack panel of their own.
+			foreach (Type merchant in new[] { typeof(MerchantPanel), typeof(MerchantPadPanel) })
+			{
+				((MerchantPanel)scene[merchant]).FIDSImages = Array.ConvertAll(Enum.GetNames(typeof(FIDS)), currency => Resources.Load<Texture2D>("FIDS/" + currency));
+				Scene.Set(scene[merchant], "subInventoryPanel", null);
+			}
 			foreach (Type anchored in new Type[] { typeof(CrystalPanel), typeof(SituationDialogPanel), typeof(DialogPanel), typeof(HeroRecruitmentPanel), typeof(DustFactoryPanel), typeof(GameUI.Scripts.CryoCapsulePanel) })
 			{
 				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();

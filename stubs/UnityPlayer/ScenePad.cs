@@ -36,6 +36,20 @@ namespace UnityPlayer
 			Scene.Set(padMerchant.AddComponent<DestroyerIfMouseKeyboard>(), "destroyOnAwake", true);
 			Scene.Set(scene[typeof(MerchantPanel)].gameObject.AddComponent<DestroyerIfXB1Controller>(), "destroyOnAwake", true);
 			padMerchant.SetActive(true);
+			// The inventory lists' items with the pad, selectable in the category of the panel that lists them: the merchant's list is its own, the heroes' equipment tab shows the shared one.
+			Transform merchantList = PlayerLoop.Make<InventoryListPanel>("InventoryListPanel", true).transform;
+			Scene.Set(padMerchant.GetComponent<MerchantPadPanel>(), "inventoryListPrefab", merchantList);
+			Transform[] lists = { (Transform)Scene.Get(scene[typeof(InventoryPanel)], "inventoryListPrefab"), merchantList };
+			SelectionCategory[] categories = { SelectionCategory.HeroStatsPanel_Equipment, SelectionCategory.HeroStatsPanel_Merchant };
+			for (int i = 0; i < lists.Length; i++)
+			{
+				lists[i].gameObject.AddComponent<AGEScrollableTableHelper>().ViewportRowCapacity = 4;
+				InventoryGuiItem item = PlayerLoop.Make<InventoryGuiItem>("InventoryGuiItem", true);
+				item.gameObject.AddComponent<AgeTransform>().Height = 30f;
+				item.gameObject.AddComponent<AgeTooltip>();
+				Scene.PadSelectable<InventoryItemSelectable>(item.gameObject, categories[i]);
+				Scene.Set(lists[i].GetComponent<InventoryListPanel>(), "InventoryItemPrefabPad", item.transform);
+			}
 			// A selectable's marker is a GUI element.
 			foreach (UnityEngine.Object marker in Resources.FindObjectsOfTypeAll(typeof(AGESelectionMarker)))
 			{
@@ -195,15 +209,21 @@ namespace UnityPlayer
 			line.gameObject.AddComponent<AgeTransform>().Height = 30f;
 			Scene.PadSelectable<AGESelectable>(line.gameObject, SelectionCategory.HeroStatsPanel_Attributes);
 			Scene.Set(scene[typeof(TabHeroesStatsPanel)], "heroStatPrefab", line.transform);
-			// The equipment tab: a hero's line of equipment slots, each selectable; the skills tab: a hero's line of active and passive skills, each selectable.
-			HeroEquipementPadPanel equipment = PlayerLoop.Make<HeroEquipementPadPanel>("HeroEquipementPadPanel", true);
-			equipment.gameObject.AddComponent<AgeTransform>().Height = 30f;
-			EquipmentSlotItem slot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
-			slot.gameObject.AddComponent<AgeTransform>().Width = 30f;
-			slot.gameObject.AddComponent<AgeTooltip>();
-			Scene.PadSelectable<EquipmentSlotItemSelectable>(slot.gameObject, SelectionCategory.HeroStatsPanel_Equipment);
-			Scene.Set(equipment, "equipmentSlotPrefab", slot.transform);
-			Scene.Set(scene[typeof(TabHeroesEquipmentPanel)], "heroEquipementPanelPrefab", equipment.transform);
+			// The equipment tab and the merchant's panel: a hero's line of equipment slots, one under the other, each selectable in the panel's category (its button puts the chosen item in the slot); the skills tab: a hero's line of active and passive skills, each selectable.
+			foreach (Type panel in new[] { typeof(TabHeroesEquipmentPanel), typeof(MerchantPadPanel) })
+			{
+				HeroEquipementPadPanel equipment = PlayerLoop.Make<HeroEquipementPadPanel>("HeroEquipementPadPanel", true);
+				equipment.gameObject.AddComponent<AgeTransform>().Height = 60f;
+				EquipmentSlotItem slot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
+				slot.gameObject.AddComponent<AgeTransform>().Height = 30f;
+				slot.gameObject.AddComponent<AgeTooltip>();
+				AgeControlButton slotButton = slot.gameObject.AddComponent<AgeControlButton>();
+				slotButton.OnActivateObject = slot.gameObject;
+				slotButton.OnActivateMethod = "OnSlotButtonClick";
+				Scene.PadSelectable<EquipmentSlotItemSelectable>(slot.gameObject, panel == typeof(MerchantPadPanel) ? SelectionCategory.HeroStatsPanel_Merchant : SelectionCategory.HeroStatsPanel_Equipment);
+				Scene.Set(equipment, "equipmentSlotPrefab", slot.transform);
+				Scene.Set(scene[panel], "heroEquipementPanelPrefab", equipment.transform);
+			}
 			HeroSkillsPadLine skills = PlayerLoop.Make<HeroSkillsPadLine>("HeroSkillsPadLine", true);
 			skills.gameObject.AddComponent<AgeTransform>().Height = 30f;
 			ActiveSkillItem activeSkill = PlayerLoop.Make<ActiveSkillItem>("ActiveSkillItem", true);
