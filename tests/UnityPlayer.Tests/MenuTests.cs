@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
 using Xunit;
@@ -78,17 +75,9 @@ namespace UnityPlayer.Tests
 		public void ConfirmingQuitInTheMainMenuStopsThePlayer()
 		{
 			// Quitting ends a player for good, so this test starts a player of its own.
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true };
-			start.Environment["DUNGEONS_USER_DIR"] = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
-			using (Process player = Process.Start(start))
-			{
-				player.StandardInput.Write("frames 60\nclick MainMenuPanel OnQuitButtonClick\nclick RequesterPanel OnYesButtonClicked\nframes 1\ndump MainMenuPanel\n");
-				player.StandardInput.Close();
-				string log = player.StandardOutput.ReadToEnd();
-				player.WaitForExit();
-				Assert.Contains("> frames 1", log);
-				Assert.DoesNotContain("> dump", log);
-			}
+			string log = Player.Alone(Player.NewUserDirectory(), string.Empty, "frames 60", "click MainMenuPanel OnQuitButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 1", "dump MainMenuPanel");
+			Assert.Contains("> frames 1", log);
+			Assert.DoesNotContain("> dump", log);
 		}
 	}
 }

@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 namespace UnityPlayer.Tests
@@ -11,7 +8,7 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void WithoutSteamTheWarningShowsMultiplayerIsOffAndASinglePlayerGameIsPlayedAndSaved()
 		{
-			string log = OtherStartTests.Play("--no-steam", "frames 60", "dump WarningPanel", "click WarningPanel OnOkButtonClicked", "press MainMenuPanel/mainMenu/multiplayerButton", "frames 5",
+			string log = Player.Alone(Player.NewUserDirectory(), "--no-steam", "frames 60", "dump WarningPanel", "click WarningPanel OnOkButtonClicked", "press MainMenuPanel/mainMenu/multiplayerButton", "frames 5",
 				"click MainMenuPanel OnNewGameButtonClick", "frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300",
 				"click HeroItem0 OnLeftClick", "point Door[local] 0 -8", "mouse 1", "frames 300", "key Escape", "click GameMenuPanel OnSaveQuitButtonClick", "frames 60");
 			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"%NoSteam_Message\"", log);
@@ -24,7 +21,7 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void TheXboxOneStartPlaysTheVideoThenSignsThePadsUserInAndShowsItsName()
 		{
-			string log = OtherStartTests.Play("--xbox-one", OtherStartTests.XboxSignIn);
+			string log = Player.Alone(Player.NewUserDirectory(), "--xbox-one", OtherStartTests.XboxSignIn);
 			Assert.True(log.IndexOf("hidden: XboxMoviePanel") >= 0 && log.IndexOf("hidden: XboxMoviePanel") < log.IndexOf("shown: MainMenuScreen"), log);
 			Assert.Contains("RequesterPanel message: %XboxMenuNeedSignIn", log);
 			Assert.Contains("currentUserLabel [AgePrimitiveLabel, AgeTransform] text: \"User: Player\"", log);
@@ -39,7 +36,7 @@ namespace UnityPlayer.Tests
 			string[] commands = new string[OtherStartTests.XboxSignIn.Length + play.Length];
 			OtherStartTests.XboxSignIn.CopyTo(commands, 0);
 			play.CopyTo(commands, OtherStartTests.XboxSignIn.Length);
-			string log = OtherStartTests.Play("--xbox-one", commands);
+			string log = Player.Alone(Player.NewUserDirectory(), "--xbox-one", commands);
 			Assert.Contains("shown: MainGameScreen", log);
 			string lost = log.Substring(log.IndexOf("> pad unplug"));
 			Assert.Contains("shown: XboxModalErrorPanel", lost);
@@ -49,20 +46,5 @@ namespace UnityPlayer.Tests
 
 		// A skips the intro video, A on the first prompt shows the main menu, which asks to sign in, A signs the pad's user in.
 		private static readonly string[] XboxSignIn = { "frames 30", "key JoystickButton0", "frames 60", "key JoystickButton0", "frames 10", "key JoystickButton0", "frames 10", "dump XboxMainMenuPanel" };
-
-		// Runs a player started with the argument in a process of its own, types the commands and returns what it printed.
-		private static string Play(string argument, params string[] commands)
-		{
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\" " + argument) { RedirectStandardInput = true, RedirectStandardOutput = true };
-			start.Environment["DUNGEONS_USER_DIR"] = Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"));
-			using (Process player = Process.Start(start))
-			{
-				System.Threading.Tasks.Task<string> output = player.StandardOutput.ReadToEndAsync();
-				player.StandardInput.Write(string.Join("\n", commands) + "\n");
-				player.StandardInput.Close();
-				player.WaitForExit();
-				return output.Result;
-			}
-		}
 	}
 }

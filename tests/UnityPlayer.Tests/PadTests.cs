@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -15,8 +14,8 @@ namespace UnityPlayer.Tests
 
 		private static readonly Lazy<string> PadRegistry = new Lazy<string>(() =>
 		{
-			string user = PadTests.UserDirectory();
-			PadTests.Play(user, "frames 60", "click MainMenuPanel OnOptionsButtonClick", "frames 5", "press OptionsPanel/controlSchemeToggle", "click OptionsPanel OnConfirmButtonClick", "frames 5", "quit");
+			string user = Player.NewUserDirectory();
+			Player.Alone(user, string.Empty, "frames 60", "click MainMenuPanel OnOptionsButtonClick", "frames 5", "press OptionsPanel/controlSchemeToggle", "click OptionsPanel OnConfirmButtonClick", "frames 5", "quit");
 			return File.ReadAllText(Path.Combine(user, "Registry.xml"));
 		});
 
@@ -43,41 +42,12 @@ namespace UnityPlayer.Tests
 		// A new game on a player started with the controller enabled, then the commands; returns the log.
 		private static string PlayWithPad(params string[] commands)
 		{
-			string user = PadTests.UserDirectory();
+			string user = Player.NewUserDirectory();
 			File.WriteAllText(Path.Combine(user, "Registry.xml"), PadTests.PadRegistry.Value);
 			string[] all = new string[PadTests.NewGame.Length + commands.Length];
 			PadTests.NewGame.CopyTo(all, 0);
 			commands.CopyTo(all, PadTests.NewGame.Length);
-			return PadTests.Play(user, all);
-		}
-
-		private static string UserDirectory()
-		{
-			string user = Path.Combine(Path.GetTempPath(), "dungeons-pad-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(user);
-			return user;
-		}
-
-		// Runs the player in a process of its own with the user directory, types the commands and returns what it printed.
-		private static string Play(string user, params string[] commands)
-		{
-			string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
-			ProcessStartInfo start = new ProcessStartInfo(dotnet, "\"" + Path.Combine(AppContext.BaseDirectory, "UnityPlayer.dll") + "\"");
-			start.RedirectStandardInput = true;
-			start.RedirectStandardOutput = true;
-			start.UseShellExecute = false;
-			start.Environment["DUNGEONS_USER_DIR"] = user;
-			using (Process player = Process.Start(start))
-			{
-				System.Threading.Tasks.Task<string> output = player.StandardOutput.ReadToEndAsync();
-				foreach (string command in commands)
-				{
-					player.StandardInput.WriteLine(command);
-				}
-				player.StandardInput.Close();
-				player.WaitForExit();
-				return output.Result;
-			}
+			return Player.Alone(user, string.Empty, all);
 		}
 	}
 }

@@ -72,6 +72,27 @@ namespace UnityPlayer.Tests
 			AgeManager.PointAt(null);
 		}
 
+		// Runs a player of its own in another process, started with the arguments on the user folder, types the commands and returns what it printed.
+		public static string Alone(string userDirectory, string arguments, params string[] commands)
+		{
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + typeof(Program).Assembly.Location + "\" " + arguments) { RedirectStandardInput = true, RedirectStandardOutput = true };
+			start.Environment["DUNGEONS_USER_DIR"] = userDirectory;
+			using (System.Diagnostics.Process player = System.Diagnostics.Process.Start(start))
+			{
+				System.Threading.Tasks.Task<string> output = player.StandardOutput.ReadToEndAsync();
+				player.StandardInput.Write(string.Join("\n", commands) + "\n");
+				player.StandardInput.Close();
+				player.WaitForExit();
+				return output.Result;
+			}
+		}
+
+		// A new user folder for a player started alone.
+		public static string NewUserDirectory()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dungeons-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+		}
+
 		public static string Log
 		{
 			get { return Player.output.ToString(); }
