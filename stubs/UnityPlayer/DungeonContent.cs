@@ -13,8 +13,8 @@ public static class DungeonContent
 
 	public static void Wire(DungeonGenerator2 generator, TemplateManager templateManager, Dungeon dungeon)
 	{
-		// The animations that end with the event their units wait for: a death (a mob or a merchant is then removed), a cryo capsule's opening, a dust factory's disappearance, a mob's level up (it attacks again), the crystal unplugged (its module is removed), the merchant's teleport out and in.
-		DungeonContent.Controller.animationClips = new AnimationClip[] { UnityPlayer.Scene.Clip("OnDeath", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnKamikaze", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnOpen", "OnOpenEnd"), UnityPlayer.Scene.Clip("OnDisappear", "OnDisappearEnd"), UnityPlayer.Scene.Clip("OnLevelUp", "OnLevelUpEnd"), UnityPlayer.Scene.Clip("OnUnplug", "OnAnimFinished"), UnityPlayer.Scene.Clip("OnTeleportOut", "OnTeleportOutEnd"), UnityPlayer.Scene.Clip("OnTeleportIn", "OnTeleportInEnd") };
+		// The animations that end with the event their units wait for: a death (a mob or a merchant is then removed), a cryo capsule's opening, a dust factory's disappearance (after an explosion or a use), a mob's level up (it attacks again), the crystal unplugged (its module is removed), the merchant's teleport out and in.
+		DungeonContent.Controller.animationClips = new AnimationClip[] { UnityPlayer.Scene.Clip("OnDeath", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnKamikaze", "OnDeathEnd"), UnityPlayer.Scene.Clip("OnOpen", "OnOpenEnd"), UnityPlayer.Scene.Clip("OnDisappear", "OnDisappearEnd"), UnityPlayer.Scene.Clip("OnUsage", "OnDisappearEnd"), UnityPlayer.Scene.Clip("OnLevelUp", "OnLevelUpEnd"), UnityPlayer.Scene.Clip("OnUnplug", "OnAnimFinished"), UnityPlayer.Scene.Clip("OnTeleportOut", "OnTeleportOutEnd"), UnityPlayer.Scene.Clip("OnTeleportIn", "OnTeleportInEnd") };
 		DungeonContent.Set(generator, "initSlotType", "Dungeon");
 		DungeonContent.Set(generator, "slotPfb", DungeonContent.Slot(null, "Slot", Vector3.zero).gameObject);
 		foreach (string field in new[] { "mandatoryTags", "forbiddenTags", "recursiveMandatoryTags", "recursiveForbiddenTags" })
@@ -219,6 +219,11 @@ public static class DungeonContent
 		DungeonContent.Set(minorModule, "health", minorModule.GetComponent<Health>());
 		DungeonContent.Set(minorModule, "energy", minorModule.gameObject.AddComponent<Energy>());
 		minorModule.gameObject.AddComponent<AudioEmitter>();
+		// A minor module picks the mobs of its room and attacks them with its face animation (the turret; the medic has no AI config and heals through its descriptor).
+		MinorModuleAttacker attacker = minorModule.gameObject.AddComponent<MinorModuleAttacker>();
+		DungeonContent.Set(attacker, "anim", typeof(Module).GetField("faceSpriteAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(minorModule));
+		DungeonContent.Set(attacker, "overheatingLevelVFXPfb", new GameObject[0]);
+		minorModule.gameObject.AddComponent<ModuleAI>();
 		DungeonContent.Updates(minorModule.gameObject, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
 		DungeonContent.Set(minorModule, "instantBuildSpeedMultiplier", 10f);
 		GameObject map = room.GetComponentInChildren<RoomTacticalMapElement>().gameObject;

@@ -53,6 +53,8 @@ namespace UnityPlayer.Tests
 			Player.NewGame();
 			Player.Run("key BackQuote");
 			Assert.Equal(2, Hero.SelectedHeroes.Count);
+			// A new game's heroes start with their full health, their first level's skills counted (the Guard is Tough).
+			Assert.All(Hero.SelectedHeroes, hero => Assert.Equal(hero.HealthCpnt.GetMaxHealth(), hero.HealthCpnt.GetHealth()));
 			Player.Run("click HeroItem1 OnLeftClick");
 			Assert.Single(Hero.SelectedHeroes);
 			Assert.Equal("HeroItem1", SingletonManager.Get<HeroListPanel>().GetHeroItem(Hero.SelectedHeroes[0]).name);

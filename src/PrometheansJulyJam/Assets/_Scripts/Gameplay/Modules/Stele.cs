@@ -194,7 +194,7 @@ public class Stele : SpecialMajorModule
 	private void OnDungeonTurnChanged()
 	{
 		// count down one turn
-		this.HealthCpnt.AddHealth(-1f, attackerOwnerPlayerID:0);
+		this.HealthCpnt.AddHealth(-1f, attackerOwnerPlayerID:0, ignoreInvincibility:true);
 
 		this.UpdateTimerLabel();
 	}

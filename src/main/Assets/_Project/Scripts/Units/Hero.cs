@@ -268,7 +268,6 @@ public class Hero : HeroMobCommon
 			this.spriteAnim.OverrideClipsFromPath(this.Config.SpriteAnimationsPath, false);
 		}
 		this.spriteAnim.Play(false);
-		this.HealthCpnt.InitHealth(false);
 		this.attackerCpnt.Init(this.Config.AttackType);
 		if (this.attackTargetCpnt != null)
 		{
@@ -282,6 +281,7 @@ public class Hero : HeroMobCommon
 			this.RPC_DoLevelUp(false);
 		}
 		this.RefreshSkills();
+		this.HealthCpnt.InitHealth(false);
 	}
 
 	public override string GetLevelDescriptorName(int level)
