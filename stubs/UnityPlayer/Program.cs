@@ -66,7 +66,9 @@ namespace UnityPlayer
 				bool running = PlayerLoop.Frame();
 				if (words[0] == "key")
 				{
+					// The key is let go in a frame of its own, so that the same key typed next is pressed anew.
 					PlayerLoop.SetKey(key, false);
+					running = running && PlayerLoop.Frame();
 				}
 				return running;
 			case "pad":

@@ -179,6 +179,7 @@ namespace UnityPlayer
 			lootFeedback.gameObject.AddComponent<GameToScreenPositionSync>();
 			Scene.Set(scene[typeof(MainGameScreen)], "fidsLootFeedbackPfb", lootFeedback.gameObject);
 			CompetitorSlot slot = PlayerLoop.Make<CompetitorSlot>("CompetitorSlot", true);
+			slot.gameObject.AddComponent<AgeTransform>();
 			foreach (string bar in new string[] { "damagesStatBar", "lifeStatBar", "speedStatBar", "witStatBar" })
 			{
 				Scene.Get(slot, bar).gameObject.AddComponent<AgePrimitiveImage>();
@@ -342,7 +343,7 @@ namespace UnityPlayer
 			return toggle;
 		}
 
-		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's tooltip, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface), the player list's line with its food transfer button, the lag sampling of the network manager.
+		// What the in-game prefabs wire: the selection config that lets keyboard controls through, the construction panel's category toggles and module item, the game menu's save-and-quit button, the backpack inside the shared inventory, the inventory, equipment, skill and research items, the merchant's currency icons (the pad's merchant panel, which registers as the merchant panel, stays off: it belongs to the controller interface), the player list's line with its transfer buttons and toggles, hero transfer and kick buttons, the lag sampling of the network manager.
 		private static void InGame(Dictionary<Type, Component> scene)
 		{
 			Scene.Set(scene[typeof(SelectableManager)], "defaultCategoryConfig", new SelectionCategoryConfig { EnableNonContextualControl = true, EnableGameMenuOrCloseTopMenuControl = true });
@@ -369,6 +370,7 @@ namespace UnityPlayer
 			Scene.Set(destruction, "OnSwitchObject", construction.gameObject);
 			Scene.Set(destruction, "OnSwitchMethod", "OnModuleDestructionButtonClick");
 			Scene.Get(scene[typeof(GameMenuPanel)], "saveQuitButton").gameObject.AddComponent<AgeTooltip>();
+			Scene.Bind(scene[typeof(GameMenuPanel)], "saveQuitButton", "OnSaveQuitButtonClick");
 			scene[typeof(SubInventoryPanel)].transform.SetParent(scene[typeof(InventoryPanel)].transform);
 			Scene.Set(scene[typeof(SubInventoryPanel)], "subInventoryPanel", null);
 			InventoryGuiItem inventoryItem = PlayerLoop.Make<InventoryGuiItem>("InventoryGuiItem", true);
@@ -400,12 +402,27 @@ namespace UnityPlayer
 				scene[anchored].gameObject.AddComponent<GameToScreenPositionSync>();
 			}
 			PlayerLine playerLine = PlayerLoop.Make<PlayerLine>("PlayerLine", true);
-			AgeControlButton transferFood = new GameObject("transferFoodButton").AddComponent<AgeControlButton>();
-			transferFood.transform.SetParent(playerLine.transform);
-			transferFood.OnActivateObject = playerLine.gameObject;
-			transferFood.OnActivateMethod = "OnTransferFood";
-			transferFood.OnActivateData = "10";
-			Scene.Set(playerLine, "transferFoodButtons", new AgeControlButton[] { transferFood });
+			foreach (string currency in new string[] { "Food", "Industry", "Science" })
+			{
+				AgeControlButton transfer = new GameObject("transfer" + currency + "Button").AddComponent<AgeControlButton>();
+				transfer.transform.SetParent(playerLine.transform);
+				transfer.OnActivateObject = playerLine.gameObject;
+				transfer.OnActivateMethod = "OnTransfer" + currency;
+				transfer.OnActivateData = "10";
+				Scene.Set(playerLine, "transfer" + currency + "Buttons", new AgeControlButton[] { transfer });
+				Component autoTransfer = Scene.Get(playerLine, currency.ToLowerInvariant() + "AutoTransferToggle");
+				Scene.Set(autoTransfer, "OnSwitchObject", playerLine.gameObject);
+				Scene.Set(autoTransfer, "OnSwitchMethod", "OnAutoTransfer" + currency);
+			}
+			foreach (string button in new string[] { "kickButton", "transferHeroButton" })
+			{
+				AgeControlButton control = new GameObject(button).AddComponent<AgeControlButton>();
+				control.transform.SetParent(playerLine.transform);
+				control.OnActivateObject = playerLine.gameObject;
+				control.OnActivateMethod = button == "kickButton" ? "OnKickButtonClick" : "OnHeroTransferButtonClick";
+				Scene.Set(playerLine, button + "AgeTfm", control.AgeTransform);
+			}
+			Scene.Set(playerLine, "transferHeroButtonTooltip", Scene.Get(playerLine, "transferHeroButtonAgeTfm").gameObject.AddComponent<AgeTooltip>());
 			Scene.Set(scene[typeof(PlayerListPanel)], "playerFIDSTransferLinePfb", playerLine.transform);
 			Scene.Set(scene[typeof(GameNetworkManager)], "lagSampleCount", 10);
 			Scene.Set(scene[typeof(GameNetworkManager)], "maxAverageLagBeforeKick", 60f);

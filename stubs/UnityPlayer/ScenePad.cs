@@ -50,6 +50,24 @@ namespace UnityPlayer
 				Scene.PadSelectable<InventoryItemSelectable>(item.gameObject, categories[i]);
 				Scene.Set(lists[i].GetComponent<InventoryListPanel>(), "InventoryItemPrefabPad", item.transform);
 			}
+			// The shared inventory and the merchant's list stand right of the heroes' tables, the backpack under the shared inventory; each inventory is a button that takes in the item on its way, selectable in the equipment tab's category once an item is chosen.
+			((InventoryPanel)scene[typeof(InventoryPanel)]).AgeTransform.X = 400f;
+			((AgeTransform)Scene.Get(padMerchant.GetComponent<MerchantPadPanel>(), "iventoryListContainer")).X = 400f;
+			((InventoryPanel)scene[typeof(SubInventoryPanel)]).AgeTransform.Y = 200f;
+			InventorySelectable[] inventories = new InventorySelectable[2];
+			for (int i = 0; i < inventories.Length; i++)
+			{
+				Component panel = scene[i == 0 ? typeof(InventoryPanel) : typeof(SubInventoryPanel)];
+				AgeControlButton panelButton = new GameObject("panelButton").AddComponent<AgeControlButton>();
+				panelButton.transform.SetParent(panel.transform);
+				panelButton.OnActivateObject = panel.gameObject;
+				panelButton.OnActivateMethod = "OnPanelButtonClick";
+				panelButton.AgeTransform.Height = 30f;
+				inventories[i] = Scene.PadSelectable<InventorySelectable>(panelButton.gameObject, SelectionCategory.HeroStatsPanel_Equipment);
+				Scene.Set(inventories[i], "autoRegister", false);
+				Scene.Set(inventories[i], "inventoryPanel", panel);
+			}
+			Scene.Set(scene[typeof(TabHeroesEquipmentPanel)], "inventoriesSelectable", inventories);
 			// A selectable's marker is a GUI element.
 			foreach (UnityEngine.Object marker in Resources.FindObjectsOfTypeAll(typeof(AGESelectionMarker)))
 			{

@@ -1,4 +1,4 @@
-// Replacement for the framework's RandomGenerator: one seeded, repeatable generator (the seed is its state), with a stack of saved seeds.
+// Replacement for the framework's RandomGenerator: one seeded, repeatable generator (the seed is its state), started from an unpredictable seed, with a stack of saved seeds.
 using System.Collections.Generic;
 using Cyrotor;
 
@@ -6,7 +6,7 @@ public class RandomGenerator
 {
 	private static readonly Stack<int> savedSeeds = new Stack<int>();
 
-	public static int Seed { get; private set; } = 1;
+	public static int Seed { get; private set; } = System.Random.Shared.Next();
 
 	public static bool WarnOnSeedAlteration { get; set; }
 
