@@ -88,7 +88,18 @@ namespace Cyrotor.Unity.Gui
 
 		public virtual void Hide(bool instant = false)
 		{
+			if (!this.IsLoaded && this.gameObject.activeInHierarchy)
+			{
+				// A panel hidden before it was ever shown loads a frame later, once the scene's panels have started, ready for its first use.
+				this.StartCoroutine(this.LoadLater());
+			}
 			this.Lifecycle.Hide(this.OnHide(instant), this.Hidden);
+		}
+
+		private IEnumerator LoadLater()
+		{
+			yield return null;
+			this.Load();
 		}
 
 		public void ShowWhenFinishedHiding(params object[] parameters)
