@@ -12,23 +12,21 @@ namespace UnityPlayer.Tests
 			return unit.GetSimPropertyValue(SimulationProperties.AttackPower) + unit.GetSimPropertyValue(SimulationProperties.Defense);
 		}
 
-		[Fact]
-		public void AnItemFoundBehindADoorIsEquippedFromTheBackpackAndUnequippedWithTheGuiClicks()
+		// A new game from the main menu on the floor of seed 2, where the first room opened holds a hero item: the heroes open it and loot the item into the backpack.
+		internal static InventoryItem FindItem()
 		{
-			// A new game from the main menu on the floor of seed 2, where the first room opened holds a hero item.
-			Player.MainMenu();
-			RandomGenerator.SetSeed(2);
-			Player.Run("click MainMenuPanel OnNewGameButtonClick");
-			if (SingletonManager.Get<RequesterPanel>().IsVisible)
-			{
-				Player.Run("click RequesterPanel OnYesButtonClicked");
-			}
-			Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
+			Player.NewGame(2);
 			Door door = Door.OpenableDoors[0];
 			Player.Run("key BackQuote", "frames 2", string.Format(CultureInfo.InvariantCulture, "point Door[local] {0} {1}", door.transform.position.x, door.transform.position.z), "mouse 1", "frames 300");
 			ItemHero found = UnityEngine.Object.FindObjectsOfType<ItemHero>().Single();
 			Player.Run(string.Format(CultureInfo.InvariantCulture, "point Room_Sewer {0} {1}", found.transform.position.x, found.transform.position.z), "mouse 1", "frames 400");
-			InventoryItem item = SingletonManager.Get<Dungeon>().BackpackInventory.Items.Single();
+			return SingletonManager.Get<Dungeon>().BackpackInventory.Items.Single();
+		}
+
+		[Fact]
+		public void AnItemFoundBehindADoorIsEquippedFromTheBackpackAndUnequippedWithTheGuiClicks()
+		{
+			InventoryItem item = EquipmentTests.FindItem();
 
 			// The status panel shows the first selected hero's slots beside the backpack; the item, then the slot that holds it, are clicked.
 			Player.Run("key K", "frames 10");

@@ -45,20 +45,8 @@ namespace UnityPlayer.Tests
 		[Fact]
 		public void AnItemIsEquippedFromTheBackpackMovedToTheInventoryAndEquippedOnTheOtherHeroInTheEquipmentTab()
 		{
-			// The test's game finds the hero item of the floor of seed 2 behind its first door, as in EquipmentTests.
-			Player.MainMenu();
-			RandomGenerator.SetSeed(2);
-			Player.Run("click MainMenuPanel OnNewGameButtonClick");
-			if (SingletonManager.Get<RequesterPanel>().IsVisible)
-			{
-				Player.Run("click RequesterPanel OnYesButtonClicked");
-			}
-			Player.Run("frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click HeroSelectionItem1 OnLeftClick", "click GameSelectionPanel OnEasyDifficultyToggleClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300");
-			Door door = Door.OpenableDoors[0];
-			Player.Run("key BackQuote", "frames 2", string.Format(CultureInfo.InvariantCulture, "point Door[local] {0} {1}", door.transform.position.x, door.transform.position.z), "mouse 1", "frames 300");
-			ItemHero found = UnityEngine.Object.FindObjectsOfType<ItemHero>().Single();
-			Player.Run(string.Format(CultureInfo.InvariantCulture, "point Room_Sewer {0} {1}", found.transform.position.x, found.transform.position.z), "mouse 1", "frames 400");
-			Assert.Single(SingletonManager.Get<Dungeon>().BackpackInventory.Items);
+			// The test's game finds the hero item of the floor of seed 2 behind its first door.
+			EquipmentTests.FindItem();
 			// The heroes' panel (RB), its equipment tab (RT); the backpack's item (right of the heroes, under the inventory), A, the first hero's slot (left), A; that slot, A, the inventory, A;
 			// the inventory's item, A, the other hero's slot (down), A.
 			const string heroes = "dump TabHeroesEquipmentPanel/heroTable";

@@ -33,12 +33,12 @@ namespace UnityPlayer.Tests
 			return Player.output.GetStringBuilder().ToString(start, Player.output.GetStringBuilder().Length - start);
 		}
 
-		// Starts a new single-player game on its first floor from the main menu, whatever ran before; returns the log of the start.
-		public static string NewGame()
+		// Starts a new single-player game on its first floor from the main menu, whatever ran before, on the floor of the seed; returns the log of the start.
+		public static string NewGame(int seed = 1)
 		{
 			Player.MainMenu();
-			// Every new game gets the floor of a freshly started player, whatever ran before it.
-			RandomGenerator.SetSeed(1);
+			// Every new game of a seed gets the same floor, whatever ran before it.
+			RandomGenerator.SetSeed(seed);
 			string log = Player.Run("click MainMenuPanel OnNewGameButtonClick");
 			if (SingletonManager.Get<RequesterPanel>().IsVisible)
 			{
