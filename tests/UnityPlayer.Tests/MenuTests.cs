@@ -75,9 +75,11 @@ namespace UnityPlayer.Tests
 		public void ConfirmingQuitInTheMainMenuStopsThePlayer()
 		{
 			// Quitting ends a player for good, so this test starts a player of its own.
-			string log = Player.Alone(Player.NewUserDirectory(), string.Empty, "frames 60", "click MainMenuPanel OnQuitButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 1", "dump MainMenuPanel");
+			string log = Player.Alone(Player.NewUserDirectory(), string.Empty, "frames 60", "click MainMenuPanel OnQuitButtonClick", "dump RequesterPanel", "click RequesterPanel OnYesButtonClicked", "frames 1", "dump MainMenuPanel");
+			// The requester asks with a text, not with its localisation key.
+			Assert.Matches("messageLabel \\[AgePrimitiveLabel\\] text: \"[^%\"]", log);
 			Assert.Contains("> frames 1", log);
-			Assert.DoesNotContain("> dump", log);
+			Assert.DoesNotContain("> dump MainMenuPanel", log);
 		}
 	}
 }
