@@ -37,7 +37,7 @@ namespace UnityPlayer.Tests
 				string output = player.StandardOutput.ReadToEnd();
 				player.WaitForExit();
 				Assert.Contains("is different from expected hash", output);
-				Assert.Contains("text: \"%DifferentHash_Message\"", output);
+				Assert.Contains("text: \"The game's data files have been changed: the game may not play as intended.\"", output);
 			}
 			Directory.Delete(game, true);
 		}

@@ -11,7 +11,7 @@ namespace UnityPlayer.Tests
 			string log = Player.Alone(Player.NewUserDirectory(), "--no-steam", "frames 60", "dump WarningPanel", "click WarningPanel OnOkButtonClicked", "press MainMenuPanel/mainMenu/multiplayerButton", "frames 5",
 				"click MainMenuPanel OnNewGameButtonClick", "frames 30", "key Space", "frames 60", "click HeroSelectionItem0 OnLeftClick", "click GameSelectionPanel OnStartButtonClick", "frames 60", "key Space", "frames 300",
 				"click HeroItem0 OnLeftClick", "point Door[local] 0 -8", "mouse 1", "frames 300", "key Escape", "click GameMenuPanel OnSaveQuitButtonClick", "frames 60");
-			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"%NoSteam_Message\"", log);
+			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"Steam is not running, so multiplayer is off.", log);
 			Assert.DoesNotContain("shown: SessionListPanel", log);
 			Assert.Contains("Door opening", log);
 			Assert.Contains("(mp=False, auto=False)", log);
@@ -25,7 +25,7 @@ namespace UnityPlayer.Tests
 			Assert.True(log.IndexOf("hidden: XboxMoviePanel") >= 0 && log.IndexOf("hidden: XboxMoviePanel") < log.IndexOf("shown: MainMenuScreen"), log);
 			Assert.Contains("RequesterPanel message: %XboxMenuNeedSignIn", log);
 			Assert.Contains("currentUserLabel [AgePrimitiveLabel, AgeTransform] text: \"User: Player\"", log);
-			Assert.DoesNotContain("%NoSteam_Message", log);
+			Assert.DoesNotContain("Steam is not running", log);
 			Assert.DoesNotContain("Exception", log);
 		}
 
@@ -40,7 +40,7 @@ namespace UnityPlayer.Tests
 			Assert.Contains("shown: MainGameScreen", log);
 			string lost = log.Substring(log.IndexOf("> pad unplug"));
 			Assert.Contains("shown: XboxModalErrorPanel", lost);
-			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"%XboxNoControllers\"", lost);
+			Assert.Contains("messageLabel [AgePrimitiveLabel] text: \"Connect a controller to continue.\"", lost);
 			Assert.Contains("hidden: XboxModalErrorPanel", lost.Substring(lost.IndexOf("> pad plug")));
 		}
 

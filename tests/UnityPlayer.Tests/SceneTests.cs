@@ -68,7 +68,7 @@ namespace UnityPlayer.Tests
 			NotificationPanel panel = SingletonManager.Get<NotificationPanel>();
 			NotificationData shown = panel.IsVisible ? panel.CurrentNotification : null;
 			Player.Run("frames 120");
-			Assert.Equal("%Error_MinorModuleBuildFailNoSlot", shown.Message);
+			Assert.Equal("No free slot for a minor module in this room.", shown.Message);
 			Assert.Equal(NotificationType.Error, shown.MessageType);
 			Assert.False(panel.IsVisible);
 		}
