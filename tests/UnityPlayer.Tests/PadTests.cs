@@ -56,7 +56,7 @@ namespace UnityPlayer.Tests
 				"key JoystickButton0", "frames 5", "axis LeftStickY -1", "axis LeftStickY 0", "key JoystickButton0", "frames 30", heroes, "frames 1");
 			// The armour slot's label in each dump of the heroes' tables, of the first hero then of the other: the armour's name once it holds it, the slot's title before and after.
 			string[][] armour = log.Split("> " + heroes).Skip(1).Select(dump => Regex.Matches(dump.Substring(0, dump.IndexOf("> ")), "ItemName .* text: \"([^\"]*)\"").Select(label => label.Groups[1].Value).Where((label, index) => index % 2 == 1).ToArray()).ToArray();
-			const string slot = "%ItemHero_Armor_Title";
+			const string slot = "Armor slot";
 			string item = armour[0][0];
 			Assert.NotEqual(slot, item);
 			Assert.Equal(slot, armour[0][1]);
