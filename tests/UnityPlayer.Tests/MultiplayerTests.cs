@@ -17,11 +17,28 @@ namespace UnityPlayer.Tests
 				int players = global::Player.GetPlayerIDs().Length;
 				bool displayed = SingletonManager.Get<Dungeon>().IsDisplayed;
 				string[] secondHeroes = second.Run("dump Dungeon").Split("[UniqueID, Hero, ");
+				// The host opens a door, powers the room behind it and builds a major module there, both players given frames in turn.
+				Door door = DoorEvents.Next();
+				Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
+				RandomGenerator.SetSeed(DoorEvents.Nothing);
+				Player.Run("click HeroItem0 OnLeftClick");
+				DoorEvents.Point(door);
+				Player.Run("mouse 1");
+				MultiplayerTests.Both(second, 10);
+				Player.PointAt(room.GetComponent<UnityEngine.Collider>());
+				Player.Run("frames 5", "mouse 2", "key F2");
+				DoorEvents.Point(room.transform.FindChild("Template_Content/Floor"));
+				Player.Run("mouse 0", "key Delete");
+				MultiplayerTests.Both(second, 4);
+				bool built = room.IsPowered && room.MajorModule != null && !room.MajorModule.IsBuilding;
+				string secondFloor = second.Log.Substring(second.Log.IndexOf("Starting dungeon generation"));
 				Player.MainMenu();
 				Assert.Equal(2, players);
 				Assert.True(displayed);
 				Assert.Contains("Display game", second.Log);
 				Assert.Equal(3, secondHeroes.Length);
+				Assert.True(built);
+				Assert.DoesNotContain("\nError:", secondFloor);
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for Steam: P2P networking; the packets between the local user and the local game server loop back inside the process, the others go through the inboxes of the shared folder.
+// Stand-in for Steam: P2P networking; the packets between the local user and the local game server loop back inside the process, the others go through the inboxes of the shared folder and arrive as far apart in frames as they were sent.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace Cyrotor.Unity.Steam
 	{
 		private readonly Dictionary<short, Func<Message>> messageClasses = new Dictionary<short, Func<Message>>();
 		private readonly List<Packet> packets = new List<Packet>();
+		private readonly Dictionary<uint, int> lags = new Dictionary<uint, int>();
 		private long sentCount;
 
 		public event EventHandler<ConnectionStateChangedEventArgs> ConnectionStateChanged;
@@ -50,8 +51,8 @@ namespace Cyrotor.Unity.Steam
 			packet.ToGameServer = !isHost && steamIDRemote == gameServerID && gameServerID != 0UL;
 			if (steamIDRemote != SteamUser.LocalSteamID && !packet.ToGameServer)
 			{
-				// Named by the time it was sent, so that the receiver takes the packets of all its senders in order.
-				string name = string.Format("{0:D19}-{1:D9}-{2}.p2p", DateTime.UtcNow.Ticks, this.sentCount++, packet.Sender);
+				// Named by the time it was sent, so that the receiver takes the packets of all its senders in order, and by the frame it was sent in.
+				string name = string.Format("{0:D19}-{1:D9}-{2}-{3}.p2p", DateTime.UtcNow.Ticks, this.sentCount++, packet.Sender, UnityEngine.Time.frameCount);
 				Directory.CreateDirectory(SteamAPI.Inbox(steamIDRemote));
 				File.WriteAllBytes(Path.Combine(SteamAPI.Inbox(steamIDRemote), name + ".tmp"), message);
 				File.Move(Path.Combine(SteamAPI.Inbox(steamIDRemote), name + ".tmp"), Path.Combine(SteamAPI.Inbox(steamIDRemote), name));
@@ -64,6 +65,8 @@ namespace Cyrotor.Unity.Steam
 		public void CloseP2PSessionWithUser(ulong steamID, bool isHost)
 		{
 			this.packets.RemoveAll((Packet packet) => packet.Sender == steamID && packet.ToGameServer == isHost);
+			// The next session's packets are spaced from its first one.
+			this.lags.Remove((uint)steamID);
 		}
 
 		private void Update()
@@ -73,10 +76,15 @@ namespace Cyrotor.Unity.Steam
 			{
 				this.Receive((ulong)SteamAPI.SteamGameServer.SteamID, true);
 			}
-			while (this.packets.Count > 0)
+			for (int index = 0; index < this.packets.Count;)
 			{
-				Packet packet = this.packets[0];
-				this.packets.RemoveAt(0);
+				Packet packet = this.packets[index];
+				if (packet.Due > UnityEngine.Time.frameCount)
+				{
+					index++;
+					continue;
+				}
+				this.packets.RemoveAt(index);
 				Func<Message> create;
 				if (!this.messageClasses.TryGetValue(BitConverter.ToInt16(packet.Data, 0), out create))
 				{
@@ -93,7 +101,9 @@ namespace Cyrotor.Unity.Steam
 			}
 		}
 
-		// Takes the packets that other processes left in the inbox of the local user or of the local game server.
+		// Takes the packets that other processes left in the inbox of the local user or of the local game server. The processes stand for players
+		// running side by side: a process's packets are due as many frames after the first one taken as they were sent after it; one taken later
+		// than that is due at once, and the ones after it follow it.
 		private void Receive(ulong steamID, bool toGameServer)
 		{
 			if (!Directory.Exists(SteamAPI.Inbox(steamID)))
@@ -105,9 +115,18 @@ namespace Cyrotor.Unity.Steam
 			foreach (string path in paths)
 			{
 				Packet packet = new Packet();
+				string[] parts = Path.GetFileNameWithoutExtension(path).Split('-');
 				packet.Data = File.ReadAllBytes(path);
-				packet.Sender = ulong.Parse(Path.GetFileNameWithoutExtension(path).Split('-')[2]);
+				packet.Sender = ulong.Parse(parts[2]);
 				packet.ToGameServer = toGameServer;
+				// A user and its game server are one process, of one account.
+				int sent = int.Parse(parts[3]);
+				int lag;
+				if (!this.lags.TryGetValue((uint)packet.Sender, out lag) || sent + lag < UnityEngine.Time.frameCount)
+				{
+					lag = this.lags[(uint)packet.Sender] = UnityEngine.Time.frameCount - sent;
+				}
+				packet.Due = sent + lag;
 				this.packets.Add(packet);
 				File.Delete(path);
 			}
@@ -118,6 +137,7 @@ namespace Cyrotor.Unity.Steam
 			public byte[] Data;
 			public ulong Sender;
 			public bool ToGameServer;
+			public int Due;
 		}
 	}
 }
