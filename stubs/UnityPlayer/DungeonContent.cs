@@ -225,7 +225,8 @@ public static class DungeonContent
 		DungeonContent.Set(attacker, "overheatingLevelVFXPfb", new GameObject[0]);
 		minorModule.gameObject.AddComponent<ModuleAI>();
 		DungeonContent.Updates(minorModule.gameObject, "BuildingUpdate", "HealthRegenUpdate", "HealthSyncUpdate");
-		DungeonContent.Set(minorModule, "instantBuildSpeedMultiplier", 10f);
+		// Built in the strategy phase in more than one building step, so that its health reaches the other players before it is complete.
+		DungeonContent.Set(minorModule, "instantBuildSpeedMultiplier", 4f);
 		GameObject map = room.GetComponentInChildren<RoomTacticalMapElement>().gameObject;
 		map.AddComponent<BoxCollider>();
 		map.AddComponent<SpriteAnimationRuntime2>();
