@@ -55,6 +55,7 @@ public static class DungeonContent
 		DungeonContent.Updates(hero.gameObject, "HealthRegenUpdate", "HealthDOTUpdate", "HealthSyncUpdate", "SimEffectUpdate");
 		DungeonContent.Set(dungeon, "heroPfb", DungeonContent.Unit(hero));
 		DungeonContent.Set(hero.gameObject.AddComponent<Attacker>(), "anim", hero.SpriteAnim);
+		DungeonContent.Detector(hero, RoomDetectorType.Hero, "hero");
 		GameObject fidsItem = DungeonContent.Item(PlayerLoop.Make<ItemAnimated>("ItemAnimated", true));
 		GameObject heroItem = DungeonContent.Item(PlayerLoop.Make<ItemHero>("ItemHero", true));
 		DungeonContent.Set(dungeon, "itemsPfb", new[]
@@ -68,12 +69,7 @@ public static class DungeonContent
 		mob.gameObject.AddComponent<MobMover>();
 		mob.gameObject.AddComponent<Seeker>();
 		DungeonContent.CombatExcluder(mob.gameObject.AddComponent<MobAI>());
-		RoomDetector detector = new GameObject("RoomDetector").AddComponent<RoomDetector>();
-		detector.transform.parent = mob.transform;
-		detector.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
-		detector.gameObject.AddComponent<Rigidbody>();
-		DungeonContent.Set(detector, "type", RoomDetectorType.Mob);
-		DungeonContent.Set(detector, "mob", mob);
+		DungeonContent.Detector(mob, RoomDetectorType.Mob, "mob");
 		mob.gameObject.AddComponent<MovableAITarget>();
 		mob.gameObject.AddComponent<AudioEmitter>();
 		GameObject selfLight = new GameObject("SelfLight");
@@ -335,6 +331,17 @@ public static class DungeonContent
 		slot.RecursiveMandatoryTags = DungeonContent.NoTags;
 		slot.RecursiveForbiddenTags = DungeonContent.NoTags;
 		return slot;
+	}
+
+	// The unit's trigger through which the rooms it walks into take it in (Room.OnTriggerEnter).
+	private static void Detector(Component unit, RoomDetectorType type, string field)
+	{
+		RoomDetector detector = new GameObject("RoomDetector").AddComponent<RoomDetector>();
+		detector.transform.parent = unit.transform;
+		detector.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 1f, 0.5f);
+		detector.gameObject.AddComponent<Rigidbody>();
+		DungeonContent.Set(detector, "type", type);
+		DungeonContent.Set(detector, field, unit);
 	}
 
 	private static T Part<T>(Transform parent, string name, Vector3 position) where T : Component

@@ -29,8 +29,12 @@ namespace UnityPlayer.Tests
 				Player.Run("frames 5", "mouse 2", "key F2");
 				DoorEvents.Point(room.transform.FindChild("Template_Content/Floor"));
 				Player.Run("mouse 0", "key Delete");
+				// The other player sends its hero into that room: the host's copy of it enters the room as well.
+				second.Run("key BackQuote", "point " + room.name + " " + room.transform.position.x + " " + room.transform.position.z, "mouse 1");
 				MultiplayerTests.Both(second, 4);
 				bool built = room.IsPowered && room.MajorModule != null && !room.MajorModule.IsBuilding;
+				Hero secondHero = Array.Find(UnityEngine.Object.FindObjectsOfType<Hero>(), hero => !hero.NetSyncElement.IsOwnedByLocalPlayer());
+				bool followed = secondHero.RoomElement.ParentRoom == room;
 				string secondFloor = second.Log.Substring(second.Log.IndexOf("Starting dungeon generation"));
 				Player.MainMenu();
 				Assert.Equal(2, players);
@@ -38,6 +42,7 @@ namespace UnityPlayer.Tests
 				Assert.Contains("Display game", second.Log);
 				Assert.Equal(3, secondHeroes.Length);
 				Assert.True(built);
+				Assert.True(followed);
 				Assert.DoesNotContain("\nError:", secondFloor);
 			}
 		}

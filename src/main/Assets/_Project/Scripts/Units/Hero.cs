@@ -836,7 +836,8 @@ public class Hero : HeroMobCommon
 	{
 		this.targetRoom = targetRoom;
 		this.onArrival = onArrival;
-		this.AICpnt.AllowMoveInterruption(false, targetRoom);
+		// The AI may take over a move once in its room, but not an order with something to do on arrival (a door, a merchant...).
+		this.AICpnt.AllowMoveInterruption(false, onArrival == null ? targetRoom : null);
 		this.MoverCpnt.MoveToPosition(targetPosition, new MoveTargetReachedHandler(this.OnMoveTargetReached), true, approachDistance);
 	}
 
