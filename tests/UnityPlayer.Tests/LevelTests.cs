@@ -28,7 +28,15 @@ namespace UnityPlayer.Tests
 			{
 				Player.Run("point Door[local]", "mouse 1", "frames 300");
 			}
-			Player.Run("key BackQuote", "frames 2", "point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300", "point Room_Sewer -16 16", "mouse 1", "frames 400", "click CrystalLiftPanel OnExitToggleClick");
+			Player.Run("key BackQuote", "frames 2", "point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300", "point Room_Sewer -16 16", "mouse 1");
+			// The monsters that come after the unplug go for the hero who carries the crystal.
+			Hero carrier = Hero.LocalPlayerActiveRecruitedHeroes.Single(hero => hero.HasCrystal);
+			for (int frame = 0; frame < 1500 && !Mob.ActiveMobs.Any(mob => mob.AICpnt.CurrentTarget != null); frame += 30)
+			{
+				Player.Run("frames 30");
+			}
+			Assert.Contains(Mob.ActiveMobs, mob => mob.AICpnt.CurrentTarget != null && mob.AICpnt.CurrentTarget.gameObject == carrier.gameObject);
+			Player.Run("click CrystalLiftPanel OnExitToggleClick");
 			Assert.Contains("shown: EndLevelPanel", LevelTests.FramesUntil("shown: EndLevelPanel", 900));
 			LevelTests.FramesUntil("shown: StoryDialogPanel", 300);
 			Assert.Contains("text: \"" + AgeLocalizer.Instance.LocalizeString(story.Steps[0].Sentences[0].Text) + "\"", Player.Run("dump StoryDialogPanel"));

@@ -24,8 +24,9 @@ namespace UnityPlayer.Tests
 			Assert.True(GameSave.HasSPAutoSaveFile());
 			Assert.True(File.GetLastWriteTimeUtc(GameSave.GetSaveFilePath(GameSave.GetSPAutoSaveInfo().Key)) >= start);
 			int highscores = UserProfile.Data.HighscoresSP.Count;
-			// The heroes killed by the monsters end the game.
-			string log = Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
+			// The crystal destroyed ends the game.
+			string log = Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400");
+			UnityEngine.Object.FindObjectsOfType<MajorModule>().First(module => module.IsCrystal).HealthCpnt.Kill();
 			for (int frame = 0; frame < 3000 && !log.Contains("shown: GameOverPanel"); frame += 30)
 			{
 				log += Player.Run("frames 30");

@@ -1007,6 +1007,7 @@ public class Hero : HeroMobCommon
 			this.RemoveSimDescriptor(SimulationProperties.SimDescHeroHasCrystal, true);
 		}
 		this.attackerCpnt.CanAttack = !hasCrystal;
+		this.attackTargetCpnt.UpdateType(hasCrystal ? AITargetType.HeroWithCrystal : this.Config.AITargetType);
 		if (this.NetSyncElement.IsOwnedByLocalPlayer())
 		{
 			this.AICpnt.IsActive = !hasCrystal;
