@@ -371,6 +371,9 @@ namespace UnityPlayer
 			Scene.Set(destruction, "OnSwitchMethod", "OnModuleDestructionButtonClick");
 			Scene.Get(scene[typeof(GameMenuPanel)], "saveQuitButton").gameObject.AddComponent<AgeTooltip>();
 			Scene.Bind(scene[typeof(GameMenuPanel)], "saveQuitButton", "OnSaveQuitButtonClick");
+			Scene.Bind(scene[typeof(GameMenuPanel)], "tutorialButton", "OnTutorialButtonClick");
+			// The research panel's label, whose text the panel's OnLoad localises with the turns a research takes.
+			((AgePrimitiveLabel)Scene.Get(scene[typeof(ResearchPanel)], "turnCountLabel")).Text = "%ResearchTurnCount";
 			scene[typeof(SubInventoryPanel)].transform.SetParent(scene[typeof(InventoryPanel)].transform);
 			Scene.Set(scene[typeof(SubInventoryPanel)], "subInventoryPanel", null);
 			InventoryGuiItem inventoryItem = PlayerLoop.Make<InventoryGuiItem>("InventoryGuiItem", true);
@@ -476,6 +479,10 @@ namespace UnityPlayer
 			highscore.gameObject.AddComponent<AgeTransform>();
 			Scene.Set(highscore, "heroPortraitPfb", PlayerLoop.Make<HeroHighScorePortraitPanel>("HeroHighScorePortrait", true).transform);
 			Scene.Set(scene[typeof(HighscoresPanel)], "highScoreItemPfb", highscore.transform);
+			// The journal's statistics: those the game counts across games through the AchievementManagerDOTE.
+			StatisticName[] statistics = { StatisticName.GAMES_ATTEMPTED_EASY, StatisticName.GAMES_ATTEMPTED_NORMAL, StatisticName.VICTORY_EASY, StatisticName.VICTORY_NORMAL, StatisticName.MULTIPLAYER_VICTORIES, StatisticName.BEST_FLOOR, StatisticName.MULTIPLAYER_BEST_FLOOR, StatisticName.DOORS_OPENED, StatisticName.MOBS_KILLED, StatisticName.PICTURES_UNLOCKED };
+			Scene.Set(scene[typeof(StatsPanel)], "stats", statistics);
+			Scene.Set(scene[typeof(StatsPanel)], "statItemPfb", PlayerLoop.Make<StatItem>("StatItem", true).transform);
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)

@@ -24,6 +24,7 @@ namespace UnityPlayer.Tests
 			Assert.True(GameSave.HasSPAutoSaveFile());
 			Assert.True(File.GetLastWriteTimeUtc(GameSave.GetSaveFilePath(GameSave.GetSPAutoSaveInfo().Key)) >= start);
 			int highscores = UserProfile.Data.HighscoresSP.Count;
+			float doors = SingletonManager.Get<AchievementManagerDOTE>().GetStatisticValue(StatisticName.DOORS_OPENED);
 			// The heroes killed by the monsters end the game.
 			string log = Player.Run("key BackQuote", "point Door[local] -8 0", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 -8", "mouse 1", "frames 400", "key BackQuote", "point Door[local] 0 8", "mouse 1", "frames 20", "key BackQuote", "point Door[local] 8 16", "mouse 1");
 			for (int frame = 0; frame < 3000 && !log.Contains("shown: GameOverPanel"); frame += 30)
@@ -39,6 +40,9 @@ namespace UnityPlayer.Tests
 			Assert.Contains("shown: JournalPanel", Player.Run("click GameOverPanel OnClickContinue", "frames 200"));
 			Assert.IsType<RuntimeState_OutGame>(Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.CurrentState);
 			Assert.Contains(score, ProfileTests.ShownScores());
+			// Its statistics count the doors the heroes opened in this game.
+			UnityEngine.Transform doorsLine = SingletonManager.Get<StatsPanel>().GetComponentsInChildren<StatItem>().Select(item => item.transform).First(item => item.FindChild("statNameLabel").GetComponent<AgePrimitiveLabel>().Text == "Doors opened");
+			Assert.Equal((doors + Regex.Matches(log, "Door opening \\(opener=Hero").Count).ToString(), doorsLine.FindChild("statValueLabel").GetComponent<AgePrimitiveLabel>().Text);
 			Assert.Contains("shown: HighscoresPanel", Player.Run("click JournalPanel OnCloseButtonClick", "frames 10", "click MainMenuPanel OnJournalButtonClick", "frames 10"));
 			Assert.Contains(score, ProfileTests.ShownScores());
 			Player.Run("click JournalPanel OnCloseButtonClick");
