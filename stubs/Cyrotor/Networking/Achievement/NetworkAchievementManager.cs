@@ -1,6 +1,8 @@
-// Replacement for the framework's network achievement managers; the Steam one keeps the stats of the Steam stand-in in memory, the Xbox One one is off while no console user is signed in.
+// Replacement for the framework's network achievement managers; the Steam one keeps the stats and achievements of the Steam stand-in's user in the user folder, as Steam keeps them between sessions; the Xbox One one is off while no console user is signed in.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 
@@ -12,8 +14,8 @@ namespace Cyrotor.Unity.Achievement
 
 	public abstract class NetworkAchievementManager : Manager
 	{
-		private readonly Dictionary<string, float> statistics = new Dictionary<string, float>();
-		private readonly HashSet<string> achievements = new HashSet<string>();
+		protected readonly Dictionary<string, float> statistics = new Dictionary<string, float>();
+		protected readonly HashSet<string> achievements = new HashSet<string>();
 
 		public event EventHandler<EventArgs> OnStatisticSet;
 
@@ -65,6 +67,11 @@ namespace Cyrotor.Unity.Achievement
 		public void Commit()
 		{
 			Diagnostics.Log("[Achievement] Stored {0} statistics and {1} achievements.", this.statistics.Count, this.achievements.Count);
+			this.Store();
+		}
+
+		protected virtual void Store()
+		{
 		}
 
 		public void ResetAllStatistics()
@@ -91,7 +98,17 @@ namespace Cyrotor.Unity.Achievement
 
 	public class SteamAchievementManager : NetworkAchievementManager
 	{
+		private bool loaded;
+
 		public event Action OnLoadingFinished;
+
+		private static string StorePath
+		{
+			get
+			{
+				return Path.Combine(Application.UserDirectory, "SteamStats.txt");
+			}
+		}
 
 		public override bool IsDisabled
 		{
@@ -103,10 +120,41 @@ namespace Cyrotor.Unity.Achievement
 
 		public void Load()
 		{
+			if (!this.loaded && File.Exists(SteamAchievementManager.StorePath))
+			{
+				foreach (string line in File.ReadAllLines(SteamAchievementManager.StorePath))
+				{
+					string[] parts = line.Split('=');
+					if (parts.Length == 2)
+					{
+						this.statistics[parts[0]] = float.Parse(parts[1], CultureInfo.InvariantCulture);
+					}
+					else
+					{
+						this.achievements.Add(line);
+					}
+				}
+			}
+			this.loaded = true;
 			if (this.OnLoadingFinished != null)
 			{
 				this.OnLoadingFinished();
 			}
+		}
+
+		// As with Steam, nothing is stored before the user's stats are loaded.
+		protected override void Store()
+		{
+			if (!this.loaded)
+			{
+				return;
+			}
+			List<string> lines = new List<string>(this.achievements);
+			foreach (KeyValuePair<string, float> statistic in this.statistics)
+			{
+				lines.Add(statistic.Key + "=" + statistic.Value.ToString(CultureInfo.InvariantCulture));
+			}
+			File.WriteAllLines(SteamAchievementManager.StorePath, lines);
 		}
 
 		public long GetNetworkGlobalStatisticInteger(string name)
