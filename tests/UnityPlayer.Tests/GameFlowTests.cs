@@ -36,12 +36,19 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void ContinueRestoresTheSavedGameWithTheModuleBuiltBeforeSaving()
+		public void ContinueRestoresTheSavedGameWithTheModuleBuiltBeforeSavingAndARoomIsPoweredThroughADoorOpenedBefore()
 		{
 			Player.NewGame();
 			Player.Run("key F4", "point Room_Sewer[StartRoom]/Template_Content/Floor", "mouse 0", "frames 150");
+			Door door = DoorEvents.Next();
+			Vector3 behind = (door.Room1.IsVisible ? door.Room2 : door.Room1).transform.position;
+			door.OpenForCrystalPhase(door.Room1.IsVisible ? door.Room1 : door.Room2);
 			Player.Run("key Escape", "click GameMenuPanel OnSaveQuitButtonClick", "frames 60", "click MainMenuPanel OnContinueButtonClick", "frames 400");
+			Room room = System.Array.Find(Object.FindObjectsOfType<Room>(), candidate => candidate.transform.position == behind);
+			Player.PointAt(room.GetComponent<Collider>());
+			Player.Run("frames 30", "mouse 2");
 			Assert.Single(SingletonManager.Get<Dungeon>().StartRoom.MinorModules);
+			Assert.True(room.IsPowered);
 		}
 	}
 }

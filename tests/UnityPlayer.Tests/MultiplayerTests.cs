@@ -61,6 +61,18 @@ namespace UnityPlayer.Tests
 			}
 		}
 
+		[Fact]
+		public void TheHostsSaveAndQuitShowsTheOtherPlayerItsMessageAndSavesItsCopy()
+		{
+			using (SecondPlayer second = MultiplayerTests.Launch())
+			{
+				string saved = System.Text.RegularExpressions.Regex.Match(Player.Run("key Escape", "click GameMenuPanel OnSaveQuitButtonClick"), "Saved (.*) in ").Groups[1].Value;
+				MultiplayerTests.Both(second, 2);
+				Assert.Contains("RequesterPanel message: The host saved the game and quit.", second.Log);
+				Assert.Contains("Saved " + saved + " in ", second.Log);
+			}
+		}
+
 		// The test's player hosts a game that a second player process finds in its session list and joins; both ready, both launch it.
 		private static SecondPlayer Launch()
 		{

@@ -14,7 +14,6 @@ namespace Cyrotor.Unity.Steam
 	{
 		private readonly Dictionary<short, Func<Message>> messageClasses = new Dictionary<short, Func<Message>>();
 		private readonly List<Packet> packets = new List<Packet>();
-		private readonly Dictionary<uint, int> lags = new Dictionary<uint, int>();
 		private long sentCount;
 
 		public event EventHandler<ConnectionStateChangedEventArgs> ConnectionStateChanged;
@@ -66,7 +65,7 @@ namespace Cyrotor.Unity.Steam
 		{
 			this.packets.RemoveAll((Packet packet) => packet.Sender == steamID && packet.ToGameServer == isHost);
 			// The next session's packets are spaced from its first one.
-			this.lags.Remove((uint)steamID);
+			SteamAPI.Lags.Remove((uint)steamID);
 		}
 
 		private void Update()
@@ -122,9 +121,9 @@ namespace Cyrotor.Unity.Steam
 				// A user and its game server are one process, of one account.
 				int sent = int.Parse(parts[3]);
 				int lag;
-				if (!this.lags.TryGetValue((uint)packet.Sender, out lag) || sent + lag < UnityEngine.Time.frameCount)
+				if (!SteamAPI.Lags.TryGetValue((uint)packet.Sender, out lag) || sent + lag < UnityEngine.Time.frameCount)
 				{
-					lag = this.lags[(uint)packet.Sender] = UnityEngine.Time.frameCount - sent;
+					lag = SteamAPI.Lags[(uint)packet.Sender] = UnityEngine.Time.frameCount - sent;
 				}
 				packet.Due = sent + lag;
 				this.packets.Add(packet);

@@ -10,6 +10,9 @@ namespace Cyrotor.Interop.Steamworks
 	{
 		private static readonly Queue<EventArgs> pendingCallbacks = new Queue<EventArgs>();
 
+		// By account of another player (its user and its game server), how many frames after their sending its P2P packets and lobby data are taken.
+		internal static readonly Dictionary<uint, int> Lags = new Dictionary<uint, int>();
+
 		static SteamAPI()
 		{
 			SteamUser = new SteamUser();

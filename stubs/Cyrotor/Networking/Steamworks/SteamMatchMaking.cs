@@ -1,4 +1,4 @@
-// Stand-in for Steam: lobbies kept in the shared folder, a folder a lobby holding the owner's lobby data and, for each member, its member data and its chat lines; the local user's changes reach its session at once, the others' when the lobby is polled.
+// Stand-in for Steam: lobbies kept in the shared folder, a folder a lobby holding the owner's lobby data and, for each member, its member data and its chat lines; the local user's changes reach its session at once, the others' when the lobby is polled, its lobby data (its owner included) no sooner than the P2P packets its writer sent before it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -234,7 +234,7 @@ namespace Cyrotor.Interop.Steamworks
 			foreach (Lobby previous in new List<Lobby>(this.lobbies.Values))
 			{
 				Lobby lobby = previous.Joined ? Lobby.Read(previous.ID, previous, this.memberNames) : null;
-				if (lobby == null)
+				if (lobby == null || lobby.Due > UnityEngine.Time.frameCount)
 				{
 					continue;
 				}
@@ -291,7 +291,7 @@ namespace Cyrotor.Interop.Steamworks
 			}
 		}
 
-		// A lobby as last read or written. Its file: "owner type maxMembers gameServer", then a "key value" line for each lobby data; a member's file: "joinedAt processID name", then its member data. Names, keys and values are escaped.
+		// A lobby as last read or written. Its file: "owner type maxMembers gameServer writer frame", then a "key value" line for each lobby data; a member's file: "joinedAt processID name", then its member data. Names, keys and values are escaped.
 		private class Lobby
 		{
 			public readonly ulong ID;
@@ -307,6 +307,8 @@ namespace Cyrotor.Interop.Steamworks
 			public string Text;
 			public bool Joined;
 			public long JoinedAt;
+			// The frame from which the other members see it: as many frames after its writer's P2P packets as it was written after them.
+			public int Due;
 
 			public Lobby(ulong id)
 			{
@@ -335,6 +337,8 @@ namespace Cyrotor.Interop.Steamworks
 				lobby.Type = (ELobbyType)int.Parse(header[1]);
 				lobby.MaxMembers = int.Parse(header[2]);
 				lobby.GameServer = ulong.Parse(header[3]);
+				int lag;
+				lobby.Due = SteamAPI.Lags.TryGetValue((uint)ulong.Parse(header[4]), out lag) ? int.Parse(header[5]) + lag : 0;
 				SortedList<long, ulong> members = new SortedList<long, ulong>();
 				string[] paths;
 				try
@@ -387,7 +391,7 @@ namespace Cyrotor.Interop.Steamworks
 
 			public void WriteData()
 			{
-				this.Text = Lobby.Format(string.Format("{0} {1} {2} {3}", this.Owner, (int)this.Type, this.MaxMembers, this.GameServer), this.Data);
+				this.Text = Lobby.Format(string.Format("{0} {1} {2} {3} {4} {5}", this.Owner, (int)this.Type, this.MaxMembers, this.GameServer, SteamUser.LocalSteamID, UnityEngine.Time.frameCount), this.Data);
 				SteamAPI.WriteFile(Path.Combine(this.Folder, "lobby"), this.Text);
 			}
 

@@ -260,6 +260,7 @@ public class Door : MonoBehaviour
 		}
 		BeginOpening();
 		OpenRoom(GetRoom(openingRoomID));
+		Destroy(gameObject);
 	}
 
 	void BeginOpening()
