@@ -154,7 +154,7 @@ namespace UnityPlayer
 					Console.WriteLine("No GUI control is at " + words[1] + ".");
 					return true;
 				}
-				AgeManager.PointAt(control);
+				AgeManager.PointAt(control.AgeTransform);
 				PlayerLoop.SetMouseButton(0, true);
 				if (words.Length > 2)
 				{
@@ -167,6 +167,17 @@ namespace UnityPlayer
 				bool clicked = PlayerLoop.Frame();
 				PlayerLoop.SetMouseButton(0, false);
 				return clicked && PlayerLoop.Frame();
+			case "hover":
+				GameObject rested = Program.Find(words[1]);
+				AgeControl restedControl = rested != null ? rested.GetComponent<AgeControl>() : null;
+				AgeTransform element = restedControl != null ? restedControl.AgeTransform : (rested != null ? rested.GetComponent<AgeTransform>() : null);
+				if (element == null)
+				{
+					Console.WriteLine("No GUI element is at " + words[1] + ".");
+					return true;
+				}
+				AgeManager.PointAt(element);
+				return PlayerLoop.Frame();
 			case "dump":
 				GameObject dumped = Program.Find(words[1]);
 				if (dumped != null)

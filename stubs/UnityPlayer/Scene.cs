@@ -222,6 +222,7 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(GameManager)], "gamePrefab", game.gameObject);
 			Scene.Menus(scene);
 			Scene.InGame(scene);
+			Scene.Tooltips(scene);
 			Scene.LevelEnd(scene);
 			Scene.Link(scene);
 			Scene.Pad(scene);
@@ -476,6 +477,41 @@ namespace UnityPlayer
 			highscore.gameObject.AddComponent<AgeTransform>();
 			Scene.Set(highscore, "heroPortraitPfb", PlayerLoop.Make<HeroHighScorePortraitPanel>("HeroHighScorePortrait", true).transform);
 			Scene.Set(scene[typeof(HighscoresPanel)], "highScoreItemPfb", highscore.transform);
+		}
+
+		// What the tooltip panel's prefab wires, in the GUI root: a feature of each kind that the tooltip service shows for the class a tooltip names, the line prefabs of their effect tables, the description's width, the hero selection tooltip's stat bars;
+		// and the tooltips of the items' prefabs: the inventory item's and the skill items' classes, the research item's and its button's, the module item's, the hero selection item's.
+		private static void Tooltips(Dictionary<Type, Component> scene)
+		{
+			AgeTransform panel = new GameObject("GuiTooltip").AddComponent<AgeTransform>();
+			panel.transform.SetParent(scene[typeof(AgeManager)].transform);
+			foreach (Type feature in new Type[] { typeof(GuiBluePrintTooltip), typeof(GuiItemHeroTooltip), typeof(GuiSkillTooltip), typeof(GuiHeroSelectionTooltip), typeof(PanelFeatureDescription), typeof(PanelFeatureEffects) })
+			{
+				Scene.Make(feature, scene, panel.transform);
+			}
+			Transform effect = PlayerLoop.Make<SkillEffectItem>("SkillEffectItem", true).transform;
+			Scene.Set(scene[typeof(GuiBluePrintTooltip)], "effectPrefab", effect);
+			Scene.Set(scene[typeof(GuiSkillTooltip)], "effectPrefab", effect);
+			Scene.Set(scene[typeof(GuiItemHeroTooltip)], "ItemEffectPrefab", PlayerLoop.Make<GuiItemHeroEffectPanel>("GuiItemHeroEffectPanel", true).transform);
+			((PanelFeatureDescription)scene[typeof(PanelFeatureDescription)]).AgeTransform.Width = 300f;
+			foreach (string bar in new string[] { "damagesStatBar", "lifeStatBar", "speedStatBar", "witStatBar" })
+			{
+				Scene.Get(Scene.Get(scene[typeof(GuiHeroSelectionTooltip)], "competitorSlot"), bar).gameObject.AddComponent<AgePrimitiveImage>();
+			}
+			Component inventoryList = ((Transform)Scene.Get(scene[typeof(InventoryPanel)], "inventoryListPrefab")).GetComponent<InventoryListPanel>();
+			Scene.Get(inventoryList, "InventoryItemPrefabMouse").GetComponent<AgeTooltip>().Class = "ItemHero";
+			Scene.Get(scene[typeof(HeroStatsPanel)], "activeSkillPfb").GetComponent<AgeTooltip>().Class = "Skill";
+			Scene.Get(scene[typeof(HeroStatsPanel)], "passiveSkillPfb").GetComponent<AgeTooltip>().Class = "Skill";
+			Component research = Scene.Get(scene[typeof(ResearchPanel)], "researchableBPPfb").GetComponent<ResearchableBPItem>();
+			AgeTooltip[] researchTooltips = { research.gameObject.AddComponent<AgeTooltip>(), ((AgeTransform)Scene.Get(research, "activateButton")).AgeTooltip };
+			foreach (AgeTooltip researchTooltip in researchTooltips)
+			{
+				researchTooltip.Class = "BluePrint";
+			}
+			Scene.Set(research, "tooltips", researchTooltips);
+			Scene.Get(scene[typeof(GameUI.Scripts.ConstructionPanel)], "constructionOptionPrefab").gameObject.AddComponent<AgeTooltip>();
+			Component hero = Scene.Get(scene[typeof(GameSelectionPanel)], "heroSelectionPfb").GetComponent<HeroSelectionItem>();
+			Scene.Set(hero, "tooltip", hero.gameObject.AddComponent<AgeTooltip>());
 		}
 
 		private static Component Make(Type type, Dictionary<Type, Component> scene, Transform parent)

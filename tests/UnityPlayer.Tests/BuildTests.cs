@@ -17,6 +17,18 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
+		public void AModuleRestedOnInTheBuildMenuShowsItsBlueprintTooltipWithItsBuildCostUntilTheMouseLeavesIt()
+		{
+			Player.NewGame();
+			string log = Player.Run("press ConstructionPanel/ConstructionCategoryItem0", "frames 5", "hover Module1", "dump GuiBluePrintTooltip", "hover ConstructionPanel");
+			ConstructibleModuleItem module = System.Array.Find(Object.FindObjectsOfType<ConstructibleModuleItem>(), item => item.name == "Module1");
+			float cost = ((BluePrintConfig)module.GetComponent<AgeTooltip>().ClientData).GetModuleConfig().GetIndustryCost();
+			Assert.Contains("shown: GuiBluePrintTooltip", log);
+			Assert.Contains("buildCostLabel [AgePrimitiveLabel] text: \"Build cost: " + cost + " industry\"", log);
+			Assert.Contains("hidden: GuiBluePrintTooltip", log.Substring(log.IndexOf("> hover ConstructionPanel")));
+		}
+
+		[Fact]
 		public void AModuleClickedInDestructionModeIsRemovedFromItsRoom()
 		{
 			Player.NewGame();

@@ -30,11 +30,20 @@ public class AgeManager : MonoBehaviour
 
 	private AgeControlTextField focusedControl;
 
-	private static AgeControl pointedControl;
+	private static AgeTransform pointedElement;
 
 	public static AgeManager Instance { get; private set; }
 
 	public static bool IsMouseCovered { get; private set; }
+
+	// The tooltip of the GUI element that the mouse rests on, while the element shows.
+	public static AgeTooltip PointedTooltip
+	{
+		get
+		{
+			return AgeManager.IsShown(AgeManager.pointedElement) ? AgeManager.pointedElement.GetComponent<AgeTooltip>() : null;
+		}
+	}
 
 	public static float LastRealtimeSinceStartup { get; private set; }
 
@@ -66,20 +75,20 @@ public class AgeManager : MonoBehaviour
 		return Resources.Load<Texture2D>(texturePath);
 	}
 
-	// The mouse goes onto a GUI control (null: onto the game world); over a shown control it is covered.
-	public static void PointAt(AgeControl control)
+	// The mouse goes onto a GUI element (null: onto the game world); over a shown element it is covered.
+	public static void PointAt(AgeTransform element)
 	{
-		AgeManager.pointedControl = control;
-		AgeManager.IsMouseCovered = AgeManager.IsShown(control);
+		AgeManager.pointedElement = element;
+		AgeManager.IsMouseCovered = AgeManager.IsShown(element);
 	}
 
-	private static bool IsShown(AgeControl control)
+	private static bool IsShown(AgeTransform element)
 	{
-		if (control == null || !control.gameObject.activeInHierarchy)
+		if (element == null || !element.gameObject.activeInHierarchy)
 		{
 			return false;
 		}
-		for (Transform transform = control.transform; transform != null; transform = transform.parent)
+		for (Transform transform = element.transform; transform != null; transform = transform.parent)
 		{
 			AgeTransform ageTransform = transform.GetComponent<AgeTransform>();
 			if (ageTransform != null && !ageTransform.Visible)
@@ -107,7 +116,7 @@ public class AgeManager : MonoBehaviour
 			this.focusedControl.KeyDown();
 		}
 		AgeManager.LastRealtimeSinceStartup = Time.realtimeSinceStartup;
-		AgeManager.IsMouseCovered = AgeManager.IsShown(AgeManager.pointedControl);
+		AgeManager.IsMouseCovered = AgeManager.IsShown(AgeManager.pointedElement);
 	}
 }
 

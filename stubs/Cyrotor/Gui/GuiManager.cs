@@ -178,6 +178,8 @@ namespace Cyrotor.Unity.Gui
 
 	public class GuiTooltipManager : Manager, IGuiTooltipService
 	{
+		private AgeTooltip hoveredTooltip;
+
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
@@ -188,7 +190,39 @@ namespace Cyrotor.Unity.Gui
 		{
 			foreach (GuiPanelFeature feature in FindObjectsOfType<GuiPanelFeature>())
 			{
-				feature.AgeTransform.Visible = false;
+				feature.Hide(true);
+			}
+		}
+
+		// The mouse comes to rest on a GUI element: its tooltip, if it has a content, shows until the mouse leaves it.
+		protected virtual void Update()
+		{
+			AgeTooltip tooltip = AgeManager.PointedTooltip;
+			if (tooltip != this.hoveredTooltip)
+			{
+				this.hoveredTooltip = tooltip;
+				this.HideTooltip();
+				if (tooltip != null && !string.IsNullOrEmpty(tooltip.Content))
+				{
+					this.ShowTooltip(tooltip);
+				}
+			}
+		}
+
+		// The features that the tooltip's class names (without a class, its description) show its content with its client data as context, at its anchor or else at its element.
+		private void ShowTooltip(AgeTooltip tooltip)
+		{
+			StaticString featureName = string.IsNullOrEmpty(tooltip.Class) ? "Description" : tooltip.Class;
+			Rect at = new Rect();
+			(tooltip.Anchor != null ? tooltip.Anchor : AgeUtils.Require<AgeTransform>(tooltip)).ComputeGlobalPosition(ref at);
+			foreach (GuiPanelFeature feature in FindObjectsOfType<GuiPanelFeature>())
+			{
+				if (feature.InternalName == featureName)
+				{
+					feature.AgeTransform.X = at.x;
+					feature.AgeTransform.Y = at.y + at.height;
+					feature.Show(tooltip.Content, tooltip.ClientData);
+				}
 			}
 		}
 	}

@@ -1,4 +1,4 @@
-// Replacement for the framework's GUI: screens (shown by name through the GUI service) and the features of tooltip panels.
+// Replacement for the framework's GUI: screens (shown by name through the GUI service) and the features of tooltip panels (shown by the tooltip service).
 using System.Collections;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
@@ -66,6 +66,8 @@ namespace Cyrotor.Unity.Gui
 
 	public class GuiPanelFeature : MonoBehaviour
 	{
+		private GuiLifecycle lifecycle;
+
 		public string content { get; private set; }
 
 		public object context { get; private set; }
@@ -82,18 +84,33 @@ namespace Cyrotor.Unity.Gui
 			get { return Services.GetService<IGuiService>(); }
 		}
 
+		private GuiLifecycle Lifecycle
+		{
+			get { return GuiLifecycle.Of(this, ref this.lifecycle); }
+		}
+
 		public void Enable()
 		{
 			this.enabled = true;
 		}
 
+		// The tooltip service shows the feature with a tooltip's content and context; it loads the first time.
+		public void Show(string content, object context)
+		{
+			this.content = content;
+			this.context = context;
+			this.Lifecycle.Load(this.OnLoad(), null);
+			this.Lifecycle.Show(this.OnShow(), null);
+		}
+
 		public void Hide(bool instant)
 		{
-			GuiLifecycle.Run(this, this.HideRoutine(instant));
+			this.Lifecycle.Hide(this.OnHide(instant), null);
 		}
 
 		protected virtual void Awake()
 		{
+			this.AgeTransform.Visible = false;
 		}
 
 		protected virtual IEnumerator OnLoad()
@@ -109,12 +126,6 @@ namespace Cyrotor.Unity.Gui
 		protected virtual IEnumerator OnHide(bool instant)
 		{
 			yield break;
-		}
-
-		private IEnumerator HideRoutine(bool instant)
-		{
-			yield return this.OnHide(instant);
-			this.AgeTransform.Visible = false;
 		}
 	}
 }
