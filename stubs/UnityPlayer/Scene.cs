@@ -379,6 +379,7 @@ namespace UnityPlayer
 			Scene.Set(scene[typeof(SubInventoryPanel)], "subInventoryPanel", null);
 			InventoryGuiItem inventoryItem = PlayerLoop.Make<InventoryGuiItem>("InventoryGuiItem", true);
 			inventoryItem.gameObject.AddComponent<AgeTooltip>();
+			Scene.Bind(inventoryItem, "ItemButton", "OnItemButtonClick");
 			Scene.Set(((Transform)Scene.Get(scene[typeof(InventoryPanel)], "inventoryListPrefab")).GetComponent<InventoryListPanel>(), "InventoryItemPrefabMouse", inventoryItem.transform);
 			EquipmentSlotItem equipmentSlot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
 			equipmentSlot.gameObject.AddComponent<AgeTooltip>();

@@ -28,13 +28,15 @@ namespace UnityPlayer.Tests
 		{
 			InventoryItem item = EquipmentTests.FindItem();
 
-			// The status panel shows the first selected hero's slots beside the backpack; the item, then the slot that holds it, are clicked.
+			// The status panel shows the first selected hero's slots beside the backpack; the item shows its tooltip, then it and the slot that holds it are clicked.
 			Player.Run("key K", "frames 10");
 			Hero hero = Hero.SelectedHeroes[0];
 			int slot = Array.FindIndex(hero.EquipmentSlots, equipmentSlot => equipmentSlot.CanHoldItem(item));
 			float before = EquipmentTests.AttackPowerAndDefense(hero);
 			float bonus = item.SimulationObject.GetPropertyValue(SimulationProperties.AttackPower) + item.SimulationObject.GetPropertyValue(SimulationProperties.Defense);
-			Player.Run("click SubInventoryPanel/iventoryListContainer/InventoryList/InventoryTable/InventoryItem0 OnItemButtonClick", "frames 5", "click HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + " OnSlotButtonClick", "frames 30");
+			string backpackItem = "SubInventoryPanel/iventoryListContainer/InventoryList/InventoryTable/InventoryItem0";
+			Assert.Contains("shown: GuiItemHeroTooltip", Player.Run("hover " + backpackItem));
+			Player.Run("press " + backpackItem + "/ItemButton", "frames 5", "click HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + " OnSlotButtonClick", "frames 30");
 			Assert.Same(item, hero.EquipmentSlots[slot].EquippedItem);
 			Assert.Empty(SingletonManager.Get<Dungeon>().BackpackInventory.Items);
 			Assert.True(bonus > 0f);

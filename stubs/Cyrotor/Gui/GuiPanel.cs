@@ -133,7 +133,8 @@ namespace Cyrotor.Unity.Gui
 
 		protected virtual void Awake()
 		{
-			this.AgeTransform.Visible = false;
+			// The scene's panels start hidden; a panel copied from a prefab keeps the prefab's visibility, as in Unity.
+			this.AgeTransform.Visible = this.AgeTransform.Visible && this.name.EndsWith("(Clone)");
 		}
 
 		protected virtual IEnumerator Start()
