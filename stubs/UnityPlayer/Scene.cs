@@ -383,6 +383,7 @@ namespace UnityPlayer
 			Scene.Set(((Transform)Scene.Get(scene[typeof(InventoryPanel)], "inventoryListPrefab")).GetComponent<InventoryListPanel>(), "InventoryItemPrefabMouse", inventoryItem.transform);
 			EquipmentSlotItem equipmentSlot = PlayerLoop.Make<EquipmentSlotItem>("EquipmentSlotItem", true);
 			equipmentSlot.gameObject.AddComponent<AgeTooltip>();
+			Scene.Bind(equipmentSlot, "ItemButton", "OnSlotButtonClick");
 			Scene.Set(Scene.Get(scene[typeof(HeroStatsPanel)], "equipmentPanel"), "equipmentSlotPrefab", equipmentSlot.transform);
 			ActiveSkillItem activeSkill = PlayerLoop.Make<ActiveSkillItem>("ActiveSkillItem", true);
 			activeSkill.gameObject.AddComponent<AgeTooltip>();

@@ -36,7 +36,7 @@ namespace UnityPlayer.Tests
 			float bonus = item.SimulationObject.GetPropertyValue(SimulationProperties.AttackPower) + item.SimulationObject.GetPropertyValue(SimulationProperties.Defense);
 			string backpackItem = "SubInventoryPanel/iventoryListContainer/InventoryList/InventoryTable/InventoryItem0";
 			Assert.Contains("shown: GuiItemHeroTooltip", Player.Run("hover " + backpackItem));
-			Player.Run("press " + backpackItem + "/ItemButton", "frames 5", "click HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + " OnSlotButtonClick", "frames 30");
+			Player.Run("press " + backpackItem + "/ItemButton", "frames 5", "press HeroStatsPanel/equipmentPanel/equipmentTable/EquipmentSlot" + slot + "/ItemButton", "frames 30");
 			Assert.Same(item, hero.EquipmentSlots[slot].EquippedItem);
 			Assert.Empty(SingletonManager.Get<Dungeon>().BackpackInventory.Items);
 			Assert.True(bonus > 0f);
