@@ -17,18 +17,38 @@ namespace UnityPlayer.Tests
 			return printed;
 		}
 
+		// The heroes open the floor's doors, then go to the crystal and unplug it.
+		private static void Unplug()
+		{
+			Player.Run("key BackQuote", "frames 2");
+			for (int door = 0; door < 6; door++)
+			{
+				Player.Run("point Door[local]", "mouse 1", "frames 300");
+			}
+			Player.Run("key BackQuote", "frames 2", "point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300");
+		}
+
+		[Fact]
+		public void TheCrystalCarriersDeathLosesTheGameButAnotherHerosDeathDoesNot()
+		{
+			Player.NewGame();
+			LevelTests.Unplug();
+			Hero carrier = Hero.LocalPlayerActiveRecruitedHeroes.Single(hero => hero.HasCrystal);
+			Hero.LocalPlayerActiveRecruitedHeroes.First(hero => hero != carrier).HealthCpnt.Kill();
+			Player.Run("frames 60");
+			Assert.False(SingletonManager.Get<Dungeon>().IsLevelOver);
+			carrier.HealthCpnt.Kill();
+			Assert.Contains("shown: GameOverPanel", LevelTests.FramesUntil("shown: GameOverPanel", 900));
+		}
+
 		[Fact]
 		public void TheCrystalCarriedToTheExitEndsTheLevelTheLiftTellsTheHeroesStoryAndContinueStartsTheNextFloor()
 		{
 			Player.NewGame();
 			string[] heroes = Hero.LocalPlayerActiveRecruitedHeroes.Select(hero => (string)hero.Config.Name).ToArray();
 			StoryDialogConfig story = Databases.GetDatabase<StoryDialogConfig>().GetValues().First(candidate => candidate.Heroes.All(heroes.Contains));
-			Player.Run("key BackQuote", "frames 2");
-			for (int door = 0; door < 6; door++)
-			{
-				Player.Run("point Door[local]", "mouse 1", "frames 300");
-			}
-			Player.Run("key BackQuote", "frames 2", "point SpecialModule_Crystal_MajorModule(Clone)[local]", "mouse 1", "frames 5", "click CrystalPanel OnUnplugButtonClicked", "frames 300", "point Room_Sewer -16 16", "mouse 1");
+			LevelTests.Unplug();
+			Player.Run("point Room_Sewer -16 16", "mouse 1");
 			// The monsters that come after the unplug go for the hero who carries the crystal.
 			Hero carrier = Hero.LocalPlayerActiveRecruitedHeroes.Single(hero => hero.HasCrystal);
 			for (int frame = 0; frame < 1500 && !Mob.ActiveMobs.Any(mob => mob.AICpnt.CurrentTarget != null); frame += 30)

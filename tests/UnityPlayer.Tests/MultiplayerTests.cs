@@ -62,14 +62,41 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void TheHostsSaveAndQuitShowsTheOtherPlayerItsMessageAndSavesItsCopy()
+		public void TheHostsSaveAndQuitShowsTheOtherPlayerItsMessageAndSavesItsCopyWhichLoadsWithTheHostsPoweredRooms()
 		{
 			using (SecondPlayer second = MultiplayerTests.Launch())
 			{
+				// The host opens a door, the other player powers the room behind it.
+				Door door = DoorEvents.Next();
+				Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
+				int roomID = room.UniqueID.ID;
+				string roomPoint = "point " + room.name + " " + room.transform.position.x + " " + room.transform.position.z;
+				RandomGenerator.SetSeed(DoorEvents.Nothing);
+				Player.Run("click HeroItem0 OnLeftClick");
+				DoorEvents.Point(door);
+				Player.Run("mouse 1");
+				MultiplayerTests.Both(second, 10);
+				second.Run(roomPoint, "mouse 2");
+				MultiplayerTests.Both(second, 2);
+				bool powered = room.IsPowered;
 				string saved = System.Text.RegularExpressions.Regex.Match(Player.Run("key Escape", "click GameMenuPanel OnSaveQuitButtonClick"), "Saved (.*) in ").Groups[1].Value;
 				MultiplayerTests.Both(second, 2);
 				Assert.Contains("RequesterPanel message: The host saved the game and quit.", second.Log);
 				Assert.Contains("Saved " + saved + " in ", second.Log);
+				// The host loads that save, the other player joins it: the room is powered on both, by the other player, who unpowers it.
+				second.Run("click RequesterPanel OnOkButtonClicked", "frames 60");
+				Player.Run("frames 60", "click MainMenuPanel OnLoadMPSaveButtonClick", "frames 10", "click MPSaveListPanel/table/Item" + UserProfile.Data.GetMPSaveKeys().FindIndex(info => info.Key == saved) + " OnClick", "frames 90", "click GameSelectionPanel OnPublicLobbyToggleClick", "frames 40");
+				MultiplayerTests.Join(second);
+				int start = second.Log.Length;
+				MultiplayerTests.Both(second, 12);
+				room = UniqueIDManager.Get<Room>(roomID);
+				bool restored = room.IsPowered;
+				second.Run(roomPoint, "mouse 2");
+				MultiplayerTests.Both(second, 2);
+				Assert.True(powered);
+				Assert.True(restored);
+				Assert.False(room.IsPowered);
+				Assert.DoesNotContain("\nError:", second.Log.Substring(start));
 			}
 		}
 
@@ -80,12 +107,18 @@ namespace UnityPlayer.Tests
 			SecondPlayer second = new SecondPlayer();
 			second.Run("frames 60");
 			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90", "click GameSelectionPanel OnPublicLobbyToggleClick", "frames 40");
+			MultiplayerTests.Join(second);
+			MultiplayerTests.Both(second, 12);
+			return second;
+		}
+
+		// The second player joins the host's public lobby from its session list; both pick a hero and are ready.
+		private static void Join(SecondPlayer second)
+		{
 			second.Run("click MainMenuPanel OnMultiplayerButtonClick", "frames 5", "click gameSessionsTable/Item0 OnClickLineCB", "frames 30");
 			MultiplayerTests.Both(second, 3);
 			Player.Run("click HeroSelectionItem0 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
 			second.Run("click HeroSelectionItem1 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
-			MultiplayerTests.Both(second, 12);
-			return second;
 		}
 
 		// Both players run 30 frames in turn.

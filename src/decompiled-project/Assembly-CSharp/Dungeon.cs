@@ -154,7 +154,7 @@ public partial class Dungeon : SimMonoBehaviour
 				}
 				else
 				{
-					room.DoPower(roomPowerData2.NEW_PowerPlayerID, playPowerVFX: false, checkCrystalState: true, consumeDust: true, checkIfCanBePowered: true);
+					room.DoPower(roomPowerData2.NEW_PowerPlayerID, playPowerVFX: false, checkCrystalState: true, consumeDust: true, checkIfCanBePowered: flag);
 				}
 				if (!room.IsPowered)
 				{

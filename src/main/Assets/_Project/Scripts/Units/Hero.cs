@@ -1300,6 +1300,10 @@ public class Hero : HeroMobCommon
 		if (this.HasCrystal)
 		{
 			this.SetHasCrystal(false);
+			if (this.NetSyncElement.IsOwnedByLocalPlayer())
+			{
+				this.dungeon.LevelOver(false);
+			}
 		}
 		this.RefreshOwnerLists();
 		this.RoomElement.ParentRoom.OnHeroExit(this);
