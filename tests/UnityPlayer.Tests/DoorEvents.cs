@@ -7,6 +7,7 @@ namespace UnityPlayer.Tests
 	// so the generator is set to a seed that draws the event (seeds read at the doors of a new game; the first room opened never holds mobs).
 	public static class DoorEvents
 	{
+		public const int Item = 1;
 		public const int Nothing = 4;
 		public const int Mobs = 10;
 		public const int Waves = 3;

@@ -62,16 +62,16 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
-		public void TheHostsSaveAndQuitShowsTheOtherPlayerItsMessageAndSavesItsCopyWhichLoadsWithTheHostsPoweredRooms()
+		public void TheHostsSaveAndQuitShowsTheOtherPlayerItsMessageAndSavesItsCopyWhichLoadsWithTheHostsPoweredRoomsAndLoot()
 		{
 			using (SecondPlayer second = MultiplayerTests.Launch())
 			{
-				// The host opens a door, the other player powers the room behind it.
+				// The host opens a door, behind which an item is left, the other player powers the room behind it.
 				Door door = DoorEvents.Next();
 				Room room = door.Room1.IsVisible ? door.Room2 : door.Room1;
 				int roomID = room.UniqueID.ID;
 				string roomPoint = "point " + room.name + " " + room.transform.position.x + " " + room.transform.position.z;
-				RandomGenerator.SetSeed(DoorEvents.Nothing);
+				RandomGenerator.SetSeed(DoorEvents.Item);
 				Player.Run("click HeroItem0 OnLeftClick");
 				DoorEvents.Point(door);
 				Player.Run("mouse 1");
@@ -93,9 +93,16 @@ namespace UnityPlayer.Tests
 				bool restored = room.IsPowered;
 				second.Run(roomPoint, "mouse 2");
 				MultiplayerTests.Both(second, 2);
+				// The host's hero takes the restored item: it is gone on both players.
+				Item[] items = UnityEngine.Object.FindObjectsOfType<Item>();
+				Player.Run("click HeroItem0 OnLeftClick", roomPoint, "mouse 1");
+				MultiplayerTests.Both(second, 12);
 				Assert.True(powered);
 				Assert.True(restored);
 				Assert.False(room.IsPowered);
+				Assert.Single(items);
+				Assert.Empty(UnityEngine.Object.FindObjectsOfType<Item>());
+				Assert.DoesNotContain("_Item", second.Run("dump Dungeon"));
 				Assert.DoesNotContain("\nError:", second.Log.Substring(start));
 			}
 		}
@@ -104,6 +111,8 @@ namespace UnityPlayer.Tests
 		private static SecondPlayer Launch()
 		{
 			Player.MainMenu();
+			// Every game of these tests is hosted on the same floor, so that a door's event is drawn from the seed set before it opens.
+			RandomGenerator.SetSeed(1);
 			SecondPlayer second = new SecondPlayer();
 			second.Run("frames 60");
 			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90", "click GameSelectionPanel OnPublicLobbyToggleClick", "frames 40");

@@ -442,7 +442,7 @@ public partial class Dungeon : SimMonoBehaviour
 						}
 					}
 				}
-				component2.Init(localPlayerID, lootItemSaveData.ItemName, null, room8, lootItemSaveData.Type);
+				component2.Init(serverPlayerID, lootItemSaveData.ItemName, null, room8, lootItemSaveData.Type);
 			}
 		}
 		if (gameSaveData.DustLoots != null)
