@@ -48,6 +48,23 @@ namespace UnityPlayer.Tests
 		}
 
 		[Fact]
+		public void APlayerWhoLeavesTheLobbyAndJoinsItAgainGetsItsSlotBackWithItsHero()
+		{
+			using (SecondPlayer second = MultiplayerTests.Lobby())
+			{
+				MultiplayerTests.Enter(second);
+				second.Run("click GameSelectionPanel OnCancelButtonClick", "click RequesterPanel OnYesButtonClicked", "frames 30");
+				MultiplayerTests.Both(second, 3);
+				string left = MultiplayerTests.SecondSlotHero();
+				MultiplayerTests.Enter(second);
+				string back = MultiplayerTests.SecondSlotHero();
+				Player.MainMenu();
+				Assert.Equal("Open slot", left);
+				Assert.Equal("Random hero", back);
+			}
+		}
+
+		[Fact]
 		public void FoodSentThroughTheOtherPlayersPlayerListArrivesInTheHostsStock()
 		{
 			using (SecondPlayer second = MultiplayerTests.Launch())
@@ -110,22 +127,41 @@ namespace UnityPlayer.Tests
 		// The test's player hosts a game that a second player process finds in its session list and joins; both ready, both launch it.
 		private static SecondPlayer Launch()
 		{
+			SecondPlayer second = MultiplayerTests.Lobby();
+			MultiplayerTests.Join(second);
+			MultiplayerTests.Both(second, 12);
+			return second;
+		}
+
+		// The test's player hosts a public lobby, with a second player process in its main menu.
+		private static SecondPlayer Lobby()
+		{
 			Player.MainMenu();
 			// Every game of these tests is hosted on the same floor, so that a door's event is drawn from the seed set before it opens.
 			RandomGenerator.SetSeed(1);
 			SecondPlayer second = new SecondPlayer();
 			second.Run("frames 60");
 			Player.Run("click MainMenuPanel OnMultiplayerCreateButtonClick", "frames 90", "click GameSelectionPanel OnPublicLobbyToggleClick", "frames 40");
-			MultiplayerTests.Join(second);
-			MultiplayerTests.Both(second, 12);
 			return second;
 		}
 
-		// The second player joins the host's public lobby from its session list; both pick a hero and are ready.
-		private static void Join(SecondPlayer second)
+		// The second player joins the host's public lobby from its session list.
+		private static void Enter(SecondPlayer second)
 		{
 			second.Run("click MainMenuPanel OnMultiplayerButtonClick", "frames 5", "click gameSessionsTable/Item0 OnClickLineCB", "frames 30");
 			MultiplayerTests.Both(second, 3);
+		}
+
+		// The hero that the host's lobby shows in the second player's slot.
+		private static string SecondSlotHero()
+		{
+			return System.Text.RegularExpressions.Regex.Match(Player.Run("dump GameSelectionPanel"), "Item1 \\[CompetitorSlot(?:.*\\n)*?\\s*heroNameLbl \\[AgePrimitiveLabel\\] text: \"([^\"]*)\"").Groups[1].Value;
+		}
+
+		// The second player joins the host's lobby; both pick a hero and are ready.
+		private static void Join(SecondPlayer second)
+		{
+			MultiplayerTests.Enter(second);
 			Player.Run("click HeroSelectionItem0 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
 			second.Run("click HeroSelectionItem1 OnLeftClick", "press GameSelectionPanel/startReadyToggle", "frames 5");
 		}

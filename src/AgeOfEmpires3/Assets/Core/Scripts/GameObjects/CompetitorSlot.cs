@@ -242,6 +242,7 @@ public class CompetitorSlot : MonoBehaviour
             {
                 // Reset previous selected hero item
                 this.gameSelectionPanel.HeroSelectionItemsByHeroName[this.heroName].ConfirmUnselect(this.SlotIndex);
+                this.heroName = null;
             }
 
             // Display invitation button if player slot is still free
