@@ -34,7 +34,7 @@ public class DungeonStatisticsElement : MonoBehaviour
             }
             else if (guiElement.Description.StartsWith("FORMAT/TIME"))
             {
-                statisticsValue.Text = string.Format("{0:HH:mm:ss}", TimeSpan.FromSeconds((double)GenericUtilities.RoundHalfAwayFromZeroToInt(value)));
+                statisticsValue.Text = string.Format("{0:hh\\:mm\\:ss}", TimeSpan.FromSeconds((double)GenericUtilities.RoundHalfAwayFromZeroToInt(value)));
             }
         }
     }
