@@ -163,6 +163,7 @@ public class NPCMerchant : NPC
 		if (linkedModule != null)
 		{
 			this.linkedModule.CanReceiveMerchant = true;
+			this.linkedModule.HealthCpnt.OnDeath -= OnLinkedModuleDeath;
 			linkedModule = null;
 			AttractMerchant(this.RoomElement.ParentRoom.MajorModule);
 		}
