@@ -62,6 +62,14 @@ public class PlayerLine : MonoBehaviour
         selectableManager = SingletonManager.Get<SelectableManager>();
     }
 
+    void OnDestroy()
+    {
+        if (gameEventService != null)
+        {
+            gameEventService.OnGamePhaseChanged -= new GamePhaseChangedEventHandler(RefreshTransferHeroButton);
+        }
+    }
+
     public void RefreshContent()
     {
         string transferFIDSTooltip = AgeLocalizer.Instance.LocalizeString("%TransferFIDSToPlayerTooltip").Replace("$player", playerName);
