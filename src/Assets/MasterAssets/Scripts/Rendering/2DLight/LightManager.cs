@@ -825,9 +825,7 @@ public class LightManager : MonoBehaviour, ILightManagerService {
         var newLookupBBoxMin = new Vector4(minX * xStep, 0, minZ * zStep, 0);
         var newLookupBBoxMax = newLookupBBoxMin + new Vector4(xMaxDistGreaterThanExtent, 1, zMaxDistGreaterThanExtent, 1);
 
-        if (newLookupBBoxMin == lookupBBoxMin && newLookupBBoxMax == lookupBBoxMax) {
-            return false;
-        }
+        bool lookupBBoxChanged = !(newLookupBBoxMin == lookupBBoxMin && newLookupBBoxMax == lookupBBoxMax);
         lookupBBoxMin = newLookupBBoxMin;
         lookupBBoxMax = newLookupBBoxMax;
 
@@ -849,7 +847,7 @@ public class LightManager : MonoBehaviour, ILightManagerService {
         Shader.SetGlobalVector(MaxSpriteSizeBBoxShaderParamName, MaxSpriteSizeBBox);
         max16BitValueOverSpriteSizeBBoxExtent = new Vector4(MaxEncodedValue / spriteSizeBBoxExtent.x, MaxEncodedValue / spriteSizeBBoxExtent.y, MaxEncodedValue / spriteSizeBBoxExtent.z, MaxEncodedValue / spriteSizeBBoxExtent.w);
 
-        return true;
+        return lookupBBoxChanged;
     }
 
 
