@@ -472,6 +472,14 @@ namespace UnityEngine
 			}
 		}
 
+		public void SetPixels32(Color32[] colors)
+		{
+			for (int i = 0; i < colors.Length && i < this.pixels.Length; i++)
+			{
+				this.pixels[i] = new Color(colors[i].r / 255f, colors[i].g / 255f, colors[i].b / 255f, colors[i].a / 255f);
+			}
+		}
+
 		public void Apply()
 		{
 		}

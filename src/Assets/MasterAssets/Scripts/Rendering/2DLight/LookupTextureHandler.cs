@@ -84,6 +84,7 @@ public class LookupTextureHandler {
             return;
         }
         if (this.dirty) {
+            this.texture.SetPixels32(this.ColorBuffer);
             this.texture.Apply();
             this.dirty = false;
         }
