@@ -500,6 +500,7 @@ public partial class Dungeon : SimMonoBehaviour
 		if (num < 0)
 		{
 			Diagnostics.LogError(config.Name + " not found in game stats!");
+			return;
 		}
 		if (hero.NetSyncElement.IsOwnedByLocalPlayer())
 		{
