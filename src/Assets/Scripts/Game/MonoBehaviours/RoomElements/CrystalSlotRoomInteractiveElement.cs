@@ -7,10 +7,30 @@ public class CrystalSlotRoomInteractiveElement : RoomInteractiveElement
 	public override void SetParentRoom(Room parentRoom)
 	{
 		base.SetParentRoom(parentRoom);
+		UnregisterEvents();
 		Room.OnHeroEnteredOrExitedExitRoom += OnHeroEnteredOrExitedParentRoom;
 		Cyrotor.Unity.Framework.Services.GetService<IGameEventService>().OnHeroSelectionChanged += RefreshGUIVisibility;
 		dungeon = SingletonManager.Get<Dungeon>(true);
 		dungeon.OnCrystalStateChanged += OnCrystalStateChanged;
+	}
+
+	private void OnDestroy()
+	{
+		UnregisterEvents();
+	}
+
+	private void UnregisterEvents()
+	{
+		Room.OnHeroEnteredOrExitedExitRoom -= OnHeroEnteredOrExitedParentRoom;
+		IGameEventService gameEventService = Cyrotor.Unity.Framework.Services.GetService<IGameEventService>();
+		if (gameEventService != null)
+		{
+			gameEventService.OnHeroSelectionChanged -= RefreshGUIVisibility;
+		}
+		if (dungeon != null)
+		{
+			dungeon.OnCrystalStateChanged -= OnCrystalStateChanged;
+		}
 	}
 
 	private void OnCrystalStateChanged(CrystalState state)
