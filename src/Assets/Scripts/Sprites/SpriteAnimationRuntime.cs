@@ -395,6 +395,7 @@ public class SpriteAnimationRuntime : MonoBehaviour
 
                 this.frameIndex--;
                 this.isPlaying = false;
+                this.onCurrentAnimInterruption = null;
 
                 if (this.onCurrentAnimEnd != null)
                 {
@@ -412,6 +413,8 @@ public class SpriteAnimationRuntime : MonoBehaviour
                     Diagnostics.Log(base.name + " > UpdateAnimationToNextFrame: Play next animation");
                 }
 
+                this.onCurrentAnimInterruption = null;
+
                 if (onCurrentAnimEnd != null)
                 {
                     var toCall = onCurrentAnimEnd;
@@ -421,6 +424,7 @@ public class SpriteAnimationRuntime : MonoBehaviour
                 }
 
                 this.PlayLoop(this.nextAnimName);
+                return;
             }
 
             if (!this.loop)
