@@ -43,9 +43,13 @@ namespace UnityPlayer.Tests
 				{
 					log = Player.Run("click EndLevelPanel OnClickContinue", "frames 30");
 				}
-				for (int frame = 0; frame < 1500 && !log.Contains("Dungeon generation complete!") && !log.Contains("shown: VictoryPanel"); frame += 30)
+				for (int frame = 0; frame < 1500 && !log.Contains("Dungeon generation complete!") && !log.Contains("shown: EndingPanel"); frame += 30)
 				{
 					log += Player.Run("frames 30");
+				}
+				if (log.Contains("shown: EndingPanel"))
+				{
+					Assert.Contains("shown: VictoryPanel", Player.Run("frames 5", "key Space", "frames 5"));
 				}
 				Player.Run("frames 300");
 			}

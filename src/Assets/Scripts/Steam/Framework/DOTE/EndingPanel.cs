@@ -26,7 +26,8 @@ public class EndingPanel : GuiPanel
             this.inputService = Services.GetService<IInputService>();
         }
         this.currentTimeBeforeFade = this.timeBeforeFade;
-        this.AgeTransform.Enable = false;
+        this.currentFadeDuration = this.fadeDuration;
+        this.AgeTransform.Enable = this.currentTimeBeforeFade <= 0f;
         this.doUpdate = true;
         this.AgeTransform.Alpha = 0f;
     }
