@@ -294,7 +294,7 @@ public class GameConfig : IDatatableElement
     public static void ResetRandomTileset()
     {
         Diagnostics.Log("ResetRandomTileset");
-        GameConfig.randomTileset = Tileset.Random;
+        GameConfig.randomTileset = Tileset.None;
     }
 
     public Tileset GetTileset()
