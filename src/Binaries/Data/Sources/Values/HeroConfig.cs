@@ -170,7 +170,7 @@ public class HeroConfig : IDatatableElement
         {
             if (privateGameConfig.HiddenHeroes[i].HeroName == this.Name)
             {
-                this.isHidden = false;
+                this.isHidden = true;
                 this.randomSelectionWeight = privateGameConfig.HiddenHeroes[i].RandomSelectionWeight;
                 break;
             }
