@@ -39,7 +39,7 @@ public class LevelRangeConfig
         if ((this.LevelMin < 0 || this.LevelMin < dungeonLevelFrom) && (this.LevelMax < 0 || dungeonLevelFrom < this.LevelMax))
             return true;
 
-        if ((this.LevelMin >= 0 && this.LevelMin >= dungeonLevelTo) || (this.LevelMax >= 0 && dungeonLevelTo >= this.LevelMax))
+        if ((this.LevelMin >= 0 && this.LevelMin > dungeonLevelTo) || (this.LevelMax >= 0 && dungeonLevelFrom > this.LevelMax))
             return false;
 
         return true;
