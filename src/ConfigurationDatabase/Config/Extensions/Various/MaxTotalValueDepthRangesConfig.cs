@@ -9,11 +9,11 @@ public class MaxTotalValueDepthRangesConfig<T> : DepthRangesConfig<T> where T : 
     {
         float value = base.GetValue(roomOpeningNumber, roomSurface, currentTotalValue, dungeonLevelFrom, dungeonLevelTo);
 
-        if (this.MaxTotalValue >= 0f)
+        if (this.MaxTotalValue > 0f)
         {
             float remainingTotal = this.MaxTotalValue - currentTotalValue;
             if (value > remainingTotal)
-                value = remainingTotal;
+                value = remainingTotal > 0f ? remainingTotal : 0f;
         }
 
         return value;
