@@ -9,6 +9,11 @@ public class MaxedProbabilityConfig : ProbabilityConfig
 {
     public static Dictionary<StaticString, Dictionary<StaticString, int>> PickedElementCounts { get; private set; }
 
+    public MaxedProbabilityConfig()
+    {
+        this.MaxCount = -1;
+    }
+
     [XmlAttribute("MaxCount")]
     public int MaxCount { get; private set; }
 
