@@ -112,7 +112,7 @@ public class StoryDialogManager : MonoBehaviour
 			where hero.FloorRecruited != this.dungeon.Level
 			select hero).ToList<Hero>();
 		}
-		int chosenHeroIndex = RandomGenerator.RangeInt(0, heroesCopy.Count);
+		int chosenHeroIndex = this.heroesInLift.IndexOf(heroesCopy[RandomGenerator.RangeInt(0, heroesCopy.Count)]);
 		if (!this.heroesInLift[chosenHeroIndex].Config.IsHidden())
 		{
 			this.dialogSequence = new List<KeyValuePair<StorySentenceConfig, Transform>>();
