@@ -593,7 +593,7 @@ public class Attacker : MonoBehaviour
 		this.currentAttackTarget = _target;
 		this.currentAttackTargetPosition = targetPosition3D;
 
-		float attackAnimDuration = GetAttackAnimDuration();
+		float attackAnimDuration = this.anim != null ? GetAttackAnimDuration() : -1f;
 
 		if (this.anim == null || attackAnimDuration <= 0f)
 		{
@@ -867,7 +867,7 @@ public class Attacker : MonoBehaviour
 
 	public void CheckSelfDestruct()
 	{
-		if (attackTypeConfig.SelfDestruct && this.selfDestructTimer <= 0f)
+		if (attackTypeConfig != null && attackTypeConfig.SelfDestruct && this.selfDestructTimer <= 0f)
 		{
 			this.selfDestructTimer = RandomGenerator.RangeFloat(this.SimMB.GetSimPropertyValue(SimulationProperties.SelfDestructDelayMin), this.SimMB.GetSimPropertyValue(SimulationProperties.SelfDestructDelayMax));
 		}
