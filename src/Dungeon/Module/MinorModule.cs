@@ -118,7 +118,10 @@ public class MinorModule : Module
 		if (this.GetSimPropertyValue(SimulationProperties.HPByKill) > 0 || this.GetSimPropertyValue(SimulationProperties.FIDSQuantityPerKill) > 0)
 		{
 			foreach (var mob in this.RoomElement.ParentRoom.Mobs)
+			{
+				mob.OnMobDeath -= OnMobDied;
 				mob.OnMobDeath += OnMobDied;
+			}
 		}
 		if (this.GetSimPropertyValue(SimulationProperties.ModuleOperatorWit) > 0)
 			gameEventManager.TriggerDungeonFIDSChangedEvent();
