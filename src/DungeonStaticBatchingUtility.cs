@@ -49,7 +49,7 @@ internal static class DungeonStaticBatchingUtility
         {
             MeshFilter meshFilter = batchingCandidate[i];
             MeshRenderer meshRenderer = meshFilter.GetComponent<MeshRenderer>();
-            int subMeshCount = meshFilter.mesh.subMeshCount;
+            int subMeshCount = meshFilter.sharedMesh.subMeshCount;
             if (meshRenderer != null)
             {
                 for (int meshRendererMatIndex = 0; meshRendererMatIndex < meshRenderer.sharedMaterials.Length; ++meshRendererMatIndex)
