@@ -175,7 +175,7 @@ public class SpriteAnimationRuntime2 : MonoBehaviour {
             {
                 Diagnostics.Log("{0} > SpriteAnimationRuntime2.PlaySFXOnStateExit > PLAY sfxPath={1}", this.GetScenePath(), sfxPath);
             }
-            audioEmitter.PlayAndStoreEvent(sfxPath, true);
+            PlayUniqueSFX(sfxPath);
         }, true);
     }
     
