@@ -356,11 +356,11 @@ public class HeroStatsBasePanel : HeroPanel
 		float num = GenericUtilities.RoundHalfAwayFromZero(simPropertyValue / simPropertyValue2);
 		if (levelUpModifiers.ContainsKey(SimulationProperties.MaxHealth))
 		{
-			this.healthLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.MaxHealth], SimulationProperties.Defense, shipDesc, context).ToString();
+			this.healthLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.MaxHealth], SimulationProperties.MaxHealth, shipDesc, context).ToString();
 		}
 		if (levelUpModifiers.ContainsKey(SimulationProperties.HealthRegen))
 		{
-			this.healthRegenLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.HealthRegen], SimulationProperties.Defense, shipDesc, context).ToString();
+			this.healthRegenLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.HealthRegen], SimulationProperties.HealthRegen, shipDesc, context).ToString();
 		}
 		if (levelUpModifiers.ContainsKey(SimulationProperties.Defense))
 		{
