@@ -212,10 +212,21 @@ using UnityEngine;
                 LocalAchievement achievement = new LocalAchievement(achievementDef);
                 this.achievements.Add(achievement);
 
-                CheckAchievement(achievement);
-
                 if (debug)
                     Diagnostics.Log("[Local Achievement] Loaded achievement: Name= " + achievement.Name + ", Achieved= " + achievement.Achieved + ", StatisticName= " + achievement.StatisticName + ", StatisticTriggerValue= " + achievement.StatisticTriggerValue);
+            }
+
+            bool anyUnlocked = true;
+            while (anyUnlocked)
+            {
+                anyUnlocked = false;
+                foreach (LocalAchievement achievement in this.achievements)
+                {
+                    if (CheckAchievement(achievement))
+                    {
+                        anyUnlocked = true;
+                    }
+                }
             }
         }
 
@@ -441,7 +452,10 @@ using UnityEngine;
             {
                 for(int i=0; i<linkedAchievements.Count; i++)
                 {
-                    this.CheckAchievement(linkedAchievements[i]);
+                    if (this.CheckAchievement(linkedAchievements[i]) && this.OnAchievementAchieved != null)
+                    {
+                        this.OnAchievementAchieved.Invoke(linkedAchievements[i].Name);
+                    }
                     if (linkedAchievements[i].Achieved)
                     {
                         linkedAchievements.Remove(linkedAchievements[i]);
