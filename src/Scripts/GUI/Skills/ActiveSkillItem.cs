@@ -38,11 +38,11 @@ public class ActiveSkillItem : SkillItem
 
     public void Bind(Hero hero, ActiveSkill activeSkill, int index, bool registerSelectable = false)
     {
-        if (this.skill != null)
+        if (this.skill is ActiveSkill)
         {
-            activeSkill.OnActivated -= this.OnSkillActivated;
-            activeSkill.OnDeactivated -= this.OnSkillDeactivated;
-            activeSkill.OnCooldownEnded -= this.OnSkillCooldownEnded;
+            ((ActiveSkill)this.skill).OnActivated -= this.OnSkillActivated;
+            ((ActiveSkill)this.skill).OnDeactivated -= this.OnSkillDeactivated;
+            ((ActiveSkill)this.skill).OnCooldownEnded -= this.OnSkillCooldownEnded;
         }
 
         base.Bind(hero, activeSkill);
@@ -53,6 +53,7 @@ public class ActiveSkillItem : SkillItem
         activeSkill.OnCooldownEnded += new ActiveSkill.CooldownEndedEventHandler(this.OnSkillCooldownEnded);
 
         IGameEventService gameEventService = Services.GetService<IGameEventService>();
+        gameEventService.OnDungeonTurnChanged -= new DungeonTurnChangedEventHandler(this.OnDungeonTurnChanged);
         gameEventService.OnDungeonTurnChanged += new DungeonTurnChangedEventHandler(this.OnDungeonTurnChanged);
 
         if (registerSelectable && this.selectable != null && !this.selectable.IsSelected)
