@@ -65,6 +65,15 @@ public class ShipSelectionCamera : MonoBehaviour
 	}
 	
 	
+	private void OnDestroy()
+	{
+		if (this.gameResolutionManager != null)
+		{
+			this.gameResolutionManager.OnGameResolutionChanged -= this.OnGameResolutionChanged;
+		}
+	}
+	
+	
 	private void OnGameResolutionChanged()
 	{
 		this.ApplyCurrentGameResolution();
