@@ -54,6 +54,18 @@ namespace AssemblyCSharp.Tests
 			}
 			Assert.True(arrived);
 			Assert.True(Vector3.Distance(unit.transform.position, new Vector3(18f, 0f, -3f)) < 0.5f);
+			Assert.False(mover.IsMoving);
+
+			// Sent while a door's graph update is queued: the mover waits for it, then still stops near the target and calls back.
+			arrived = false;
+			astar.UpdateGraphs(new Bounds(new Vector3(8f, 0f, 3f), new Vector3(8f, 1f, 2f)));
+			mover.MoveToPosition(new Vector3(-2f, 0f, -3f), () => arrived = true, false, 3f);
+			for (int frame = 0; frame < 100 && !arrived; frame++)
+			{
+				PlayerLoop.Frame();
+			}
+			Assert.True(arrived);
+			Assert.InRange(Vector3.Distance(unit.transform.position, new Vector3(-2f, 0f, -3f)), 1.5f, 3f);
 
 			Object.DestroyImmediate(scene);
 			PlayerLoop.Frame();

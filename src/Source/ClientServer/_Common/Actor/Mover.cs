@@ -293,7 +293,7 @@ public class Mover : MonoBehaviour
     public void OnGraphsUpdated(AstarPath astarPath)
     {
         AstarPath.OnGraphsUpdated -= this.OnGraphsUpdated;
-        this.MoveToPosition(this.moveTargetPos, this.onMoveTargetReached, true, 0f);
+        this.MoveToPosition(this.moveTargetPos, this.onPathFound_onMoveTargetReached, true, this.approachDistance);
     }
 
     public void UpdateMoveDirection(Vector3 direction)
@@ -402,7 +402,7 @@ public class Mover : MonoBehaviour
                     "!"
                 }));
             }
-            this.MoveToPosition(this.moveTargetPos, this.onPathFound_onMoveTargetReached, true, 0f);
+            this.MoveToPosition(this.moveTargetPos, this.onPathFound_onMoveTargetReached, true, this.approachDistance);
             return;
         }
         this.onMoveTargetReached = this.onPathFound_onMoveTargetReached;
@@ -784,7 +784,7 @@ public class Mover : MonoBehaviour
             Diagnostics.LogWarning("Mover.OnEndOfPathReached");
         }
         this.isFollowingPath = false;
-        if (this.netSync && this.netSyncElement.IsOwnedByLocalPlayer())
+        if (!this.netSync || this.netSyncElement.IsOwnedByLocalPlayer())
         {
             this.StopMove(true);
         }
