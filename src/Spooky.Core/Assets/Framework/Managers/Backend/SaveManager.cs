@@ -91,6 +91,10 @@ public class GameSave
                 }
                 Diagnostics.LogWarning("Old user save detected: converting to auto save", new object[0]);
                 DungeonGenerationSaveData dungeonGenerationSaveDatum = gameSaveDatum.ConvertToAutoSave();
+                if (playerIDs == null)
+                {
+                    playerIDs = UserProfile.Data.GetSaveInfo(saveKey).PlayerIDs;
+                }
                 GameSave.WriteAutoSaveToFile<DungeonGenerationSaveData>(dungeonGenerationSaveDatum, playerIDs, multiplayer, false, null);
                 GenericUtilities.MoveFileSafe(saveFilePath, string.Concat(saveFilePath, ".oldusersav.bac"));
             }
