@@ -538,6 +538,7 @@ namespace UnityEngine
 		private Vector3[] points = new Vector3[0];
 
 		public Vector3[] vertices { get { return this.points; } set { this.points = value ?? new Vector3[0]; } }
+		public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
 		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
@@ -695,4 +696,9 @@ namespace UnityEngine
 	{
 		public static int vSyncCount { get; set; } = 1;
 	}
+}
+
+namespace UnityEngine.Rendering
+{
+	public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
 }

@@ -286,6 +286,8 @@ public class HxDungeonMeshPacker : MonoBehaviour
             #region Step 2: Create mesh
             Mesh mesh2                  = new Mesh();
             mesh2.name                  = string.Format("MESH-{0}", unityMaterial.name);
+            if (numberOfVertices > 65535)
+                mesh2.indexFormat       = UnityEngine.Rendering.IndexFormat.UInt32;
             mesh2.vertices              = vertices;
             mesh2.colors32              = colors;
             if(haveNormals)
