@@ -289,7 +289,7 @@ public class XboxMainMenuPanel : GuiPanel
         this.platformService.OnUserSignInMenuClosed += this.XboxUserService_UserSignInComplete;
         this.platformService.OnUserChanged += this.XboxUserService_OnUserChanged;
         this.platformService.OnCurrentUserChanged += this.XboxUserService_OnCurrentUserChanged;
-        this.platformService.OnUserSignedOut += this.PlatformManager_OnUserSignedOutStarted;
+        this.platformService.OnUserSignOutStarted += this.PlatformManager_OnUserSignedOutStarted;
         Users.UsersManager.OnUserSignIn += UsersManager_OnUserSignIn;
     }
 
@@ -324,6 +324,11 @@ public class XboxMainMenuPanel : GuiPanel
 
     private void NetworkingService_ConnectionStateChanged(object sender, ConnectionStateChangedEventArgs e)
     {
+        if (this.xboxUserService == null)
+        {
+            this.xboxUserService = Cyrotor.Unity.Framework.Services.GetService<IXboxUserService>();
+        }
+
         if (e.OnlineState == ConsoleUtils.XboxOneOnlineState.SignedInLive && string.IsNullOrEmpty(this.xboxUserService.CurrentUserGamertag))
         {
             this.xboxUserService.CurrentUser = this.xboxUserService.CurrentUser;
