@@ -10,6 +10,10 @@ public class HeroRoomInteractiveElement : RoomInteractiveElement {
 		Hero.OnHeroRecruited += new Hero.HeroRecruitedEventHandler(RefreshGUIVisibility);
 	}
 
+	void OnDestroy () {
+		Hero.OnHeroRecruited -= new Hero.HeroRecruitedEventHandler(RefreshGUIVisibility);
+	}
+
 	protected override bool ShouldGUIBeDisplayed () {
 		// Don't show the recruit option if the hero is already recruited
 		return base.ShouldGUIBeDisplayed () && !hero.IsRecruited && hero.IsRecruitable;
