@@ -9,6 +9,7 @@ public class UpdateGenerator : MonoBehaviour
 		float time = Time.time;
 		for (int i = 0; i < this.configs.Length; i++)
 		{
+			time = (!this.configs[i].IgnoreTimeScale) ? Time.time : Time.realtimeSinceStartup;
 			this.configs[i].PreviousUpdateTime = time;
 			if (this.configs[i].RandomStart > 0f)
 			{
