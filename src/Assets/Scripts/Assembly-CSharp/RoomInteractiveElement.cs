@@ -25,6 +25,15 @@ public class RoomInteractiveElement : RoomElement
 		this.gameCamManager.OnEndTacticalMapCameraToggle += this.OnTacticalMapCameraToggled;
 	}
 
+	protected virtual void OnDestroy ()
+	{
+		if (this.gameCamManager != null)
+		{
+			this.gameCamManager.OnBeginTacticalMapCameraToggle -= this.OnTacticalMapCameraToggled;
+			this.gameCamManager.OnEndTacticalMapCameraToggle -= this.OnTacticalMapCameraToggled;
+		}
+	}
+
 	protected virtual bool ShouldGUIBeDisplayed ()
 	{
 		return this.roomSelectable.IsSelected && !this.gameCamManager.IsTacticalMapActive ();

@@ -14,8 +14,9 @@ public class CrystalSlotRoomInteractiveElement : RoomInteractiveElement
 		dungeon.OnCrystalStateChanged += OnCrystalStateChanged;
 	}
 
-	private void OnDestroy()
+	protected override void OnDestroy()
 	{
+		base.OnDestroy();
 		UnregisterEvents();
 	}
 

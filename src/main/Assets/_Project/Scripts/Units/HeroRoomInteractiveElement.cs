@@ -10,7 +10,8 @@ public class HeroRoomInteractiveElement : RoomInteractiveElement {
 		Hero.OnHeroRecruited += new Hero.HeroRecruitedEventHandler(RefreshGUIVisibility);
 	}
 
-	void OnDestroy () {
+	protected override void OnDestroy () {
+		base.OnDestroy ();
 		Hero.OnHeroRecruited -= new Hero.HeroRecruitedEventHandler(RefreshGUIVisibility);
 	}
 
