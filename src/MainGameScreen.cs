@@ -184,7 +184,7 @@ public class MainGameScreen : GuiScreen
   {
     base.RefreshContent();
     Dungeon dungeon = SingletonManager.Get<Dungeon>(true);
-    if ((UnityEngine.Object) dungeon == (UnityEngine.Object) null)
+    if (dungeon == null)
     {
       Diagnostics.LogError("Trying to refresh MainGameScreen while there is no Dungeon");
     }
@@ -239,7 +239,7 @@ public class MainGameScreen : GuiScreen
 
   public void CloseConcurrentInventoryPanel(InventoryPanel panel)
   {
-    if (!((UnityEngine.Object) MainGameScreen.CurrentInventoryPanel != (UnityEngine.Object) null) || !((UnityEngine.Object) panel != (UnityEngine.Object) MainGameScreen.CurrentInventoryPanel))
+    if (!(MainGameScreen.CurrentInventoryPanel != null) || !(panel != MainGameScreen.CurrentInventoryPanel))
       return;
     MainGameScreen.CurrentInventoryPanel.Hide(false);
   }
@@ -252,9 +252,9 @@ public class MainGameScreen : GuiScreen
     List<object> objectList = parameters.ToList<object>();
     objectList.Add((object) equipmentSlotArray);
     parameters = objectList.ToArray();
-    if ((UnityEngine.Object) MainGameScreen.CurrentInventoryPanel !=  (UnityEngine.Object) null)
+    if (MainGameScreen.CurrentInventoryPanel != null)
     {
-        if ((UnityEngine.Object)panel == (UnityEngine.Object)MainGameScreen.CurrentInventoryPanel)
+        if (panel == MainGameScreen.CurrentInventoryPanel)
         {
             panel.Bind(parameters);
             panel.RefreshContent();
@@ -276,7 +276,7 @@ public class MainGameScreen : GuiScreen
 
   public void SetSharedInventoryPanelDisplay(bool display)
   {
-    if ((UnityEngine.Object) MainGameScreen.CurrentInventoryPanel == (UnityEngine.Object) null || (UnityEngine.Object) MainGameScreen.CurrentInventoryPanel == (UnityEngine.Object) this.SharedInventoryPanel)
+    if (MainGameScreen.CurrentInventoryPanel == null || MainGameScreen.CurrentInventoryPanel == this.SharedInventoryPanel)
     {
       if (this.inventoryToggle.State != display)
         this.inventoryToggle.State = display;
@@ -290,9 +290,9 @@ public class MainGameScreen : GuiScreen
     this.heroListPanel.Show(parameters);
     this.dustBarPanel.Show(parameters);
     this.turnPanel.Show(parameters);
-    if ((bool) (UnityEngine.Object) this.constructionPanel)
+    if (this.constructionPanel)
       this.constructionPanel.Show(parameters);
-    else if ((bool) (UnityEngine.Object) this.constructionControlPanel)
+    else if (this.constructionControlPanel)
       this.constructionControlPanel.Show(parameters);
     this.notificationPanel.Show(parameters);
     this.logPanel.Show(parameters);
@@ -310,15 +310,15 @@ public class MainGameScreen : GuiScreen
     this.heroListPanel.Hide(instant);
     this.dustBarPanel.Hide(instant);
     this.turnPanel.Hide(instant);
-    if ((UnityEngine.Object) this.constructionPanel != (UnityEngine.Object) null)
+    if (this.constructionPanel != null)
       this.constructionPanel.Hide(instant);
-    else if ((UnityEngine.Object) this.constructionControlPanel != (UnityEngine.Object) null)
+    else if (this.constructionControlPanel != null)
       this.constructionControlPanel.Hide(instant);
     this.crystalLiftPanel.Hide(instant);
     this.logPanel.Hide(instant);
     this.chatPanelInGame.Hide(instant);
     this.heroStatsPanel.Hide(instant);
-    if ((UnityEngine.Object) this.endLevelPanel == (UnityEngine.Object) null)
+    if (this.endLevelPanel == null)
       this.endLevelPanel = SingletonManager.Get<EndLevelPanel>(true);
     if (this.endLevelPanel.IsVisible)
       yield break;
@@ -338,7 +338,7 @@ public class MainGameScreen : GuiScreen
     this.gameOverPanel.Load();
     this.sharedInventoryPanel.Load();
     this.playerListPanel.Load();
-    if ((UnityEngine.Object) this.BackpackInventoryPanel !=  (UnityEngine.Object) null)
+    if (this.BackpackInventoryPanel != null)
       this.BackpackInventoryPanel.Load();
     this.merchantPanel = SingletonManager.Get<MerchantPanel>(true);
     this.merchantPanel.Load();
