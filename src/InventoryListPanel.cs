@@ -74,7 +74,7 @@ public class InventoryListPanel : GuiPanel
 
         if (this.Inventories != null)
         {
-            for (int index = 0; index < this.Inventories.Length; index += 0x1)
+            for (int index = 0; index < this.Inventories.Length; index++)
             {
                 this.Inventories[index].OnItemAdded += this.Inventory_OnItemAdded;
                 this.Inventories[index].OnItemRemoved += this.Inventory_OnItemRemoved;
@@ -97,7 +97,7 @@ public class InventoryListPanel : GuiPanel
 
         if (this.Inventories != null)
         {
-            for (int index = 0; index < this.Inventories.Length; index += 0x1)
+            for (int index = 0; index < this.Inventories.Length; index++)
             {
                 this.Inventories[index].OnItemAdded -= this.Inventory_OnItemAdded;
                 this.Inventories[index].OnItemRemoved -= this.Inventory_OnItemRemoved;
@@ -107,7 +107,7 @@ public class InventoryListPanel : GuiPanel
 
         if (this.ChildrenItems != null && this.scrollableTableHelper != null)
         {
-            for (int index = 0; index < this.ChildrenItems.Count; index += 0x1)
+            for (int index = 0; index < this.ChildrenItems.Count; index++)
             {
                 this.ChildrenItems[index].OnSelectEvent -= this.scrollableTableHelper.OnChildSelected;
             }
