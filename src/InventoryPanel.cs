@@ -322,7 +322,7 @@ public class InventoryPanel : PopupMenuPanel
 
 		InventoryListPanel parentInventoryListPanel = InventoryListPanel.SelectedGuiItem.GetInventoryListPanel();
 
-		Cyrotor.StaticString inventoryNameFroto = inventory.Name;
+		Cyrotor.StaticString inventoryNameTo = inventory.Name;
 		ulong localPlayerMGM = SingletonManager.Get<GameNetworkManager>().GetLocalPlayerID();
 		EquipmentSlotItem equipmentSlotItem = InventoryListPanel.SelectedGuiItem as EquipmentSlotItem;
 
@@ -333,17 +333,17 @@ public class InventoryPanel : PopupMenuPanel
 
 		Cyrotor.StaticString inventoryNameItem = (Cyrotor.StaticString)(equipmentSlotItem == null ? inventoryItem.CurrentInventory.Name.ToString() : string.Empty);
 
-		if (inventoryNameFroto == Inventory.SharedInventoryName && (inventoryNameItem == Inventory.BackpackInventoryName || string.IsNullOrEmpty((string)inventoryNameItem)))
+		if (inventoryNameTo == Inventory.SharedInventoryName && (inventoryNameItem == Inventory.BackpackInventoryName || string.IsNullOrEmpty((string)inventoryNameItem)))
 		{
 			dungeon.NetSyncElement.SendRPCToServer(SingletonRPC.Dungeon_RequestMoveItemToSharedInventory, inventoryItem.UniqueIDCategory, inventoryItem.UniqueID, localPlayerMGM);
 		}
-		else if (inventoryNameFroto == Inventory.BackpackInventoryName && (inventoryNameItem == Inventory.SharedInventoryName || string.IsNullOrEmpty((string)inventoryNameItem)))
+		else if (inventoryNameTo == Inventory.BackpackInventoryName && (inventoryNameItem == Inventory.SharedInventoryName || string.IsNullOrEmpty((string)inventoryNameItem)))
 		{
 			dungeon.NetSyncElement.SendRPCToServer(SingletonRPC.Dungeon_RequestMoveItemToBackpackInventory, inventoryItem.UniqueIDCategory, inventoryItem.UniqueID, localPlayerMGM);
 		}
 		else
 		{
-			Diagnostics.LogError("Moving item from {0} to {1} (shouldn't happen)!", inventoryNameItem, inventoryNameFroto);
+			Diagnostics.LogError("Moving item from {0} to {1} (shouldn't happen)!", inventoryNameItem, inventoryNameTo);
 			inventoryItem.MoveToInventory(inventory, false);
 		}
 
