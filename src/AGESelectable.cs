@@ -97,9 +97,9 @@ public class AGESelectable : Selectable
 
 	private void ComputePosition()
 	{
-		Rect current = default(Rect);
-		this.positionAgeTfm.ComputeGlobalPosition(ref current);
-		this.position = new Vector2(current.xMin + ((!this.centerXPosition) ? 0f : (current.width / 2f)), current.yMin + current.height / 2f);
+		Rect globalRect = default(Rect);
+		this.positionAgeTfm.ComputeGlobalPosition(ref globalRect);
+		this.position = new Vector2(globalRect.xMin + ((!this.centerXPosition) ? 0f : (globalRect.width / 2f)), globalRect.yMin + globalRect.height / 2f);
 	}
 
 	public override void SetDisplay(bool display)
@@ -220,8 +220,8 @@ public class AGESelectable : Selectable
 		{
 			this.ComputePosition();
 		}
-		Vector2 vector = this.position + this.twoDPositionOffset;
-		return new Vector2(vector.x, -vector.y);
+		Vector2 offsetPosition = this.position + this.twoDPositionOffset;
+		return new Vector2(offsetPosition.x, -offsetPosition.y);
 	}
 
 	private Vector2 GetCursorPosition()
@@ -233,10 +233,10 @@ public class AGESelectable : Selectable
 	{
 		if (this.monitorVisibilityChanges)
 		{
-			bool flag = this.AgeTfm.IsGloballyVisible() && this.AgeTfm.Enable;
+			bool isVisible = this.AgeTfm.IsGloballyVisible() && this.AgeTfm.Enable;
 			if (this.visibilitySetsCategory)
 			{
-				if (!this.previouslyVisible && flag)
+				if (!this.previouslyVisible && isVisible)
 				{
 					if (this.debug)
 					{
@@ -248,7 +248,7 @@ public class AGESelectable : Selectable
 					this.previousCategory = base.GetManager().CurrentCategory;
 					base.GetManager().SetCategory(this.category, this.subCategoryID, false);
 				}
-				else if (this.previouslyVisible && !flag)
+				else if (this.previouslyVisible && !isVisible)
 				{
 					if (this.debug)
 					{
@@ -270,17 +270,17 @@ public class AGESelectable : Selectable
 					}
 				}
 			}
-			if (base.IsRegistered && !flag)
+			if (base.IsRegistered && !isVisible)
 			{
 				this.Unregister();
 				this.registerOnVisible = true;
 			}
-			else if (!base.IsRegistered && this.registerOnVisible && flag)
+			else if (!base.IsRegistered && this.registerOnVisible && isVisible)
 			{
 				this.Register();
 				this.registerOnVisible = false;
 			}
-			this.previouslyVisible = flag;
+			this.previouslyVisible = isVisible;
 		}
 		if (this.monitorPositionChanges && base.IsSelected && base.GetManager().CurrentCategory.Category == this.category && base.GetManager().CurrentCategory.SubCategoryID == this.subCategoryID)
 		{

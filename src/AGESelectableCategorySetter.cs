@@ -34,8 +34,8 @@ public class AGESelectableCategorySetter : MonoBehaviour
 
 	private void OnVisibilityChanged()
 	{
-		bool flag = this.ageTfm.IsGloballyVisible();
-		if (!this.previousVisibility && flag)
+		bool isVisible = this.ageTfm.IsGloballyVisible();
+		if (!this.previousVisibility && isVisible)
 		{
 			if (this.debug)
 			{
@@ -48,7 +48,7 @@ public class AGESelectableCategorySetter : MonoBehaviour
 			}
 			this.selectableManager.SetCategory(this.category, this.subCategoryID, false);
 		}
-		else if (this.previousVisibility && !flag && this.revertCategoryOnHide)
+		else if (this.previousVisibility && !isVisible && this.revertCategoryOnHide)
 		{
 			if (this.debug)
 			{
@@ -61,6 +61,6 @@ public class AGESelectableCategorySetter : MonoBehaviour
 			}
 			this.selectableManager.UnsetCategory(this.category, this.subCategoryID);
 		}
-		this.previousVisibility = flag;
+		this.previousVisibility = isVisible;
 	}
 }

@@ -153,9 +153,9 @@ public class EndLevelPanel : GuiPanel
     {
         base.Show(parameters);
         SingletonManager.Get<MainGameScreen>(true).MerchantPanel.Hide(false);
-        bool flag = this.gameNetManager.IsServerOrSinglePlayer();
-        this.globalButton.AgeTransform.Enable = flag;
-        this.nextButton.AgeTransform.Visible = flag;
+        bool isServerOrSinglePlayer = this.gameNetManager.IsServerOrSinglePlayer();
+        this.globalButton.AgeTransform.Enable = isServerOrSinglePlayer;
+        this.nextButton.AgeTransform.Visible = isServerOrSinglePlayer;
         this.dungeon = SingletonManager.Get<Dungeon>(true);
         DungeonStatistics statistics = this.dungeon.Statistics;
         this.lift = SingletonManager.Get<Lift>(true);
@@ -170,14 +170,14 @@ public class EndLevelPanel : GuiPanel
         this.tutorialPanel.Hide(false);
         this.levelTimeLabel.Text = statistics.GetStat(DungeonStatistics.Stat_LevelTime).DurationToString("HH:mm:ss");
         this.totalTimeLabel.Text = statistics.GetStat(DungeonStatistics.Stat_GameTime).DurationToString("HH:mm:ss");
-        int stat = (int)statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
-        this.mobCountLabel.Text = stat.ToString();
+        int killedMobCount = (int)statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
+        this.mobCountLabel.Text = killedMobCount.ToString();
         this.foodStockLabel.Text = Mathf.Floor(Player.LocalPlayer.FoodStock).ToString();
         this.industryStockLabel.Text = Mathf.Floor(Player.LocalPlayer.IndustryStock).ToString();
         this.scienceStockLabel.Text = Mathf.Floor(Player.LocalPlayer.ScienceStock).ToString();
         this.scoreLabel.Text = Mathf.Floor(this.dungeon.GetScore()).ToString();
-        int num = (int)(statistics.GetStat(DungeonStatistics.Stat_OpenedDoors) + statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors));
-        this.doorCountLabel.Text = AgeLocalizer.Instance.LocalizeString("%TurnCount").Replace("$Turn", num.ToString());
+        int openedDoorCount = (int)(statistics.GetStat(DungeonStatistics.Stat_OpenedDoors) + statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors));
+        this.doorCountLabel.Text = AgeLocalizer.Instance.LocalizeString("%TurnCount").Replace("$Turn", openedDoorCount.ToString());
         this.widget.Visible = (this.gameNetManager == null || this.gameNetManager.IsServerOrSinglePlayer());
         this.NextButtonLabel.Text = "%LiftNextDialogTitle";
         List<Hero> levelWinningHeroes = Hero.GetLevelWinningHeroes();

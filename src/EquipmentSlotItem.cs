@@ -43,8 +43,8 @@ public class EquipmentSlotItem : GuiItem
         {
             this.selectable.Register();
         }
-        AgeTooltip component = base.GetComponent<AgeTooltip>();
-        if (component != null && tooltipDock != null)
+        AgeTooltip tooltipComponent = base.GetComponent<AgeTooltip>();
+        if (tooltipComponent != null && tooltipDock != null)
         {
             this.tooltip.Anchor = tooltipDock;
             this.tooltip.AnchorMode = AgeTooltipAnchorMode.BottomCenter_BottomCenter;
@@ -69,12 +69,12 @@ public class EquipmentSlotItem : GuiItem
         base.RefreshContent(helper, active, enabled, costPropertyName, isBuyable);
         IGuiPanelHelper guiPanelHelper = helper ?? Services.GetService<IGuiService>().GuiPanelHelper;
         Diagnostics.Assert(guiPanelHelper != null, "Unable to access GuiPanelHelper", new object[0]);
-        Color color = base.DefaultBackgroundColor;
+        Color backgroundColor = base.DefaultBackgroundColor;
         GuiElement guiElement = null;
         if (guiPanelHelper != null)
         {
-            bool flag = true;
-            bool flag2 = false;
+            bool showSlotHover = true;
+            bool isFullyOpaque = false;
             if (this.Slot.CategoryParameters.TypeName != null)
             {
                 guiPanelHelper.TryGetGuiElement(this.Slot.CategoryParameters.TypeName, out guiElement);
@@ -83,51 +83,51 @@ public class EquipmentSlotItem : GuiItem
             {
                 guiPanelHelper.TryGetGuiElement(this.Slot.CategoryParameters.CategoryName, out guiElement);
             }
-            Texture2D image;
-            if (guiElement != null && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Tiny, out image))
+            Texture2D categoryIconTexture;
+            if (guiElement != null && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Tiny, out categoryIconTexture))
             {
-                base.ItemCategoryIcon.Image = image;
+                base.ItemCategoryIcon.Image = categoryIconTexture;
             }
             if (this.Slot.EquippedItem != null)
             {
                 guiPanelHelper.TryGetGuiElement(this.Slot.EquippedItem.ItemConfig.Name, out guiElement);
                 if (this.Slot.EquippedItem.RarityCfg != null)
                 {
-                    color = this.Slot.EquippedItem.RarityCfg.GetItemHeroRarityConfig().ColorValue;
+                    backgroundColor = this.Slot.EquippedItem.RarityCfg.GetItemHeroRarityConfig().ColorValue;
                 }
                 base.UnequipButton.Visible = !this.Slot.EquippedItem.ItemConfig.CannotBeUnequipped;
-                flag2 = true;
+                isFullyOpaque = true;
             }
             else
             {
                 base.UnequipButton.Visible = false;
             }
             base.ItemName.AgeTransform.Visible = (this.Slot.EquippedItem != null);
-            flag = false;
+            showSlotHover = false;
             if (InventoryListPanel.SelectedGuiItem != null && InventoryListPanel.SelectedGuiItem.GetItem() != null && this.Slot.CanHoldItem(InventoryListPanel.SelectedGuiItem.GetItem()))
             {
-                flag = true;
-                flag2 = true;
+                showSlotHover = true;
+                isFullyOpaque = true;
                 base.ItemHighlight.Visible = true;
             }
             else
             {
                 base.ItemHighlight.Visible = false;
             }
-            base.GetComponent<AgeTransform>().Alpha = ((!flag2) ? 0.5f : 1f);
-            this.SlotHover.Visible = flag;
+            base.GetComponent<AgeTransform>().Alpha = ((!isFullyOpaque) ? 0.5f : 1f);
+            this.SlotHover.Visible = showSlotHover;
         }
         if (guiElement != null)
         {
-            Texture2D image2;
-            if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image2))
+            Texture2D itemIconTexture;
+            if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out itemIconTexture))
             {
-                base.ItemIcon.Image = image2;
+                base.ItemIcon.Image = itemIconTexture;
             }
             base.ItemName.Text = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
         }
-        color.a = base.DefaultBackgroundColor.a;
-        base.ItemBackground.TintColor = color;
+        backgroundColor.a = base.DefaultBackgroundColor.a;
+        base.ItemBackground.TintColor = backgroundColor;
         if (this.tooltip != null)
         {
             if (this.Slot.EquippedItem != null)

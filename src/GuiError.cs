@@ -42,21 +42,21 @@ public struct GuiError : IComparable, IComparable<GuiError>
 
     public string LocalizedMessage(string suffix = null)
     {
-        string text =Key;
+        string localizationKey =Key;
         if (suffix != null)
         {
-            text += suffix;
+            localizationKey += suffix;
         }
-        if (text[0] != '%')
+        if (localizationKey[0] != '%')
         {
-            text = "%" + text;
+            localizationKey = "%" + localizationKey;
         }
-        string text2 = AgeLocalizer.Instance.LocalizeString(text);
-        if (text2.Contains("{0}"))
+        string localizedText = AgeLocalizer.Instance.LocalizeString(localizationKey);
+        if (localizedText.Contains("{0}"))
         {
-            return string.Format(text2, Subject);
+            return string.Format(localizedText, Subject);
         }
-        return text2;
+        return localizedText;
     }
 
     public int CompareTo(GuiError other)

@@ -198,30 +198,30 @@ public class HeroStatsBasePanel : HeroPanel
 
 	public string GetBackstories()
 	{
-		string text = string.Empty;
+		string backstories = string.Empty;
 		if (UserProfile.Data != null && UserProfile.Data.BackstoriesUnlocked != null && this.BoundHero != null)
 		{
-			List<BackstoryData> list = new List<BackstoryData>();
+			List<BackstoryData> heroBackstories = new List<BackstoryData>();
 			for (int i = 0; i < UserProfile.Data.BackstoriesUnlocked.Count; i++)
 			{
 				if ((StaticString)UserProfile.Data.BackstoriesUnlocked[i].HeroName == this.BoundHero.Config.Name)
 				{
-					list.Add(UserProfile.Data.BackstoriesUnlocked[i]);
+					heroBackstories.Add(UserProfile.Data.BackstoriesUnlocked[i]);
 				}
 			}
-			list.Sort((BackstoryData bs1, BackstoryData bs2) => (bs1.StoryName + bs1.StepIndex.ToString()).CompareTo(bs2.StoryName + bs2.StepIndex.ToString()));
-			string text2 = string.Empty;
-			foreach (BackstoryData current in list)
+			heroBackstories.Sort((BackstoryData bs1, BackstoryData bs2) => (bs1.StoryName + bs1.StepIndex.ToString()).CompareTo(bs2.StoryName + bs2.StepIndex.ToString()));
+			string previousStoryName = string.Empty;
+			foreach (BackstoryData backstory in heroBackstories)
 			{
-				if (current.StoryName != text2)
+				if (backstory.StoryName != previousStoryName)
 				{
-					text += Environment.NewLine;
+					backstories += Environment.NewLine;
 				}
-				text = text + Environment.NewLine + AgeLocalizer.Instance.LocalizeString(current.Text);
-				text2 = current.StoryName;
+				backstories = backstories + Environment.NewLine + AgeLocalizer.Instance.LocalizeString(backstory.Text);
+				previousStoryName = backstory.StoryName;
 			}
 		}
-		return text;
+		return backstories;
 	}
 
 	public override void Show(params object[] parameters)
@@ -305,21 +305,21 @@ public class HeroStatsBasePanel : HeroPanel
 	{
 		float health = this.heroHealth.GetHealth();
 		float maxHealth = this.heroHealth.GetMaxHealth();
-		float simPropertyValue = this.BoundHero.GetSimPropertyValue(SimulationProperties.HealthRegen);
-		float simPropertyValue2 = this.BoundHero.GetSimPropertyValue(SimulationProperties.Defense);
-		float num = this.BoundHero.GetSimPropertyValue(SimulationProperties.MoveSpeedReal) * 10f;
-		float simPropertyValue3 = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackPower);
-		float simPropertyValue4 = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackCooldown);
-		float simPropertyValue5 = this.BoundHero.GetSimPropertyValue(SimulationProperties.Wit);
-		float num2 = GenericUtilities.RoundHalfAwayFromZero(simPropertyValue3 / simPropertyValue4);
+		float healthRegen = this.BoundHero.GetSimPropertyValue(SimulationProperties.HealthRegen);
+		float defense = this.BoundHero.GetSimPropertyValue(SimulationProperties.Defense);
+		float moveSpeed = this.BoundHero.GetSimPropertyValue(SimulationProperties.MoveSpeedReal) * 10f;
+		float attackPower = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackPower);
+		float attackCooldown = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackCooldown);
+		float wit = this.BoundHero.GetSimPropertyValue(SimulationProperties.Wit);
+		float dps = GenericUtilities.RoundHalfAwayFromZero(attackPower / attackCooldown);
 		this.healthLabel.Text = Mathf.Ceil(health) + "/" + Mathf.Ceil(maxHealth);
-		this.healthRegenLabel.Text = Mathf.Ceil(simPropertyValue).ToString();
-		this.defenseLabel.Text = Mathf.Ceil(simPropertyValue2).ToString();
-		this.moveSpeedLabel.Text = Mathf.Ceil(num).ToString();
-		this.attackPowerLabel.Text = Mathf.Ceil(simPropertyValue3).ToString();
-		this.attackCooldownLabel.Text = Extensions.RoundWithDecimals(simPropertyValue4, 1).ToString();
-		this.dpsLabel.Text = num2.ToString();
-		this.witLabel.Text = Mathf.Ceil(simPropertyValue5).ToString();
+		this.healthRegenLabel.Text = Mathf.Ceil(healthRegen).ToString();
+		this.defenseLabel.Text = Mathf.Ceil(defense).ToString();
+		this.moveSpeedLabel.Text = Mathf.Ceil(moveSpeed).ToString();
+		this.attackPowerLabel.Text = Mathf.Ceil(attackPower).ToString();
+		this.attackCooldownLabel.Text = Extensions.RoundWithDecimals(attackCooldown, 1).ToString();
+		this.dpsLabel.Text = dps.ToString();
+		this.witLabel.Text = Mathf.Ceil(wit).ToString();
 	}
 
 	protected virtual void RefreshStatBonuses()
@@ -351,9 +351,9 @@ public class HeroStatsBasePanel : HeroPanel
 		}
 		SimulationDescriptor shipDesc = SingletonManager.Get<Dungeon>(true).ShipDesc;
 		string context = "Dungeon/Room/Hero";
-		float simPropertyValue = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackPower);
-		float simPropertyValue2 = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackCooldown);
-		float num = GenericUtilities.RoundHalfAwayFromZero(simPropertyValue / simPropertyValue2);
+		float attackPower = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackPower);
+		float attackCooldown = this.BoundHero.GetSimPropertyValue(SimulationProperties.AttackCooldown);
+		float dps = GenericUtilities.RoundHalfAwayFromZero(attackPower / attackCooldown);
 		if (levelUpModifiers.ContainsKey(SimulationProperties.MaxHealth))
 		{
 			this.healthLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.MaxHealth], SimulationProperties.MaxHealth, shipDesc, context).ToString();
@@ -370,24 +370,24 @@ public class HeroStatsBasePanel : HeroPanel
 		{
 			this.moveSpeedLevelUpLabel.Text = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.MoveSpeed], SimulationProperties.MoveSpeed, shipDesc, context).ToString();
 		}
-		float num2 = 0f;
+		float attackPowerBonus = 0f;
 		if (levelUpModifiers.ContainsKey(SimulationProperties.AttackPower))
 		{
-			num2 = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.AttackPower], SimulationProperties.AttackPower, shipDesc, context);
-			this.attackPowerLevelUpLabel.Text = num2.ToString();
+			attackPowerBonus = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.AttackPower], SimulationProperties.AttackPower, shipDesc, context);
+			this.attackPowerLevelUpLabel.Text = attackPowerBonus.ToString();
 		}
-		float num3 = 0f;
+		float attackCooldownBonus = 0f;
 		if (levelUpModifiers.ContainsKey(SimulationProperties.AttackCooldown))
 		{
-			num3 = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.AttackCooldown], SimulationProperties.AttackCooldown, shipDesc, context);
-			this.attackCooldownLevelUpLabel.Text = Extensions.RoundWithDecimals(num3, 1).ToString();
+			attackCooldownBonus = SimMonoBehaviour.ApplyDescModifier(levelUpModifiers[SimulationProperties.AttackCooldown], SimulationProperties.AttackCooldown, shipDesc, context);
+			this.attackCooldownLevelUpLabel.Text = Extensions.RoundWithDecimals(attackCooldownBonus, 1).ToString();
 		}
 		if (levelUpModifiers.ContainsKey(SimulationProperties.AttackPower) || levelUpModifiers.ContainsKey(SimulationProperties.AttackCooldown))
 		{
-			float num4 = GenericUtilities.RoundHalfAwayFromZero((simPropertyValue + num2) / (simPropertyValue2 + num3));
-			if (num4 != num)
+			float newDps = GenericUtilities.RoundHalfAwayFromZero((attackPower + attackPowerBonus) / (attackCooldown + attackCooldownBonus));
+			if (newDps != dps)
 			{
-				this.dpsLevelUpLabel.Text = GenericUtilities.RoundHalfAwayFromZero(num4 - num).ToString();
+				this.dpsLevelUpLabel.Text = GenericUtilities.RoundHalfAwayFromZero(newDps - dps).ToString();
 			}
 			else
 			{
@@ -429,10 +429,10 @@ public class HeroStatsBasePanel : HeroPanel
 		if (this.BoundHero.UnlockLevel > 0)
 		{
 			this.unlockGroup.Visible = true;
-			string text = (SingletonManager.Get<Dungeon>(true).Level - (this.BoundHero.UnlockLevel - this.BoundHero.Config.UnlockLevelCount)).ToString();
-			string text2 = this.BoundHero.Config.UnlockLevelCount.ToString();
-			this.unlockLabel.Text = AgeLocalizer.Instance.LocalizeString("%HeroUnlockTitle").Replace("$Done", text).Replace("$Needed", text2);
-			this.unlockGroup.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroUnlockTooltip").Replace("$Done", text).Replace("$Needed", text2);
+			string doneLevelCount = (SingletonManager.Get<Dungeon>(true).Level - (this.BoundHero.UnlockLevel - this.BoundHero.Config.UnlockLevelCount)).ToString();
+			string neededLevelCount = this.BoundHero.Config.UnlockLevelCount.ToString();
+			this.unlockLabel.Text = AgeLocalizer.Instance.LocalizeString("%HeroUnlockTitle").Replace("$Done", doneLevelCount).Replace("$Needed", neededLevelCount);
+			this.unlockGroup.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroUnlockTooltip").Replace("$Done", doneLevelCount).Replace("$Needed", neededLevelCount);
 		}
 		else
 		{
@@ -500,8 +500,8 @@ public class HeroStatsBasePanel : HeroPanel
 
 	protected virtual void RefreshDismissButton()
 	{
-		float num = (float)(this.BoundHero.Level * this.BoundHero.Level) + GameConfig.GetGameConfig().DismissingFoodCoef;
-		this.dismissCostLabel.Text = "+" + num.ToString();
+		float dismissFoodGain = (float)(this.BoundHero.Level * this.BoundHero.Level) + GameConfig.GetGameConfig().DismissingFoodCoef;
+		this.dismissCostLabel.Text = "+" + dismissFoodGain.ToString();
 		this.dismissButton.Enable = (SingletonManager.Get<Dungeon>(true).CurrentGamePhase == GamePhase.Strategy);
 	}
 

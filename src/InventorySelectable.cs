@@ -24,10 +24,10 @@ public class InventorySelectable : ItemHolderSelectable
 
 	public override bool CanHoldItem(InventoryItem item)
 	{
-		ulong num = this.gameNetworkManager.GetLocalPlayerID();
+		ulong localPlayerID = this.gameNetworkManager.GetLocalPlayerID();
 		for (int i = 0; i < this.inventoryPanel.Inventories.Length; i++)
 		{
-			if (this.inventoryPanel.Inventories[i].IsAvailableForPlayer(num) && !this.inventoryPanel.Inventories[i].Items.Contains(item))
+			if (this.inventoryPanel.Inventories[i].IsAvailableForPlayer(localPlayerID) && !this.inventoryPanel.Inventories[i].Items.Contains(item))
 			{
 				return true;
 			}

@@ -72,11 +72,11 @@ public class MainMenuPanel : GuiPanel
     protected override IEnumerator OnShow(params object[] parameters)
     {
         yield return base.OnShow(parameters);
-        IAudioLayeredMusicService service = Services.GetService<IAudioLayeredMusicService>();
-        if (service != null)
+        IAudioLayeredMusicService layeredMusicService = Services.GetService<IAudioLayeredMusicService>();
+        if (layeredMusicService != null)
         {
-            service.StopAllMusics();
-            service.PlayLayeredMusic((StaticString)"MusicMenu", (StaticString)"MusicMenu", 10);
+            layeredMusicService.StopAllMusics();
+            layeredMusicService.PlayLayeredMusic((StaticString)"MusicMenu", (StaticString)"MusicMenu", 10);
         }
         DLCController dlcController = SingletonManager.Get<DLCController>(true);
         this.SetDLCIcons(Enumerable.ToArray<DLC>(Enumerable.Where<DLC>(dlcController.GetCheckedDLCs(), (DLC dlc) => dlc.MainMenuIcon)));
@@ -108,12 +108,12 @@ public class MainMenuPanel : GuiPanel
             string[] joystickNames = Input.GetJoystickNames();
             if (joystickNames != null)
             {
-                int num = 0;
-                while (num < (int)joystickNames.Length)
+                int joystickIndex = 0;
+                while (joystickIndex < (int)joystickNames.Length)
                 {
-                    if (string.IsNullOrEmpty(joystickNames[num]))
+                    if (string.IsNullOrEmpty(joystickNames[joystickIndex]))
                     {
-                        num++;
+                        joystickIndex++;
                     }
                     else
                     {
@@ -146,10 +146,10 @@ public class MainMenuPanel : GuiPanel
     protected override IEnumerator OnHide(bool instant)
     {
         yield return base.OnHide(instant);
-        IAudioLayeredMusicService service = Services.GetService<IAudioLayeredMusicService>();
-        if (service != null)
+        IAudioLayeredMusicService layeredMusicService = Services.GetService<IAudioLayeredMusicService>();
+        if (layeredMusicService != null)
         {
-            service.StopAllMusics();
+            layeredMusicService.StopAllMusics();
         }
         DungeonsApplication.OnUserStorageDataLoaded -= new DungeonsApplication.UserStorageDataLoadedHandler(this.OnUserStorageDataLoaded);
         yield break;
@@ -191,9 +191,9 @@ public class MainMenuPanel : GuiPanel
         yield return base.OnLoad();
         this.versionLabel.Text = AgeLocalizer.Instance.LocalizeString("%GameMenuVersionFormat");
         AgePrimitiveLabel agePrimitiveLabel = this.versionLabel;
-        string str = agePrimitiveLabel.Text.Replace("$Application", string.Concat("#4D4D4D#", Cyrotor.Unity.Framework.Application.Name));
+        string versionText = agePrimitiveLabel.Text.Replace("$Application", string.Concat("#4D4D4D#", Cyrotor.Unity.Framework.Application.Name));
         VersionInfo version = Cyrotor.Unity.Framework.Application.Version;
-        agePrimitiveLabel.Text = str.Replace("$Version", string.Concat("#REVERT##4D4D4D#", version.Major, ".", version.Minor, ".", version.Revision, "#REVERT#"));
+        agePrimitiveLabel.Text = versionText.Replace("$Version", string.Concat("#REVERT##4D4D4D#", version.Major, ".", version.Minor, ".", version.Revision, "#REVERT#"));
         this.G2GLogoNormal.GetComponent<DynamicTextureLoader>().Load(null, false);
         this.G2GLogoHover.GetComponent<DynamicTextureLoader>().Load(null, false);
         this.cyrotorLogoNormal.GetComponent<DynamicTextureLoader>().Load(null, false);
@@ -320,11 +320,11 @@ public class MainMenuPanel : GuiPanel
     private void LoadSPSave()
     {
         this.PrepareToLeaveMainMenu();
-        string str = null;
-        GameSave.GetBestSPSaveData(ref str, true);
-        if (str != null)
+        string saveKey = null;
+        GameSave.GetBestSPSaveData(ref saveKey, true);
+        if (saveKey != null)
         {
-            Services.GetService<IGameControlService>().StartSavedSinglePlayerGame(str);
+            Services.GetService<IGameControlService>().StartSavedSinglePlayerGame(saveKey);
         }
     }
 

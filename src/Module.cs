@@ -261,16 +261,16 @@ public abstract class Module : SimMonoBehaviour
 
 	protected void RPC_DoUpdateLevelToBP(StaticString bpConfigName, bool playerLevelUpVFX)
 	{
-		BluePrintConfig value = Databases.GetDatabase<BluePrintConfig>(false).GetValue(bpConfigName);
-		this.DoUpdateLevelToBP(value, playerLevelUpVFX);
+		BluePrintConfig bpConfig = Databases.GetDatabase<BluePrintConfig>(false).GetValue(bpConfigName);
+		this.DoUpdateLevelToBP(bpConfig, playerLevelUpVFX);
 	}
 
 	public virtual void DoUpdateLevelToBP(BluePrintConfig bpConfig, bool playerLevelUpVFX = true)
 	{
-		float num = this.HealthCpnt.GetHealthRatio();
-		if (num >= 0.99f)
+		float healthRatio = this.HealthCpnt.GetHealthRatio();
+		if (healthRatio >= 0.99f)
 		{
-			num = 1f;
+			healthRatio = 1f;
 		}
 		while (this.Level < bpConfig.ModuleLevel)
 		{
@@ -289,7 +289,7 @@ public abstract class Module : SimMonoBehaviour
 		this.BPConfig = bpConfig;
 		if (this.NetSyncElement.IsOwnedByLocalPlayer())
 		{
-			this.HealthCpnt.SetHealthRatio(num, true, false, false);
+			this.HealthCpnt.SetHealthRatio(healthRatio, true, false, false);
 		}
 		this.HealthCpnt.HealthBar.UpdateHealthBarHeight();
 		this.faceSpriteAnim.OverrideClipsFromPath(string.Concat(new object[]
@@ -367,17 +367,17 @@ public abstract class Module : SimMonoBehaviour
 		{
 			this.goPoolManager.Recycle(this.moduleVFX.gameObject);
 		}
-		string text = "LVL" + this.Level;
+		string vfxName = "LVL" + this.Level;
 		if (vfxNameSuffix != null)
 		{
-			text += vfxNameSuffix;
+			vfxName += vfxNameSuffix;
 		}
-		string text2 = "VFX/Modules/" + this.Config.Name + "/" + text;
-		GameObject gameObject = (GameObject)Resources.Load(text2, typeof(GameObject));
-		if (gameObject != null)
+		string vfxPath = "VFX/Modules/" + this.Config.Name + "/" + vfxName;
+		GameObject vfxPfb = (GameObject)Resources.Load(vfxPath, typeof(GameObject));
+		if (vfxPfb != null)
 		{
-			GameObject gameObject2 = this.InstantiatePfb(gameObject);
-			this.moduleVFX = gameObject2.GetComponent<ParticleSystem>();
+			GameObject vfxInstance = this.InstantiatePfb(vfxPfb);
+			this.moduleVFX = vfxInstance.GetComponent<ParticleSystem>();
 			this.vfxLights = this.moduleVFX.GetComponentsInChildren<Light>();
 		}
 		else
@@ -385,9 +385,9 @@ public abstract class Module : SimMonoBehaviour
 			Diagnostics.Log(string.Concat(new string[]
 			{
 				"No VFX found for ",
-				text,
+				vfxName,
 				" (path=",
-				text2,
+				vfxPath,
 				")"
 			}), new object[0]);
 		}
@@ -498,9 +498,9 @@ public abstract class Module : SimMonoBehaviour
 	protected virtual void RPC_DoOnBuildComplete(bool instantBuild = false)
 	{
 		this.IsBuilding = false;
-		MajorModule component = base.GetComponent<MajorModule>();
-		bool flag = component != null && component.IsCrystal;
-		if (!flag && !this.HealthCpnt.IsAlive() && this.HealthCpnt.GetMaxHealth() > 0f)
+		MajorModule majorModule = base.GetComponent<MajorModule>();
+		bool isCrystal = majorModule != null && majorModule.IsCrystal;
+		if (!isCrystal && !this.HealthCpnt.IsAlive() && this.HealthCpnt.GetMaxHealth() > 0f)
 		{
 			Diagnostics.LogError("Module building completed but module has been destroyed during building!", new object[0]);
 			return;
@@ -566,17 +566,17 @@ public abstract class Module : SimMonoBehaviour
 			{
 				this.Slot.SpriteAnim.Stop(true);
 			}
-			if ((component == null || !component.IsCrystal) && !instantBuild && this.NetSyncElement.IsOwnedByLocalPlayer())
+			if ((majorModule == null || !majorModule.IsCrystal) && !instantBuild && this.NetSyncElement.IsOwnedByLocalPlayer())
 			{
 				SingletonManager.Get<AchievementManagerDOTE>(true).IncrementStatistic(StatisticName.MODULES_BUILT_CURRENT_FLOOR, false);
 			}
 		}
 		if (TutorialManager.IsEnable)
 		{
-			IGameEventService service = Services.GetService<IGameEventService>();
-			if (service != null)
+			IGameEventService gameEventService = Services.GetService<IGameEventService>();
+			if (gameEventService != null)
 			{
-				service.TriggerBuiltModuleTutorialEvent();
+				gameEventService.TriggerBuiltModuleTutorialEvent();
 			}
 		}
 		if (this.BPConfig.ModuleCategory == ModuleCategory.MinorModule_Support)
@@ -591,8 +591,8 @@ public abstract class Module : SimMonoBehaviour
 		{
 			return;
 		}
-		MajorModule component = base.GetComponent<MajorModule>();
-		if (!this.IsBuilding && (component == null || !component.IsCrystal) && !this.Config.Unremovable && this.HealthCpnt.IsAlive() && Services.GetService<IGameControlService>().ModuleDestructionMode)
+		MajorModule majorModule = base.GetComponent<MajorModule>();
+		if (!this.IsBuilding && (majorModule == null || !majorModule.IsCrystal) && !this.Config.Unremovable && this.HealthCpnt.IsAlive() && Services.GetService<IGameControlService>().ModuleDestructionMode)
 		{
 			this.DoRemove(false);
 		}

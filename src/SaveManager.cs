@@ -52,8 +52,8 @@ public class GameSave
 
     private static DungeonGenerationSaveData GetBestSaveData(ulong[] playerIDs, ref string saveKey, bool multiplayer, bool reportErrors = true)
     {
-        GameSaveData gameSaveDatum;
-        bool flag;
+        GameSaveData userSaveData;
+        bool isOldFormat;
         string saveFilePath = null;
         if (playerIDs != null)
         {
@@ -68,8 +68,8 @@ public class GameSave
             int i = 0;
             while (i < UserProfile.Data.SaveInfos.Count)
             {
-                SaveInfo saveInfos = UserProfile.Data.SaveInfos[i];
-                if (saveInfos.IsAutoSave || saveInfos.Key != saveKey)
+                SaveInfo existingSaveInfo = UserProfile.Data.SaveInfos[i];
+                if (existingSaveInfo.IsAutoSave || existingSaveInfo.Key != saveKey)
                 {
                     i++;
                 }
@@ -82,20 +82,20 @@ public class GameSave
         }
         if (saveFilePath != null && GameSave.SaveFileExists(saveFilePath))
         {
-            if (DataFileManager.TryGetDataFromFile<GameSaveData>(saveFilePath, GameSave.UserSaveMinSerial, GameSave.OLD_UserSaveMinSerial, out gameSaveDatum, out flag))
+            if (DataFileManager.TryGetDataFromFile<GameSaveData>(saveFilePath, GameSave.UserSaveMinSerial, GameSave.OLD_UserSaveMinSerial, out userSaveData, out isOldFormat))
             {
-                if (!flag)
+                if (!isOldFormat)
                 {
                     Diagnostics.Log("Using {0} user save", new object[] { saveFilePath });
-                    return gameSaveDatum;
+                    return userSaveData;
                 }
                 Diagnostics.LogWarning("Old user save detected: converting to auto save", new object[0]);
-                DungeonGenerationSaveData dungeonGenerationSaveDatum = gameSaveDatum.ConvertToAutoSave();
+                DungeonGenerationSaveData convertedAutoSaveData = userSaveData.ConvertToAutoSave();
                 if (playerIDs == null)
                 {
                     playerIDs = UserProfile.Data.GetSaveInfo(saveKey).PlayerIDs;
                 }
-                GameSave.WriteAutoSaveToFile<DungeonGenerationSaveData>(dungeonGenerationSaveDatum, playerIDs, multiplayer, false, null);
+                GameSave.WriteAutoSaveToFile<DungeonGenerationSaveData>(convertedAutoSaveData, playerIDs, multiplayer, false, null);
                 GenericUtilities.MoveFileSafe(saveFilePath, string.Concat(saveFilePath, ".oldusersav.bac"));
             }
             else if (reportErrors)
@@ -106,10 +106,10 @@ public class GameSave
         saveFilePath = null;
         if (playerIDs != null)
         {
-            SaveInfo saveInfo1 = UserProfile.Data.GetSaveInfo(playerIDs, multiplayer, true);
-            if (saveInfo1 != null)
+            SaveInfo autoSaveInfo = UserProfile.Data.GetSaveInfo(playerIDs, multiplayer, true);
+            if (autoSaveInfo != null)
             {
-                saveKey = saveInfo1.Key;
+                saveKey = autoSaveInfo.Key;
             }
         }
         if (saveKey != null)
@@ -117,8 +117,8 @@ public class GameSave
             int j = 0;
             while (j < UserProfile.Data.SaveInfos.Count)
             {
-                SaveInfo saveInfos1 = UserProfile.Data.SaveInfos[j];
-                if (!saveInfos1.IsAutoSave || !(saveInfos1.Key == saveKey))
+                SaveInfo existingSaveInfo = UserProfile.Data.SaveInfos[j];
+                if (!existingSaveInfo.IsAutoSave || !(existingSaveInfo.Key == saveKey))
                 {
                     j++;
                 }
@@ -131,11 +131,11 @@ public class GameSave
         }
         if (saveFilePath != null && GameSave.SaveFileExists(saveFilePath))
         {
-            DungeonGenerationSaveData dungeonGenerationSaveDatum1;
-            if (DataFileManager.TryGetDataFromFile<DungeonGenerationSaveData>(saveFilePath, GameSave.AutoSaveMinSerial, GameSave.AutoSaveMinSerial, out dungeonGenerationSaveDatum1, out flag))
+            DungeonGenerationSaveData autoSaveData;
+            if (DataFileManager.TryGetDataFromFile<DungeonGenerationSaveData>(saveFilePath, GameSave.AutoSaveMinSerial, GameSave.AutoSaveMinSerial, out autoSaveData, out isOldFormat))
             {
                 Diagnostics.Log("Using {0} auto save", new object[] { saveFilePath });
-                return dungeonGenerationSaveDatum1;
+                return autoSaveData;
             }
             if (reportErrors)
             {
@@ -163,27 +163,27 @@ public class GameSave
 
     public static DungeonGenerationSaveData GetBestSPSaveData(bool reportErrors = true)
     {
-        GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-        ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-        string str = null;
-        return GameSave.GetBestSaveData(numArray, ref str, false, reportErrors);
+        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+        ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+        string saveKey = null;
+        return GameSave.GetBestSaveData(playerIDs, ref saveKey, false, reportErrors);
     }
 
     public static DungeonGenerationSaveData GetBestSPSaveData(ref string saveKey, bool reportErrors = true)
     {
-        GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-        ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-        return GameSave.GetBestSaveData(numArray, ref saveKey, false, reportErrors);
+        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+        ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+        return GameSave.GetBestSaveData(playerIDs, ref saveKey, false, reportErrors);
     }
 
     public static string GenerateSaveKey()
     {
-        string str = string.Empty;
+        string saveKey = string.Empty;
         for (int i = 0; i < GameSave.SaveKeyLength; i++)
         {
-            str = string.Concat(str, (object)GameSave.FileNameValidChars[RandomGenerator.RangeInt(0, GameSave.FileNameValidChars.Length)]);
+            saveKey = string.Concat(saveKey, (object)GameSave.FileNameValidChars[RandomGenerator.RangeInt(0, GameSave.FileNameValidChars.Length)]);
         }
-        return str;
+        return saveKey;
     }
 
     public static string GetSaveFilePath(string saveKey)
@@ -227,9 +227,9 @@ public class GameSave
 
     public static bool HasSPAutoSaveFile()
     {
-        GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-        ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-        string saveFilePath = GameSave.GetSaveFilePath(numArray, false, true);
+        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+        ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+        string saveFilePath = GameSave.GetSaveFilePath(playerIDs, false, true);
         if (saveFilePath == null)
         {
             return false;
@@ -239,9 +239,9 @@ public class GameSave
 
     public static bool HasSPUserSaveFile()
     {
-        GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-        ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-        string saveFilePath = GameSave.GetSaveFilePath(numArray, false, false);
+        GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+        ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+        string saveFilePath = GameSave.GetSaveFilePath(playerIDs, false, false);
         if (saveFilePath == null)
         {
             return false;
@@ -268,15 +268,15 @@ public class GameSave
             saveKey = GameSave.GenerateSaveKey();
         }
         GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
-        string[] playerName = new string[playerIDs.Length];
+        string[] playerNames = new string[playerIDs.Length];
         for (int i = 0; i < (int)playerIDs.Length; i++)
         {
-            playerName[i] = gameNetworkManager.GetPlayerName(playerIDs[i]);
+            playerNames[i] = gameNetworkManager.GetPlayerName(playerIDs[i]);
         }
         SaveInfo saveInfo = new SaveInfo()
         {
             PlayerIDs = playerIDs,
-            PlayerNames = playerName,
+            PlayerNames = playerNames,
             Key = saveKey,
             IsMultiplayer = multiplayer,
             IsAutoSave = autoSave,
@@ -284,9 +284,9 @@ public class GameSave
         };
         UserProfile.Data.SaveInfos.Add(saveInfo);
         UserProfile.SaveToFile();
-        string str = GameSave.GetSaveFilePath(saveKey);
-        DataFileManager.WriteDataToFile<T>(str, data, true);
-        Diagnostics.Log("Saved {0} in {1} (mp={2}, auto={3})", new object[] { saveKey, str, multiplayer, autoSave });
+        string saveFilePath = GameSave.GetSaveFilePath(saveKey);
+        DataFileManager.WriteDataToFile<T>(saveFilePath, data, true);
+        Diagnostics.Log("Saved {0} in {1} (mp={2}, auto={3})", new object[] { saveKey, saveFilePath, multiplayer, autoSave });
         return saveInfo;
     }
 
@@ -393,7 +393,7 @@ public class GameSaveData : DungeonGenerationSaveData
 
     public DungeonGenerationSaveData ConvertToAutoSave()
     {
-        DungeonGenerationSaveData dungeonGenerationSaveDatum = new DungeonGenerationSaveData()
+        DungeonGenerationSaveData autoSaveData = new DungeonGenerationSaveData()
         {
             Level = base.Level - 1,
             ShipName = base.ShipName,
@@ -418,20 +418,20 @@ public class GameSaveData : DungeonGenerationSaveData
             Version = base.Version,
             SteamUserID = base.SteamUserID
         };
-        dungeonGenerationSaveDatum.HeroesPersistent = new HeroPersistentData[(int)this.Heroes.Length];
+        autoSaveData.HeroesPersistent = new HeroPersistentData[(int)this.Heroes.Length];
         for (int i = 0; i < (int)this.Heroes.Length; i++)
         {
-            dungeonGenerationSaveDatum.HeroesPersistent[i].OwnerPlayerID = SingletonManager.Get<GameNetworkManager>(true).GetLocalPlayerID();
-            dungeonGenerationSaveDatum.HeroesPersistent[i].HeroDescName = this.Heroes[i].SimDescName;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].Level = this.Heroes[i].Level;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].UnlockLevel = this.Heroes[i].UnlockLevel;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].Items = this.Heroes[i].Items;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].HasOperatingBonus = this.Heroes[i].HasOperatingBonus;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].FloorRecruited = this.Heroes[i].FloorRecruited;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].IsStartingHero = this.Heroes[i].IsStartingHero;
-            dungeonGenerationSaveDatum.HeroesPersistent[i].PermanentDescriptors = this.Heroes[i].PermanentDescriptors;
+            autoSaveData.HeroesPersistent[i].OwnerPlayerID = SingletonManager.Get<GameNetworkManager>(true).GetLocalPlayerID();
+            autoSaveData.HeroesPersistent[i].HeroDescName = this.Heroes[i].SimDescName;
+            autoSaveData.HeroesPersistent[i].Level = this.Heroes[i].Level;
+            autoSaveData.HeroesPersistent[i].UnlockLevel = this.Heroes[i].UnlockLevel;
+            autoSaveData.HeroesPersistent[i].Items = this.Heroes[i].Items;
+            autoSaveData.HeroesPersistent[i].HasOperatingBonus = this.Heroes[i].HasOperatingBonus;
+            autoSaveData.HeroesPersistent[i].FloorRecruited = this.Heroes[i].FloorRecruited;
+            autoSaveData.HeroesPersistent[i].IsStartingHero = this.Heroes[i].IsStartingHero;
+            autoSaveData.HeroesPersistent[i].PermanentDescriptors = this.Heroes[i].PermanentDescriptors;
         }
-        return dungeonGenerationSaveDatum;
+        return autoSaveData;
     }
 }
 
@@ -451,9 +451,9 @@ public class HeroActiveSkillData
     public HeroActiveSkillData(string serial)
     {
         this.serializationSeparator = ';';
-        string[] strArrays = serial.Split(new char[] { this.serializationSeparator });
-        this.SkillName = (StaticString)strArrays[0];
-        this.LastActivityTurn = int.Parse(strArrays[1]);
+        string[] serialParts = serial.Split(new char[] { this.serializationSeparator });
+        this.SkillName = (StaticString)serialParts[0];
+        this.LastActivityTurn = int.Parse(serialParts[1]);
     }
 
     public override string ToString()
@@ -480,10 +480,10 @@ public class HeroItemData
     public HeroItemData(string serial)
     {
         this.serializationSeparator = ';';
-        string[] strArrays = serial.Split(new char[] { this.serializationSeparator });
-        this.CategoryName = (StaticString)strArrays[0];
-        this.ItemDescName = (StaticString)strArrays[1];
-        this.RarityDescName = (StaticString)strArrays[2];
+        string[] serialParts = serial.Split(new char[] { this.serializationSeparator });
+        this.CategoryName = (StaticString)serialParts[0];
+        this.ItemDescName = (StaticString)serialParts[1];
+        this.RarityDescName = (StaticString)serialParts[2];
     }
 
     public override string ToString()
@@ -521,11 +521,11 @@ public class InventoryItemData
     public InventoryItemData(string serial)
     {
         this.serializationSeparator = ';';
-        string[] strArrays = serial.Split(new char[] { this.serializationSeparator });
-        this.ItemDescName = (StaticString)strArrays[0];
-        this.RarityDescName = (StaticString)strArrays[1];
-        this.OwnerPlayerID = (string.IsNullOrEmpty(strArrays[2]) ? ulong.MaxValue : ulong.Parse(strArrays[2]));
-        this.IsGift = bool.Parse(strArrays[3]);
+        string[] serialParts = serial.Split(new char[] { this.serializationSeparator });
+        this.ItemDescName = (StaticString)serialParts[0];
+        this.RarityDescName = (StaticString)serialParts[1];
+        this.OwnerPlayerID = (string.IsNullOrEmpty(serialParts[2]) ? ulong.MaxValue : ulong.Parse(serialParts[2]));
+        this.IsGift = bool.Parse(serialParts[3]);
     }
 
     public override string ToString()
@@ -558,13 +558,13 @@ public class MobSaveData
     public MobSaveData(string serial)
     {
         this.serializationSeparator = ';';
-        string[] strArrays = serial.Split(new char[] { this.serializationSeparator });
-        this.Position = new Vector3(float.Parse(strArrays[0]), float.Parse(strArrays[1]), float.Parse(strArrays[2]));
-        this.ParentRoomID = int.Parse(strArrays[3]);
-        this.SimDescName = (StaticString)strArrays[4];
-        this.Level = int.Parse(strArrays[5]);
-        this.TameKillCount = int.Parse(strArrays[6]);
-        this.HealthValue = float.Parse(strArrays[7]);
+        string[] serialParts = serial.Split(new char[] { this.serializationSeparator });
+        this.Position = new Vector3(float.Parse(serialParts[0]), float.Parse(serialParts[1]), float.Parse(serialParts[2]));
+        this.ParentRoomID = int.Parse(serialParts[3]);
+        this.SimDescName = (StaticString)serialParts[4];
+        this.Level = int.Parse(serialParts[5]);
+        this.TameKillCount = int.Parse(serialParts[6]);
+        this.HealthValue = float.Parse(serialParts[7]);
     }
 
     public override string ToString()
@@ -628,15 +628,15 @@ public class DungeonPersistentGameData : SerializableData
 
     public int GetStillConnectedPlayerCount()
     {
-        int num = 0;
+        int connectedPlayerCount = 0;
         for (int i = 0; i < (int)this.Players.Length; i++)
         {
             if (this.Players[i].IsStillConnected)
             {
-                num++;
+                connectedPlayerCount++;
             }
         }
-        return num;
+        return connectedPlayerCount;
     }
 
     public float FoodStock
@@ -809,15 +809,15 @@ public class SaveInfo
         {
             return null;
         }
-        string str = string.Empty;
+        string playerNames = string.Empty;
         if (this.PlayerNames != null)
         {
             for (int i = 0; i < (int)this.PlayerNames.Length; i++)
             {
-                str = string.Concat(str, this.PlayerNames[i]);
+                playerNames = string.Concat(playerNames, this.PlayerNames[i]);
                 if (i < (int)this.PlayerNames.Length - 1)
                 {
-                    str = string.Concat(str, ", ");
+                    playerNames = string.Concat(playerNames, ", ");
                 }
             }
         }
@@ -826,15 +826,15 @@ public class SaveInfo
             GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
             for (int j = 0; j < (int)this.PlayerIDs.Length; j++)
             {
-                str = string.Concat(str, gameNetworkManager.GetPlayerName(this.PlayerIDs[j]));
+                playerNames = string.Concat(playerNames, gameNetworkManager.GetPlayerName(this.PlayerIDs[j]));
                 if (j < (int)this.PlayerIDs.Length - 1)
                 {
-                    str = string.Concat(str, ", ");
+                    playerNames = string.Concat(playerNames, ", ");
                 }
             }
         }
-        string str1 = (this.IsAutoSave ? "%MPAutoSaveName" : "%MPUserSaveName");
-        return AgeLocalizer.Instance.LocalizeString(str1).Replace("$PlayerNames", str).Replace("$ShipName", AgeLocalizer.Instance.LocalizeString(string.Concat("%ShipTitle_", (string)bestSaveData.ShipName))).Replace("$FloorNumber", (this.IsAutoSave ? bestSaveData.Level + 1 : bestSaveData.Level).ToString());
+        string saveNameKey = (this.IsAutoSave ? "%MPAutoSaveName" : "%MPUserSaveName");
+        return AgeLocalizer.Instance.LocalizeString(saveNameKey).Replace("$PlayerNames", playerNames).Replace("$ShipName", AgeLocalizer.Instance.LocalizeString(string.Concat("%ShipTitle_", (string)bestSaveData.ShipName))).Replace("$FloorNumber", (this.IsAutoSave ? bestSaveData.Level + 1 : bestSaveData.Level).ToString());
     }
 }
 
@@ -888,10 +888,10 @@ public class UserProfileData : SerializableData
             }
             for (int i = 0; i < this.SaveInfos.Count; i++)
             {
-                SaveInfo saveInfos = this.SaveInfos[i];
-                if (saveInfos.IsAutoSave && !saveInfos.IsMultiplayer)
+                SaveInfo saveInfo = this.SaveInfos[i];
+                if (saveInfo.IsAutoSave && !saveInfo.IsMultiplayer)
                 {
-                    saveInfos.IsInGame = value;
+                    saveInfo.IsInGame = value;
                     return;
                 }
             }
@@ -911,13 +911,13 @@ public class UserProfileData : SerializableData
             if (!string.IsNullOrEmpty(value))
             {
                 Diagnostics.LogWarning("Converting UserProfileData.AutoSaveValidationKey to auto save!", new object[0]);
-                GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-                ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-                string[] playerName = new string[] { localPlayerID.GetPlayerName(numArray[0]) };
+                GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+                ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+                string[] playerNames = new string[] { gameNetworkManager.GetPlayerName(playerIDs[0]) };
                 SaveInfo saveInfo = new SaveInfo()
                 {
-                    PlayerIDs = numArray,
-                    PlayerNames = playerName,
+                    PlayerIDs = playerIDs,
+                    PlayerNames = playerNames,
                     Key = value,
                     IsAutoSave = true
                 };
@@ -938,13 +938,13 @@ public class UserProfileData : SerializableData
             if (!string.IsNullOrEmpty(value))
             {
                 Diagnostics.LogWarning("Converting UserProfileData.UserSaveValidationKey to user save!", new object[0]);
-                GameNetworkManager localPlayerID = SingletonManager.Get<GameNetworkManager>(true);
-                ulong[] numArray = new ulong[] { localPlayerID.GetLocalPlayerID() };
-                string[] playerName = new string[] { localPlayerID.GetPlayerName(numArray[0]) };
+                GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
+                ulong[] playerIDs = new ulong[] { gameNetworkManager.GetLocalPlayerID() };
+                string[] playerNames = new string[] { gameNetworkManager.GetPlayerName(playerIDs[0]) };
                 SaveInfo saveInfo = new SaveInfo()
                 {
-                    PlayerIDs = numArray,
-                    PlayerNames = playerName,
+                    PlayerIDs = playerIDs,
+                    PlayerNames = playerNames,
                     Key = value
                 };
                 this.SaveInfos.Add(saveInfo);
@@ -969,10 +969,10 @@ public class UserProfileData : SerializableData
         List<SaveInfo> saveInfos = new List<SaveInfo>();
         for (int i = 0; i < this.SaveInfos.Count; i++)
         {
-            SaveInfo item = this.SaveInfos[i];
-            if (item.IsMultiplayer && (!item.IsAutoSave || item.IsAutoSave && item.IsInGame))
+            SaveInfo saveInfo = this.SaveInfos[i];
+            if (saveInfo.IsMultiplayer && (!saveInfo.IsAutoSave || saveInfo.IsAutoSave && saveInfo.IsInGame))
             {
-                saveInfos.Add(item);
+                saveInfos.Add(saveInfo);
             }
         }
         return saveInfos;
@@ -980,34 +980,34 @@ public class UserProfileData : SerializableData
 
     public SaveInfo GetSaveInfo(ulong[] playerIDs, bool multiplayer, bool autoSave)
     {
-        bool flag;
-        List<ulong> nums = new List<ulong>();
+        bool hasMissingPlayer;
+        List<ulong> savePlayerIDs = new List<ulong>();
         for (int i = 0; i < this.SaveInfos.Count; i++)
         {
-            SaveInfo item = this.SaveInfos[i];
-            if (item.IsMultiplayer != multiplayer || item.IsAutoSave != autoSave || (int)item.PlayerIDs.Length != (int)playerIDs.Length)
+            SaveInfo saveInfo = this.SaveInfos[i];
+            if (saveInfo.IsMultiplayer != multiplayer || saveInfo.IsAutoSave != autoSave || (int)saveInfo.PlayerIDs.Length != (int)playerIDs.Length)
             {
                 continue;
             }
-            nums.Clear();
-            nums.AddRange((IEnumerable<ulong>)item.PlayerIDs);
-            flag = false;
-            int num = 0;
-            while (num < (int)playerIDs.Length)
+            savePlayerIDs.Clear();
+            savePlayerIDs.AddRange((IEnumerable<ulong>)saveInfo.PlayerIDs);
+            hasMissingPlayer = false;
+            int playerIndex = 0;
+            while (playerIndex < (int)playerIDs.Length)
             {
-                if (nums.Contains(playerIDs[num]))
+                if (savePlayerIDs.Contains(playerIDs[playerIndex]))
                 {
-                    num++;
+                    playerIndex++;
                 }
                 else
                 {
-                    flag = true;
+                    hasMissingPlayer = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!hasMissingPlayer)
             {
-                return item;
+                return saveInfo;
             }
         }
         return null;
@@ -1017,10 +1017,10 @@ public class UserProfileData : SerializableData
     {
         for (int i = 0; i < this.SaveInfos.Count; i++)
         {
-            SaveInfo item = this.SaveInfos[i];
-            if (item.Key == key)
+            SaveInfo saveInfo = this.SaveInfos[i];
+            if (saveInfo.Key == key)
             {
-                return item;
+                return saveInfo;
             }
         }
         return null;

@@ -24,25 +24,25 @@ public class UpdateGenerator : MonoBehaviour
 
 	private void OnEnable()
 	{
-		UpdateManager service = SingletonManager.Get<UpdateManager>(true);
-		service.RegisterUpdateGenerator(this);
+		UpdateManager updateManager = SingletonManager.Get<UpdateManager>(true);
+		updateManager.RegisterUpdateGenerator(this);
 	}
 
 	private void OnDisable()
 	{
-		UpdateManager service = SingletonManager.Get<UpdateManager>(true);
-		service.UnregisterUpdateGenerator(this);
+		UpdateManager updateManager = SingletonManager.Get<UpdateManager>(true);
+		updateManager.UnregisterUpdateGenerator(this);
 	}
 
 	public void GenerateUpdate()
 	{
 		for (int i = 0; i < this.configs.Length; i++)
 		{
-			float num = (!this.configs[i].IgnoreTimeScale) ? Time.time : Time.realtimeSinceStartup;
-			if (num >= this.configs[i].NextUpdateTime)
+			float currentTime = (!this.configs[i].IgnoreTimeScale) ? Time.time : Time.realtimeSinceStartup;
+			if (currentTime >= this.configs[i].NextUpdateTime)
 			{
 				this._methodName = this.configs[i].Name;
-				float deltaTime = num - this.configs[i].PreviousUpdateTime;
+				float deltaTime = currentTime - this.configs[i].PreviousUpdateTime;
 				if (this._methodName == "CheckControllerStatuses")
 				{
 					if (this.xboxOneManagerCpnt == null)
@@ -80,7 +80,7 @@ public class UpdateGenerator : MonoBehaviour
 				{
 					base.SendMessage(this._methodName, deltaTime, SendMessageOptions.DontRequireReceiver);
 				}
-				this.configs[i].PreviousUpdateTime = num;
+				this.configs[i].PreviousUpdateTime = currentTime;
 				this.configs[i].NextUpdateTime += this.configs[i].Period;
 			}
 		}

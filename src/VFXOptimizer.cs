@@ -37,24 +37,24 @@ public class VFXOptimizer : MonoBehaviour
 
 		this.manager = SingletonManager.Get<VFXOptimizerManager>(true);
 		this.hiddenLayer = LayerMask.NameToLayer(VFXOptimizer.HIDDEN_LAYER_NAME);
-		IGameCameraService service = Services.GetService<IGameCameraService>();
-		this.gameCamera = service.GameCamera;
+		IGameCameraService cameraService = Services.GetService<IGameCameraService>();
+		this.gameCamera = cameraService.GameCamera;
 		this.manager.RegisterVFX(this);
 	}
 
 	public void CheckVisibility()
 	{
-		bool flag = this.go.activeInHierarchy;
-		if (flag)
+		bool visible = this.go.activeInHierarchy;
+		if (visible)
 		{
-			Vector3 vector = this.gameCamera.WorldToScreenPoint(this.tfm.position);
-			flag = (vector.x >= 0f && vector.x <= (float)this.gameCamera.pixelWidth && vector.y >= 0f && vector.y <= (float)this.gameCamera.pixelHeight);
+			Vector3 screenPosition = this.gameCamera.WorldToScreenPoint(this.tfm.position);
+			visible = (screenPosition.x >= 0f && screenPosition.x <= (float)this.gameCamera.pixelWidth && screenPosition.y >= 0f && screenPosition.y <= (float)this.gameCamera.pixelHeight);
 		}
-		if (!this.isVisible && flag)
+		if (!this.isVisible && visible)
 		{
 			this.OnVisible();
 		}
-		else if (this.isVisible && !flag)
+		else if (this.isVisible && !visible)
 		{
 			this.OnInvisible();
 		}
@@ -130,15 +130,15 @@ public class VFXOptimizer : MonoBehaviour
 
 	private void SetFlags(bool isVisible, bool isHidden)
 	{
-		bool flag = this.isVisible && !this.isHidden;
+		bool wasVisibleShown = this.isVisible && !this.isHidden;
 		this.isVisible = isVisible;
 		this.isHidden = isHidden;
-		bool flag2 = this.isVisible && !this.isHidden;
-		if (flag2 && !flag)
+		bool isVisibleShown = this.isVisible && !this.isHidden;
+		if (isVisibleShown && !wasVisibleShown)
 		{
 			this.manager.VisibleShownVFXCount++;
 		}
-		else if (!flag2 && flag)
+		else if (!isVisibleShown && wasVisibleShown)
 		{
 			this.manager.VisibleShownVFXCount--;
 		}
