@@ -368,16 +368,16 @@ public class AITarget : MonoBehaviour
 	private void RPC_DoInflictAttackBurn(float damages, float duration, StaticString attackTypeName)
 	{
 		SimulationDescriptor simDescriptor = new SimulationDescriptor();
-		SimulationPropertyDescriptor[] array = new SimulationPropertyDescriptor[]
+		SimulationPropertyDescriptor[] propertyDescriptors = new SimulationPropertyDescriptor[]
 		{
 			new SimulationPropertyDescriptor((string)SimulationProperties.Duration, duration)
 		};
-		SimulationModifierDescriptor[] array2 = new SimulationModifierDescriptor[]
+		SimulationModifierDescriptor[] modifierDescriptors = new SimulationModifierDescriptor[]
 		{
 			new SimulationModifierDescriptors.SingleSimulationModifierDescriptor((string)SimulationProperties.DamageOverTime, SimulationModifierDescriptor.ModifierOperation.Addition, damages),
 			new SimulationModifierDescriptors.SingleSimulationModifierDescriptor((string)attackTypeName + (string)SimulationProperties.AttackBurnSuffix, SimulationModifierDescriptor.ModifierOperation.Addition, 1f)
 		};
-		simDescriptor.Load(attackTypeName.ToString(), "AttackBurn", array, array2);
+		simDescriptor.Load(attackTypeName.ToString(), "AttackBurn", propertyDescriptors, modifierDescriptors);
 		this.SimMB.AddSimDescriptor(simDescriptor, true);
 	}
 

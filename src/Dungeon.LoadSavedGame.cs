@@ -21,7 +21,7 @@ public partial class Dungeon : SimMonoBehaviour
 		Diagnostics.Log("Loading user save");
 		ulong localPlayerID = gameNetManager.GetLocalPlayerID();
 		ulong serverPlayerID = gameNetManager.GetServerPlayerID();
-		bool flag = gameNetManager.IsServerOrSinglePlayer();
+		bool isServerOrSinglePlayer = gameNetManager.IsServerOrSinglePlayer();
 		Diagnostics.Log("Restoring level data");
 		Turn = gameSaveData.Turn;
 		CurrentLevelDifficulty = gameSaveData.CurrentLevelDifficulty;
@@ -32,7 +32,7 @@ public partial class Dungeon : SimMonoBehaviour
 		Diagnostics.Log("Restoring ship: " + (string)gameSaveData.ShipName);
 		SetShip(gameSaveData.ShipName);
 		Diagnostics.Log("Restoring FIDS");
-		if (flag)
+		if (isServerOrSinglePlayer)
 		{
 			AddDust(gameSaveData.DustStock);
 		}
@@ -80,10 +80,10 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			Diagnostics.Log("Restoring backpack");
 			InventoryItemData[] backpackInventoryItems = gameSaveData.BackpackInventoryItems;
-			foreach (InventoryItemData inventoryItemData2 in backpackInventoryItems)
+			foreach (InventoryItemData backpackItemData in backpackInventoryItems)
 			{
-				ulong ownerPlayerID2 = ((inventoryItemData2.OwnerPlayerID > 0) ? inventoryItemData2.OwnerPlayerID : localPlayerID);
-				InventoryItem.BuildInventoryItem(inventoryItemData2.ItemDescName, inventoryItemData2.RarityDescName, BackpackInventory, ownerPlayerID2);
+				ulong backpackItemOwnerID = ((backpackItemData.OwnerPlayerID > 0) ? backpackItemData.OwnerPlayerID : localPlayerID);
+				InventoryItem.BuildInventoryItem(backpackItemData.ItemDescName, backpackItemData.RarityDescName, BackpackInventory, backpackItemOwnerID);
 			}
 		}
 		if (gameSaveData.OpenedDoorsHistory != null)
@@ -115,9 +115,9 @@ public partial class Dungeon : SimMonoBehaviour
 		if (gameSaveData.PoweredRooms != null)
 		{
 			Diagnostics.Log("Restoring rooms power");
-			List<Room> list = new List<Room>();
-			List<Room> list2 = new List<Room>();
-			Dictionary<int, RoomPowerData> dictionary = new Dictionary<int, RoomPowerData>();
+			List<Room> roomsToPower = new List<Room>();
+			List<Room> roomsToUnpower = new List<Room>();
+			Dictionary<int, RoomPowerData> powerDataByRoomID = new Dictionary<int, RoomPowerData>();
 			RoomPowerData[] poweredRooms = gameSaveData.PoweredRooms;
 			Room room;
 			foreach (RoomPowerData roomPowerData in poweredRooms)
@@ -128,47 +128,47 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Could not restore {0} room power (not found)!", roomPowerData.RoomID);
 					return false;
 				}
-				dictionary.Add(roomPowerData.RoomID, roomPowerData);
+				powerDataByRoomID.Add(roomPowerData.RoomID, roomPowerData);
 				if (roomPowerData.EmpTurnsRemaining > 0)
 				{
 					room.DoApplyEMP(emp: true, roomPowerData.EmpTurnsRemaining, silent: true);
 				}
 				if (roomPowerData.IsPowered)
 				{
-					list.Add(room);
+					roomsToPower.Add(room);
 					if (roomPowerData.IsUnpoweringWithDelay)
 					{
-						list2.Add(room);
+						roomsToUnpower.Add(room);
 					}
 				}
 			}
-			list = list.OrderBy((Room r) => r.Depth).ToList();
-			int num = 0;
-			while (list.Count > 0 && num < 100)
+			roomsToPower = roomsToPower.OrderBy((Room r) => r.Depth).ToList();
+			int retryCount = 0;
+			while (roomsToPower.Count > 0 && retryCount < 100)
 			{
-				room = list.PullAt(0);
-				RoomPowerData roomPowerData2 = dictionary[room.UniqueID.ID];
-				if (roomPowerData2.IsPowerForced)
+				room = roomsToPower.PullAt(0);
+				RoomPowerData savedPowerData = powerDataByRoomID[room.UniqueID.ID];
+				if (savedPowerData.IsPowerForced)
 				{
-					room.DoAutoPower(power: true, roomPowerData2.IsPowerForcedFromEvent, roomPowerData2.NEW_PowerPlayerID);
+					room.DoAutoPower(power: true, savedPowerData.IsPowerForcedFromEvent, savedPowerData.NEW_PowerPlayerID);
 				}
 				else
 				{
-					room.DoPower(roomPowerData2.NEW_PowerPlayerID, playPowerVFX: false, checkCrystalState: true, consumeDust: true, checkIfCanBePowered: flag);
+					room.DoPower(savedPowerData.NEW_PowerPlayerID, playPowerVFX: false, checkCrystalState: true, consumeDust: true, checkIfCanBePowered: isServerOrSinglePlayer);
 				}
 				if (!room.IsPowered)
 				{
-					list.Add(room);
-					num++;
+					roomsToPower.Add(room);
+					retryCount++;
 				}
 			}
-			if (list.Count > 0)
+			if (roomsToPower.Count > 0)
 			{
-				Diagnostics.LogError("Couldn't restore all rooms to power (" + list.Count + " remaining)");
+				Diagnostics.LogError("Couldn't restore all rooms to power (" + roomsToPower.Count + " remaining)");
 			}
-			foreach (Room item in list2)
+			foreach (Room roomToUnpower in roomsToUnpower)
 			{
-				item.DoUnpower(localPlayerID);
+				roomToUnpower.DoUnpower(localPlayerID);
 			}
 		}
 		if (gameSaveData.Heroes != null)
@@ -181,33 +181,33 @@ public partial class Dungeon : SimMonoBehaviour
 				{
 					continue;
 				}
-				Room room2 = UniqueIDManager.Get<Room>(heroSaveData.ParentRoomID);
-				if (room2 == null)
+				Room heroRoom = UniqueIDManager.Get<Room>(heroSaveData.ParentRoomID);
+				if (heroRoom == null)
 				{
 					Diagnostics.LogError("Could not restore {0} hero in room {1} (room not found)! Restoring in start room...", heroSaveData.SimDescName, heroSaveData.ParentRoomID);
 					return false;
 				}
-				ulong ownerPlayerID3 = heroSaveData.OwnerPlayerID;
+				ulong heroOwnerPlayerID = heroSaveData.OwnerPlayerID;
 				if (gameSaveData.Version.Serial < 19)
 				{
-					ownerPlayerID3 = localPlayerID;
+					heroOwnerPlayerID = localPlayerID;
 				}
 				Diagnostics.Log("Restoring {0}", heroSaveData.SimDescName);
-				NetSyncElement.SendRPCToAll(SingletonRPC.Dungeon_InstantiateSavedHero, new object[] { ownerPlayerID3, heroSaveData.SimDescName, heroSaveData.Level, heroSaveData.UnlockLevel, heroSaveData.HasOperatingBonus, heroSaveData.ParentRoomID, heroSaveData.Position, heroSaveData.Items, heroSaveData.IsRecruited, heroSaveData.FloorRecruited, heroSaveData.PermanentDescriptors, heroSaveData.IsStartingHero, heroSaveData.ActiveSkills, heroSaveData.HealthValue, heroSaveData.PermanantHealthMalus, heroSaveData.TamedMob, heroSaveData.CurrentRespawnRoomCount, !heroSaveData.IsUnrecruitable });
+				NetSyncElement.SendRPCToAll(SingletonRPC.Dungeon_InstantiateSavedHero, new object[] { heroOwnerPlayerID, heroSaveData.SimDescName, heroSaveData.Level, heroSaveData.UnlockLevel, heroSaveData.HasOperatingBonus, heroSaveData.ParentRoomID, heroSaveData.Position, heroSaveData.Items, heroSaveData.IsRecruited, heroSaveData.FloorRecruited, heroSaveData.PermanentDescriptors, heroSaveData.IsStartingHero, heroSaveData.ActiveSkills, heroSaveData.HealthValue, heroSaveData.PermanantHealthMalus, heroSaveData.TamedMob, heroSaveData.CurrentRespawnRoomCount, !heroSaveData.IsUnrecruitable });
 			}
 		}
 		if (gameSaveData.HeroConfigNamePool != null)
 		{
 			discoverableHeroPool = gameSaveData.HeroConfigNamePool.ToList();
 		}
-		if (flag && gameSaveData.SelectedHeroIndexes != null)
+		if (isServerOrSinglePlayer && gameSaveData.SelectedHeroIndexes != null)
 		{
 			int[] selectedHeroIndexes = gameSaveData.SelectedHeroIndexes;
-			foreach (int num2 in selectedHeroIndexes)
+			foreach (int heroIndex in selectedHeroIndexes)
 			{
-				if (Hero.LocalPlayerActiveRecruitedHeroes.Count >= num2 + 1)
+				if (Hero.LocalPlayerActiveRecruitedHeroes.Count >= heroIndex + 1)
 				{
-					Hero.LocalPlayerActiveRecruitedHeroes[num2].Select(notify: false, triggerEvents: false);
+					Hero.LocalPlayerActiveRecruitedHeroes[heroIndex].Select(notify: false, triggerEvents: false);
 				}
 			}
 		}
@@ -215,15 +215,15 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			Diagnostics.Log("Restoring {0} selected mobs", gameSaveData.LevelSelectedMobs.Length);
 			LevelSelectedMobs = new List<SelectedMob>();
-			for (int num3 = 0; num3 < gameSaveData.LevelSelectedMobs.Length; num3++)
+			for (int mobIndex = 0; mobIndex < gameSaveData.LevelSelectedMobs.Length; mobIndex++)
 			{
-				SelectedMobSaveData selectedMobSaveData = gameSaveData.LevelSelectedMobs[num3];
+				SelectedMobSaveData selectedMobSaveData = gameSaveData.LevelSelectedMobs[mobIndex];
 				MobConfig mobCfg = null;
-				for (int num4 = 0; num4 < gameConfig.FilteredMobConfigs.Length; num4++)
+				for (int configIndex = 0; configIndex < gameConfig.FilteredMobConfigs.Length; configIndex++)
 				{
-					if (gameConfig.FilteredMobConfigs[num4].Name == selectedMobSaveData.MobClassName)
+					if (gameConfig.FilteredMobConfigs[configIndex].Name == selectedMobSaveData.MobClassName)
 					{
-						mobCfg = gameConfig.FilteredMobConfigs[num4];
+						mobCfg = gameConfig.FilteredMobConfigs[configIndex];
 						break;
 					}
 				}
@@ -232,12 +232,12 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Enable to find {0} mob config!", selectedMobSaveData.MobClassName);
 					continue;
 				}
-				SelectedMob item2 = new SelectedMob
+				SelectedMob selectedMob = new SelectedMob
 				{
 					IsNew = selectedMobSaveData.IsNew,
 					MobCfg = mobCfg
 				};
-				LevelSelectedMobs.Add(item2);
+				LevelSelectedMobs.Add(selectedMob);
 			}
 		}
 		if (gameSaveData.MinorModules != null)
@@ -252,13 +252,13 @@ public partial class Dungeon : SimMonoBehaviour
 					Diagnostics.LogError("Could not restore {0} minor module on #{1} slot (slot not found)!", minorModuleSaveData.BPName, minorModuleSaveData.SlotID);
 					return false;
 				}
-				ulong ownerPlayerID4 = minorModuleSaveData.OwnerPlayerID;
+				ulong minorModuleOwnerID = minorModuleSaveData.OwnerPlayerID;
 				if (gameSaveData.Version.Serial < 19)
 				{
-					ownerPlayerID4 = localPlayerID;
+					minorModuleOwnerID = localPlayerID;
 				}
 				Diagnostics.Log("Restoring {0}", minorModuleSaveData.BPName);
-				minorModuleSlot.ParentRoom.DoBuildMinorModule(ownerPlayerID4, minorModuleSaveData.BPName, minorModuleSlot, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, minorModuleSaveData.Health, minorModuleSaveData.KillCount);
+				minorModuleSlot.ParentRoom.DoBuildMinorModule(minorModuleOwnerID, minorModuleSaveData.BPName, minorModuleSlot, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, minorModuleSaveData.Health, minorModuleSaveData.KillCount);
 			}
 		}
 		if (gameSaveData.MajorModules != null)
@@ -267,19 +267,19 @@ public partial class Dungeon : SimMonoBehaviour
 			MajorModuleSaveData[] majorModules = gameSaveData.MajorModules;
 			foreach (MajorModuleSaveData majorModuleSaveData in majorModules)
 			{
-				Room room3 = UniqueIDManager.Get<Room>(majorModuleSaveData.RoomID);
-				if (room3 == null)
+				Room majorModuleRoom = UniqueIDManager.Get<Room>(majorModuleSaveData.RoomID);
+				if (majorModuleRoom == null)
 				{
 					Diagnostics.LogError("Could not restore {0} major module in room {1} (room not found)!", majorModuleSaveData.BPName, majorModuleSaveData.RoomID);
 					return false;
 				}
-				ulong ownerPlayerID5 = majorModuleSaveData.OwnerPlayerID;
+				ulong majorModuleOwnerID = majorModuleSaveData.OwnerPlayerID;
 				if (gameSaveData.Version.Serial < 19)
 				{
-					ownerPlayerID5 = localPlayerID;
+					majorModuleOwnerID = localPlayerID;
 				}
 				Diagnostics.Log("Restoring {0}", majorModuleSaveData.BPName);
-				room3.DoBuildMajorModule(ownerPlayerID5, majorModuleSaveData.BPName, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, majorModuleSaveData.Health);
+				majorModuleRoom.DoBuildMajorModule(majorModuleOwnerID, majorModuleSaveData.BPName, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, majorModuleSaveData.Health);
 			}
 		}
 		if (gameSaveData.ModuleSlots != null)
@@ -314,19 +314,19 @@ public partial class Dungeon : SimMonoBehaviour
 			ArtifactSaveData[] artifacts = gameSaveData.Artifacts;
 			foreach (ArtifactSaveData artifactSaveData in artifacts)
 			{
-				Room room4 = UniqueIDManager.Get<Room>(artifactSaveData.RoomID);
-				if (room4 == null)
+				Room artifactRoom = UniqueIDManager.Get<Room>(artifactSaveData.RoomID);
+				if (artifactRoom == null)
 				{
 					Diagnostics.LogError("Could not restore artifact in room {0} (room not found)!", artifactSaveData.RoomID);
 					return false;
 				}
-				room4.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Artifact, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, artifactSaveData.Health);
-				if (room4.MajorModule == null)
+				artifactRoom.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Artifact, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, artifactSaveData.Health);
+				if (artifactRoom.MajorModule == null)
 				{
 					Diagnostics.LogError("Could not restore artifact in room {0} (build denied)!", artifactSaveData.RoomID);
 					return false;
 				}
-				Artifact artifact = room4.MajorModule as Artifact;
+				Artifact artifact = artifactRoom.MajorModule as Artifact;
 				if (!string.IsNullOrEmpty(artifactSaveData.ResearchedBPName))
 				{
 					artifact.DoResearchBluePrint(artifactSaveData.ResearchedBPName, serverPlayerID, artifactSaveData.ResearchStartTurn, false);
@@ -336,32 +336,32 @@ public partial class Dungeon : SimMonoBehaviour
 		if (gameSaveData.Steles != null)
 		{
 			Diagnostics.Log("Restoring stele");
-			Dictionary<StaticString, SteleTypeEventConfig> dictionary2 = gameConfig.SteleTypeEventConfigs.ToDictionary((SteleTypeEventConfig s) => s.Name, (SteleTypeEventConfig s) => s);
+			Dictionary<StaticString, SteleTypeEventConfig> steleTypeConfigsByName = gameConfig.SteleTypeEventConfigs.ToDictionary((SteleTypeEventConfig s) => s.Name, (SteleTypeEventConfig s) => s);
 			SteleSaveData[] steles = gameSaveData.Steles;
 			foreach (SteleSaveData steleSaveData in steles)
 			{
-				Room room5 = UniqueIDManager.Get<Room>(steleSaveData.RoomID);
-				if (room5 == null)
+				Room steleRoom = UniqueIDManager.Get<Room>(steleSaveData.RoomID);
+				if (steleRoom == null)
 				{
 					Diagnostics.LogError("Could not restore stele in room {0} (room not found)!", steleSaveData.RoomID);
 					return false;
 				}
-				room5.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Stele, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, steleSaveData.Health);
-				if (room5.MajorModule == null)
+				steleRoom.DoBuildMajorModule(serverPlayerID, SimulationProperties.SpecialModule_Stele, instantBuild: true, restoration: true, consumeIndustryOnBuyer: false, steleSaveData.Health);
+				if (steleRoom.MajorModule == null)
 				{
 					Diagnostics.LogError("Could not restore stele in room {0} (build denied)!", steleSaveData.RoomID);
 					return false;
 				}
-				Stele stele = room5.MajorModule as Stele;
+				Stele stele = steleRoom.MajorModule as Stele;
 				if (!string.IsNullOrEmpty(steleSaveData.SteleTypeName))
 				{
-					if (!dictionary2.ContainsKey(steleSaveData.SteleTypeName))
+					if (!steleTypeConfigsByName.ContainsKey(steleSaveData.SteleTypeName))
 					{
 						Diagnostics.Log("Cannot load stele type " + steleSaveData.SteleTypeName);
 						return false;
 					}
-					stele.SetType(dictionary2[steleSaveData.SteleTypeName]);
-					if (flag)
+					stele.SetType(steleTypeConfigsByName[steleSaveData.SteleTypeName]);
+					if (isServerOrSinglePlayer)
 					{
 						stele.HealthCpnt.SetHealth(steleSaveData.Health);
 					}
@@ -374,13 +374,13 @@ public partial class Dungeon : SimMonoBehaviour
 			int[] roomsCleanedFromModuleSlotsIDs = gameSaveData.RoomsCleanedFromModuleSlotsIDs;
 			foreach (int id in roomsCleanedFromModuleSlotsIDs)
 			{
-				Room room6 = UniqueIDManager.Get<Room>(id);
-				if (room6 == null)
+				Room cleanedRoom = UniqueIDManager.Get<Room>(id);
+				if (cleanedRoom == null)
 				{
 					Diagnostics.LogError("Could not restore module slots destruction on room {0} (room not found)!", id);
 					return false;
 				}
-				room6.DestroyAllModuleSlots();
+				cleanedRoom.DestroyAllModuleSlots();
 			}
 		}
 		if (gameSaveData.Merchants != null)
@@ -389,24 +389,24 @@ public partial class Dungeon : SimMonoBehaviour
 			MerchantSaveData[] merchants = gameSaveData.Merchants;
 			foreach (MerchantSaveData merchantSaveData in merchants)
 			{
-				Room room7 = UniqueIDManager.Get<Room>(merchantSaveData.ParentRoomID);
-				if (room7 == null)
+				Room merchantRoom = UniqueIDManager.Get<Room>(merchantSaveData.ParentRoomID);
+				if (merchantRoom == null)
 				{
 					Diagnostics.LogError("Could not restore merchant in room {0} (room not found)!", merchantSaveData.ParentRoomID);
 					return false;
 				}
 				NPCConfig nPCConfig = Databases.GetDatabase<NPCConfig>().GetValue(merchantSaveData.ConfigName ?? "NPC_Merchant");
 				GameObject nPCPrefab = GetNPCPrefab(nPCConfig);
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(nPCPrefab, merchantSaveData.Position, Quaternion.identity);
-				AddDynamicElementForScaling(gameObject.transform);
-				NPCMerchant component = gameObject.GetComponent<NPCMerchant>();
-				component.GiftCost = merchantSaveData.GiftCost;
-				component.InitForSaveRestore(serverPlayerID, nPCConfig, room7, merchantSaveData.CurrencyConfig, merchantSaveData.IsInShop);
-				component.HealthCpnt.SetHealth(merchantSaveData.Health);
+				GameObject npcObject = (GameObject)UnityEngine.Object.Instantiate(nPCPrefab, merchantSaveData.Position, Quaternion.identity);
+				AddDynamicElementForScaling(npcObject.transform);
+				NPCMerchant merchant = npcObject.GetComponent<NPCMerchant>();
+				merchant.GiftCost = merchantSaveData.GiftCost;
+				merchant.InitForSaveRestore(serverPlayerID, nPCConfig, merchantRoom, merchantSaveData.CurrencyConfig, merchantSaveData.IsInShop);
+				merchant.HealthCpnt.SetHealth(merchantSaveData.Health);
 				InventoryItemData[] items = merchantSaveData.Items;
 				foreach (InventoryItemData inventoryItemData in items)
 				{
-					InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, component.CurrentInventory, serverPlayerID, serverPlayerID == inventoryItemData.OwnerPlayerID, inventoryItemData.IsGift);
+					InventoryItem.BuildInventoryItem(inventoryItemData.ItemDescName, inventoryItemData.RarityDescName, merchant.CurrentInventory, serverPlayerID, serverPlayerID == inventoryItemData.OwnerPlayerID, inventoryItemData.IsGift);
 				}
 			}
 		}
@@ -417,32 +417,32 @@ public partial class Dungeon : SimMonoBehaviour
 			LootItemSaveData[] lootItems = gameSaveData.LootItems;
 			foreach (LootItemSaveData lootItemSaveData in lootItems)
 			{
-				Room room8 = UniqueIDManager.Get<Room>(lootItemSaveData.ParentRoomID);
-				if (room8 == null)
+				Room lootRoom = UniqueIDManager.Get<Room>(lootItemSaveData.ParentRoomID);
+				if (lootRoom == null)
 				{
 					Diagnostics.LogError("Could not restore lootable item in room {0} (room not found)!", lootItemSaveData.ParentRoomID);
 					return false;
 				}
 				GameObject itemPrefab = GetItemPrefab(lootItemSaveData.Type);
-				GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(itemPrefab, lootItemSaveData.Position, Quaternion.identity);
-				AddDynamicElementForScaling(gameObject2.transform);
-				Item component2 = gameObject2.GetComponent<Item>();
+				GameObject lootItemObject = (GameObject)UnityEngine.Object.Instantiate(itemPrefab, lootItemSaveData.Position, Quaternion.identity);
+				AddDynamicElementForScaling(lootItemObject.transform);
+				Item lootItem = lootItemObject.GetComponent<Item>();
 				if (lootItemSaveData.Type == ItemType.ItemHero || lootItemSaveData.Type == ItemType.Chest)
 				{
 					if (lootItemSaveData.ChestItems != null && lootItemSaveData.ChestItems.Length != 0)
 					{
-						ItemHero itemHero = component2 as ItemHero;
+						ItemHero itemHero = lootItem as ItemHero;
 						itemHero.ItemElements = new List<ItemHeroElement>();
 						InventoryItemData[] chestItems = lootItemSaveData.ChestItems;
-						foreach (InventoryItemData inventoryItemData2 in chestItems)
+						foreach (InventoryItemData chestItemData in chestItems)
 						{
-							ItemHeroConfig itemHeroConfig = itemConfigDb.GetValue(inventoryItemData2.ItemDescName) as ItemHeroConfig;
-							RarityConfig rarity = ((!(inventoryItemData2.RarityDescName != null)) ? null : itemHeroConfig.GetRandomRarityParametersByName(inventoryItemData2.RarityDescName));
+							ItemHeroConfig itemHeroConfig = itemConfigDb.GetValue(chestItemData.ItemDescName) as ItemHeroConfig;
+							RarityConfig rarity = ((!(chestItemData.RarityDescName != null)) ? null : itemHeroConfig.GetRandomRarityParametersByName(chestItemData.RarityDescName));
 							itemHero.ItemElements.Add(new ItemHeroElement(itemHeroConfig, rarity));
 						}
 					}
 				}
-				component2.Init(serverPlayerID, lootItemSaveData.ItemName, null, room8, lootItemSaveData.Type);
+				lootItem.Init(serverPlayerID, lootItemSaveData.ItemName, null, lootRoom, lootItemSaveData.Type);
 			}
 		}
 		if (gameSaveData.DustLoots != null)
@@ -451,13 +451,13 @@ public partial class Dungeon : SimMonoBehaviour
 			DustLootSaveData[] dustLoots = gameSaveData.DustLoots;
 			foreach (DustLootSaveData dustLootSaveData in dustLoots)
 			{
-				Room room9 = UniqueIDManager.Get<Room>(dustLootSaveData.ParentRoomID);
-				if (room9 == null)
+				Room dustLootRoom = UniqueIDManager.Get<Room>(dustLootSaveData.ParentRoomID);
+				if (dustLootRoom == null)
 				{
 					Diagnostics.LogError("Could not restore dust loot in room {0} (room not found)!", dustLootSaveData.ParentRoomID);
 					return false;
 				}
-				SpawnDustLoot(dustLootSaveData.Amount, room9, dustLootSaveData.Position);
+				SpawnDustLoot(dustLootSaveData.Amount, dustLootRoom, dustLootSaveData.Position);
 			}
 		}
 		if (gameSaveData.Exits != null)
@@ -466,13 +466,13 @@ public partial class Dungeon : SimMonoBehaviour
 			ExitSaveData[] exits = gameSaveData.Exits;
 			foreach (ExitSaveData exitSaveData in exits)
 			{
-				Room room10 = UniqueIDManager.Get<Room>(exitSaveData.RoomID);
-				if (room10 == null)
+				Room exitRoom = UniqueIDManager.Get<Room>(exitSaveData.RoomID);
+				if (exitRoom == null)
 				{
 					Diagnostics.LogError("Could not restore exit in room {0} (room not found)!", exitSaveData.RoomID);
 					return false;
 				}
-				room10.DoAddCrystalSlot(serverPlayerID, isExitSlot: true);
+				exitRoom.DoAddCrystalSlot(serverPlayerID, isExitSlot: true);
 			}
 		}
 		if (gameSaveData.ProbabilityConfigOccurrenceCounts != null)
@@ -505,12 +505,12 @@ public partial class Dungeon : SimMonoBehaviour
 		}
 		if (gameSaveData.StoriesInProgress != null)
 		{
-			StoryDialogConfig[] values = Databases.GetDatabase<StoryDialogConfig>().GetValues();
+			StoryDialogConfig[] storyDialogConfigs = Databases.GetDatabase<StoryDialogConfig>().GetValues();
 			StorySaveData[] storiesInProgress = gameSaveData.StoriesInProgress;
 			for (int i = 0; i < storiesInProgress.Length; i++)
 			{
 				StorySaveData savedStory = storiesInProgress[i];
-				StoryDialogConfig storyDialogConfig = values.FirstOrDefault((StoryDialogConfig s) => s.Name == savedStory.StoryName);
+				StoryDialogConfig storyDialogConfig = storyDialogConfigs.FirstOrDefault((StoryDialogConfig s) => s.Name == savedStory.StoryName);
 				if (storyDialogConfig != null)
 				{
 					storyDialogConfig.CurrentStepIndex = savedStory.StepIndex;
@@ -534,29 +534,29 @@ public partial class Dungeon : SimMonoBehaviour
 				openedRoom.ShowFog(!openedRoom.IsPowered && !openedRoom.IsOccupied());
 			}
 		}
-		foreach (Hero item3 in Hero.LocalPlayerActiveRecruitedHeroes)
+		foreach (Hero localHero in Hero.LocalPlayerActiveRecruitedHeroes)
 		{
-			if (item3.HasOperatingBonus && item3.RoomElement != null && item3.RoomElement.ParentRoom != null)
+			if (localHero.HasOperatingBonus && localHero.RoomElement != null && localHero.RoomElement.ParentRoom != null)
 			{
-				item3.PreviousOperatedModule = item3.RoomElement.ParentRoom.MajorModule;
+				localHero.PreviousOperatedModule = localHero.RoomElement.ParentRoom.MajorModule;
 			}
 		}
-		foreach (Hero item4 in Hero.RemotePlayersActiveRecruitedHeroes)
+		foreach (Hero remoteHero in Hero.RemotePlayersActiveRecruitedHeroes)
 		{
-			if (item4.HasOperatingBonus && item4.RoomElement != null && item4.RoomElement.ParentRoom != null)
+			if (remoteHero.HasOperatingBonus && remoteHero.RoomElement != null && remoteHero.RoomElement.ParentRoom != null)
 			{
-				item4.PreviousOperatedModule = item4.RoomElement.ParentRoom.MajorModule;
+				remoteHero.PreviousOperatedModule = remoteHero.RoomElement.ParentRoom.MajorModule;
 			}
 		}
 		if (gameSaveData.HeroGroups != null)
 		{
 			gameControlManager.HeroGroups = gameSaveData.HeroGroups;
 		}
-		if (flag)
+		if (isServerOrSinglePlayer)
 		{
 			SingletonManager.Get<LogPanel>().SwitchDisplay(gameSaveData.ReducedLogPanel);
 		}
-		if (flag)
+		if (isServerOrSinglePlayer)
 		{
 			Diagnostics.Log("Restoring camera position");
 			Services.GetService<IGameCameraService>().MoveTo(gameSaveData.CameraSupportPosition);

@@ -46,17 +46,17 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 			this.availableScreenResolutions = new ScreenResolution[resolutions.Length];
 			ScreenResolution screenResolution;
 			screenResolution = default(ScreenResolution);
-			List<ScreenResolution> list = new List<ScreenResolution>();
+			List<ScreenResolution> highEnoughResolutions = new List<ScreenResolution>();
 			for (int i = resolutions.Length - 1; i >= 0; i--)
 			{
 				screenResolution.Width = resolutions[i].width;
 				screenResolution.Height = resolutions[i].height;
 				if (this.IsResolutionHighEnough(screenResolution))
 				{
-					list.Add(screenResolution);
+					highEnoughResolutions.Add(screenResolution);
 				}
 			}
-			this.availableScreenResolutions = list.ToArray();
+			this.availableScreenResolutions = highEnoughResolutions.ToArray();
 		}
 		return this.availableScreenResolutions;
 	}
@@ -65,16 +65,16 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 	{
 		this.CurrentGameResolution = resolution;
 		string format = "SetGameResolution {0}x{1} FS={2} M={3}";
-		object[] array = new object[4];
-		int num = 0;
+		object[] logArgs = new object[4];
+		int widthIndex = 0;
 		GameResolution currentGameResolution = this.CurrentGameResolution;
-		array[num] = currentGameResolution.ScreenResolution.Width;
-		int num2 = 1;
+		logArgs[widthIndex] = currentGameResolution.ScreenResolution.Width;
+		int heightIndex = 1;
 		GameResolution currentGameResolution2 = this.CurrentGameResolution;
-		array[num2] = currentGameResolution2.ScreenResolution.Height;
-		array[2] = this.CurrentGameResolution.Fullscreen;
-		array[3] = this.CurrentGameResolution.Mode;
-		Diagnostics.Log(format, array);
+		logArgs[heightIndex] = currentGameResolution2.ScreenResolution.Height;
+		logArgs[2] = this.CurrentGameResolution.Fullscreen;
+		logArgs[3] = this.CurrentGameResolution.Mode;
+		Diagnostics.Log(format, logArgs);
 		GameResolution currentGameResolution3 = this.CurrentGameResolution;
 		int width = currentGameResolution3.ScreenResolution.Width;
 		GameResolution currentGameResolution4 = this.CurrentGameResolution;
@@ -106,8 +106,8 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 
 	public void RestoreSavedVSync()
 	{
-		bool value = global::Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(this.registryVSyncValue, true);
-		this.SetVSync(value);
+		bool savedVSync = global::Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(this.registryVSyncValue, true);
+		this.SetVSync(savedVSync);
 		if (this.OnVSyncChanged != null)
 		{
 			this.OnVSyncChanged();
@@ -140,13 +140,13 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 	public void SaveCurrentGameResolution()
 	{
 		Registry registry = global::Cyrotor.Unity.Framework.Application.Registry;
-		StaticString key = this.registryWidthValue;
+		StaticString widthKey = this.registryWidthValue;
 		GameResolution currentGameResolution = this.CurrentGameResolution;
-		registry.SetValue<int>(key, currentGameResolution.ScreenResolution.Width);
+		registry.SetValue<int>(widthKey, currentGameResolution.ScreenResolution.Width);
 		Registry registry2 = global::Cyrotor.Unity.Framework.Application.Registry;
-		StaticString key2 = this.registryHeightValue;
+		StaticString heightKey = this.registryHeightValue;
 		GameResolution currentGameResolution2 = this.CurrentGameResolution;
-		registry2.SetValue<int>(key2, currentGameResolution2.ScreenResolution.Height);
+		registry2.SetValue<int>(heightKey, currentGameResolution2.ScreenResolution.Height);
 		global::Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(this.registryFullscreenValue, this.CurrentGameResolution.Fullscreen);
 		global::Cyrotor.Unity.Framework.Application.Registry.SetValue<ResolutionMode>(this.registryResolutionModeValue, this.CurrentGameResolution.Mode);
 	}
@@ -206,9 +206,9 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 
 	public bool IsResolutionSameRatio(ScreenResolution screenResolution)
 	{
-		float ratio = this.gameplayResolution.GetRatio();
-		float ratio2 = screenResolution.GetRatio();
-		return ratio2 == ratio;
+		float gameplayRatio = this.gameplayResolution.GetRatio();
+		float screenRatio = screenResolution.GetRatio();
+		return screenRatio == gameplayRatio;
 	}
 
 	public bool IsResolutionHighEnough(ScreenResolution screenResolution)
@@ -224,33 +224,33 @@ public class GameResolutionManager : global::Cyrotor.Unity.Framework.Manager, IS
 			return true;
 		}
 		pixelPerfectResolution = default(ScreenResolution);
-		int num = 1;
+		int scale = 1;
 		bool result = false;
-		ScreenResolution screenResolution2 = default(ScreenResolution);
+		ScreenResolution candidateResolution = default(ScreenResolution);
 		for (;;)
 		{
-			screenResolution2.Width = num * this.gameplayResolution.Width;
-			screenResolution2.Height = num * this.gameplayResolution.Height;
-			if (screenResolution2.Width > screenResolution.Width || screenResolution2.Height > screenResolution.Height)
+			candidateResolution.Width = scale * this.gameplayResolution.Width;
+			candidateResolution.Height = scale * this.gameplayResolution.Height;
+			if (candidateResolution.Width > screenResolution.Width || candidateResolution.Height > screenResolution.Height)
 			{
 				break;
 			}
-			pixelPerfectResolution = screenResolution2;
+			pixelPerfectResolution = candidateResolution;
 			result = true;
-			num++;
+			scale++;
 		}
 		return result;
 	}
 
 	public ScreenResolution GetBestSameRatioResolution(ScreenResolution screenResolution)
 	{
-		float num = (float)screenResolution.Width / (float)this.gameplayResolution.Width;
-		float num2 = (float)screenResolution.Height / (float)this.gameplayResolution.Height;
-		float num3 = Mathf.Min(num, num2);
+		float widthScale = (float)screenResolution.Width / (float)this.gameplayResolution.Width;
+		float heightScale = (float)screenResolution.Height / (float)this.gameplayResolution.Height;
+		float scale = Mathf.Min(widthScale, heightScale);
 		return new ScreenResolution
 		{
-			Width = Mathf.Min(GenericUtilities.RoundHalfAwayFromZeroToInt((float)this.gameplayResolution.Width * num3), screenResolution.Width),
-			Height = Mathf.Min(GenericUtilities.RoundHalfAwayFromZeroToInt((float)this.gameplayResolution.Height * num3), screenResolution.Height)
+			Width = Mathf.Min(GenericUtilities.RoundHalfAwayFromZeroToInt((float)this.gameplayResolution.Width * scale), screenResolution.Width),
+			Height = Mathf.Min(GenericUtilities.RoundHalfAwayFromZeroToInt((float)this.gameplayResolution.Height * scale), screenResolution.Height)
 		};
 	}
 

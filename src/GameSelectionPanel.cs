@@ -536,14 +536,14 @@ public class GameSelectionPanel : PopupMenuPanel
         this.competitorSlots.Clear();
 
         // refresh competitors
-        List<Int32> array = new List<Int32>(this.slotCount);
+        List<Int32> slotIndexes = new List<Int32>(this.slotCount);
         for (Int32 index = 0; index < this.slotCount; ++index)
         {
-            array.Add(index);
+            slotIndexes.Add(index);
         }
 
         this.competitorsTable.ReserveChildren(this.slotCount, this.competitorSlotPrefab.transform, "Item");
-        this.competitorsTable.RefreshChildrenIList(array, this.refreshCompetitorSlotDelegate, forceRefresh: true, activeSelfAfterValidation: true);
+        this.competitorsTable.RefreshChildrenIList(slotIndexes, this.refreshCompetitorSlotDelegate, forceRefresh: true, activeSelfAfterValidation: true);
     }
 
     private void RefreshCompetitorSlot(AgeTransform tableItem, Int32 title, Int32 index)

@@ -316,8 +316,8 @@ public class GameServer : GameInterface, IGameServer
 		if (this.Session.SessionMode != SessionMode.Single)
 		{
 			Diagnostics.Log("Starting game server: setting lobby as PRIVATE", new object[0]);
-			ISteamMatchMakingService service = Services.GetService<ISteamMatchMakingService>();
-			service.SteamMatchMaking.SetLobbyType(this.Session.SteamIDLobby, SteamMatchMaking.ELobbyType.k_ELobbyTypePrivate);
+			ISteamMatchMakingService matchMakingService = Services.GetService<ISteamMatchMakingService>();
+			matchMakingService.SteamMatchMaking.SetLobbyType(this.Session.SteamIDLobby, SteamMatchMaking.ELobbyType.k_ELobbyTypePrivate);
 		}
 		FiniteStateMachine.RegisterState(new GameServerState_InitializeServer(this));
 		FiniteStateMachine.RegisterState(new GameServerState_LaunchGame(this));
@@ -328,13 +328,13 @@ public class GameServer : GameInterface, IGameServer
 		FiniteStateMachine.RegisterState(new GameServerState_AllDungeonsFilled(this));
 		FiniteStateMachine.RegisterState(new GameServerState_RestartGame(this));
 		base.PostStateChange(typeof(GameServerState_InitializeServer), new object[0]);
-		INetworkingService service2 = Services.GetService<INetworkingService>();
-		service2.RegisterMessageClass<GameClientInitiateConnectionMessage>();
-		service2.RegisterMessageClass<GameClientDownloadGameMessage>();
-		service2.RegisterMessageClass<GameClientAuthTicketMessage>();
-		service2.RegisterMessageClass<GameClientLeaveMessage>();
-		service2.RegisterMessageClass<GameClientRPCMessage>();
-		service2.RegisterMessageClass<GameClientStateMessage>();
+		INetworkingService networkingService = Services.GetService<INetworkingService>();
+		networkingService.RegisterMessageClass<GameClientInitiateConnectionMessage>();
+		networkingService.RegisterMessageClass<GameClientDownloadGameMessage>();
+		networkingService.RegisterMessageClass<GameClientAuthTicketMessage>();
+		networkingService.RegisterMessageClass<GameClientLeaveMessage>();
+		networkingService.RegisterMessageClass<GameClientRPCMessage>();
+		networkingService.RegisterMessageClass<GameClientStateMessage>();
 		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
 		this.PendingOrders = new Queue<GameClientPostOrderMessage>();
 		this.PendingOrder = null;
@@ -553,8 +553,8 @@ public class GameServer : GameInterface, IGameServer
 						connection.GameClientConnectionState = GameClientConnectionState.AuthenticatedToServer;
 					}
 				}
-				Message message2 = new GameServerInitiateConnectionResponseMessage();
-				this.MessageBox.SendMessage(ref message2, new ulong[]
+				Message initiateConnectionResponseMessage = new GameServerInitiateConnectionResponseMessage();
+				this.MessageBox.SendMessage(ref initiateConnectionResponseMessage, new ulong[]
 				{
 					steamIDRemote
 				});
@@ -623,12 +623,12 @@ public class GameServer : GameInterface, IGameServer
 					this.OnTicketRaised(this.PendingOrder.TicketNumber, PostOrderResponse.Processed, this.PendingOrder);
 					this.PendingOrder = null;
 				}
-				GameClientConnection connection2;
-				if (this.GameClientConnections.TryGetValue(steamIDRemote, out connection2))
+				GameClientConnection respondingConnection;
+				if (this.GameClientConnections.TryGetValue(steamIDRemote, out respondingConnection))
 				{
 					GameClientPostOrderResponseMessage postOrderResponseMessage = message as GameClientPostOrderResponseMessage;
-					Diagnostics.Assert(connection2.LastAcknowledgedOrderSerial == 0UL || connection2.LastAcknowledgedOrderSerial == postOrderResponseMessage.OrderSerial - 1UL, string.Format("[Net] Missing order(s) detected between serials {0} and {1}", connection2.LastAcknowledgedOrderSerial, postOrderResponseMessage.OrderSerial));
-					connection2.LastAcknowledgedOrderSerial = postOrderResponseMessage.OrderSerial;
+					Diagnostics.Assert(respondingConnection.LastAcknowledgedOrderSerial == 0UL || respondingConnection.LastAcknowledgedOrderSerial == postOrderResponseMessage.OrderSerial - 1UL, string.Format("[Net] Missing order(s) detected between serials {0} and {1}", respondingConnection.LastAcknowledgedOrderSerial, postOrderResponseMessage.OrderSerial));
+					respondingConnection.LastAcknowledgedOrderSerial = postOrderResponseMessage.OrderSerial;
 				}
 				break;
 
@@ -649,11 +649,11 @@ public class GameServer : GameInterface, IGameServer
 						"[Net] [GameServer]",
 						steamIDRemote.ToString()
 					});
-					GameClientConnection gameClientConnection2;
-					if (this.GameClientConnections.TryGetValue(steamIDRemote, out gameClientConnection2))
+					GameClientConnection requestingConnection;
+					if (this.GameClientConnections.TryGetValue(steamIDRemote, out requestingConnection))
 					{
-						gameClientConnection2.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
-						gameClientConnection2.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
+						requestingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+						requestingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
 						Message gameServerDownloadGameResponseMessage = new GameServerDownloadGameResponseMessage(Dungeon.NextDungeonGenerationParams);
 						this.MessageBox.SendMessage(ref gameServerDownloadGameResponseMessage, new ulong[]
 						{
@@ -704,8 +704,8 @@ public class GameServer : GameInterface, IGameServer
 			}
 			
 			PostOrderResponse response = PostOrderResponse.Processed;
-			bool flag = true;
-			if (flag)
+			bool ticketRaised = true;
+			if (ticketRaised)
 			{
 				bool canBeProcessed = true;
 				OrderProcessorInfo orderProcessorInfo;

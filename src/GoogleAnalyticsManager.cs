@@ -46,16 +46,16 @@ public class GoogleAnalyticsManager : Analytics
 				GoogleUniversalAnalytics.Instance.SendEventHit(category, "Ship", Dungeon.NextDungeonGenerationParams.ShipName, -1);
 				GoogleUniversalAnalytics.Instance.SendEventHit(category, "Difficulty", Dungeon.NextDungeonGenerationParams.GameDifficulty, (int)Dungeon.NextDungeonGenerationParams.GameDifficulty);
 				GameNetworkManager gameNetworkManager = SingletonManager.Get<GameNetworkManager>(true);
-				bool flag = gameNetworkManager != null && gameNetworkManager.IsMultiplayerSession();
-				GoogleUniversalAnalytics.Instance.SendEventHit(category, "Type", (!flag) ? "Singleplayer" : "Multiplayer", -1);
-				if (flag)
+				bool isMultiplayer = gameNetworkManager != null && gameNetworkManager.IsMultiplayerSession();
+				GoogleUniversalAnalytics.Instance.SendEventHit(category, "Type", (!isMultiplayer) ? "Singleplayer" : "Multiplayer", -1);
+				if (isMultiplayer)
 				{
 					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Player Count", gameNetworkManager.GetPlayerCount(), -1);
 				}
 				if (Dungeon.NextDungeonGenerationParams.NewGame_SelectedHeroes != null)
 				{
-					int num = Mathf.Min(Dungeon.NextDungeonGenerationParams.NewGame_SelectedHeroes.Length, (int)GameConfig.GetGameConfig().PlayerInitHeroCount.GetValue(null));
-					for (int i = 0; i < num; i++)
+					int selectedHeroCount = Mathf.Min(Dungeon.NextDungeonGenerationParams.NewGame_SelectedHeroes.Length, (int)GameConfig.GetGameConfig().PlayerInitHeroCount.GetValue(null));
+					for (int i = 0; i < selectedHeroCount; i++)
 					{
 						GoogleUniversalAnalytics.Instance.SendEventHit(category, "Hero selected", Dungeon.NextDungeonGenerationParams.NewGame_SelectedHeroes[i], -1);
 					}
@@ -122,23 +122,23 @@ public class GoogleAnalyticsManager : Analytics
 				GoogleUniversalAnalytics.Instance.SendEventHit(category, "Crystal Phase", dungeon.CurrentCrystalState == CrystalState.Unplugged, -1);
 				if (Hero.LocalPlayerActiveRecruitedHeroes.Count > 0)
 				{
-					int num = 0;
+					int maxHeroLevel = 0;
 					for (int i = 0; i < Hero.LocalPlayerActiveRecruitedHeroes.Count; i++)
 					{
-						if (Hero.LocalPlayerActiveRecruitedHeroes[i].Level > num)
+						if (Hero.LocalPlayerActiveRecruitedHeroes[i].Level > maxHeroLevel)
 						{
-							num = Hero.LocalPlayerActiveRecruitedHeroes[i].Level;
+							maxHeroLevel = Hero.LocalPlayerActiveRecruitedHeroes[i].Level;
 						}
 					}
-					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Max Active Hero Level", num, -1);
+					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Max Active Hero Level", maxHeroLevel, -1);
 				}
 				if (dungeon != null)
 				{
 					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Food", Convert.ToInt32(Player.LocalPlayer.FoodStock), -1);
 					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Industry", Convert.ToInt32(Player.LocalPlayer.IndustryStock), -1);
 					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Science", Convert.ToInt32(Player.LocalPlayer.ScienceStock), -1);
-					float stat = dungeon.Statistics.GetStat(DungeonStatistics.Stat_GameTime);
-					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Duration", stat, -1);
+					float gameDuration = dungeon.Statistics.GetStat(DungeonStatistics.Stat_GameTime);
+					GoogleUniversalAnalytics.Instance.SendEventHit(category, "Duration", gameDuration, -1);
 				}
 			}
 		}
@@ -155,7 +155,7 @@ public class GoogleAnalyticsManager : Analytics
 			if (GoogleUniversalAnalytics.Instance != null && this.IsAnalyticsEnabled())
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
-				string text = "End Level";
+				string eventCategory = "End Level";
 				GoogleUniversalAnalytics.Instance.sendHit();
 				foreach (Hero hero in Hero.LocalPlayerActiveRecruitedHeroes)
 				{
@@ -163,22 +163,22 @@ public class GoogleAnalyticsManager : Analytics
 					{
 						if (equipmentSlot.EquippedItem != null)
 						{
-							GoogleUniversalAnalytics.Instance.SendEventHit(text, "Equipped Item", equipmentSlot.EquippedItem.ItemConfig.Name, -1);
+							GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Equipped Item", equipmentSlot.EquippedItem.ItemConfig.Name, -1);
 						}
 					}
 				}
-				int num = 0;
+				int abandonedHeroCount = 0;
 				for (int i = 0; i < Hero.LocalPlayerActiveRecruitedHeroes.Count; i++)
 				{
 					if (!Hero.LocalPlayerActiveRecruitedHeroes[i].WasInExitRoomAtExitTime)
 					{
-						num++;
+						abandonedHeroCount++;
 					}
 				}
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Abandonned Heroes", num, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Abandonned Heroes", abandonedHeroCount, -1);
 				foreach (KeyValuePair<StaticString, int> keyValuePair in this.modulesBuiltThisFloor)
 				{
-					GoogleUniversalAnalytics.Instance.SendEventHit(text, "Modules Built", keyValuePair.Key, keyValuePair.Value);
+					GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Modules Built", keyValuePair.Key, keyValuePair.Value);
 				}
 				this.modulesBuiltThisFloor.Clear();
 			}
@@ -197,11 +197,11 @@ public class GoogleAnalyticsManager : Analytics
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
 				GoogleUniversalAnalytics.Instance.addScreenName("Main Game Screen");
-				string text = "Hero Death";
+				string eventCategory = "Hero Death";
 				GoogleUniversalAnalytics.Instance.sendHit();
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Name", hero.Config.Name, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Level", hero.Level, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Floor Recruited", hero.FloorRecruited, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Name", hero.Config.Name, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Level", hero.Level, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Floor Recruited", hero.FloorRecruited, -1);
 			}
 		}
 		catch (Exception ex)
@@ -217,13 +217,13 @@ public class GoogleAnalyticsManager : Analytics
 			if (GoogleUniversalAnalytics.Instance != null && this.IsAnalyticsEnabled())
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
-				string text = "Researched BP";
+				string eventCategory = "Researched BP";
 				GoogleUniversalAnalytics.Instance.sendHit();
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "BP Name", bpConfig.Name, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Module Name", bpConfig.ModuleName, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Module Level", bpConfig.ModuleLevel, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Ship Number", Dungeon.NextDungeonGenerationParams.ShipName, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Floor Number", SingletonManager.Get<Dungeon>(true).Level, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "BP Name", bpConfig.Name, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Module Name", bpConfig.ModuleName, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Module Level", bpConfig.ModuleLevel, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Ship Number", Dungeon.NextDungeonGenerationParams.ShipName, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Floor Number", SingletonManager.Get<Dungeon>(true).Level, -1);
 			}
 		}
 		catch (Exception ex)
@@ -239,13 +239,13 @@ public class GoogleAnalyticsManager : Analytics
 			if (GoogleUniversalAnalytics.Instance != null && this.IsAnalyticsEnabled())
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
-				string text = "Built Module";
+				string eventCategory = "Built Module";
 				GoogleUniversalAnalytics.Instance.sendHit();
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "BP Name", bpConfig.Name, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Module Name", bpConfig.ModuleName, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Module Level", bpConfig.ModuleLevel, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Ship Number", Dungeon.NextDungeonGenerationParams.ShipName, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Floor Number", SingletonManager.Get<Dungeon>(true).Level, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "BP Name", bpConfig.Name, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Module Name", bpConfig.ModuleName, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Module Level", bpConfig.ModuleLevel, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Ship Number", Dungeon.NextDungeonGenerationParams.ShipName, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Floor Number", SingletonManager.Get<Dungeon>(true).Level, -1);
 			}
 		}
 		catch (Exception ex)
@@ -261,12 +261,12 @@ public class GoogleAnalyticsManager : Analytics
 			if (GoogleUniversalAnalytics.Instance != null && this.IsAnalyticsEnabled())
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
-				string text = "Unlocks";
+				string eventCategory = "Unlocks";
 				GoogleUniversalAnalytics.Instance.sendHit();
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Ships", shipCount, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Heroes", heroCount, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Pictures", SingletonManager.Get<Album>(true).GetUnlockedPictureCount(), -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Backstories", UserProfile.Data.BackstoriesUnlocked.Count, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Ships", shipCount, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Heroes", heroCount, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Pictures", SingletonManager.Get<Album>(true).GetUnlockedPictureCount(), -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Backstories", UserProfile.Data.BackstoriesUnlocked.Count, -1);
 				this.SentUnlockAnalytics = true;
 			}
 		}
@@ -283,20 +283,20 @@ public class GoogleAnalyticsManager : Analytics
 			if (!this.SentMiscAnalytics && GoogleUniversalAnalytics.Instance != null && this.IsAnalyticsEnabled())
 			{
 				GoogleUniversalAnalytics.Instance.beginHit(GoogleUniversalAnalytics.HitType.PAGEVIEW);
-				string text = "Misc.";
+				string eventCategory = "Misc.";
 				GoogleUniversalAnalytics.Instance.sendHit();
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Master Volume", (int)Services.GetService<IAudioVolumeService>().GetMasterVolume(), -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Hash Match", !HashManager.IsHashDifferent, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Language", Services.GetService<ILocalizationService>().CurrentLanguage, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Founder Pack DotE", SteamAPI.SteamApps.BIsDlcInstalled(268080U), -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Founder Pack Legend", SteamAPI.SteamApps.BIsDlcInstalled(297652U), -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Big Screen UI", Services.GetService<IGuiSettingsService>().HighDefinitionUI, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Environment", DungeonsApplication.Environment, -1);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "Version", Cyrotor.Unity.Framework.Application.Version.ToString(), -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Master Volume", (int)Services.GetService<IAudioVolumeService>().GetMasterVolume(), -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Hash Match", !HashManager.IsHashDifferent, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Language", Services.GetService<ILocalizationService>().CurrentLanguage, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Founder Pack DotE", SteamAPI.SteamApps.BIsDlcInstalled(268080U), -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Founder Pack Legend", SteamAPI.SteamApps.BIsDlcInstalled(297652U), -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Big Screen UI", Services.GetService<IGuiSettingsService>().HighDefinitionUI, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Environment", DungeonsApplication.Environment, -1);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "Version", Cyrotor.Unity.Framework.Application.Version.ToString(), -1);
 				this.SentMiscAnalytics = true;
-				bool value = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Metrics/FirstTimePlaying", true);
-				GoogleUniversalAnalytics.Instance.SendEventHit(text, "First Time Playing", value, -1);
-				if (value)
+				bool firstTimePlaying = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Metrics/FirstTimePlaying", true);
+				GoogleUniversalAnalytics.Instance.SendEventHit(eventCategory, "First Time Playing", firstTimePlaying, -1);
+				if (firstTimePlaying)
 				{
 					Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>("Metrics/FirstTimePlaying", false);
 				}

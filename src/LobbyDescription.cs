@@ -37,14 +37,14 @@ public class LobbyDescription
         this.SaveKey = matchMakingService.GetLobbyData(lobbyID, Session.LOBBYDATA_SAVE_KEY);
 		if (!string.IsNullOrEmpty(this.SaveKey))
 		{
-			string text = matchMakingService.GetLobbyData(lobbyID, Session.LOBBYDATA_PLAYER_IDS);
-			string[] array = text.Split(Session.LOBBYDATA_PLAYER_IDS_SEPARATOR);
-			this.PlayerIDs = new ulong[array.Length];
-			for (int i = 0; i < array.Length; i++)
+			string playerIDsData = matchMakingService.GetLobbyData(lobbyID, Session.LOBBYDATA_PLAYER_IDS);
+			string[] playerIDStrings = playerIDsData.Split(Session.LOBBYDATA_PLAYER_IDS_SEPARATOR);
+			this.PlayerIDs = new ulong[playerIDStrings.Length];
+			for (int i = 0; i < playerIDStrings.Length; i++)
 			{
-				this.PlayerIDs[i] = ulong.Parse(array[i]);
+				this.PlayerIDs[i] = ulong.Parse(playerIDStrings[i]);
 			}
-			this.MaximumNumberOfPlayers = array.Length;
+			this.MaximumNumberOfPlayers = playerIDStrings.Length;
 		}
 		else
 		{

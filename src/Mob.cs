@@ -77,8 +77,8 @@ public class Mob : HeroMobCommon
        {
               SimulationDescriptor simulationDescriptor = SimMonoBehaviour.GetDBDescriptorByName(mobClassName);
               this.classDescName = (string)simulationDescriptor.Name;
-              string text = simulationDescriptor.Name.ToString().Replace("Mob_", string.Empty);
-              this.name = text + "_" + this.name;
+              string shortClassName = simulationDescriptor.Name.ToString().Replace("Mob_", string.Empty);
+              this.name = shortClassName + "_" + this.name;
               this.AddSimDescriptor(simulationDescriptor, true);
        }
 
@@ -116,17 +116,17 @@ public class Mob : HeroMobCommon
               base.transform.position += 0.001f * Vector3.up;
               spawnRoom.OnMobEnter(this, false);
               this.HealthCpnt.InitHealth(false);
-              MobClassConfig value = Databases.GetDatabase<MobClassConfig>(false).GetValue(this.classDescName);
-              this.Config = value;
-              this.maxLevel = value.MaxLevel;
+              MobClassConfig mobClassConfig = Databases.GetDatabase<MobClassConfig>(false).GetValue(this.classDescName);
+              this.Config = mobClassConfig;
+              this.maxLevel = mobClassConfig.MaxLevel;
               this.UpdateAnimNamePrefix();
-              this.attackerCpnt.Init(value.AttackType);
+              this.attackerCpnt.Init(mobClassConfig.AttackType);
               if (this.NetSyncElement.IsOwnedByLocalPlayer())
               {
                      this.aiCpnt.Init(this.classDescName, true);
               }
-              this.AttackTargetCpnt.Init(true, value.AITargetType);
-              if (value.Immobile && this.MoverCpnt != null)
+              this.AttackTargetCpnt.Init(true, mobClassConfig.AITargetType);
+              if (mobClassConfig.Immobile && this.MoverCpnt != null)
               {
                      this.MoverCpnt.CanMove = false;
                      this.MoverCpnt.enabled = false;
@@ -141,19 +141,19 @@ public class Mob : HeroMobCommon
                      UnityEngine.Object.Destroy(this.selfLight.gameObject);
               }
               this.spriteAnim.OverrideClipsFromPath("SpriteAnimations/Mob/" + this.Config.Name.ToString().Replace("Mob_", string.Empty) + "/LVL" + this.Level, false);
-              if (!string.IsNullOrEmpty(value.NotificationIcon))
+              if (!string.IsNullOrEmpty(mobClassConfig.NotificationIcon))
               {
-                     AnimationClip animationClip = Resources.Load<AnimationClip>("SpriteAnimations/OffscreenMarkers/" + value.NotificationIcon);
+                     AnimationClip animationClip = Resources.Load<AnimationClip>("SpriteAnimations/OffscreenMarkers/" + mobClassConfig.NotificationIcon);
                      if (animationClip == null)
                      {
-                           Diagnostics.LogError(this.name + " can't find notification icon: " + value.NotificationIcon, new object[0]);
+                           Diagnostics.LogError(this.name + " can't find notification icon: " + mobClassConfig.NotificationIcon, new object[0]);
                      }
                      else
                      {
                            this.spawnIconData = default(OffscreenMarker.OffscreenMarkerData);
                            this.spawnIconData.IconAnim = animationClip;
-                           this.spawnIconData.Duration = value.NotificationDuration;
-                           this.spawnIconData.ShowTimer = (value.NotificationDuration > 0f);
+                           this.spawnIconData.Duration = mobClassConfig.NotificationDuration;
+                           this.spawnIconData.ShowTimer = (mobClassConfig.NotificationDuration > 0f);
                            this.spawnIconData.AlwaysVisible = this.Config.AlwaysVisible;
                            this.spawnMarker = this.RoomElement.ParentRoom.DisplayOffscreenMarker(this.spawnIconData);
                      }
@@ -166,8 +166,8 @@ public class Mob : HeroMobCommon
        {
               bool shadowCasting = this.IsDisplayed && Mob.ActiveMobs.Count <= Mob.maxTotalMobShadow && this.RoomElement.ParentRoom.Mobs.Count <= Mob.maxMobShadowPerRoom;
               this.spriteRnd.SetShadowCasting(shadowCasting);
-              bool flag = this.IsDisplayed && Mob.ActiveMobs.Count <= Mob.maxTotalNormalAIFreqMob && this.RoomElement.ParentRoom.Mobs.Count <= Mob.maxNormalAIFreqMobPerRoom;
-              if (flag)
+              bool useNormalAIFrequency = this.IsDisplayed && Mob.ActiveMobs.Count <= Mob.maxTotalNormalAIFreqMob && this.RoomElement.ParentRoom.Mobs.Count <= Mob.maxNormalAIFreqMobPerRoom;
+              if (useNormalAIFrequency)
               {
                      this.aiCpnt.SetNormalTickPeriod();
               }
@@ -283,17 +283,17 @@ public class Mob : HeroMobCommon
               this.tacticalMapElementAnim.GetComponent<SpriteRenderer>().color = Color.green;
               this.HealthCpnt.HealthBar.ShowEvenWhenHolderIsHidden = true;
               this.HealthCpnt.EligibleToInstaRegen = true;
-              StaticString staticString = this.basicMobConfigName + "TAMED";
+              StaticString achievementKey = this.basicMobConfigName + "TAMED";
               try
               {
-                     StatisticName ach = staticString.ToEnum<StatisticName>();
+                     StatisticName ach = achievementKey.ToEnum<StatisticName>();
                      this.achievementManager.IncrementStatistic(ach, false);
               }
               catch
               {
                      Diagnostics.LogWarning("Achievement '{0}' not set", new object[]
                      {
-                         staticString
+                         achievementKey
                      });
               }
               this.dungeon.UpdateGamePhase();
@@ -371,10 +371,10 @@ public class Mob : HeroMobCommon
                      Mob.tamedMobLevelDescriptors = new SimulationDescriptor[tamedMobMaxLevel + 1];
                      for (int i = 0; i <= tamedMobMaxLevel; i++)
                      {
-                           SimulationDescriptor dBDescriptorByName = SimMonoBehaviour.GetDBDescriptorByName("TamedMob_LVL" + i);
-                           if (dBDescriptorByName != null)
+                           SimulationDescriptor levelDescriptor = SimMonoBehaviour.GetDBDescriptorByName("TamedMob_LVL" + i);
+                           if (levelDescriptor != null)
                            {
-                                  Mob.tamedMobLevelDescriptors[i] = dBDescriptorByName;
+                                  Mob.tamedMobLevelDescriptors[i] = levelDescriptor;
                            }
                            else
                            {
@@ -447,8 +447,8 @@ public class Mob : HeroMobCommon
                            this.delayUpTimer = 0f;
                      }
               }
-              bool flag = this.GetSimPropertyValue(SimulationProperties.Troubled) > 0f;
-              if (this.AttackTargetCpnt.Type != AITargetType.Troubled && flag && this.Tamer == null)
+              bool isTroubled = this.GetSimPropertyValue(SimulationProperties.Troubled) > 0f;
+              if (this.AttackTargetCpnt.Type != AITargetType.Troubled && isTroubled && this.Tamer == null)
               {
                      this.attackTargetTypeBackup = this.AttackTargetCpnt.Type;
                      this.AttackTargetCpnt.UpdateType(AITargetType.Troubled);
@@ -467,7 +467,7 @@ public class Mob : HeroMobCommon
                            this.troubledVFX.Play(true);
                      }
               }
-              else if (this.AttackTargetCpnt.Type == AITargetType.Troubled && !flag)
+              else if (this.AttackTargetCpnt.Type == AITargetType.Troubled && !isTroubled)
               {
                      this.AttackTargetCpnt.UpdateType(this.attackTargetTypeBackup);
                      if (this.NetSyncElement.IsOwnedByLocalPlayer())
@@ -539,10 +539,10 @@ public class Mob : HeroMobCommon
               {
                      this.spriteAnim.Trigger(SpriteAnimationTrigger.OnDeath, true, true);
               }
-              string value = Databases.GetDatabase<MobClassConfig>(false).GetValue(this.classDescName).DeathSFXPath;
-              if (!string.IsNullOrEmpty(value))
+              string deathSFXPath = Databases.GetDatabase<MobClassConfig>(false).GetValue(this.classDescName).DeathSFXPath;
+              if (!string.IsNullOrEmpty(deathSFXPath))
               {
-                     this.audioEmitter.PlayEvent(value, new object[0]);
+                     this.audioEmitter.PlayEvent(deathSFXPath, new object[0]);
               }
               if (attackerOwnerPlayerID > 0uL && attackerOwnerPlayerID == this.gameNetManager.GetLocalPlayerID() && RandomGenerator.Value() <= this.GetSimPropertyValue(SimulationProperties.DustLootProbability))
               {
@@ -562,17 +562,17 @@ public class Mob : HeroMobCommon
               }
               this.dungeon.Statistics.IncrementStat(DungeonStatistics.Stat_KilledMobs, 1f);
               this.achievementManager.IncrementStatistic(StatisticName.MOBS_KILLED, false);
-              StaticString staticString = this.basicMobConfigName + "KILLED";
+              StaticString achievementKey = this.basicMobConfigName + "KILLED";
               try
               {
-                     StatisticName ach = staticString.ToEnum<StatisticName>();
+                     StatisticName ach = achievementKey.ToEnum<StatisticName>();
                      this.achievementManager.IncrementStatistic(ach, false);
               }
               catch
               {
                      Diagnostics.LogWarning("Achievement '{0}' not set", new object[]
                      {
-                         staticString
+                         achievementKey
                      });
               }
        }
@@ -643,13 +643,13 @@ public class Mob : HeroMobCommon
 
        private float GetDustLootAmount()
        {
-              int num = (int)this.GetSimPropertyValue(SimulationProperties.DustLootAmountMin);
-              int num2 = (int)this.GetSimPropertyValue(SimulationProperties.DustLootAmountMax);
-              if (num != 0 && num2 == 0)
+              int minDustLoot = (int)this.GetSimPropertyValue(SimulationProperties.DustLootAmountMin);
+              int maxDustLoot = (int)this.GetSimPropertyValue(SimulationProperties.DustLootAmountMax);
+              if (minDustLoot != 0 && maxDustLoot == 0)
               {
-                     return (float)num;
+                     return (float)minDustLoot;
               }
-              return (float)RandomGenerator.RangeInt(num, num2);
+              return (float)RandomGenerator.RangeInt(minDustLoot, maxDustLoot);
        }
 
        private static List<Mob> activeMobs = null;

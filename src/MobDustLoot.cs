@@ -27,17 +27,17 @@ public class MobDustLoot : MonoBehaviour
               if (this.heroTarget == null)
               {
                      this.heroTarget = null;
-                     float num = float.PositiveInfinity;
+                     float closestSqrDistance = float.PositiveInfinity;
                      for (int i = 0; i < Hero.LocalPlayerActiveRecruitedHeroes.Count; i++)
                      {
                            this._hero = Hero.LocalPlayerActiveRecruitedHeroes[i];
                            if (this._hero.RoomElement.ParentRoom == this.ParentRoom)
                            {
                                   float sqrDistance = this.dungeon.GetSqrDistance(base.transform.position, this._hero.transform.position);
-                                  if (sqrDistance < num)
+                                  if (sqrDistance < closestSqrDistance)
                                   {
                                          this.heroTarget = this._hero;
-                                         num = sqrDistance;
+                                         closestSqrDistance = sqrDistance;
                                   }
                            }
                      }
@@ -56,11 +56,11 @@ public class MobDustLoot : MonoBehaviour
               }
               else
               {
-                     Vector3 a = this.heroTarget.transform.position - base.transform.position;
-                     float magnitude = a.magnitude;
-                     float num2 = Time.deltaTime * this.moveSpeed;
-                     float num3 = Mathf.Min(magnitude, num2);
-                     base.transform.position += a * (num3 / magnitude);
+                     Vector3 toTarget = this.heroTarget.transform.position - base.transform.position;
+                     float magnitude = toTarget.magnitude;
+                     float maxStep = Time.deltaTime * this.moveSpeed;
+                     float step = Mathf.Min(magnitude, maxStep);
+                     base.transform.position += toTarget * (step / magnitude);
               }
        }
 

@@ -19,16 +19,16 @@ public class ModuleAI : AI
 		{
 			Diagnostics.LogWarning(base.name + " Attack " + target.name, new object[0]);
 		}
-		float num = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
+		float attackRange = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
 		if (this.debug)
 		{
-			Diagnostics.Log("attackRange=" + num, new object[0]);
+			Diagnostics.Log("attackRange=" + attackRange, new object[0]);
 			Diagnostics.Log("distance=" + Vector3.Distance(base.transform.position, target.Tfm.position), new object[0]);
 			Diagnostics.Log("target.CanBeAttacked=" + target.CanBeAttacked(), new object[0]);
 			Diagnostics.Log("target.GetCurrentRoom=" + target.GetCurrentRoom(), new object[0]);
 			Diagnostics.Log("this.GetCurrentRoom=" + base.GetCurrentRoom(), new object[0]);
 		}
-		if (target.CanBeAttacked() && target.GetCurrentRoom() == base.GetCurrentRoom() && this.dungeon.GetSqrDistance(base.transform.position, target.Tfm.position) <= num * num)
+		if (target.CanBeAttacked() && target.GetCurrentRoom() == base.GetCurrentRoom() && this.dungeon.GetSqrDistance(base.transform.position, target.Tfm.position) <= attackRange * attackRange)
 		{
 			if (this.debug)
 			{

@@ -145,17 +145,17 @@ public class NotificationPanel : GuiPanel
                     this.icon.Image = iconTexture;
                 }
             }
-            bool flag = false;
+            bool hasIcon = false;
             if (this.icon.Image != null)
             {
-                flag = true;
+                hasIcon = true;
             }
             else
             {
                 this.icon.Image = GuiManager.GetTransparentTexture();
             }
-            this.AgeTransform.Width = (float)((!flag) ? this.initialWidth : (this.initialWidth + this.icon.AgeTransform.Width)) * AgeUtils.CurrentUpscaleFactor();
-            this.messageLabel.AgeTransform.PixelOffsetLeft = ((!flag) ? 0f : this.icon.AgeTransform.Width) * AgeUtils.CurrentUpscaleFactor();
+            this.AgeTransform.Width = (float)((!hasIcon) ? this.initialWidth : (this.initialWidth + this.icon.AgeTransform.Width)) * AgeUtils.CurrentUpscaleFactor();
+            this.messageLabel.AgeTransform.PixelOffsetLeft = ((!hasIcon) ? 0f : this.icon.AgeTransform.Width) * AgeUtils.CurrentUpscaleFactor();
             this.messageLabel.Text = this.currentNotification.Message;
             this.button.AgeTransform.Enable = (this.currentNotification.OnClick != null);
             this.notificationArea.Visible = true;

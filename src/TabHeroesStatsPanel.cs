@@ -167,18 +167,18 @@ public class TabHeroesStatsPanel : TabBasePanel
 				this.heroTable.RefreshChildrenArray<Hero>(Hero.LocalPlayerActiveRecruitedHeroes.ToArray(), new AgeTransform.RefreshTableItem<Hero>(this.RefreshHeroStatLine), true, false);
 				if (this.heroToReselect != null)
 				{
-					bool flag = false;
+					bool heroFound = false;
 					for (int j = 0; j < this.heroTable.GetChildren().Count; j++)
 					{
-						HeroStatsBasePanel component = this.heroTable.GetChildren()[j].GetComponent<HeroStatsBasePanel>();
-						if (this.heroToReselect == component.BoundHero)
+						HeroStatsBasePanel statPanel = this.heroTable.GetChildren()[j].GetComponent<HeroStatsBasePanel>();
+						if (this.heroToReselect == statPanel.BoundHero)
 						{
-							flag = true;
-							component.GetComponent<AGESelectable>().Select(false);
+							heroFound = true;
+							statPanel.GetComponent<AGESelectable>().Select(false);
 							break;
 						}
 					}
-					if (!flag)
+					if (!heroFound)
 					{
 						this.heroToReselect = null;
 					}
@@ -211,8 +211,8 @@ public class TabHeroesStatsPanel : TabBasePanel
 				}
 				if (this.firstRefreshBiography)
 				{
-					HeroStatsBasePanel component2 = this.heroTable.GetChildren()[0].GetComponent<HeroStatsBasePanel>();
-					this.biographyText.ForceText(AgeLocalizer.Instance.LocalizeString(icon.Description) + component2.GetBackstories());
+					HeroStatsBasePanel biographyStatPanel = this.heroTable.GetChildren()[0].GetComponent<HeroStatsBasePanel>();
+					this.biographyText.ForceText(AgeLocalizer.Instance.LocalizeString(icon.Description) + biographyStatPanel.GetBackstories());
 					this.biographyTextModifier.Duration = (float)this.biographyText.Text.Length / 60f;
 					this.biographyTextModifier.StartAnimation();
 					this.firstRefreshBiography = false;
@@ -269,8 +269,8 @@ public class TabHeroesStatsPanel : TabBasePanel
 
 	private void RefreshHeroStatLine(AgeTransform tableItem, Hero hero, int index)
 	{
-		HeroStatsPadLine component = tableItem.GetComponent<HeroStatsPadLine>();
-		component.Bind(hero, index, this.healButton, this.healCostLabel, this.restButton, this.restCostLabel, this.dismissButton, this.dismissCostLabel, this.levelUpGroup, this.levelUpCostLabel, this.biographyButton, this.closeBiographyButton);
+		HeroStatsPadLine heroStatLine = tableItem.GetComponent<HeroStatsPadLine>();
+		heroStatLine.Bind(hero, index, this.healButton, this.healCostLabel, this.restButton, this.restCostLabel, this.dismissButton, this.dismissCostLabel, this.levelUpGroup, this.levelUpCostLabel, this.biographyButton, this.closeBiographyButton);
 	}
 
 	private IEnumerator UpdateLoop()
@@ -295,11 +295,11 @@ public class TabHeroesStatsPanel : TabBasePanel
 			}
 			else if (!levelInProgress && !this.IsDismissing && this.TryActionAndFeedback(Control.Rest, this.restButton, false))
 			{
-				Hero selectedHero2 = this.GetSelectedHero();
-				if (selectedHero2 != null)
+				Hero selectedHero = this.GetSelectedHero();
+				if (selectedHero != null)
 				{
-					this.heroToReselect = selectedHero2;
-					selectedHero2.Rest();
+					this.heroToReselect = selectedHero;
+					selectedHero.Rest();
 				}
 			}
 			else if (!levelInProgress && !this.IsDismissing && this.TryActionAndFeedback(Control.Dismiss, this.dismissButton, false))

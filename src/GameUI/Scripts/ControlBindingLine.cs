@@ -52,9 +52,9 @@ namespace GameUI.Scripts
 
         private void OnBindingGainFocus(GameObject caller)
         {
-            int num = Array.IndexOf<KeyBindingTextField>(this.BindingTextFields, caller.GetComponent<KeyBindingTextField>());
-            this.bindings[num] = KeyCode.None.ToString();
-            this.BindingTextFields[num].ReplaceInputText("???");
+            int fieldIndex = Array.IndexOf<KeyBindingTextField>(this.BindingTextFields, caller.GetComponent<KeyBindingTextField>());
+            this.bindings[fieldIndex] = KeyCode.None.ToString();
+            this.BindingTextFields[fieldIndex].ReplaceInputText("???");
         }
 
         private void OnBindingLooseFocus(GameObject caller)
@@ -91,46 +91,46 @@ namespace GameUI.Scripts
                         return;
                 }
             }
-            bool flag;
+            bool useSingleKey;
             if (this.BindingTextFields[index].KeysCurrentlyPressed.Count == 1)
             {
-                flag = true;
+                useSingleKey = true;
             }
             else
             {
                 int count = this.BindingTextFields[index].KeysCurrentlyPressed.Count;
                 if (count == 2)
                 {
-                    flag = (this.BindingTextFields[index].KeysCurrentlyPressed[1] == KeyCode.Escape);
+                    useSingleKey = (this.BindingTextFields[index].KeysCurrentlyPressed[1] == KeyCode.Escape);
                 }
                 else
                 {
-                    flag = false;
+                    useSingleKey = false;
                 }
             }
-            if (flag)
+            if (useSingleKey)
             {
                 this.bindings[index] = keyCode.ToString();
             }
             else
             {
-                KeyCode keyCode2 = this.BindingTextFields[index].KeysCurrentlyPressed[1];
-                this.bindings[index] = this.bindings[index] + "+" + keyCode2;
+                KeyCode secondKeyCode = this.BindingTextFields[index].KeysCurrentlyPressed[1];
+                this.bindings[index] = this.bindings[index] + "+" + secondKeyCode;
             }
             AgeManager.Instance.FocusedControl = null;
         }
 
         private string LocalizeKeyCodeCombination(string combinedKeyCodes)
         {
-            string[] array = combinedKeyCodes.Split(new char[]
+            string[] keyCodes = combinedKeyCodes.Split(new char[]
             {
                 '+'
             });
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < keyCodes.Length; i++)
             {
-                array[i] = this.LocalizeKeyCode(array[i]);
+                keyCodes[i] = this.LocalizeKeyCode(keyCodes[i]);
             }
-            return string.Join(" + ", array);
+            return string.Join(" + ", keyCodes);
         }
 
         private string LocalizeKeyCode(string keyCode)
@@ -139,11 +139,11 @@ namespace GameUI.Scripts
             {
                 return string.Empty;
             }
-            string text = "%KeyCode" + keyCode;
-            string text2 = AgeLocalizer.Instance.LocalizeString(text);
-            if (text2 != text)
+            string localizationKey = "%KeyCode" + keyCode;
+            string localizedKeyCode = AgeLocalizer.Instance.LocalizeString(localizationKey);
+            if (localizedKeyCode != localizationKey)
             {
-                return text2;
+                return localizedKeyCode;
             }
             return keyCode;
         }
