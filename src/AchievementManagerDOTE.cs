@@ -404,10 +404,10 @@ public class AchievementManagerDOTE : MonoBehaviour
 
     private void OnPictureNotificationClick()
     {
-        NotificationPanel p = SingletonManager.Get<NotificationPanel>();
-        if (p != null)
+        NotificationPanel notificationPanel = SingletonManager.Get<NotificationPanel>();
+        if (notificationPanel != null)
         {
-            NotificationData data = p.CurrentNotification;
+            NotificationData data = notificationPanel.CurrentNotification;
             if (data != null && data.MessageType == NotificationType.AlbumPicture && !string.IsNullOrEmpty(data.NotificationInformation))
             {
                 Album album = SingletonManager.Get<Album>();

@@ -63,8 +63,8 @@ public class ChatManager : MonoBehaviour
         {
             this.endLevelPanel = SingletonManager.Get<EndLevelPanel>(true);
         }
-        string text = string.Empty;
-        int num = -1;
+        string talkingHeroCategory = string.Empty;
+        int talkingHeroID = -1;
         if ((this.mainGameScreen != null && this.mainGameScreen.IsVisible) || (this.endLevelPanel != null && this.endLevelPanel.IsVisible))
         {
             if (Hero.SelectedHeroes.Count > 0)
@@ -72,14 +72,14 @@ public class ChatManager : MonoBehaviour
                 Hero hero = Hero.SelectedHeroes[0];
                 if (hero != null)
                 {
-                    text = hero.UniqueID.GetCategory();
-                    num = hero.UniqueID.ID;
+                    talkingHeroCategory = hero.UniqueID.GetCategory();
+                    talkingHeroID = hero.UniqueID.ID;
                 }
             }
         }
         message = "PC:/" + message;
-        message = message + "HCAT:/" + text;
-        message = message + "HID:/" + num;
+        message = message + "HCAT:/" + talkingHeroCategory;
+        message = message + "HID:/" + talkingHeroID;
         this.Session.SendLobbyChatMessage(message);
     }
 
@@ -141,8 +141,8 @@ public class ChatManager : MonoBehaviour
         if (message.StartsWith("PC:/"))
         {
             message = message.Substring("PC:/".Length);
-            string[] array = message.Split(ChatManager.MessageSeparators, StringSplitOptions.None);
-            if (array.Length != ChatManager.MessageSeparators.Length + 1)
+            string[] messageParts = message.Split(ChatManager.MessageSeparators, StringSplitOptions.None);
+            if (messageParts.Length != ChatManager.MessageSeparators.Length + 1)
             {
                 Diagnostics.LogError("The chat message {0} doesn't have {1} parts", new object[]
                 {
@@ -151,10 +151,10 @@ public class ChatManager : MonoBehaviour
                 });
                 return;
             }
-            string text = array[0];
-            string text2 = array[1];
-            int num = -1;
-            int.TryParse(array[2], out num);
+            string chatText = messageParts[0];
+            string talkingHeroCategory = messageParts[1];
+            int talkingHeroID = -1;
+            int.TryParse(messageParts[2], out talkingHeroID);
             if (this.Session.UserID == playerID)
             {
                 this.AddChatLine(string.Concat(new string[]
@@ -162,7 +162,7 @@ public class ChatManager : MonoBehaviour
 					"#BBBBBB#",
 					this.gameNetManager.GetPlayerName(playerID),
 					" > ",
-					text,
+					chatText,
 					"#REVERT#"
 				}));
             }
@@ -173,13 +173,13 @@ public class ChatManager : MonoBehaviour
 					"#FFFFFF#",
 					this.gameNetManager.GetPlayerName(playerID),
 					" > ",
-					text,
+					chatText,
 					"#REVERT#"
 				}));
             }
-            if (num >= 0)
+            if (talkingHeroID >= 0)
             {
-                this.DisplayHeroBubble(text, text2, num, playerID);
+                this.DisplayHeroBubble(chatText, talkingHeroCategory, talkingHeroID, playerID);
             }
             this.audioEventService.Play2DEvent("Master/GUI/Chat");
         }

@@ -86,8 +86,8 @@ public class ConstructionModeSelectionPane : GuiPanel
 		List<AgeTransform> children = this.constructionOptionsContainer.GetChildren();
 		if (children.Count > 0 && this.currentModuleIndex >= 0)
 		{
-			AgeControlToggle component = children[this.currentModuleIndex].GetComponent<AgeControlToggle>();
-			this.checkedModuleNames.Add(component.OnSwitchData);
+			AgeControlToggle moduleToggle = children[this.currentModuleIndex].GetComponent<AgeControlToggle>();
+			this.checkedModuleNames.Add(moduleToggle.OnSwitchData);
 			children[this.currentModuleIndex].GetComponent<ConstructibleModuleItem>().HideNewIcon();
 			this.RefreshNewIconInCategoryItems();
 		}
@@ -115,39 +115,39 @@ public class ConstructionModeSelectionPane : GuiPanel
 		}
 		else
 		{
-			List<BluePrintConfig> list = new List<BluePrintConfig>();
-			list.Add(null);
+			List<BluePrintConfig> destructionEntries = new List<BluePrintConfig>();
+			destructionEntries.Add(null);
 			this.moduleInitialAngle = 0f;
 			this.constructionOptionsContainer.ReserveChildren(1, this.destructionOptionPrefab, "Module");
-			this.constructionOptionsContainer.RefreshChildrenIList<BluePrintConfig>(list, new AgeTransform.RefreshTableItem<BluePrintConfig>(this.SetupModuleItem), true, false);
+			this.constructionOptionsContainer.RefreshChildrenIList<BluePrintConfig>(destructionEntries, new AgeTransform.RefreshTableItem<BluePrintConfig>(this.SetupModuleItem), true, false);
 		}
 	}
 
 	private void SetupModuleItem(AgeTransform tableItem, BluePrintConfig bpConfig, int index)
 	{
-		ConstructibleModuleItem component = tableItem.GetComponent<ConstructibleModuleItem>();
-		component.Bind(bpConfig);
-		if (component.OnSelected != null)
+		ConstructibleModuleItem moduleItem = tableItem.GetComponent<ConstructibleModuleItem>();
+		moduleItem.Bind(bpConfig);
+		if (moduleItem.OnSelected != null)
 		{
-			component.OnSelected -= this.OnModuleSelected;
+			moduleItem.OnSelected -= this.OnModuleSelected;
 		}
-		component.OnSelected += this.OnModuleSelected;
+		moduleItem.OnSelected += this.OnModuleSelected;
 		if (bpConfig != null)
 		{
-			component.RefreshContent(base.GuiService.GuiPanelHelper, !this.checkedModuleNames.Contains(component.BPConfig.Name));
+			moduleItem.RefreshContent(base.GuiService.GuiPanelHelper, !this.checkedModuleNames.Contains(moduleItem.BPConfig.Name));
 		}
 		else
 		{
-			component.RefreshDestructionItem(base.GuiService.GuiPanelHelper);
+			moduleItem.RefreshDestructionItem(base.GuiService.GuiPanelHelper);
 		}
-		float num = this.moduleInitialAngle + (float)index * this.moduleAngleSpread;
-		float num2 = 0.017453292f * (90f - num);
-		float num3 = this.constructionOptionsContainer.X + 0.5f * this.constructionOptionsContainer.Width;
-		float num4 = this.constructionOptionsContainer.Y + 0.5f * this.constructionOptionsContainer.Height;
-		float num5 = this.constructionOptionsContainer.Width * 0.5f;
-		float num6 = this.constructionOptionsContainer.Height * 0.5f;
-		tableItem.X = num3 + num5 * Mathf.Cos(num2) - 0.5f * tableItem.Width;
-		tableItem.Y = num4 - num6 * Mathf.Sin(num2) - 0.5f * tableItem.Height;
+		float angle = this.moduleInitialAngle + (float)index * this.moduleAngleSpread;
+		float angleRadians = 0.017453292f * (90f - angle);
+		float centerX = this.constructionOptionsContainer.X + 0.5f * this.constructionOptionsContainer.Width;
+		float centerY = this.constructionOptionsContainer.Y + 0.5f * this.constructionOptionsContainer.Height;
+		float radiusX = this.constructionOptionsContainer.Width * 0.5f;
+		float radiusY = this.constructionOptionsContainer.Height * 0.5f;
+		tableItem.X = centerX + radiusX * Mathf.Cos(angleRadians) - 0.5f * tableItem.Width;
+		tableItem.Y = centerY - radiusY * Mathf.Sin(angleRadians) - 0.5f * tableItem.Height;
 		AgeTooltip ageTooltip = tableItem.AgeTooltip;
 		if (ageTooltip != null)
 		{
@@ -194,16 +194,16 @@ public class ConstructionModeSelectionPane : GuiPanel
 		this.currentCategoryIndex = categoryIndex;
 		this.constructionCategoryItems[this.currentCategoryIndex].Toggle.State = true;
 		GuiElement guiElement;
-		string text;
+		string guiElementName;
 		if (this.currentCategoryIndex < this.moduleCategories.Count)
 		{
-			text = this.moduleCategories[this.currentCategoryIndex].ToString();
+			guiElementName = this.moduleCategories[this.currentCategoryIndex].ToString();
 		}
 		else
 		{
-			text = "BluePrintCategoryDestruction";
+			guiElementName = "BluePrintCategoryDestruction";
 		}
-		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(text, out guiElement))
+		if (base.GuiService.GuiPanelHelper.TryGetGuiElement(guiElementName, out guiElement))
 		{
 			this.currentCategoryLabel.Text = guiElement.Title;
 		}
@@ -265,13 +265,13 @@ public class ConstructionModeSelectionPane : GuiPanel
 			}
 			else if (this.inputService.GetControlDown(Control.RDial))
 			{
-				int distinctModuleCategory = (this.currentCategoryIndex + 1) % this.constructionCategoryItems.Length;
-				this.SelectCategoryByIndex(distinctModuleCategory);
+				int nextCategoryIndex = (this.currentCategoryIndex + 1) % this.constructionCategoryItems.Length;
+				this.SelectCategoryByIndex(nextCategoryIndex);
 			}
 			else if (this.inputService.GetControlDown(Control.LDial))
 			{
-				int distinctModuleCategory2 = (this.currentCategoryIndex + this.constructionCategoryItems.Length - 1) % this.constructionCategoryItems.Length;
-				this.SelectCategoryByIndex(distinctModuleCategory2);
+				int previousCategoryIndex = (this.currentCategoryIndex + this.constructionCategoryItems.Length - 1) % this.constructionCategoryItems.Length;
+				this.SelectCategoryByIndex(previousCategoryIndex);
 			}
 			this.thumbStickGroup.PixelOffsetLeft = this.thumbRange * this.inputService.GetAxisValue(InputAxis.RAxisX);
 			this.thumbStickGroup.PixelOffsetTop = -this.thumbRange * this.inputService.GetAxisValue(InputAxis.RAxisY);

@@ -255,20 +255,20 @@ public partial class Dungeon : SimMonoBehaviour
 
     public OffscreenMarker DisplayOffscreenMarker(Vector3 trackedPos, OffscreenMarker.OffscreenMarkerData markerData)
     {
-        GameObject obj = (GameObject)Instantiate(offscreenMarkerPfb, Vector3.zero, Quaternion.identity);
-        AddDynamicElementForScaling(obj.transform);
-        OffscreenMarker component = obj.GetComponent<OffscreenMarker>();
-        component.Init(trackedPos, markerData);
-        return component;
+        GameObject markerObject = (GameObject)Instantiate(offscreenMarkerPfb, Vector3.zero, Quaternion.identity);
+        AddDynamicElementForScaling(markerObject.transform);
+        OffscreenMarker marker = markerObject.GetComponent<OffscreenMarker>();
+        marker.Init(trackedPos, markerData);
+        return marker;
     }
 
     public OffscreenMarker DisplayOffscreenMarker(Transform trackedTfm, OffscreenMarker.OffscreenMarkerData markerData)
     {
-        GameObject obj = (GameObject)Instantiate(offscreenMarkerPfb, Vector3.zero, Quaternion.identity);
-        AddDynamicElementForScaling(obj.transform);
-        OffscreenMarker component = obj.GetComponent<OffscreenMarker>();
-        component.Init(trackedTfm, markerData);
-        return component;
+        GameObject markerObject = (GameObject)Instantiate(offscreenMarkerPfb, Vector3.zero, Quaternion.identity);
+        AddDynamicElementForScaling(markerObject.transform);
+        OffscreenMarker marker = markerObject.GetComponent<OffscreenMarker>();
+        marker.Init(trackedTfm, markerData);
+        return marker;
     }
 
     public void UpdateCrystalTfm(Transform crystalTfm)
@@ -278,27 +278,27 @@ public partial class Dungeon : SimMonoBehaviour
 
     public float GetScore()
     {
-        float num = 0f;
+        float score = 0f;
         if (Statistics != null)
         {
-            num += gameConfig.OpenedDoorScore * Statistics.GetStat(DungeonStatistics.Stat_OpenedDoors);
-            num += gameConfig.ActionOpenedDoorScore * Statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors);
-            num += gameConfig.GatheredFISScore * Statistics.GetStat(DungeonStatistics.Stat_GatheredFIS);
-            num += (float)gameConfig.KilledMobScore * Statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
-            num += (float)gameConfig.LootedDustScore * Statistics.GetStat(DungeonStatistics.Stat_LootedDust);
-            num += (float)gameConfig.LostHeroScore * Statistics.GetStat(DungeonStatistics.Stat_LostHeroes);
-            num += (float)gameConfig.LeftOverFISScore * (Player.LocalPlayer.FoodStock + Player.LocalPlayer.IndustryStock + Player.LocalPlayer.ScienceStock);
-            num *= GetSimPropertyValue(SimulationProperties.ScoreModifier);
+            score += gameConfig.OpenedDoorScore * Statistics.GetStat(DungeonStatistics.Stat_OpenedDoors);
+            score += gameConfig.ActionOpenedDoorScore * Statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors);
+            score += gameConfig.GatheredFISScore * Statistics.GetStat(DungeonStatistics.Stat_GatheredFIS);
+            score += (float)gameConfig.KilledMobScore * Statistics.GetStat(DungeonStatistics.Stat_KilledMobs);
+            score += (float)gameConfig.LootedDustScore * Statistics.GetStat(DungeonStatistics.Stat_LootedDust);
+            score += (float)gameConfig.LostHeroScore * Statistics.GetStat(DungeonStatistics.Stat_LostHeroes);
+            score += (float)gameConfig.LeftOverFISScore * (Player.LocalPlayer.FoodStock + Player.LocalPlayer.IndustryStock + Player.LocalPlayer.ScienceStock);
+            score *= GetSimPropertyValue(SimulationProperties.ScoreModifier);
         }
 
-        return num;
+        return score;
     }
 
     public void SpawnDustLoot(float dustAmount, Room spawnRoom, Vector3 position)
     {
-        GameObject obj = (GameObject)Instantiate(dustLootPfb, position, Quaternion.identity);
-        AddDynamicElementForScaling(obj.transform);
-        obj.GetComponent<MobDustLoot>().Init(dustAmount, spawnRoom);
+        GameObject dustLootObject = (GameObject)Instantiate(dustLootPfb, position, Quaternion.identity);
+        AddDynamicElementForScaling(dustLootObject.transform);
+        dustLootObject.GetComponent<MobDustLoot>().Init(dustAmount, spawnRoom);
     }
 
     private void OnLevelEndDisplay()
@@ -317,15 +317,15 @@ public partial class Dungeon : SimMonoBehaviour
             return;
         }
 
-        List<Room> list = new List<Room>(dustPoweredRooms);
-        int num = Mathf.Min(maxPowerPulseVFXCount - RoomPowerVFX.VFXCount, list.Count);
-        for (int i = 0; i < num; i++)
+        List<Room> poweredRooms = new List<Room>(dustPoweredRooms);
+        int pulseCount = Mathf.Min(maxPowerPulseVFXCount - RoomPowerVFX.VFXCount, poweredRooms.Count);
+        for (int i = 0; i < pulseCount; i++)
         {
             GameObjectPoolManager gameObjectPoolManager = SingletonManager.Get<GameObjectPoolManager>();
-            GameObject gameObject = gameObjectPoolManager.Instantiate(powerPulseVFXPfb, StartRoom.CrystalModuleSlots.GetRandom().transform.position, Quaternion.identity);
-            AddDynamicElementForScaling(gameObject.transform);
-            RoomPowerVFX component = gameObject.GetComponent<RoomPowerVFX>();
-            Room room = list.PullRandom();
+            GameObject pulseObject = gameObjectPoolManager.Instantiate(powerPulseVFXPfb, StartRoom.CrystalModuleSlots.GetRandom().transform.position, Quaternion.identity);
+            AddDynamicElementForScaling(pulseObject.transform);
+            RoomPowerVFX powerVFX = pulseObject.GetComponent<RoomPowerVFX>();
+            Room room = poweredRooms.PullRandom();
             Vector3 position;
             if (room.MajorModuleSlot != null)
             {
@@ -340,7 +340,7 @@ public partial class Dungeon : SimMonoBehaviour
                 position = room.CenterPosition;
             }
 
-            component.Init(position);
+            powerVFX.Init(position);
         }
     }
 
@@ -411,16 +411,16 @@ public partial class Dungeon : SimMonoBehaviour
         List<Hero> levelWinningHeroes = Hero.GetLevelWinningHeroes();
         if (levelWinningHeroes.Count >= 3)
         {
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
+            bool hasNative = false;
+            bool hasGuard = false;
+            bool hasPrisoner = false;
             for (int i = 0; i < levelWinningHeroes.Count; i++)
             {
                 HeroConfig.HeroFaction faction = levelWinningHeroes[i].Config.Faction;
-                flag |= faction == HeroConfig.HeroFaction.Native;
-                flag2 |= faction == HeroConfig.HeroFaction.Guard;
-                flag3 |= faction == HeroConfig.HeroFaction.Prisoner;
-                if (flag && flag2 && flag3)
+                hasNative |= faction == HeroConfig.HeroFaction.Native;
+                hasGuard |= faction == HeroConfig.HeroFaction.Guard;
+                hasPrisoner |= faction == HeroConfig.HeroFaction.Prisoner;
+                if (hasNative && hasGuard && hasPrisoner)
                 {
                     achievementManager.IncrementStatistic(StatisticName.EVERY_FACTION_VICTORY);
                     break;
@@ -475,8 +475,8 @@ public partial class Dungeon : SimMonoBehaviour
     {
         base.Update();
         CheckInputs();
-        bool flag = hostPlayerID != 0L;
-        if (IsStarted && flag)
+        bool hasHostPlayer = hostPlayerID != 0L;
+        if (IsStarted && hasHostPlayer)
         {
             float realtimeSinceStartup = Time.realtimeSinceStartup;
             while (realtimeSinceStartup > nextHeartbeatTime)

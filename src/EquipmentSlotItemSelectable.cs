@@ -30,11 +30,11 @@ public class EquipmentSlotItemSelectable : ItemHolderSelectable
 		{
 			return;
 		}
-		bool flag = false;
+		bool handled = false;
 		if (InventoryListPanel.SelectedGuiItem != null && InventoryListPanel.SelectedGuiItem.GetItem() != null)
 		{
 			base.Confirm(confirmedControl);
-			flag = true;
+			handled = true;
 		}
 		else if (item != null)
 		{
@@ -46,15 +46,15 @@ public class EquipmentSlotItemSelectable : ItemHolderSelectable
 			if (this.heroesEquipmentPadPanel.IsVisible)
 			{
 				this.heroesEquipmentPadPanel.OnItemConfirmed(this.SlotPanel);
-				flag = true;
+				handled = true;
 			}
 			else if (this.merchantPadPanel.IsVisible)
 			{
 				this.merchantPadPanel.OnItemConfirmed(this.SlotPanel);
-				flag = true;
+				handled = true;
 			}
 		}
-		if (flag && this.selectable.IsRegistered)
+		if (handled && this.selectable.IsRegistered)
 		{
 			this.selectableManager.Select(this.selectable, false);
 		}

@@ -26,16 +26,16 @@ public class GUIComparingLabel : AgePrimitiveLabel
 
     public void SetText(string text)
     {
-        float num;
-        if (float.TryParse(text, out num))
+        float parsedValue;
+        if (float.TryParse(text, out parsedValue))
         {
-            if (num == 0f)
+            if (parsedValue == 0f)
             {
                 text = string.Empty;
             }
-            else if (num > 0f)
+            else if (parsedValue > 0f)
             {
-                text = "+" + num;
+                text = "+" + parsedValue;
                 this.TintColor = (this.reverseColor ? Color.red : Color.green);
             }
             else

@@ -40,8 +40,8 @@ public class GameOverPanel : GuiPanel
 		mobCountLabel.Text = statistics.GetStat(DungeonStatistics.Stat_KilledMobs).ToString();
 		doorCountLabel.Text = AgeLocalizer.Instance.LocalizeString("%TurnCount").Replace("$Turn", (statistics.GetStat(DungeonStatistics.Stat_OpenedDoors) + statistics.GetStat(DungeonStatistics.Stat_ActionOpenedDoors)).ToString());
 		DynamicTextureLoader[] componentsInChildren = GetComponentsInChildren<DynamicTextureLoader>();
-		DynamicTextureLoader[] array = componentsInChildren;
-		foreach (DynamicTextureLoader dynamicTextureLoader in array)
+		DynamicTextureLoader[] textureLoaders = componentsInChildren;
+		foreach (DynamicTextureLoader dynamicTextureLoader in textureLoaders)
 		{
 			dynamicTextureLoader.Load(null, false);
 		}

@@ -73,52 +73,52 @@ public class GuiSkillTooltip : GuiPanelFeature
 
 	private List<string> GetEffectListFromSim(SimulationObject skillSimObj, SimulationDescriptor simDesc, string forcedPath = null)
 	{
-		List<string> list = new List<string>();
-		Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
+		List<string> effects = new List<string>();
+		Dictionary<StaticString, float> modifierValues = new Dictionary<StaticString, float>();
 		using (IEnumerator<SimulationModifierDescriptor> enumerator = ((IEnumerable<SimulationModifierDescriptor>)simDesc.SimulationModifierDescriptors).GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				SimulationModifierDescriptor simulationModifierDescriptor = enumerator.Current;
-				float num = simulationModifierDescriptor.ComputeValue(skillSimObj, skillSimObj, SimulationPropertyRefreshContext.GetContext(-1));
+				float modifierValue = simulationModifierDescriptor.ComputeValue(skillSimObj, skillSimObj, SimulationPropertyRefreshContext.GetContext(-1));
 				if (simulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.MultiplyByPercentage)
 				{
-					num = GenericUtilities.RoundHalfAwayFromZero(100f * num);
+					modifierValue = GenericUtilities.RoundHalfAwayFromZero(100f * modifierValue);
 				}
-                string text = simulationModifierDescriptor.TargetPropertyName + "_" + simulationModifierDescriptor.Path;
-				if (dictionary.ContainsKey(text))
+                string modifierKey = simulationModifierDescriptor.TargetPropertyName + "_" + simulationModifierDescriptor.Path;
+				if (modifierValues.ContainsKey(modifierKey))
 				{
-					Diagnostics.LogError("Tooltip value already present: key=" + text + ", value=" + num, new object[0]);
+					Diagnostics.LogError("Tooltip value already present: key=" + modifierKey + ", value=" + modifierValue, new object[0]);
 				}
 				else
 				{
-					dictionary.Add(text, num);
+					modifierValues.Add(modifierKey, modifierValue);
 				}
 			}
 		}
-        foreach (SimulationModifierDescriptor current in simDesc.SimulationModifierDescriptors)
+        foreach (SimulationModifierDescriptor modifierDescriptor in simDesc.SimulationModifierDescriptors)
         {
-            string text2 = AgeLocalizer.Instance.LocalizeStringDefaults("%Skill_Effect_" + current.TargetPropertyName + "_" + current.Operation);
-            if (string.IsNullOrEmpty(text2))
+            string modEffect = AgeLocalizer.Instance.LocalizeStringDefaults("%Skill_Effect_" + modifierDescriptor.TargetPropertyName + "_" + modifierDescriptor.Operation);
+            if (string.IsNullOrEmpty(modEffect))
             {
                 continue;
             }
-            string text3 = AgeLocalizer.Instance.LocalizeString("%Skill_Effect_On_" + (forcedPath ?? current.Path.ToString()));
-            text3 = text3.Replace("$ModEffect", text2);
-            while (text3.Contains("$Value_"))
+            string effectText = AgeLocalizer.Instance.LocalizeString("%Skill_Effect_On_" + (forcedPath ?? modifierDescriptor.Path.ToString()));
+            effectText = effectText.Replace("$ModEffect", modEffect);
+            while (effectText.Contains("$Value_"))
             {
-                int num2 = text3.IndexOf("$Value_");
-                int num3 = text3.IndexOf(' ', num2);
-                if (num3 == -1)
+                int tokenStart = effectText.IndexOf("$Value_");
+                int tokenEnd = effectText.IndexOf(' ', tokenStart);
+                if (tokenEnd == -1)
                 {
-                    num3 = text3.IndexOf(')', num2);
+                    tokenEnd = effectText.IndexOf(')', tokenStart);
                 }
-                string text4 = (num3 <= -1) ? text3.Substring(num2) : text3.Substring(num2, num3 - num2);
-                string key = text4.Replace("$Value_", string.Empty) + "_" + current.Path;
-                if (dictionary.ContainsKey(key))
+                string valueToken = (tokenEnd <= -1) ? effectText.Substring(tokenStart) : effectText.Substring(tokenStart, tokenEnd - tokenStart);
+                string key = valueToken.Replace("$Value_", string.Empty) + "_" + modifierDescriptor.Path;
+                if (modifierValues.ContainsKey(key))
                 {
-                    float num4 = dictionary[key];
-                    text3 = text3.Replace(text4, num4.ToString());
+                    float tokenValue = modifierValues[key];
+                    effectText = effectText.Replace(valueToken, tokenValue.ToString());
                 }
                 else
                 {
@@ -126,36 +126,36 @@ public class GuiSkillTooltip : GuiPanelFeature
                     break;
                 }
             }
-            string text5 = current.TargetPropertyName + "_" + current.Path;
-            if (dictionary.ContainsKey(text5))
+            string effectKey = modifierDescriptor.TargetPropertyName + "_" + modifierDescriptor.Path;
+            if (modifierValues.ContainsKey(effectKey))
             {
-                float num5 = dictionary[text5];
-                string text6 = num5.ToString();
-                SimulationModifierDescriptor.ModifierOperation operation = current.Operation;
+                float effectValue = modifierValues[effectKey];
+                string valueText = effectValue.ToString();
+                SimulationModifierDescriptor.ModifierOperation operation = modifierDescriptor.Operation;
                 if (operation != SimulationModifierDescriptor.ModifierOperation.Additive)
                 {
                     if (operation == SimulationModifierDescriptor.ModifierOperation.MultiplyByPercentage)
                     {
-                        text6 = ((num5 <= 0f) ? string.Empty : "+") + text6;
+                        valueText = ((effectValue <= 0f) ? string.Empty : "+") + valueText;
                     }
                 }
                 else
                 {
-                    text6 = ((num5 <= 0f) ? string.Empty : "+") + text6;
+                    valueText = ((effectValue <= 0f) ? string.Empty : "+") + valueText;
                 }
-                text3 = text3.Replace("$Value", text6);
+                effectText = effectText.Replace("$Value", valueText);
             }
             else
             {
-                Diagnostics.LogError("GuiSkillTooltip.GetEffectListFromSim: unable to find value for key \"" + text5 + "\"", new object[0]);
+                Diagnostics.LogError("GuiSkillTooltip.GetEffectListFromSim: unable to find value for key \"" + effectKey + "\"", new object[0]);
             }
-            list.Add(text3);
+            effects.Add(effectText);
         }
         if (!string.IsNullOrEmpty(this.skillContext.Config.AdditionalLocalizationKey))
         {
-            list.Add(AgeTooltip.ParseEffectString(this.skillContext.Config.AdditionalLocalizationKey, skillSimObj));
+            effects.Add(AgeTooltip.ParseEffectString(this.skillContext.Config.AdditionalLocalizationKey, skillSimObj));
         }
-		return list;
+		return effects;
 	}
 
 	private void RefreshTitle(GuiElement guiElement)
@@ -172,19 +172,19 @@ public class GuiSkillTooltip : GuiPanelFeature
 
 	private void RefreshEffectsList()
 	{
-		List<string> list = new List<string>();
+		List<string> effects = new List<string>();
 		SimulationObject simObj = this.skillContext.GetSimObj();
 		if (this.skillContext.OwnerSimDesc != null)
 		{
-			list.AddRange(this.GetEffectListFromSim(simObj, this.skillContext.OwnerSimDesc, null));
+			effects.AddRange(this.GetEffectListFromSim(simObj, this.skillContext.OwnerSimDesc, null));
 		}
 		if (this.skillContext.TargetSimDesc != null)
 		{
-			list.AddRange(this.GetEffectListFromSim(simObj, this.skillContext.TargetSimDesc, "Target"));
+			effects.AddRange(this.GetEffectListFromSim(simObj, this.skillContext.TargetSimDesc, "Target"));
 		}
 		this.effectsContainer.Height = 0f;
-		this.effectsContainer.ReserveChildren(list.Count, this.effectPrefab, "Effect");
-		this.effectsContainer.RefreshChildrenIList<string>(list, new AgeTransform.RefreshTableItem<string>(this.RefreshEffect), true, false);
+		this.effectsContainer.ReserveChildren(effects.Count, this.effectPrefab, "Effect");
+		this.effectsContainer.RefreshChildrenIList<string>(effects, new AgeTransform.RefreshTableItem<string>(this.RefreshEffect), true, false);
 		this.effectsContainer.Height = this.effectsContainer.Height - this.effectsContainer.VerticalSpacing + (float)this.effectsContainer.VerticalMargin;
 		this.effectsContainer.Y = this.AgeTransform.Height;
 		this.AgeTransform.Height += this.effectsContainer.Height + this.AgeTransform.VerticalSpacing;
@@ -229,8 +229,8 @@ public class GuiSkillTooltip : GuiPanelFeature
 	}
 	private void RefreshEffect(AgeTransform tableItem, string effectDescription, int index)
 	{
-		SkillEffectItem component = tableItem.GetComponent<SkillEffectItem>();
-		component.RefreshContent(effectDescription);
+		SkillEffectItem effectItem = tableItem.GetComponent<SkillEffectItem>();
+		effectItem.RefreshContent(effectDescription);
 		tableItem.Y = this.effectsContainer.Height;
 		this.effectsContainer.Height += tableItem.Height + this.effectsContainer.VerticalSpacing;
 	}

@@ -960,10 +960,10 @@ public class LightManager : MonoBehaviour, ILightManagerService {
                     int y = currentY * 2 + v;
                     for (int h = 1; h >= 0; h--) {
                         int x = currentX * 2 + h;
-                        var elem2 = lightAndIndexUpdateStackElems[queueCount];
-                        elem2.Level = currentLevel + 1;
-                        elem2.StartX = x;
-                        elem2.StartY = y;
+                        var childElem = lightAndIndexUpdateStackElems[queueCount];
+                        childElem.Level = currentLevel + 1;
+                        childElem.StartX = x;
+                        childElem.StartY = y;
                         ++queueCount;
                     }
                 }
@@ -1173,12 +1173,12 @@ public class LightManager : MonoBehaviour, ILightManagerService {
         int startIndex = x * PixelToEncodeLightAndBlockerIndex + y * (lightAndBlockerLookupSize * PixelToEncodeLightAndBlockerIndex);
         for (int i = 0; i < PixelToEncodeLightWithoutShadowIndex; i++) {
             var fourByte = i * 4;
-            var count2 = lightAndBlockerIndexBuffer.LightWithoutShadowCount;
+            var indexCount = lightAndBlockerIndexBuffer.LightWithoutShadowCount;
             Color32 cToSet = new Color32(
-                    count2 > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 0] : (byte)0,
-                    count2 > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 1] : (byte)0,
-                    count2 > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 2] : (byte)0,
-                    count2 > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 3] : (byte)0);
+                    indexCount > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 0] : (byte)0,
+                    indexCount > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 1] : (byte)0,
+                    indexCount > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 2] : (byte)0,
+                    indexCount > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.LightWithoutShadowIndexBuffer[fourByte + 3] : (byte)0);
             if (count > 1) {
                 for (int v = 0; v < count; v++) {
                     for (int h = 0; h < count; h++) {
@@ -1191,12 +1191,12 @@ public class LightManager : MonoBehaviour, ILightManagerService {
         }
         for (int i = 0; i < PixelToEncodeLightWithShadowIndex; i++) {
             var fourByte = i * 4;
-            var count2 = lightAndBlockerIndexBuffer.LightWithShadowCount;
+            var indexCount = lightAndBlockerIndexBuffer.LightWithShadowCount;
             Color32 cToSet = new Color32(
-                    count2 > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 0] : (byte)0,
-                    count2 > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 1] : (byte)0,
-                    count2 > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 2] : (byte)0,
-                    count2 > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 3] : (byte)0);
+                    indexCount > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 0] : (byte)0,
+                    indexCount > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 1] : (byte)0,
+                    indexCount > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 2] : (byte)0,
+                    indexCount > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.LightWithShadowIndexBuffer[fourByte + 3] : (byte)0);
             if (count > 1) {
                 for (int v = 0; v < count; v++) {
                     for (int h = 0; h < count; h++) {
@@ -1209,12 +1209,12 @@ public class LightManager : MonoBehaviour, ILightManagerService {
         }
         for (int i = 0; i < PixelToEncodeBlockerIndex; i++) {
             var fourByte = i * 4;
-            var count2 = lightAndBlockerIndexBuffer.BlockerIndexCount;
+            var indexCount = lightAndBlockerIndexBuffer.BlockerIndexCount;
             Color32 cToSet = new Color32(
-                    count2 > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 0] : (byte)0,
-                    count2 > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 1] : (byte)0,
-                    count2 > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 2] : (byte)0,
-                    count2 > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 3] : (byte)0);
+                    indexCount > fourByte + 0 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 0] : (byte)0,
+                    indexCount > fourByte + 1 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 1] : (byte)0,
+                    indexCount > fourByte + 2 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 2] : (byte)0,
+                    indexCount > fourByte + 3 ? (byte)lightAndBlockerIndexBuffer.BlockerIndexBuffer[fourByte + 3] : (byte)0);
             if (count > 1) {
                 for (int v = 0; v < count; v++) {
                     for (int h = 0; h < count; h++) {

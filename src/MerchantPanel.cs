@@ -90,7 +90,7 @@ public class MerchantPanel : InventoryPanel
 
     public override void Bind(params object[] parameters)
     {
-        EquipmentSlot[] array = null;
+        EquipmentSlot[] restrictedSlots = null;
         if (parameters.Length >= 1)
         {
             if (parameters[0] is NPCMerchant)
@@ -99,13 +99,13 @@ public class MerchantPanel : InventoryPanel
             }
             if (parameters.Length >= 2 && parameters[1] is EquipmentSlot[])
             {
-                array = (parameters[1] as EquipmentSlot[]);
+                restrictedSlots = (parameters[1] as EquipmentSlot[]);
             }
         }
         base.Bind(new Inventory[]
         {
             this.Merchant.CurrentInventory
-        }, array);
+        }, restrictedSlots);
     }
 
     public override void Unbind()
@@ -283,42 +283,42 @@ public class MerchantPanel : InventoryPanel
         {
             return;
         }
-        string text = string.Empty;
+        string dialogText = string.Empty;
         if (this.IsBuying)
         {
             if (InventoryListPanel.SelectedGuiItem != null && InventoryListPanel.SelectedGuiItem.GetItem() != null)
             {
                 if (InventoryListPanel.SelectedGuiItem.GetItem().CanBuy(this.Merchant))
                 {
-                    text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseItemSelected);
+                    dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseItemSelected);
                 }
                 else
                 {
-                    text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseNotEnoughResource + this.Merchant.CurrencyCfg.Name);
+                    dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseNotEnoughResource + this.Merchant.CurrencyCfg.Name);
                 }
             }
             else if (this.DealDone)
             {
-                text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseDone);
+                dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseDone);
             }
             else
             {
-                text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseIntroduction);
+                dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_PurchaseIntroduction);
             }
         }
         else if (InventoryListPanel.SelectedGuiItem != null)
         {
-            text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleItemSelected);
+            dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleItemSelected);
         }
         else if (this.DealDone)
         {
-            text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleDone);
+            dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleDone);
         }
         else
         {
-            text = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleIntroduction);
+            dialogText = this.Merchant.GetDialogLocalizedTextByName(NPCMerchantConfig.NPCDialog_Merchant_SaleIntroduction);
         }
-        this.MerchantDialogLabel.Text = text;
+        this.MerchantDialogLabel.Text = dialogText;
     }
 
     private void RefreshBuyItemButton()
@@ -446,14 +446,14 @@ public class MerchantPanel : InventoryPanel
         {
             return;
         }
-        int num = -1;
+        int itemIndex = -1;
         InventoryListPanel inventoryListPanel = null;
         if (this.inputService.CurrentControlScheme == ControlScheme.Gamepad)
         {
-            InventoryItemSelectable component = InventoryListPanel.SelectedGuiItem.GetComponent<InventoryItemSelectable>();
-            if (component != null)
+            InventoryItemSelectable itemSelectable = InventoryListPanel.SelectedGuiItem.GetComponent<InventoryItemSelectable>();
+            if (itemSelectable != null)
             {
-                num = component.Index;
+                itemIndex = itemSelectable.Index;
                 inventoryListPanel = InventoryListPanel.SelectedGuiItem.GetInventoryListPanel();
             }
         }
@@ -469,9 +469,9 @@ public class MerchantPanel : InventoryPanel
             item.UniqueID,
             SingletonManager.Get<GameNetworkManager>(true).GetLocalPlayerID()
         });
-        if (num >= 0 && inventoryListPanel != null)
+        if (itemIndex >= 0 && inventoryListPanel != null)
         {
-            inventoryListPanel.SelectItemAtIndex(num);
+            inventoryListPanel.SelectItemAtIndex(itemIndex);
         }
     }
 

@@ -17,25 +17,25 @@ public abstract class MovableAI : AI
 	protected override void Attack(AITarget target, bool canAttack = true)
 	{
 		Room currentRoom = base.GetCurrentRoom();
-		Room currentRoom2 = target.GetCurrentRoom();
-		if (!currentRoom2.IsFullyOpened)
+		Room targetRoom = target.GetCurrentRoom();
+		if (!targetRoom.IsFullyOpened)
 		{
 			if (this.debug)
 			{
-				Diagnostics.Log(base.name + " is waiting on target room " + currentRoom2.ToString() + " to be initialized", new object[0]);
+				Diagnostics.Log(base.name + " is waiting on target room " + targetRoom.ToString() + " to be initialized", new object[0]);
 			}
 			return;
 		}
-		float num = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
+		float attackRange = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
 		if (this.debug)
 		{
 			Diagnostics.Log("currentRoom=" + currentRoom, new object[0]);
-			Diagnostics.Log("targetRoom=" + currentRoom2, new object[0]);
+			Diagnostics.Log("targetRoom=" + targetRoom, new object[0]);
 			Diagnostics.Log("distance=" + this.dungeon.GetDistance(this.tfm.position, target.Tfm.position), new object[0]);
 		}
 		Vector3 position = target.GetPosition();
-		bool flag = this.CanAttack(true) && target.CanBeAttacked() && currentRoom2 == currentRoom && this.dungeon.GetSqrDistance(this.tfm.position, position) <= num * num;
-		if (flag)
+		bool isInRange = this.CanAttack(true) && target.CanBeAttacked() && targetRoom == currentRoom && this.dungeon.GetSqrDistance(this.tfm.position, position) <= attackRange * attackRange;
+		if (isInRange)
 		{
 			if (this.debug)
 			{
@@ -52,11 +52,11 @@ public abstract class MovableAI : AI
 			{
 				Diagnostics.Log("TARGET OUT OF RANGE: MOVE TO", new object[0]);
 			}
-			if (currentRoom2 == currentRoom)
+			if (targetRoom == currentRoom)
 			{
 				if (!this.CanAttack(false))
 				{
-					this.moverCpnt.MoveToPosition(currentRoom2.CenterPosition, null, false, 0f);
+					this.moverCpnt.MoveToPosition(targetRoom.CenterPosition, null, false, 0f);
 				}
 				else if (!target.CanBeAttacked())
 				{
@@ -83,29 +83,29 @@ public abstract class MovableAI : AI
 			}
 			else
 			{
-				this.moverCpnt.MoveToPosition(currentRoom2.CenterPosition, null, false, 0f);
+				this.moverCpnt.MoveToPosition(targetRoom.CenterPosition, null, false, 0f);
 			}
 		}
 	}
 
 	private Vector3 GetFlankingPosition(Vector3 targetPos)
 	{
-		Vector3 vector = this.lastFlankPosition;
+		Vector3 flankPosition = this.lastFlankPosition;
 		if (targetPos != this.lastFlankRefPosition)
 		{
 			if (this.flankDist < 0f)
 			{
 				this.flankAngle = RandomGenerator.RangeFloat(-this.flankMaxAngle, this.flankMaxAngle);
-				float num = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
-				this.flankDist = RandomGenerator.RangeFloat(Mathf.Min(num / 2f, this.flankMaxDist), Mathf.Min(num, this.flankMaxDist));
+				float attackRange = this.simMB.GetSimPropertyValue(SimulationProperties.AttackRange) * SingletonManager.Get<Dungeon>(true).GetTileSize().x;
+				this.flankDist = RandomGenerator.RangeFloat(Mathf.Min(attackRange / 2f, this.flankMaxDist), Mathf.Min(attackRange, this.flankMaxDist));
 			}
-			Vector3 a = this.tfm.position - targetPos;
-			Vector3 a2 = this.flankDist * (Quaternion.Euler(0f, this.flankAngle, 0f) * a.normalized);
-			vector = (Vector3)Mover.GetClosestWalkableNodeFromPosition(targetPos + a2).position;
+			Vector3 targetToSelf = this.tfm.position - targetPos;
+			Vector3 flankOffset = this.flankDist * (Quaternion.Euler(0f, this.flankAngle, 0f) * targetToSelf.normalized);
+			flankPosition = (Vector3)Mover.GetClosestWalkableNodeFromPosition(targetPos + flankOffset).position;
 			this.lastFlankRefPosition = targetPos;
-			this.lastFlankPosition = vector;
+			this.lastFlankPosition = flankPosition;
 		}
-		return vector;
+		return flankPosition;
 	}
 
 	protected override void Defend(AITarget target)

@@ -73,13 +73,13 @@ public class GuiEffectMapper : MonoBehaviour
 
 	protected virtual void RefreshEffectMapperElement(AgeTransform tableitem, EffectDescription elementDescription, int index)
 	{
-		GuiEffectItem component = tableitem.GetComponent<GuiEffectItem>();
-		component.SetContent(elementDescription);
-		component.Value.AgeTransform.X = this.HorizontalMargin;
-		component.Value.AgeTransform.Y = this.height;
-		this.height += component.Value.AgeTransform.Height;
-		float num = Mathf.Floor(component.Value.AgeTransform.Height * 0.5f);
-		if (num * 2f != component.Value.AgeTransform.Height)
+		GuiEffectItem effectItem = tableitem.GetComponent<GuiEffectItem>();
+		effectItem.SetContent(elementDescription);
+		effectItem.Value.AgeTransform.X = this.HorizontalMargin;
+		effectItem.Value.AgeTransform.Y = this.height;
+		this.height += effectItem.Value.AgeTransform.Height;
+		float halfHeight = Mathf.Floor(effectItem.Value.AgeTransform.Height * 0.5f);
+		if (halfHeight * 2f != effectItem.Value.AgeTransform.Height)
 		{
 			this.height += 1f;
 		}
@@ -154,10 +154,10 @@ public class PanelFeatureEffects_DescriptorProvider : PanelFeatureEffects
 		{
 			this.simulationEffectMapperElements.Clear();
             System.Collections.Generic.IEnumerable<SimulationDescriptor> effectDescriptors = effectProvider.GetDescriptors();
-            foreach (SimulationDescriptor current in effectDescriptors)
+            foreach (SimulationDescriptor descriptor in effectDescriptors)
             {
-                EffectDescription item = this.simulationEffectParser.Parse(current);
-                this.simulationEffectMapperElements.Add(item);
+                EffectDescription effectDescription = this.simulationEffectParser.Parse(descriptor);
+                this.simulationEffectMapperElements.Add(effectDescription);
             }
 		}
 		this.DisplayTitle = (this.simulationEffectMapperElements.Count > 0);
