@@ -34,9 +34,9 @@ public class AGEScrollableTableHelper : MonoBehaviour
 		{
 			if (row < this.upperDisplayedItemRow || row >= this.upperDisplayedItemRow + this.ViewportRowCapacity)
 			{
-				int num = this.currentSelectedItemRow - row;
-				this.ScrollView.MouseWheel(this.PadScrollValue * (float)num);
-				this.upperDisplayedItemRow -= num;
+				int rowDelta = this.currentSelectedItemRow - row;
+				this.ScrollView.MouseWheel(this.PadScrollValue * (float)rowDelta);
+				this.upperDisplayedItemRow -= rowDelta;
 			}
 			this.currentSelectedItemRow = row;
 		}

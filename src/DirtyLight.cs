@@ -42,8 +42,8 @@ public class DirtyLight : RoomLight
 		{
 			lightCpnt.intensity = (on ? lightOnIntensity : lightOffIntensity);
 			lightCpnt.range = (on ? lightOnRange : lightOffRange);
-			Renderer[] array = renderers;
-			foreach (Renderer renderer in array)
+			Renderer[] lightRenderers = renderers;
+			foreach (Renderer renderer in lightRenderers)
 			{
 				if (renderer != null)
 				{

@@ -24,11 +24,11 @@ public partial class Dungeon : SimMonoBehaviour
 		dungeonGenerationSaveData.DustStock = Mathf.Min(this.DustStock * base.GetSimPropertyValue(SimulationProperties.InitDustStockPctBonus), base.GetSimPropertyValue(SimulationProperties.InitDustStockBonusMax));
 		for (int i = 0; i < playerIDs.Length; i++)
 		{
-			ulong num = playerIDs[i];
-			Player playerByID = Player.GetPlayerByID(num, true);
+			ulong playerID = playerIDs[i];
+			Player playerByID = Player.GetPlayerByID(playerID, true);
 			dungeonGenerationSaveData.Players[i] = new PlayerSaveData
 			{
-				ID = num,
+				ID = playerID,
 				FoodStock = playerByID.FoodStock,
 				IndustryStock = playerByID.IndustryStock,
 				ScienceStock = playerByID.ScienceStock,
@@ -41,30 +41,30 @@ public partial class Dungeon : SimMonoBehaviour
 		select i).ToArray<float>();
 		dungeonGenerationSaveData.ResetResearchesCount = this.ResetResearchesCount;
 		BluePrintSaveData bluePrintSaveData = default(BluePrintSaveData);
-		List<BluePrintSaveData> list = new List<BluePrintSaveData>();
+		List<BluePrintSaveData> unlockedBluePrintSaves = new List<BluePrintSaveData>();
 		using (Dictionary<ModuleCategory, List<BluePrintConfig>>.ValueCollection.Enumerator enumerator = this.unlockedBPsByCategory.Values.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				List<BluePrintConfig> list2 = enumerator.Current;
-				foreach (BluePrintConfig bluePrintConfig in list2)
+				List<BluePrintConfig> categoryBluePrints = enumerator.Current;
+				foreach (BluePrintConfig bluePrintConfig in categoryBluePrints)
 				{
 					bluePrintSaveData.BluePrintName = bluePrintConfig.Name;
-					list.Add(bluePrintSaveData);
+					unlockedBluePrintSaves.Add(bluePrintSaveData);
 				}
 			}
 		}
-		dungeonGenerationSaveData.UnlockedBluePrints = list.ToArray();
+		dungeonGenerationSaveData.UnlockedBluePrints = unlockedBluePrintSaves.ToArray();
 		dungeonGenerationSaveData.LockedBluePrints = this.lockedBluePrints.ToArray();
 		dungeonGenerationSaveData.ResearchableBluePrints = new BluePrintSaveData[this.researchableBPByCategory.Keys.Count];
-		int num2 = 0;
-		BluePrintSaveData bluePrintSaveData2 = default(BluePrintSaveData);
-		foreach (BluePrintConfig bluePrintConfig2 in this.researchableBPByCategory.Values)
+		int researchableIndex = 0;
+		BluePrintSaveData researchableBluePrintData = default(BluePrintSaveData);
+		foreach (BluePrintConfig researchableBluePrintConfig in this.researchableBPByCategory.Values)
 		{
-			bluePrintSaveData2.BluePrintName = bluePrintConfig2.Name;
-			dungeonGenerationSaveData.ResearchableBluePrints[num2++] = bluePrintSaveData2;
+			researchableBluePrintData.BluePrintName = researchableBluePrintConfig.Name;
+			dungeonGenerationSaveData.ResearchableBluePrints[researchableIndex++] = researchableBluePrintData;
 		}
-		List<InventoryItemData> list3 = new List<InventoryItemData>();
+		List<InventoryItemData> backpackItems = new List<InventoryItemData>();
 		foreach (InventoryItem inventoryItem in this.BackpackInventory.Items)
 		{
 			InventoryItemData inventoryItemData = new InventoryItemData
@@ -73,17 +73,17 @@ public partial class Dungeon : SimMonoBehaviour
 				RarityDescName = ((!(inventoryItem.RarityCfg != null)) ? null : inventoryItem.RarityCfg.Name),
 				OwnerPlayerID = inventoryItem.OwnerPlayerID
 			};
-			list3.Add(inventoryItemData);
+			backpackItems.Add(inventoryItemData);
 		}
-		dungeonGenerationSaveData.BackpackInventoryItems = list3.ToArray();
+		dungeonGenerationSaveData.BackpackInventoryItems = backpackItems.ToArray();
 		HeroPersistentData heroPersistentData = default(HeroPersistentData);
 		HeroItemData heroItemData;
-		List<HeroItemData> list4;
-		List<HeroPersistentData> list5 = new List<HeroPersistentData>();
-		List<Hero> list6 = new List<Hero>();
-		list6.AddRange(Hero.LocalPlayerActiveRecruitedHeroes);
-		list6.AddRange(Hero.RemotePlayersActiveRecruitedHeroes);
-		foreach (Hero hero in list6)
+		List<HeroItemData> heroItems;
+		List<HeroPersistentData> heroesPersistentData = new List<HeroPersistentData>();
+		List<Hero> activeHeroes = new List<Hero>();
+		activeHeroes.AddRange(Hero.LocalPlayerActiveRecruitedHeroes);
+		activeHeroes.AddRange(Hero.RemotePlayersActiveRecruitedHeroes);
+		foreach (Hero hero in activeHeroes)
 		{
 			if (hero.WasInExitRoomAtExitTime)
 			{
@@ -97,7 +97,7 @@ public partial class Dungeon : SimMonoBehaviour
 				heroPersistentData.PermanentDescriptors = (from descriptor in hero.PermanentDescriptors
 				select descriptor.Name).ToArray<StaticString>();
 				heroPersistentData.CurrentRespawnRoomCount = hero.CurrentRespawnRoomCount;
-				list4 = new List<HeroItemData>();
+				heroItems = new List<HeroItemData>();
 				foreach (EquipmentSlot equipmentSlot in hero.EquipmentSlots)
 				{
 					if (equipmentSlot.EquippedItem != null)
@@ -106,10 +106,10 @@ public partial class Dungeon : SimMonoBehaviour
 						heroItemData.CategoryName = equipmentSlot.CategoryParameters.CategoryName;
 						heroItemData.ItemDescName = equipmentSlot.EquippedItem.ItemConfig.Name;
 						heroItemData.RarityDescName = ((!(equipmentSlot.EquippedItem.RarityCfg != null)) ? null : equipmentSlot.EquippedItem.RarityCfg.Name);
-						list4.Add(heroItemData);
+						heroItems.Add(heroItemData);
 					}
 				}
-				heroPersistentData.Items = list4.ToArray();
+				heroPersistentData.Items = heroItems.ToArray();
 				MobSaveData tamedMobData = new MobSaveData();
 				if (hero.TamedMob != null && !hero.TamedMob.Config.Immobile && hero.TamedMob.HealthCpnt.IsAlive())
 				{
@@ -119,10 +119,10 @@ public partial class Dungeon : SimMonoBehaviour
 					tamedMobData.TameKillCount = hero.TamedMob.TameKillCount;
 				}
 				heroPersistentData.TamedMobData = tamedMobData;
-				list5.Add(heroPersistentData);
+				heroesPersistentData.Add(heroPersistentData);
 			}
 		}
-		dungeonGenerationSaveData.HeroesPersistent = list5.ToArray();
+		dungeonGenerationSaveData.HeroesPersistent = heroesPersistentData.ToArray();
 		this.AssertDiscoverableHeroPoolIsInitialized();
 		dungeonGenerationSaveData.HeroConfigNamePool = this.discoverableHeroPool.ToArray();
 		if (this.LevelSelectedMobs != null)
@@ -135,20 +135,20 @@ public partial class Dungeon : SimMonoBehaviour
 		}
 		dungeonGenerationSaveData.TotalMissedDoorCount = this.TotalMissedDoorCount + Door.OpenableDoors.Count;
 		dungeonGenerationSaveData.HeroGroups = this.gameControlManager.HeroGroups;
-		StoryDialogManager service = SingletonManager.Get<StoryDialogManager>(true);
-		if (service != null)
+		StoryDialogManager storyDialogManager = SingletonManager.Get<StoryDialogManager>(true);
+		if (storyDialogManager != null)
 		{
-			dungeonGenerationSaveData.LastStoryPlayed = service.LastStoryPlayed;
+			dungeonGenerationSaveData.LastStoryPlayed = storyDialogManager.LastStoryPlayed;
 		}
-		StoryDialogConfig[] array = (from story in Databases.GetDatabase<StoryDialogConfig>(false).GetValues()
+		StoryDialogConfig[] storiesInProgress = (from story in Databases.GetDatabase<StoryDialogConfig>(false).GetValues()
 		where story.CurrentStepIndex >= 0
 		select story).ToArray<StoryDialogConfig>();
-		dungeonGenerationSaveData.StoriesInProgress = new StorySaveData[array.Length];
-		for (int k = 0; k < array.Length; k++)
+		dungeonGenerationSaveData.StoriesInProgress = new StorySaveData[storiesInProgress.Length];
+		for (int k = 0; k < storiesInProgress.Length; k++)
 		{
 			StorySaveData storySaveData = default(StorySaveData);
-			storySaveData.StoryName = (string)array[k].Name;
-			storySaveData.StepIndex = array[k].CurrentStepIndex;
+			storySaveData.StoryName = (string)storiesInProgress[k].Name;
+			storySaveData.StepIndex = storiesInProgress[k].CurrentStepIndex;
 			dungeonGenerationSaveData.StoriesInProgress[k] = storySaveData;
 		}
 		dungeonGenerationSaveData.Level = this.Level;
@@ -167,10 +167,10 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			for (int i = 0; i < levelPersistentData.Players.Length; i++)
 			{
-				ulong iD = levelPersistentData.Players[i].ID;
-				if (iD == localPlayerID)
+				ulong playerID = levelPersistentData.Players[i].ID;
+				if (playerID == localPlayerID)
 				{
-					Player playerByID = Player.GetPlayerByID(iD, true);
+					Player playerByID = Player.GetPlayerByID(playerID, true);
 					playerByID.AddFood(levelPersistentData.Players[i].FoodStock, false, true, false, false);
 					playerByID.AddIndustry(levelPersistentData.Players[i].IndustryStock, false, true, false, false);
 					playerByID.AddScience(levelPersistentData.Players[i].ScienceStock, false, true, false, false);
@@ -228,12 +228,12 @@ public partial class Dungeon : SimMonoBehaviour
 		this.TotalMissedDoorCount = levelPersistentData.TotalMissedDoorCount;
 		if (levelPersistentData.StoriesInProgress != null)
 		{
-			StoryDialogConfig[] values = Databases.GetDatabase<StoryDialogConfig>(false).GetValues();
+			StoryDialogConfig[] storyDialogConfigs = Databases.GetDatabase<StoryDialogConfig>(false).GetValues();
 			StorySaveData[] storiesInProgress = levelPersistentData.StoriesInProgress;
 			for (int j = 0; j < storiesInProgress.Length; j++)
 			{
 				StorySaveData savedStory = storiesInProgress[j];
-				StoryDialogConfig storyDialogConfig = values.FirstOrDefault((StoryDialogConfig s) => s.Name == (StaticString)savedStory.StoryName);
+				StoryDialogConfig storyDialogConfig = storyDialogConfigs.FirstOrDefault((StoryDialogConfig s) => s.Name == (StaticString)savedStory.StoryName);
 				if (storyDialogConfig != null)
 				{
 					storyDialogConfig.CurrentStepIndex = savedStory.StepIndex;
@@ -272,9 +272,9 @@ public partial class Dungeon : SimMonoBehaviour
 			{
 				hero.HealthCpnt.PermanantHealthMalus = permanantHealthMalus;
 				hero.HealthCpnt.SetHealth(healthValue, false, false);
-				foreach (HeroActiveSkillData args in activeSkills)
+				foreach (HeroActiveSkillData skillData in activeSkills)
 				{
-					hero.FilteredActiveSkills.First((ActiveSkill s) => s.Config.Name == args.SkillName).LastActivityTurn = args.LastActivityTurn;
+					hero.FilteredActiveSkills.First((ActiveSkill s) => s.Config.Name == skillData.SkillName).LastActivityTurn = skillData.LastActivityTurn;
 				}
 			}
 		}
@@ -334,10 +334,10 @@ public partial class Dungeon : SimMonoBehaviour
 	private Hero DoInstantiateSavedHero(ulong ownerPlayerID, StaticString heroConfigName, int level, int unlockLevel, bool hasOperatingBonus, int spawnRoomID, Vector3 spawnPosition, HeroItemData[] items, bool isRecruited, int floorRecruited, StaticString[] permanentDescriptors, bool isStartingHero, MobSaveData tamedMobData, int currentRespawnRoomCount, bool recruitable)
 	{
 		Room room = UniqueIDManager.Get<Room>(spawnRoomID);
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.heroPfb, spawnPosition, Quaternion.identity);
-		this.AddDynamicElementForScaling(gameObject.transform, null);
-		Hero component = gameObject.GetComponent<Hero>();
-		Dictionary<StaticString, List<ItemPersistentData>> dictionary = new Dictionary<StaticString, List<ItemPersistentData>>();
+		GameObject heroObject = (GameObject)UnityEngine.Object.Instantiate(this.heroPfb, spawnPosition, Quaternion.identity);
+		this.AddDynamicElementForScaling(heroObject.transform, null);
+		Hero hero = heroObject.GetComponent<Hero>();
+		Dictionary<StaticString, List<ItemPersistentData>> itemsByCategory = new Dictionary<StaticString, List<ItemPersistentData>>();
 		foreach (HeroItemData heroItemData in items)
 		{
 			ItemPersistentData item = new ItemPersistentData
@@ -345,20 +345,20 @@ public partial class Dungeon : SimMonoBehaviour
 				ItemDescName = heroItemData.ItemDescName,
 				RarityDescName = heroItemData.RarityDescName
 			};
-			if (!dictionary.ContainsKey(heroItemData.CategoryName))
+			if (!itemsByCategory.ContainsKey(heroItemData.CategoryName))
 			{
-				dictionary[heroItemData.CategoryName] = new List<ItemPersistentData>();
+				itemsByCategory[heroItemData.CategoryName] = new List<ItemPersistentData>();
 			}
-			dictionary[heroItemData.CategoryName].Add(item);
+			itemsByCategory[heroItemData.CategoryName].Add(item);
 		}
-		component.InitForSaveRestore(ownerPlayerID, heroConfigName, room, isRecruited, level, unlockLevel, hasOperatingBonus, dictionary, floorRecruited, permanentDescriptors, isStartingHero, currentRespawnRoomCount, recruitable);
-		if (!string.IsNullOrEmpty((string)tamedMobData.SimDescName) && component.NetSyncElement.IsOwnedByLocalPlayer())
+		hero.InitForSaveRestore(ownerPlayerID, heroConfigName, room, isRecruited, level, unlockLevel, hasOperatingBonus, itemsByCategory, floorRecruited, permanentDescriptors, isStartingHero, currentRespawnRoomCount, recruitable);
+		if (!string.IsNullOrEmpty((string)tamedMobData.SimDescName) && hero.NetSyncElement.IsOwnedByLocalPlayer())
 		{
 			this.NetSyncElement.SendRPCToAll(SingletonRPC.Dungeon_InstantiateTamedMob, new object[]
 			{
 				ownerPlayerID,
-				component.UniqueID.ID,
-				component.UniqueID.GetCategory(),
+				hero.UniqueID.ID,
+				hero.UniqueID.GetCategory(),
 				tamedMobData.SimDescName,
 				(Int2Position)tamedMobData.Position,
 				tamedMobData.ParentRoomID,
@@ -367,7 +367,7 @@ public partial class Dungeon : SimMonoBehaviour
 				tamedMobData.TameKillCount
 			});
 		}
-		return component;
+		return hero;
 	}
 
 	public SaveInfo GetCurrentAutoSaveInfo()
@@ -457,8 +457,8 @@ public partial class Dungeon : SimMonoBehaviour
         this.gameConfig = GameConfig.GetGameConfig();
         for (int i = 0; i < GameControlManager.HeroGroupCount; i++)
 		{
-			Control value = ("SelectHero" + i).ToEnum<Control>();
-			this.selectHeroControlByIndex.Add(i, value);
+			Control selectHeroControl = ("SelectHero" + i).ToEnum<Control>();
+			this.selectHeroControlByIndex.Add(i, selectHeroControl);
 		}
 		if (this.inputManager.CurrentControlScheme == ControlScheme.Xbox360)
 		{
@@ -477,8 +477,8 @@ public partial class Dungeon : SimMonoBehaviour
             return;
         }
         this.discoverableHeroPool = new List<StaticString>();
-        HeroConfig[] values = Databases.GetDatabase<HeroConfig>(false).GetValues();
-        foreach (HeroConfig config in values)
+        HeroConfig[] heroConfigs = Databases.GetDatabase<HeroConfig>(false).GetValues();
+        foreach (HeroConfig config in heroConfigs)
         {
             this.AddToDiscoverableHeroPool(config);
         }
@@ -496,25 +496,25 @@ public partial class Dungeon : SimMonoBehaviour
 			}
 			this.discoverableHeroPool.Remove(config.Name);
 		}
-		int num = UserProfile.Data.HeroesGameStats.FindIndex((HeroGameStatsData h) => h.ConfigName == config.Name);
-		if (num < 0)
+		int heroStatsIndex = UserProfile.Data.HeroesGameStats.FindIndex((HeroGameStatsData h) => h.ConfigName == config.Name);
+		if (heroStatsIndex < 0)
 		{
 			Diagnostics.LogError(config.Name + " not found in game stats!");
 			return;
 		}
 		if (hero.NetSyncElement.IsOwnedByLocalPlayer())
 		{
-			HeroGameStatsData value = UserProfile.Data.HeroesGameStats[num];
-			if (value.Status == HeroStatus.Undiscovered)
+			HeroGameStatsData heroGameStats = UserProfile.Data.HeroesGameStats[heroStatsIndex];
+			if (heroGameStats.Status == HeroStatus.Undiscovered)
 			{
-				Diagnostics.Log(value.ConfigName + " discovered!");
-				value.Status = HeroStatus.Discovered;
-				UserProfile.Data.HeroesGameStats[num] = value;
+				Diagnostics.Log(heroGameStats.ConfigName + " discovered!");
+				heroGameStats.Status = HeroStatus.Discovered;
+				UserProfile.Data.HeroesGameStats[heroStatsIndex] = heroGameStats;
 				UserProfile.SaveToFile();
 			}
 
 
-            if (value.Status != HeroStatus.Unlocked)
+            if (heroGameStats.Status != HeroStatus.Unlocked)
             {
                 if (!config.IsHidden() && hero.UnlockLevel == 0)
                 {
@@ -539,13 +539,13 @@ public partial class Dungeon : SimMonoBehaviour
 	private void IncrementHeroStat(Hero hero, int recruitCountInc = 0, int deathCountInc = 0, int victoryCountInc = 0)
 	{
 		HeroConfig config = hero.Config;
-		int num = UserProfile.Data.HeroesGameStats.FindIndex((HeroGameStatsData h) => h.ConfigName == config.Name);
-		if (num < 0)
+		int heroStatsIndex = UserProfile.Data.HeroesGameStats.FindIndex((HeroGameStatsData h) => h.ConfigName == config.Name);
+		if (heroStatsIndex < 0)
 		{
 			Diagnostics.LogError("No game stats for " + config.Name + "!");
 			return;
 		}
-		HeroGameStatsData heroGameStatsData = UserProfile.Data.HeroesGameStats[num];
+		HeroGameStatsData heroGameStatsData = UserProfile.Data.HeroesGameStats[heroStatsIndex];
 		if (heroGameStatsData.Status != HeroStatus.Discovered && heroGameStatsData.Status != HeroStatus.Unlocked && !config.IsHidden())
 		{
 			Diagnostics.LogError(config.Name + " not discovered (" + heroGameStatsData.Status + ")!");
@@ -554,7 +554,7 @@ public partial class Dungeon : SimMonoBehaviour
 		heroGameStatsData.RecruitCount += recruitCountInc;
 		heroGameStatsData.DeathCount += deathCountInc;
 		heroGameStatsData.VictoryCount += victoryCountInc;
-		UserProfile.Data.HeroesGameStats[num] = heroGameStatsData;
+		UserProfile.Data.HeroesGameStats[heroStatsIndex] = heroGameStatsData;
 		UserProfile.SaveToFile();
 	}
 	public List<StaticString> GetUnlockedHeroes()
@@ -563,35 +563,35 @@ public partial class Dungeon : SimMonoBehaviour
 		{
 			this.steamDLCController = SingletonManager.Get<DLCController>(true);
 		}
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> unlockedHeroes = new List<StaticString>();
 		for (int i = 0; i < UserProfile.Data.HeroesGameStats.Count; i++)
 		{
 			HeroGameStatsData heroGameStatsData = UserProfile.Data.HeroesGameStats[i];
-			HeroConfig value = Databases.GetDatabase<HeroConfig>(false).GetValue(heroGameStatsData.ConfigName);
-			if (value != null)
+			HeroConfig heroConfig = Databases.GetDatabase<HeroConfig>(false).GetValue(heroGameStatsData.ConfigName);
+			if (heroConfig != null)
 			{
-				if (heroGameStatsData.Status == HeroStatus.Unlocked || value.IsHidden())
+				if (heroGameStatsData.Status == HeroStatus.Unlocked || heroConfig.IsHidden())
 				{
 					if (this.steamDLCController.IsObjectAvailable(DLCObjectType.Hero, heroGameStatsData.ConfigName))
 					{
-						list.Add(heroGameStatsData.ConfigName);
+						unlockedHeroes.Add(heroGameStatsData.ConfigName);
 					}
 				}
 			}
 		}
-		return list;
+		return unlockedHeroes;
 	}
 	private void RPC_EnqueueEventNotification(StaticString eventType, string eventTitle, string[] replaceTargets, string[] replaceContents)
 	{
-		string text = AgeLocalizer.Instance.LocalizeString(eventTitle);
+		string message = AgeLocalizer.Instance.LocalizeString(eventTitle);
 		if (replaceTargets != null && replaceContents != null)
 		{
 			for (int i = 0; i < replaceTargets.Length; i++)
 			{
-				text = text.Replace(replaceTargets[i], replaceContents[i]);
+				message = message.Replace(replaceTargets[i], replaceContents[i]);
 			}
 		}
-		this.EnqueueEventNotification(eventType, text);
+		this.EnqueueEventNotification(eventType, message);
 	}
 	public void EnqueueEventNotification(RoomEvent roomEvent)
 	{

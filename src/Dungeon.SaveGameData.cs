@@ -14,9 +14,9 @@ public partial class Dungeon : SimMonoBehaviour
     Diagnostics.Log("Saving game...");
     GameSaveData serializedObjectData = new GameSaveData();
     Diagnostics.Log("Saving dungeon generator seed");
-    DungeonGenerator2 service = SingletonManager.Get<DungeonGenerator2>(true);
-    serializedObjectData.DungeonGeneratorRandomSeed = service.RandomSeed;
-    serializedObjectData.DungeonPostGenerationRandomSeed = service.PostGenerationSeed;
+    DungeonGenerator2 dungeonGenerator = SingletonManager.Get<DungeonGenerator2>(true);
+    serializedObjectData.DungeonGeneratorRandomSeed = dungeonGenerator.RandomSeed;
+    serializedObjectData.DungeonPostGenerationRandomSeed = dungeonGenerator.PostGenerationSeed;
     Diagnostics.Log("Saving level data");
     serializedObjectData.Level = this.Level;
     serializedObjectData.GameDifficulty = this.Difficulty;
@@ -33,11 +33,11 @@ public partial class Dungeon : SimMonoBehaviour
     serializedObjectData.StatisticsValues = Enumerable.ToArray<float>((IEnumerable<float>) Statistics.Statistics.Values);
     Diagnostics.Log("Saving FIDS");
     serializedObjectData.DustStock = this.DustStock;
-    ulong[] hashSet = Player.GetPlayerIDs();
-    serializedObjectData.Players = new PlayerSaveData[hashSet.Length];
-    for (int index = 0; index < hashSet.Length; ++index)
+    ulong[] playerIDs = Player.GetPlayerIDs();
+    serializedObjectData.Players = new PlayerSaveData[playerIDs.Length];
+    for (int index = 0; index < playerIDs.Length; ++index)
     {
-      ulong playerID = hashSet[index];
+      ulong playerID = playerIDs[index];
       Player playerById = Player.GetPlayerByID(playerID, true);
       serializedObjectData.Players[index] = new PlayerSaveData()
       {
@@ -62,16 +62,16 @@ public partial class Dungeon : SimMonoBehaviour
     serializedObjectData.UnlockedBluePrints = bluePrintSaveDataList.ToArray();
     serializedObjectData.LockedBluePrints = this.lockedBluePrints.ToArray();
     serializedObjectData.ResearchableBluePrints = new BluePrintSaveData[this.researchableBPByCategory.Keys.Count];
-    int index1 = 0;
+    int researchableIndex = 0;
     foreach (BluePrintConfig bluePrintConfig in this.researchableBPByCategory.Values)
     {
       BluePrintSaveData bluePrintSaveData = new BluePrintSaveData();
       bluePrintSaveData.BluePrintName = bluePrintConfig.Name;
-      serializedObjectData.ResearchableBluePrints[index1++] = bluePrintSaveData;
+      serializedObjectData.ResearchableBluePrints[researchableIndex++] = bluePrintSaveData;
     }
     Diagnostics.Log("Saving shared inventory");
     serializedObjectData.GeneralInventoryItems = new InventoryItemData[SharedInventory.Items.Count];
-    int index2 = 0;
+    int inventoryItemIndex = 0;
     InventoryItemData itemData;
     foreach (InventoryItem inventoryItem in (IEnumerable<InventoryItem>) SharedInventory.Items)
     {
@@ -80,11 +80,11 @@ public partial class Dungeon : SimMonoBehaviour
         ItemDescName = inventoryItem.ItemConfig.Name,
         RarityDescName = inventoryItem.RarityCfg == null ? (StaticString) null : inventoryItem.RarityCfg.Name
       };
-      serializedObjectData.GeneralInventoryItems[index2++] = itemData;
+      serializedObjectData.GeneralInventoryItems[inventoryItemIndex++] = itemData;
     }
     Diagnostics.Log("Saving Backpack");
     serializedObjectData.BackpackInventoryItems = new InventoryItemData[BackpackInventory.Items.Count];
-    index2 = 0;
+    inventoryItemIndex = 0;
     foreach (InventoryItem inventoryItem in (IEnumerable<InventoryItem>) BackpackInventory.Items)
     {
       itemData = new InventoryItemData()
@@ -93,7 +93,7 @@ public partial class Dungeon : SimMonoBehaviour
         RarityDescName = inventoryItem.RarityCfg == null ? (StaticString) null : inventoryItem.RarityCfg.Name,
         OwnerPlayerID = inventoryItem.OwnerPlayerID
       };
-      serializedObjectData.BackpackInventoryItems[index2++] = itemData;
+      serializedObjectData.BackpackInventoryItems[inventoryItemIndex++] = itemData;
     }
     Diagnostics.Log("Saving camera position");
     serializedObjectData.CameraSupportPosition = Cyrotor.Unity.Framework.Services.GetService<IGameCameraService>().GetCamSupportPosition();
@@ -102,9 +102,9 @@ public partial class Dungeon : SimMonoBehaviour
     Diagnostics.Log("Saving rooms cleaned from module slots");
     serializedObjectData.RoomsCleanedFromModuleSlotsIDs = Room.CleanedFromModuleSlotsIDs.ToArray();
     Diagnostics.Log("Saving rooms");
-    Room[] componentsInChildren1 = this.staticContainer.GetComponentsInChildren<Room>();
+    Room[] rooms = this.staticContainer.GetComponentsInChildren<Room>();
     List<RoomPowerData> roomPowerDataList = new List<RoomPowerData>();
-    foreach (Room room in componentsInChildren1)
+    foreach (Room room in rooms)
     {
       if (!room.IsStartRoom)
       {
@@ -124,10 +124,10 @@ public partial class Dungeon : SimMonoBehaviour
     serializedObjectData.PoweredRooms = roomPowerDataList.ToArray();
     Diagnostics.Log("Saving heroes");
     serializedObjectData.HeroGroups = this.gameControlManager.HeroGroups;
-    Hero[] componentsInChildren2 = this.dynamicContainer.GetComponentsInChildren<Hero>();
-    componentsInChildren2 = Enumerable.ToArray<Hero>(Enumerable.OrderBy<Hero, float>(Enumerable.Where<Hero>((IEnumerable<Hero>) componentsInChildren2, (Func<Hero, bool>) (h => !h.IsDismissing && h.HealthCpnt.IsAlive())), (Func<Hero, float>) (h => h.IsRecruited ? (float) Hero.LocalPlayerActiveRecruitedHeroes.IndexOf(h) : 1000f)));
+    Hero[] heroes = this.dynamicContainer.GetComponentsInChildren<Hero>();
+    heroes = Enumerable.ToArray<Hero>(Enumerable.OrderBy<Hero, float>(Enumerable.Where<Hero>((IEnumerable<Hero>) heroes, (Func<Hero, bool>) (h => !h.IsDismissing && h.HealthCpnt.IsAlive())), (Func<Hero, float>) (h => h.IsRecruited ? (float) Hero.LocalPlayerActiveRecruitedHeroes.IndexOf(h) : 1000f)));
     List<HeroSaveData> heroSaveDataList = new List<HeroSaveData>();
-    foreach (Hero hero in componentsInChildren2)
+    foreach (Hero hero in heroes)
     {
       HeroSaveData heroSaveData = new HeroSaveData();
       heroSaveData.OwnerPlayerID = hero.NetSyncElement.OwnerPlayerID;
@@ -188,9 +188,9 @@ public partial class Dungeon : SimMonoBehaviour
     this.AssertDiscoverableHeroPoolIsInitialized();
     serializedObjectData.HeroConfigNamePool = this.discoverableHeroPool.ToArray();
     serializedObjectData.SelectedHeroIndexes = new int[Hero.SelectedHeroes.Count];
-    int num1 = 0;
+    int selectedHeroIndex = 0;
     foreach (Hero hero in (IEnumerable<Hero>) Hero.SelectedHeroes)
-      serializedObjectData.SelectedHeroIndexes[num1++] = Hero.LocalPlayerActiveRecruitedHeroes.IndexOf(hero);
+      serializedObjectData.SelectedHeroIndexes[selectedHeroIndex++] = Hero.LocalPlayerActiveRecruitedHeroes.IndexOf(hero);
     List<SelectedMobSaveData> selectedMobSaveDataList = new List<SelectedMobSaveData>();
     for (int mobIndex = 0; mobIndex < this.LevelSelectedMobs.Count; ++mobIndex)
     {
@@ -203,9 +203,9 @@ public partial class Dungeon : SimMonoBehaviour
     }
     serializedObjectData.LevelSelectedMobs = selectedMobSaveDataList.ToArray();
     Diagnostics.Log("Saving minor modules");
-    MinorModule[] componentsInChildren3 = this.dynamicContainer.GetComponentsInChildren<MinorModule>();
+    MinorModule[] minorModules = this.dynamicContainer.GetComponentsInChildren<MinorModule>();
     List<MinorModuleSaveData> minorModuleSaveDataList = new List<MinorModuleSaveData>();
-    foreach (MinorModule minorModule in componentsInChildren3)
+    foreach (MinorModule minorModule in minorModules)
     {
       if ((Object) minorModule.Slot != (Object) null)
       {
@@ -220,32 +220,32 @@ public partial class Dungeon : SimMonoBehaviour
     }
     serializedObjectData.MinorModules = minorModuleSaveDataList.ToArray();
     Diagnostics.Log("Saving major modules");
-    MajorModule[] componentsInChildren4 = this.dynamicContainer.GetComponentsInChildren<MajorModule>();
+    MajorModule[] majorModules = this.dynamicContainer.GetComponentsInChildren<MajorModule>();
     List<MajorModule> majorModuleList = new List<MajorModule>();
-    for (int moduleIndex = 0; moduleIndex < componentsInChildren4.Length; ++moduleIndex)
+    for (int moduleIndex = 0; moduleIndex < majorModules.Length; ++moduleIndex)
     {
-      MajorModule majorModule = componentsInChildren4[moduleIndex];
+      MajorModule majorModule = majorModules[moduleIndex];
       if (!majorModule.IsCrystal && !(majorModule is Artifact) && !(majorModule is Stele))
         majorModuleList.Add(majorModule);
     }
-    componentsInChildren4 = majorModuleList.ToArray();
-    serializedObjectData.MajorModules = new MajorModuleSaveData[componentsInChildren4.Length];
-    int index4 = 0;
-    foreach (MajorModule majorModule in componentsInChildren4)
+    majorModules = majorModuleList.ToArray();
+    serializedObjectData.MajorModules = new MajorModuleSaveData[majorModules.Length];
+    int majorModuleIndex = 0;
+    foreach (MajorModule majorModule in majorModules)
     {
       MajorModuleSaveData majorModuleSaveData = new MajorModuleSaveData();
       majorModuleSaveData.RoomID = majorModule.RoomElement.ParentRoom.UniqueID.ID;
       majorModuleSaveData.BPName = (string) majorModule.BPConfig.Name;
       majorModuleSaveData.Health = majorModule.IsBuilding ? float.PositiveInfinity : majorModule.HealthCpnt.GetHealth();
       majorModuleSaveData.OwnerPlayerID = majorModule.NetSyncElement.OwnerPlayerID;
-      serializedObjectData.MajorModules[index4++] = majorModuleSaveData;
+      serializedObjectData.MajorModules[majorModuleIndex++] = majorModuleSaveData;
     }
     Diagnostics.Log("Saving module slots");
-    ModuleSlot[] componentsInChildren5 = this.staticContainer.GetComponentsInChildren<ModuleSlot>();
-    componentsInChildren5 = Enumerable.ToArray<ModuleSlot>(Enumerable.Where<ModuleSlot>((IEnumerable<ModuleSlot>) componentsInChildren5, (Func<ModuleSlot, bool>) (s => s.DestroyedModuleConfigName != null)));
-    serializedObjectData.ModuleSlots = new ModuleSlotSaveData[componentsInChildren5.Length];
-    int index5 = 0;
-    foreach (ModuleSlot moduleSlot in componentsInChildren5)
+    ModuleSlot[] moduleSlots = this.staticContainer.GetComponentsInChildren<ModuleSlot>();
+    moduleSlots = Enumerable.ToArray<ModuleSlot>(Enumerable.Where<ModuleSlot>((IEnumerable<ModuleSlot>) moduleSlots, (Func<ModuleSlot, bool>) (s => s.DestroyedModuleConfigName != null)));
+    serializedObjectData.ModuleSlots = new ModuleSlotSaveData[moduleSlots.Length];
+    int moduleSlotIndex = 0;
+    foreach (ModuleSlot moduleSlot in moduleSlots)
     {
       ModuleSlotSaveData moduleSlotSaveData = new ModuleSlotSaveData();
       moduleSlotSaveData.SlotID = moduleSlot.UniqueID.ID;
@@ -254,38 +254,38 @@ public partial class Dungeon : SimMonoBehaviour
       moduleSlotSaveData.ModuleConfigName = moduleSlot.DestroyedModuleConfigName;
       moduleSlotSaveData.ModuleLevel = moduleSlot.DestroyedModuleLevel;
       Diagnostics.Log("Saving module slot #" + moduleSlotSaveData.SlotID + " bp=" + moduleSlotSaveData.ModuleCategory);
-      serializedObjectData.ModuleSlots[index5++] = moduleSlotSaveData;
+      serializedObjectData.ModuleSlots[moduleSlotIndex++] = moduleSlotSaveData;
     }
     Diagnostics.Log("Saving artifacts");
-    Artifact[] componentsInChildren6 = this.dynamicContainer.GetComponentsInChildren<Artifact>();
+    Artifact[] artifacts = this.dynamicContainer.GetComponentsInChildren<Artifact>();
     ArtifactSaveData artifactSaveData = new ArtifactSaveData();
-    serializedObjectData.Artifacts = new ArtifactSaveData[componentsInChildren6.Length];
-    int index6 = 0;
-    foreach (Artifact artifact in componentsInChildren6)
+    serializedObjectData.Artifacts = new ArtifactSaveData[artifacts.Length];
+    int artifactIndex = 0;
+    foreach (Artifact artifact in artifacts)
     {
       artifactSaveData.RoomID = artifact.RoomElement.ParentRoom.UniqueID.ID;
       artifactSaveData.Health = artifact.HealthCpnt.GetHealth();
       artifactSaveData.ResearchedBPName = artifact.ResearchedBP == null ? (StaticString) null : artifact.ResearchedBP.Name;
       artifactSaveData.ResearchStartTurn = artifact.ResearchStartTurn;
-      serializedObjectData.Artifacts[index6++] = artifactSaveData;
+      serializedObjectData.Artifacts[artifactIndex++] = artifactSaveData;
     }
     Diagnostics.Log("Saving steles");
-    Stele[] componentsInChildren7 = this.dynamicContainer.GetComponentsInChildren<Stele>();
+    Stele[] steles = this.dynamicContainer.GetComponentsInChildren<Stele>();
     SteleSaveData steleSaveData = new SteleSaveData();
-    serializedObjectData.Steles = new SteleSaveData[componentsInChildren7.Length];
-    int index7 = 0;
-    foreach (Stele stele in componentsInChildren7)
+    serializedObjectData.Steles = new SteleSaveData[steles.Length];
+    int steleIndex = 0;
+    foreach (Stele stele in steles)
     {
       steleSaveData.RoomID = stele.RoomElement.ParentRoom.UniqueID.ID;
       steleSaveData.Health = stele.HealthCpnt.GetHealth();
       steleSaveData.SteleTypeName = (string) stele.TypeEventConfig.Name;
-      serializedObjectData.Steles[index7++] = steleSaveData;
+      serializedObjectData.Steles[steleIndex++] = steleSaveData;
     }
     Diagnostics.Log("Saving merchants");
-    NPCMerchant[] componentsInChildren8 = this.dynamicContainer.GetComponentsInChildren<NPCMerchant>();
-    serializedObjectData.Merchants = new MerchantSaveData[componentsInChildren8.Length];
-    int index8 = 0;
-    foreach (NPCMerchant npcMerchant in componentsInChildren8)
+    NPCMerchant[] merchants = this.dynamicContainer.GetComponentsInChildren<NPCMerchant>();
+    serializedObjectData.Merchants = new MerchantSaveData[merchants.Length];
+    int merchantIndex = 0;
+    foreach (NPCMerchant npcMerchant in merchants)
     {
       MerchantSaveData merchantSaveData = new MerchantSaveData();
       merchantSaveData.Position = npcMerchant.transform.position;
@@ -305,23 +305,23 @@ public partial class Dungeon : SimMonoBehaviour
         itemData.IsGift = inventoryItem.IsGift;
         merchantSaveData.Items[itemIndex++] = itemData;
       }
-      serializedObjectData.Merchants[index8++] = merchantSaveData;
+      serializedObjectData.Merchants[merchantIndex++] = merchantSaveData;
     }
     Diagnostics.Log("Saving lootable items");
-    Item[] componentsInChildren9 = this.dynamicContainer.GetComponentsInChildren<Item>();
+    Item[] lootItems = this.dynamicContainer.GetComponentsInChildren<Item>();
     List<LootItemSaveData> lootItemSaveDataList = new List<LootItemSaveData>();
     LootItemSaveData lootItemSaveData = new LootItemSaveData();
-    foreach (Item obj in componentsInChildren9)
+    foreach (Item lootItem in lootItems)
     {
-      if (!obj.IsAcquired)
+      if (!lootItem.IsAcquired)
       {
-        lootItemSaveData.Position = obj.transform.position;
-        lootItemSaveData.ItemName = obj.ItemName;
-        lootItemSaveData.Type = obj.Type;
-        lootItemSaveData.ParentRoomID = obj.RoomElement.ParentRoom.UniqueID.ID;
-        if (obj.Type == ItemType.ItemHero || obj.Type == ItemType.Chest)
+        lootItemSaveData.Position = lootItem.transform.position;
+        lootItemSaveData.ItemName = lootItem.ItemName;
+        lootItemSaveData.Type = lootItem.Type;
+        lootItemSaveData.ParentRoomID = lootItem.RoomElement.ParentRoom.UniqueID.ID;
+        if (lootItem.Type == ItemType.ItemHero || lootItem.Type == ItemType.Chest)
         {
-          ItemHero itemHero = (ItemHero) obj;
+          ItemHero itemHero = (ItemHero) lootItem;
           if (itemHero.ItemElements != null && itemHero.ItemElements.Count > 0)
           {
             lootItemSaveData.ChestItems = new InventoryItemData[itemHero.ItemElements.Count];
@@ -340,32 +340,32 @@ public partial class Dungeon : SimMonoBehaviour
     }
     serializedObjectData.LootItems = lootItemSaveDataList.ToArray();
     Diagnostics.Log("Saving dust loots");
-    MobDustLoot[] componentsInChildren10 = this.dynamicContainer.GetComponentsInChildren<MobDustLoot>();
-    serializedObjectData.DustLoots = new DustLootSaveData[componentsInChildren10.Length];
+    MobDustLoot[] dustLoots = this.dynamicContainer.GetComponentsInChildren<MobDustLoot>();
+    serializedObjectData.DustLoots = new DustLootSaveData[dustLoots.Length];
     DustLootSaveData dustLootSaveData = new DustLootSaveData();
-    int index9 = 0;
-    foreach (MobDustLoot mobDustLoot in componentsInChildren10)
+    int dustLootIndex = 0;
+    foreach (MobDustLoot mobDustLoot in dustLoots)
     {
       dustLootSaveData.Position = mobDustLoot.transform.position;
       dustLootSaveData.Amount = mobDustLoot.DustAmount;
       dustLootSaveData.ParentRoomID = mobDustLoot.ParentRoom.UniqueID.ID;
-      serializedObjectData.DustLoots[index9++] = dustLootSaveData;
+      serializedObjectData.DustLoots[dustLootIndex++] = dustLootSaveData;
     }
     Diagnostics.Log("Saving exit crystal slots");
-    CrystalModuleSlot[] componentsInChildren11 = this.dynamicContainer.GetComponentsInChildren<CrystalModuleSlot>();
-    serializedObjectData.Exits = new ExitSaveData[componentsInChildren11.Length >= 1 ? componentsInChildren11.Length - 1 : 0];
+    CrystalModuleSlot[] crystalModuleSlots = this.dynamicContainer.GetComponentsInChildren<CrystalModuleSlot>();
+    serializedObjectData.Exits = new ExitSaveData[crystalModuleSlots.Length >= 1 ? crystalModuleSlots.Length - 1 : 0];
     ExitSaveData exitSaveData = new ExitSaveData();
-    int index10 = 0;
-    foreach (CrystalModuleSlot crystalModuleSlot in componentsInChildren11)
+    int exitIndex = 0;
+    foreach (CrystalModuleSlot crystalModuleSlot in crystalModuleSlots)
     {
       if (crystalModuleSlot.IsExitSlot)
       {
         exitSaveData.RoomID = crystalModuleSlot.ParentRoom.UniqueID.ID;
-        serializedObjectData.Exits[index10++] = exitSaveData;
+        serializedObjectData.Exits[exitIndex++] = exitSaveData;
       }
     }
     Diagnostics.Log("Saving probability config occurence counts");
-    List<ProbabilityConfigOccurrenceCountData> countDataList1 = new List<ProbabilityConfigOccurrenceCountData>();
+    List<ProbabilityConfigOccurrenceCountData> occurrenceCountDataList = new List<ProbabilityConfigOccurrenceCountData>();
     if (ProbabilityConfig.OccurrenceCounts != null)
     {
       foreach (KeyValuePair<StaticString, Dictionary<StaticString, int>> occurrenceCount in ProbabilityConfig.OccurrenceCounts)
@@ -378,12 +378,12 @@ public partial class Dungeon : SimMonoBehaviour
             occurrenceCountData.TypeName = (string) occurrenceCount.Key;
             occurrenceCountData.Name = (string) keyValuePair.Key;
             occurrenceCountData.Count = keyValuePair.Value;
-            countDataList1.Add(occurrenceCountData);
+            occurrenceCountDataList.Add(occurrenceCountData);
           }
         }
       }
     }
-    serializedObjectData.ProbabilityConfigOccurrenceCounts = countDataList1.ToArray();
+    serializedObjectData.ProbabilityConfigOccurrenceCounts = occurrenceCountDataList.ToArray();
     List<MaxedProbabilityConfigPickedElementCountData> elementCountDataList = new List<MaxedProbabilityConfigPickedElementCountData>();
     if (MaxedProbabilityConfig.PickedElementCounts != null)
     {
@@ -404,23 +404,23 @@ public partial class Dungeon : SimMonoBehaviour
     }
     serializedObjectData.MaxedProbabilityConfigPickedElementCounts = elementCountDataList.ToArray();
     serializedObjectData.DynamicRoomEventCounts = new DynamicRoomEventCountData[this.DynamicRoomEventCounts.Count];
-    int index11 = 0;
+    int roomEventIndex = 0;
     foreach (KeyValuePair<RoomEvent, int> dynamicRoomEventCount in this.DynamicRoomEventCounts)
     {
-      serializedObjectData.DynamicRoomEventCounts[index11].RoomEvent = dynamicRoomEventCount.Key;
-      serializedObjectData.DynamicRoomEventCounts[index11].Count = dynamicRoomEventCount.Value;
-      ++index11;
+      serializedObjectData.DynamicRoomEventCounts[roomEventIndex].RoomEvent = dynamicRoomEventCount.Key;
+      serializedObjectData.DynamicRoomEventCounts[roomEventIndex].Count = dynamicRoomEventCount.Value;
+      ++roomEventIndex;
     }
     StoryDialogManager storyDialogManager = SingletonManager.Get<StoryDialogManager>(true);
     if ((Object) storyDialogManager != (Object) null)
       serializedObjectData.LastStoryPlayed = storyDialogManager.LastStoryPlayed;
-    StoryDialogConfig[] array = Enumerable.ToArray<StoryDialogConfig>(Enumerable.Where<StoryDialogConfig>((IEnumerable<StoryDialogConfig>) Databases.GetDatabase<StoryDialogConfig>(false).GetValues(), (Func<StoryDialogConfig, bool>) (story => story.CurrentStepIndex >= 0)));
-    serializedObjectData.StoriesInProgress = new StorySaveData[array.Length];
-    for (int storyIndex = 0; storyIndex < array.Length; ++storyIndex)
+    StoryDialogConfig[] storiesInProgress = Enumerable.ToArray<StoryDialogConfig>(Enumerable.Where<StoryDialogConfig>((IEnumerable<StoryDialogConfig>) Databases.GetDatabase<StoryDialogConfig>(false).GetValues(), (Func<StoryDialogConfig, bool>) (story => story.CurrentStepIndex >= 0)));
+    serializedObjectData.StoriesInProgress = new StorySaveData[storiesInProgress.Length];
+    for (int storyIndex = 0; storyIndex < storiesInProgress.Length; ++storyIndex)
     {
       StorySaveData storySaveData = new StorySaveData();
-      storySaveData.StoryName = (string) array[storyIndex].Name;
-      storySaveData.StepIndex = array[storyIndex].CurrentStepIndex;
+      storySaveData.StoryName = (string) storiesInProgress[storyIndex].Name;
+      storySaveData.StepIndex = storiesInProgress[storyIndex].CurrentStepIndex;
       serializedObjectData.StoriesInProgress[storyIndex] = storySaveData;
     }
     Diagnostics.Log("Saving temporary simulation descriptors");

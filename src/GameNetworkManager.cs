@@ -885,8 +885,8 @@ public class GameNetworkManager : MonoBehaviour
 
 	public static T ConvertParameter<T>(object param)
 	{
-		T obj = (T)ConvertParameter(param,typeof(T));
-		return obj;
+		T convertedValue = (T)ConvertParameter(param,typeof(T));
+		return convertedValue;
 	}
 
 	public static object ConvertParameter(object param, Type targetType)
@@ -906,8 +906,8 @@ public class GameNetworkManager : MonoBehaviour
 		{
 			if (actualType == typeof(string))
 			{
-				object obj = Enum.Parse(targetType,(string)param);
-				return obj;
+				object enumValue = Enum.Parse(targetType,(string)param);
+				return enumValue;
 			}
 		}
 		else if (targetType == typeof(StaticString))
@@ -925,8 +925,8 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(HeroItemData[]) && actualType == typeof(List<object>))
 		{
-			HeroItemData[] array = ((List<object>)param).ConvertAll<HeroItemData>(o => new HeroItemData((string)o)).ToArray();
-			return array;
+			HeroItemData[] heroItemDataArray = ((List<object>)param).ConvertAll<HeroItemData>(o => new HeroItemData((string)o)).ToArray();
+			return heroItemDataArray;
 		}
 		else if (targetType == typeof(InventoryItemData) && actualType == typeof(string))
 		{
@@ -935,8 +935,8 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(InventoryItemData[]) && actualType == typeof(List<object>))
 		{
-			InventoryItemData[] array2 = ((List<object>)param).ConvertAll<InventoryItemData>(o => new InventoryItemData((string)o)).ToArray();
-			return array2;
+			InventoryItemData[] inventoryItemDataArray = ((List<object>)param).ConvertAll<InventoryItemData>(o => new InventoryItemData((string)o)).ToArray();
+			return inventoryItemDataArray;
 		}
 		else if (actualType == typeof(List<InventoryItemData>) && targetType == typeof(InventoryItemData[]))
 		{
@@ -960,23 +960,23 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(HeroActiveSkillData[]) && actualType == typeof(List<object>))
 		{
-			HeroActiveSkillData[] array3 = ((List<object>)param).ConvertAll<HeroActiveSkillData>(o => new HeroActiveSkillData((string)o)).ToArray();
-			return array3;
+			HeroActiveSkillData[] activeSkillDataArray = ((List<object>)param).ConvertAll<HeroActiveSkillData>(o => new HeroActiveSkillData((string)o)).ToArray();
+			return activeSkillDataArray;
 		}
 		else if (targetType == typeof(StaticString[]) && actualType == typeof(List<object>))
 		{
-			StaticString[] array4 = ((List<object>)param).ConvertAll<StaticString>(o => new StaticString((string)o)).ToArray();
-			return array4;
+			StaticString[] staticStringArray = ((List<object>)param).ConvertAll<StaticString>(o => new StaticString((string)o)).ToArray();
+			return staticStringArray;
 		}
 		else if (targetType == typeof(Vector3) && actualType == typeof(string))
 		{
-			Vector3 vector = GenericUtilities.StringToVector3((string)param);
-			return vector;
+			Vector3 parsedVector = GenericUtilities.StringToVector3((string)param);
+			return parsedVector;
 		}
 		else if (targetType == typeof(Vector3[]) && actualType == typeof(List<object>))
 		{
-			Vector3[] array5 = ((List<object>)param).ConvertAll<Vector3>(o => GenericUtilities.StringToVector3((string)o)).ToArray();
-			return array5;
+			Vector3[] vectorArray = ((List<object>)param).ConvertAll<Vector3>(o => GenericUtilities.StringToVector3((string)o)).ToArray();
+			return vectorArray;
 		}
 		else if (targetType == typeof(Int2Position) && actualType == typeof(string))
 		{
@@ -985,8 +985,8 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(Int2Position[]) && actualType == typeof(List<object>))
 		{
-			Int2Position[] array6 = ((List<object>)param).ConvertAll<Int2Position>(o => (Int2Position)GenericUtilities.StringToVector3((string)o)).ToArray();
-			return array6;
+			Int2Position[] int2PositionArray = ((List<object>)param).ConvertAll<Int2Position>(o => (Int2Position)GenericUtilities.StringToVector3((string)o)).ToArray();
+			return int2PositionArray;
 		}
 		else if (targetType == typeof(object[]) && actualType == typeof(List<object>))
 		{
@@ -1000,14 +1000,14 @@ public class GameNetworkManager : MonoBehaviour
 		}
 		else if (targetType == typeof(ulong) && actualType == typeof(string))
 		{
-			ulong num = Convert.ToUInt64((string)param,16);
-			return num;
+			ulong ulongValue = Convert.ToUInt64((string)param,16);
+			return ulongValue;
 		}
 
 		try
 		{
-			object obj3 = Convert.ChangeType(param, targetType);
-			return obj3;
+			object convertedValue = Convert.ChangeType(param, targetType);
+			return convertedValue;
 		}
 		catch (InvalidCastException ex)
 		{

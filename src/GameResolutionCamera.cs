@@ -35,9 +35,9 @@ public class GameResolutionCamera : MonoBehaviour
 		this.currentRatio = currentDisplayResolution.GetRatio();
 		if (currentDisplayResolution.Width != screenResolution.Width || currentDisplayResolution.Height != screenResolution.Height)
 		{
-			float num = (float)currentDisplayResolution.Width / (float)screenResolution.Width;
-			float num2 = (float)currentDisplayResolution.Height / (float)screenResolution.Height;
-			this.cam.rect = new Rect((1f - num) / 2f, (1f - num2) / 2f, num, num2);
+			float widthScale = (float)currentDisplayResolution.Width / (float)screenResolution.Width;
+			float heightScale = (float)currentDisplayResolution.Height / (float)screenResolution.Height;
+			this.cam.rect = new Rect((1f - widthScale) / 2f, (1f - heightScale) / 2f, widthScale, heightScale);
 		}
 		else
 		{
@@ -58,11 +58,11 @@ public class GameResolutionCamera : MonoBehaviour
 	private void UpdateCamProjectionMatrix()
 	{
 		float ratio = this.gameResolutionManager.GameplayResolution.GetRatio();
-		float num = -this.cam.orthographicSize * ratio;
-		float num2 = -num;
-		float num3 = -this.cam.orthographicSize;
-		float num4 = -num3;
-		this.cam.projectionMatrix = Matrix4x4.Ortho(num, num2, num3, num4, this.cam.nearClipPlane, this.cam.farClipPlane);
+		float left = -this.cam.orthographicSize * ratio;
+		float right = -left;
+		float bottom = -this.cam.orthographicSize;
+		float top = -bottom;
+		this.cam.projectionMatrix = Matrix4x4.Ortho(left, right, bottom, top, this.cam.nearClipPlane, this.cam.farClipPlane);
 	}
 
 	private void Update()

@@ -70,7 +70,7 @@ public class GuiBluePrintTooltip : GuiPanelFeature
 
   private List<string> GetEffectListFromSim()
   {
-    List<string> list = new List<string>();
+    List<string> effectStrs = new List<string>();
     SimulationObject moduleSimObj = this.bluePrintContext.GetModuleSimObj();
     for (int index = 0; index < moduleSimObj.Properties.Count; ++index)
     {
@@ -78,19 +78,19 @@ public class GuiBluePrintTooltip : GuiPanelFeature
       string key = AgeLocalizer.Instance.LocalizeStringDefaults("%Module_Prop_" + (string) property.Name, (string) null);
       if (!string.IsNullOrEmpty(key))
       {
-        float num1 = property.Value;
-        if ((double) num1 != (double) property.BaseValue)
+        float propertyValue = property.Value;
+        if ((double) propertyValue != (double) property.BaseValue)
         {
           if (property.Name.ToString().EndsWith("Percent"))
-            num1 = GenericUtilities.RoundHalfAwayFromZero(100f * num1);
-          float num2 = (float) Math.Round((double) num1, this.maxDecimals);
-          list.Add(key.Replace("$Value", num2.ToString()));
+            propertyValue = GenericUtilities.RoundHalfAwayFromZero(100f * propertyValue);
+          float roundedValue = (float) Math.Round((double) propertyValue, this.maxDecimals);
+          effectStrs.Add(key.Replace("$Value", roundedValue.ToString()));
         }
       }
     }
     if (!string.IsNullOrEmpty(this.bluePrintContext.AdditionalLocalizationKey))
-      list.Add(AgeTooltip.ParseEffectString(this.bluePrintContext.AdditionalLocalizationKey, moduleSimObj));
-    return list;
+      effectStrs.Add(AgeTooltip.ParseEffectString(this.bluePrintContext.AdditionalLocalizationKey, moduleSimObj));
+    return effectStrs;
   }
 
   private void RefreshTitle(GuiElement guiElement)

@@ -110,8 +110,8 @@ public class HeroStatsPadLine : HeroStatsBasePanel
 		this.cancelGroup.Visible = this.isMouseOverLevelUpButton;
 		this.levelUpConfirmGroup.Visible = this.isMouseOverLevelUpButton;
 		this.levelUpConfirmLabel.Text = AgeLocalizer.Instance.LocalizeString("%ConfirmLevelUp") + " " + this.levelUpCostLabel.Text + " \\7700\\#REVERT#";
-		bool flag = false;
-		StaticString value = string.Empty;
+		bool hasSkillPreview = false;
+		StaticString skillPreviewKey = string.Empty;
 		if (this.isMouseOverLevelUpButton)
 		{
 			HeroLevelConfig nextLevelConfig = this.BoundHero.GetNextLevelConfig();
@@ -123,34 +123,34 @@ public class HeroStatsPadLine : HeroStatsBasePanel
 					int i = 0;
 					while (i < skills.Length)
 					{
-						string staticString = skills[i];
-						SkillConfig value2 = Databases.GetDatabase<SkillConfig>(false).GetValue(staticString);
-						value2.Init();
-						ActiveSkill activeSkill = this.BoundHero.ActiveSkillLesserThan(value2);
-						flag = true;
-						value = ((activeSkill == null) ? "%NewSkill" : "%SkillLevelUp");
+						string skillName = skills[i];
+						SkillConfig skillConfig = Databases.GetDatabase<SkillConfig>(false).GetValue(skillName);
+						skillConfig.Init();
+						ActiveSkill activeSkill = this.BoundHero.ActiveSkillLesserThan(skillConfig);
+						hasSkillPreview = true;
+						skillPreviewKey = ((activeSkill == null) ? "%NewSkill" : "%SkillLevelUp");
 						break;
 					}
 				}
-				if (!flag && nextLevelConfig.HasPassiveSkills)
+				if (!hasSkillPreview && nextLevelConfig.HasPassiveSkills)
 				{
 					string[] skills = nextLevelConfig.Skills;
 					int j = 0;
 					while (j < skills.Length)
 					{
-						string staticString2 = skills[j];
-						SkillConfig value3 = Databases.GetDatabase<SkillConfig>(false).GetValue(staticString2);
-						value3.Init();
-						PassiveSkill passiveSkill = this.BoundHero.PassiveSkillLesserThan(value3);
-						flag = true;
-						value = ((passiveSkill == null) ? "%NewSkill" : "%SkillLevelUp");
+						string skillName = skills[j];
+						SkillConfig skillConfig = Databases.GetDatabase<SkillConfig>(false).GetValue(skillName);
+						skillConfig.Init();
+						PassiveSkill passiveSkill = this.BoundHero.PassiveSkillLesserThan(skillConfig);
+						hasSkillPreview = true;
+						skillPreviewKey = ((passiveSkill == null) ? "%NewSkill" : "%SkillLevelUp");
 						break;
 					}
 				}
 			}
 		}
-		this.skillPreviewLabel.AgeTransform.Visible = flag;
-		this.skillPreviewLabel.Text = value;
+		this.skillPreviewLabel.AgeTransform.Visible = hasSkillPreview;
+		this.skillPreviewLabel.Text = skillPreviewKey;
 	}
 
 	protected override void RefreshDismissButton()

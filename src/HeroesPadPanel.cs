@@ -208,11 +208,11 @@ public class HeroesPadPanel : HeroPanel
             TabPanelType key = this.activeTabPanelTypes[j];
             this.tabTogglesByType[key].AgeTransform.Visible = true;
         }
-        int num = this.tabsTable.ComputeVisibleChildren();
-        float num2 = Mathf.Floor(this.tabsTable.Width / (float)num);
+        int visibleTabCount = this.tabsTable.ComputeVisibleChildren();
+        float tabWidth = Mathf.Floor(this.tabsTable.Width / (float)visibleTabCount);
         for (int k = 0; k < this.tabTogglesArray.Length; k++)
         {
-            this.tabTogglesArray[k].AgeTransform.Width = num2;
+            this.tabTogglesArray[k].AgeTransform.Width = tabWidth;
         }
         this.CurrentTabIndex = 0;
         this.tabTogglesByType[this.activeTabPanelTypes[this.CurrentTabIndex]].State = true;

@@ -145,17 +145,17 @@ public class MerchantPadPanel : MerchantPanel
         }
         else
         {
-            int num = 0;
-            while (num < this.heroEquipmentPanels.Count)
+            int panelIndex = 0;
+            while (panelIndex < this.heroEquipmentPanels.Count)
             {
-                if (this.heroEquipmentPanels[num].BoundHero != hero)
+                if (this.heroEquipmentPanels[panelIndex].BoundHero != hero)
                 {
-                    num++;
+                    panelIndex++;
                 }
                 else
                 {
                     this.statsTable.Visible = true;
-                    this.heroEquipmentPanels[num].RefreshStatBonuses(this.currentItem);
+                    this.heroEquipmentPanels[panelIndex].RefreshStatBonuses(this.currentItem);
                     break;
                 }
             }
@@ -266,25 +266,25 @@ public class MerchantPadPanel : MerchantPanel
         bool selectedGuiItem = InventoryListPanel.SelectedGuiItem == null;
         this.selectButtonsBuyTable.Visible = selectedGuiItem && this.IsBuying;
         this.selectButtonsSellTable.Visible = selectedGuiItem && !this.IsBuying;
-        bool flag = InventoryListPanel.SelectedGuiItem != null;
-        this.validateButtonsBuyTable.Visible = flag && this.IsBuying;
+        bool hasSelectedItem = InventoryListPanel.SelectedGuiItem != null;
+        this.validateButtonsBuyTable.Visible = hasSelectedItem && this.IsBuying;
         this.validateButtonsSellTable.Visible = InventoryListPanel.SelectedGuiItem != null && !this.IsBuying;
-        bool selectedGuiItem1 = InventoryListPanel.SelectedGuiItem != null;
-        this.buyAndEquipButton.Visible = (!selectedGuiItem1 || !this.IsBuying ? false : currentCategorySelectedElement != null);
+        bool itemSelected = InventoryListPanel.SelectedGuiItem != null;
+        this.buyAndEquipButton.Visible = (!itemSelected || !this.IsBuying ? false : currentCategorySelectedElement != null);
         this.selectButtonBuy.Enable = (!this.selectButtonsBuyTable.Visible ? false : agePrimitive != null);
         this.selectButtonSell.Enable = (!this.selectButtonsSellTable.Visible ? false : agePrimitive != null);
     }
 
     private void RefreshHeroStatItem(AgeTransform tableItem, Hero hero, int index)
     {
-        HeroEquipementPadPanel component = tableItem.GetComponent<HeroEquipementPadPanel>();
-        this.heroEquipmentPanels.Add(component);
-        component.Bind(Hero.LocalPlayerActiveRecruitedHeroes[index], this.healthLevelUpLabel, this.healthRegenLevelUpLabel, this.defenseLevelUpLabel, this.moveSpeedLevelUpLabel, this.dpsLevelUpLabel, this.attackPowerLevelUpLabel, this.attackCooldownLevelUpLabel, this.witLevelUpLabel, this.tooltipDock, this.healthLabel, this.healthRegenLabel, this.defenseLabel, this.moveSpeedLabel, this.dpsLabel, this.attackPowerLabel, this.attackCooldownLabel, this.witLabel);
+        HeroEquipementPadPanel heroEquipmentPanel = tableItem.GetComponent<HeroEquipementPadPanel>();
+        this.heroEquipmentPanels.Add(heroEquipmentPanel);
+        heroEquipmentPanel.Bind(Hero.LocalPlayerActiveRecruitedHeroes[index], this.healthLevelUpLabel, this.healthRegenLevelUpLabel, this.defenseLevelUpLabel, this.moveSpeedLevelUpLabel, this.dpsLevelUpLabel, this.attackPowerLevelUpLabel, this.attackCooldownLevelUpLabel, this.witLevelUpLabel, this.tooltipDock, this.healthLabel, this.healthRegenLabel, this.defenseLabel, this.moveSpeedLabel, this.dpsLabel, this.attackPowerLabel, this.attackCooldownLabel, this.witLabel);
     }
 
     private bool SpecialEscapeBehavior(bool testOnly)
     {
-        bool flag = false;
+        bool isHandled = false;
         if (InventoryListPanel.SelectedGuiItem != null)
         {
             if (!testOnly)
@@ -293,9 +293,9 @@ public class MerchantPadPanel : MerchantPanel
                 this.RestoreNormalSelection(true);
                 this.RefreshContent();
             }
-            flag = true;
+            isHandled = true;
         }
-        return flag;
+        return isHandled;
     }
 
     protected override IEnumerator OnShow(params object[] parameters)

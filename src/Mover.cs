@@ -161,8 +161,8 @@ public class Mover : MonoBehaviour
         }
         NNConstraint nnConstraint = new NNConstraint();
         nnConstraint.constrainWalkability = true;
-        GraphNode node = AstarPath.active.GetNearest(this.tfm.position, nnConstraint).node;
-        if (node == null)
+        GraphNode startNode = AstarPath.active.GetNearest(this.tfm.position, nnConstraint).node;
+        if (startNode == null)
         {
             Diagnostics.LogError(string.Concat(new object[]
             {
@@ -172,8 +172,8 @@ public class Mover : MonoBehaviour
                 ")"
             }));
         }
-        GraphNode node2 = AstarPath.active.GetNearest(targetPosition, nnConstraint).node;
-        if (node2 == null)
+        GraphNode targetNode = AstarPath.active.GetNearest(targetPosition, nnConstraint).node;
+        if (targetNode == null)
         {
             Diagnostics.LogError(string.Concat(new object[]
             {
@@ -183,7 +183,7 @@ public class Mover : MonoBehaviour
                 ")"
             }));
         }
-        if (node != null && node2 != null && node.Area != node2.Area)
+        if (startNode != null && targetNode != null && startNode.Area != targetNode.Area)
         {
             Diagnostics.LogWarning(string.Concat(new object[]
             {
@@ -197,18 +197,18 @@ public class Mover : MonoBehaviour
         }
         this.isFollowingPath = false;
         StringBuilder stringBuilder = new StringBuilder();
-        if (node != null)
+        if (startNode != null)
         {
-            stringBuilder.Append(node.NodeIndex);
+            stringBuilder.Append(startNode.NodeIndex);
         }
         else
         {
             stringBuilder.AppendFormat("{0},{1}", Extensions.RoundHalfAwayFromZeroToInt(this.tfm.position.x), Extensions.RoundHalfAwayFromZeroToInt(this.tfm.position.z));
         }
         stringBuilder.Append(">");
-        if (node2 != null)
+        if (targetNode != null)
         {
-            stringBuilder.Append(node2.NodeIndex);
+            stringBuilder.Append(targetNode.NodeIndex);
         }
         else
         {
@@ -407,11 +407,11 @@ public class Mover : MonoBehaviour
         }
         this.onMoveTargetReached = this.onPathFound_onMoveTargetReached;
         List<Vector3> vectorPath = path.vectorPath;
-        Int2Position[] array = new Int2Position[vectorPath.Count];
+        Int2Position[] roundedPath = new Int2Position[vectorPath.Count];
         for (int i = 0; i < vectorPath.Count; i++)
         {
-            array[i].x = Extensions.RoundHalfAwayFromZeroToInt(vectorPath[i].x);
-            array[i].y = Extensions.RoundHalfAwayFromZeroToInt(vectorPath[i].z);
+            roundedPath[i].x = Extensions.RoundHalfAwayFromZeroToInt(vectorPath[i].x);
+            roundedPath[i].y = Extensions.RoundHalfAwayFromZeroToInt(vectorPath[i].z);
         }
         if (pathCache.ContainsKey(this.pathKey))
         {
@@ -432,13 +432,13 @@ public class Mover : MonoBehaviour
                 IEnumerator enumerator = pathCache.Keys.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    StaticString staticString = obj as StaticString;
-                    if (pathCache[staticString].UseCount > 1u)
+                    object currentKey = enumerator.Current;
+                    StaticString cachedPathKey = currentKey as StaticString;
+                    if (pathCache[cachedPathKey].UseCount > 1u)
                     {
-                        Mover.CachedPath value = pathCache[staticString];
-                        value.UseCount = 0u;
-                        pathCacheTmp.Add(staticString, value);
+                        Mover.CachedPath cachedPath = pathCache[cachedPathKey];
+                        cachedPath.UseCount = 0u;
+                        pathCacheTmp.Add(cachedPathKey, cachedPath);
                     }
                 }
                 pathCache = new Dictionary<StaticString, CachedPath>(pathCacheTmp);
@@ -453,7 +453,7 @@ public class Mover : MonoBehaviour
             }
             pathCache.Add(this.pathKey, new Mover.CachedPath
             {
-                Path = array,
+                Path = roundedPath,
                 UseCount = 1u
             });
         }
@@ -462,7 +462,7 @@ public class Mover : MonoBehaviour
             Diagnostics.Log(base.name + " > Move stopped during path finding");
             return;
         }
-        this.FollowPath(array);
+        this.FollowPath(roundedPath);
     }
 
     public void FollowPath(Int2Position[] vectorPath)
@@ -494,28 +494,28 @@ public class Mover : MonoBehaviour
 
     private void RPC_DoFollowPath(Cyrotor.StaticString pathKey, string vectorPathSerial, float ownerStartTime)
     {
-        string[] array = vectorPathSerial.Split(new char[]
+        string[] positionStrings = vectorPathSerial.Split(new char[]
         {
             VECTORPATH_POSITIONS_SEPARATOR
         });
-        Int2Position[] array2 = new Int2Position[array.Length];
-        for (int i = 0; i < array.Length; i++)
+        Int2Position[] parsedPath = new Int2Position[positionStrings.Length];
+        for (int i = 0; i < positionStrings.Length; i++)
         {
-            string[] array3 = array[i].Split(new char[]
+            string[] coordinates = positionStrings[i].Split(new char[]
             {
                 VECTORPATH_COORDINATES_SEPARATOR
             });
             int x;
             int y;
-            if (array3.Length != 2 || !int.TryParse(array3[0], out x) || !int.TryParse(array3[1], out y))
+            if (coordinates.Length != 2 || !int.TryParse(coordinates[0], out x) || !int.TryParse(coordinates[1], out y))
             {
                 Diagnostics.LogError(base.name + " > Invalid path received: " + vectorPathSerial);
                 return;
             }
-            array2[i].x = x;
-            array2[i].y = y;
+            parsedPath[i].x = x;
+            parsedPath[i].y = y;
         }
-        this.DoFollowPath(pathKey, array2, ownerStartTime);
+        this.DoFollowPath(pathKey, parsedPath, ownerStartTime);
     }
 
     private void DoFollowPath(StaticString pathKey, Int2Position[] vectorPath, float ownerStartTime = -1f)
@@ -563,23 +563,23 @@ public class Mover : MonoBehaviour
         {
             if (this.debugPath)
             {
-                int num = 0;
+                int positionIndex = 0;
                 foreach (Int2Position position in this.vectorPath)
                 {
-                    Vector3 vector = (Vector3)position;
-                    Debug.DrawLine(vector, vector + 2f * Vector3.up, (this.pathIndex != num) ? Color.blue : Color.red);
-                    num++;
+                    Vector3 pathPoint = (Vector3)position;
+                    Debug.DrawLine(pathPoint, pathPoint + 2f * Vector3.up, (this.pathIndex != positionIndex) ? Color.blue : Color.red);
+                    positionIndex++;
                 }
             }
-            float num2 = this.dungeon.GetSqrDistance(this.virtualPosition, (Vector3)this.vectorPath[this.pathIndex]);
+            float closestSqrDistance = this.dungeon.GetSqrDistance(this.virtualPosition, (Vector3)this.vectorPath[this.pathIndex]);
             while (this.pathIndex + 1 < this.vectorPath.Length)
             {
                 float sqrDistance = this.dungeon.GetSqrDistance(this.virtualPosition, (Vector3)this.vectorPath[this.pathIndex + 1]);
-                if (sqrDistance >= num2)
+                if (sqrDistance >= closestSqrDistance)
                 {
                     break;
                 }
-                num2 = sqrDistance;
+                closestSqrDistance = sqrDistance;
                 this.pathIndex++;
             }
             if (this.pathIndex + 1 < this.vectorPath.Length)
@@ -589,41 +589,41 @@ public class Mover : MonoBehaviour
                     this.pathIndex++;
                 }
             }
-            Vector3 vector2 = this.virtualPosition;
-            float num3 = Time.deltaTime + this.additionnalDeltaTime;
+            Vector3 newPosition = this.virtualPosition;
+            float deltaTime = Time.deltaTime + this.additionnalDeltaTime;
             this.additionnalDeltaTime = 0f;
-            float num4 = this.MoveSpeed * num3;
+            float remainingDistance = this.MoveSpeed * deltaTime;
             if (this.netSync && !this.netSyncElement.IsOwnedByLocalPlayer())
             {
-                num4 *= this.netPosSyncSpeedModifier;
+                remainingDistance *= this.netPosSyncSpeedModifier;
             }
-            bool flag = false;
-            while (!flag && num4 > 0f)
+            bool endOfPathReached = false;
+            while (!endOfPathReached && remainingDistance > 0f)
             {
-                Vector3 vector3 = (Vector3)this.vectorPath[this.pathIndex] - vector2;
-                float magnitude = vector3.magnitude;
-                if (magnitude >= num4)
+                Vector3 toWaypoint = (Vector3)this.vectorPath[this.pathIndex] - newPosition;
+                float magnitude = toWaypoint.magnitude;
+                if (magnitude >= remainingDistance)
                 {
-                    vector2 += vector3 * (num4 / magnitude);
+                    newPosition += toWaypoint * (remainingDistance / magnitude);
                     break;
                 }
-                vector2 = (Vector3)this.vectorPath[this.pathIndex];
-                num4 -= magnitude;
+                newPosition = (Vector3)this.vectorPath[this.pathIndex];
+                remainingDistance -= magnitude;
                 this.pathIndex++;
                 if (this.pathIndex >= this.vectorPath.Length)
                 {
-                    flag = true;
+                    endOfPathReached = true;
                     break;
                 }
             }
-            Vector3 direction = vector2 - this.virtualPosition;
+            Vector3 direction = newPosition - this.virtualPosition;
             this.UpdateMoveDirection(direction);
-            this.virtualPosition = vector2;
+            this.virtualPosition = newPosition;
             if (this.approachDistance > 0f && this.dungeon.GetSqrDistance(this.tfm.position, this.moveTargetPos) <= this.approachDistance * this.approachDistance)
             {
-                flag = true;
+                endOfPathReached = true;
             }
-            if (flag)
+            if (endOfPathReached)
             {
                 this.OnEndOfPathReached();
             }
@@ -639,21 +639,21 @@ public class Mover : MonoBehaviour
             });
             this.nextPositionSyncTime = Time.time + this.positionNetSyncPeriod + UnityEngine.Random.Range(-this.positionNetSyncPeriod, this.positionNetSyncPeriod);
         }
-        Vector3 a = this.virtualPosition - this.realPosition;
-        a -= a.y * Vector3.up;
-        float num5 = a.sqrMagnitude;
-        if (num5 > 0f)
+        Vector3 positionOffset = this.virtualPosition - this.realPosition;
+        positionOffset -= positionOffset.y * Vector3.up;
+        float offsetSqrMagnitude = positionOffset.sqrMagnitude;
+        if (offsetSqrMagnitude > 0f)
         {
-            if (num5 > 10f)
+            if (offsetSqrMagnitude > 10f)
             {
-                this.UpdateMoveDirection(a);
+                this.UpdateMoveDirection(positionOffset);
             }
             if (this.netSync && !this.netSyncElement.IsOwnedByLocalPlayer())
             {
-                float num6 = this.MoveSpeed * this.netSyncPosCatchingSpeedModifier * Time.deltaTime;
-                if (num5 > num6 * num6)
+                float catchUpStep = this.MoveSpeed * this.netSyncPosCatchingSpeedModifier * Time.deltaTime;
+                if (offsetSqrMagnitude > catchUpStep * catchUpStep)
                 {
-                    this.realPosition += num6 * a.normalized;
+                    this.realPosition += catchUpStep * positionOffset.normalized;
                 }
                 else
                 {
@@ -667,13 +667,13 @@ public class Mover : MonoBehaviour
         }
         if (this.snapToPixelGrid)
         {
-            Vector3 vector4 = new Vector3(this.realPosition.x, 0f, this.realPosition.z);
-            Vector3 vector5 = this.tfm.InverseTransformPoint(vector4);
-            vector5 = vector5.RoundHalfAwayFromZero();
-            vector4 = this.tfm.TransformPoint(vector5);
-            if (this.tfm.position != vector4)
+            Vector3 flatPosition = new Vector3(this.realPosition.x, 0f, this.realPosition.z);
+            Vector3 localFlatPosition = this.tfm.InverseTransformPoint(flatPosition);
+            localFlatPosition = localFlatPosition.RoundHalfAwayFromZero();
+            flatPosition = this.tfm.TransformPoint(localFlatPosition);
+            if (this.tfm.position != flatPosition)
             {
-                this.tfm.position = vector4;
+                this.tfm.position = flatPosition;
             }
         }
         else
@@ -704,10 +704,10 @@ public class Mover : MonoBehaviour
         {
             return;
         }
-        float num = (float)this.timeSyncManager.Time;
-        bool flag = false;
-        bool flag2 = false;
-        if (remoteTime > num)
+        float localTime = (float)this.timeSyncManager.Time;
+        bool isLate = false;
+        bool isEarly = false;
+        if (remoteTime > localTime)
         {
             return;
         }
@@ -721,18 +721,18 @@ public class Mover : MonoBehaviour
         }
         if (remotePathIndex > this.pathIndex)
         {
-            flag = true;
+            isLate = true;
         }
         else if (remotePathIndex == this.pathIndex)
         {
-            Vector3 vector = (Vector3)this.vectorPath[this.pathIndex];
-            flag = (Vector3.SqrMagnitude(vector - (Vector3)remotePosition) < Vector3.SqrMagnitude(vector - this.virtualPosition));
+            Vector3 currentWaypoint = (Vector3)this.vectorPath[this.pathIndex];
+            isLate = (Vector3.SqrMagnitude(currentWaypoint - (Vector3)remotePosition) < Vector3.SqrMagnitude(currentWaypoint - this.virtualPosition));
         }
         else
         {
-            flag2 = (num - remoteTime <= this.netPosEarlyMaxLag);
+            isEarly = (localTime - remoteTime <= this.netPosEarlyMaxLag);
         }
-        if (flag)
+        if (isLate)
         {
             if (this.netPosSyncSpeedModifier < 1f)
             {
@@ -749,7 +749,7 @@ public class Mover : MonoBehaviour
             }
             this.pathIndex = remotePathIndex;
         }
-        else if (flag2)
+        else if (isEarly)
         {
             if (this.netPosSyncSpeedModifier > 1f)
             {

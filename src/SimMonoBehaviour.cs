@@ -126,21 +126,21 @@ public abstract class SimMonoBehaviour : MonoBehaviour
 					//For now, check if Path is in the string
 					if (path == null || string.IsNullOrEmpty(simModDesc.Path.ToString()) || simModDesc.Path.ToString().Contains(path))
 					{
-						float num;
-						if (float.TryParse(simModDesc.Value, out num))
+						float modifierValue;
+						if (float.TryParse(simModDesc.Value, out modifierValue))
 						{
 							switch (simModDesc.Operation)
 							{
 								case SimulationModifierDescriptor.ModifierOperation.Addition:
-									return value + num;
+									return value + modifierValue;
 								case SimulationModifierDescriptor.ModifierOperation.Division:
-									return value / num;
+									return value / modifierValue;
 								case SimulationModifierDescriptor.ModifierOperation.Exponentiation:
-									return Mathf.Pow(value, num);
+									return Mathf.Pow(value, modifierValue);
 								case SimulationModifierDescriptor.ModifierOperation.Multiplication:
-									return value * num;
+									return value * modifierValue;
 								case SimulationModifierDescriptor.ModifierOperation.Substraction:
-									return value - num;
+									return value - modifierValue;
 								default:
 									Diagnostics.LogWarning("Unsuported ModifierOperation: " + simModDesc.Operation);
 									break;

@@ -126,53 +126,53 @@ public class StelePanel : PopupMenuPanel
 
 	private List<string> GetEffectListFromSim(SimulationObject steleSimObj, SimulationDescriptor simDesc, string forcedPath = null)
 	{
-		List<string> list = new List<string>();
-		Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
+		List<string> effectStrs = new List<string>();
+		Dictionary<StaticString, float> valuesByKey = new Dictionary<StaticString, float>();
 		foreach (SimulationModifierDescriptor simulationModifierDescriptor in simDesc.SimulationModifierDescriptors)
 		{
-			float num = simulationModifierDescriptor.ComputeValue(steleSimObj, steleSimObj, SimulationPropertyRefreshContext.GetContext(-1));
+			float modifierValue = simulationModifierDescriptor.ComputeValue(steleSimObj, steleSimObj, SimulationPropertyRefreshContext.GetContext(-1));
 			if (simulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.RelativeAdd)
 			{
-				num = GenericUtilities.RoundHalfAwayFromZero(100f * num);
+				modifierValue = GenericUtilities.RoundHalfAwayFromZero(100f * modifierValue);
 			}
-			dictionary.Add(simulationModifierDescriptor.TargetPropertyName + "_" + simulationModifierDescriptor.Path, num);
+			valuesByKey.Add(simulationModifierDescriptor.TargetPropertyName + "_" + simulationModifierDescriptor.Path, modifierValue);
 		}
-		foreach (SimulationModifierDescriptor simulationModifierDescriptor2 in simDesc.SimulationModifierDescriptors)
+		foreach (SimulationModifierDescriptor modifierDescriptor in simDesc.SimulationModifierDescriptors)
 		{
-			string text = AgeLocalizer.Instance.LocalizeStringDefaults("%Skill_Effect_" + simulationModifierDescriptor2.TargetPropertyName + "_" + simulationModifierDescriptor2.Operation, null);
-			if (!string.IsNullOrEmpty(text))
+			string effectText = AgeLocalizer.Instance.LocalizeStringDefaults("%Skill_Effect_" + modifierDescriptor.TargetPropertyName + "_" + modifierDescriptor.Operation, null);
+			if (!string.IsNullOrEmpty(effectText))
 			{
-				string text2 = AgeLocalizer.Instance.LocalizeString("%Skill_Effect_On_" + ((forcedPath != null) ? forcedPath : simulationModifierDescriptor2.Path.ToString()));
-				text2 = text2.Replace("$ModEffect", text);
-				while (text2.Contains("$Value_"))
+				string effectStr = AgeLocalizer.Instance.LocalizeString("%Skill_Effect_On_" + ((forcedPath != null) ? forcedPath : modifierDescriptor.Path.ToString()));
+				effectStr = effectStr.Replace("$ModEffect", effectText);
+				while (effectStr.Contains("$Value_"))
 				{
-					int num2 = text2.IndexOf("$Value_");
-					int num3 = text2.IndexOf(' ', num2);
-					string text3;
-					if (num3 > -1)
+					int placeholderIndex = effectStr.IndexOf("$Value_");
+					int placeholderEnd = effectStr.IndexOf(' ', placeholderIndex);
+					string placeholder;
+					if (placeholderEnd > -1)
 					{
-						text3 = text2.Substring(num2, num3 - num2);
+						placeholder = effectStr.Substring(placeholderIndex, placeholderEnd - placeholderIndex);
 					}
 					else
 					{
-						text3 = text2.Substring(num2);
+						placeholder = effectStr.Substring(placeholderIndex);
 					}
-					string key = text3.Replace("$Value_", string.Empty) + "_" + simulationModifierDescriptor2.Path;
-					float num4 = dictionary[key];
-					text2 = text2.Replace(text3, num4.ToString());
+					string key = placeholder.Replace("$Value_", string.Empty) + "_" + modifierDescriptor.Path;
+					float placeholderValue = valuesByKey[key];
+					effectStr = effectStr.Replace(placeholder, placeholderValue.ToString());
 				}
-				float num = dictionary[simulationModifierDescriptor2.TargetPropertyName + "_" + simulationModifierDescriptor2.Path];
-				string text4 = num.ToString();
-				SimulationModifierDescriptor.ModifierOperation operation = simulationModifierDescriptor2.Operation;
+				float modifierValue = valuesByKey[modifierDescriptor.TargetPropertyName + "_" + modifierDescriptor.Path];
+				string valueStr = modifierValue.ToString();
+				SimulationModifierDescriptor.ModifierOperation operation = modifierDescriptor.Operation;
 				if (operation == SimulationModifierDescriptor.ModifierOperation.Add || operation == SimulationModifierDescriptor.ModifierOperation.RelativeAdd)
 				{
-					text4 = ((num > 0f) ? "+" : string.Empty) + text4;
+					valueStr = ((modifierValue > 0f) ? "+" : string.Empty) + valueStr;
 				}
-				text2 = text2.Replace("$Value", text4);
-				list.Add(text2);
+				effectStr = effectStr.Replace("$Value", valueStr);
+				effectStrs.Add(effectStr);
 			}
 		}
-		return list;
+		return effectStrs;
 	}
 
 	private void RefreshEffect(AgeTransform tableItem, string effectStr, int index)
