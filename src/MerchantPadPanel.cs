@@ -262,17 +262,17 @@ public class MerchantPadPanel : MerchantPanel
     private void RefreshButtonsTables()
     {
         Selectable currentCategorySelectedElement = this.selectableManager.GetCurrentCategorySelectedElement();
-        InventoryItemSelectable agePrimitive = currentCategorySelectedElement as InventoryItemSelectable;
-        bool selectedGuiItem = InventoryListPanel.SelectedGuiItem == null;
-        this.selectButtonsBuyTable.Visible = selectedGuiItem && this.IsBuying;
-        this.selectButtonsSellTable.Visible = selectedGuiItem && !this.IsBuying;
+        InventoryItemSelectable itemSelectable = currentCategorySelectedElement as InventoryItemSelectable;
+        bool noItemSelected = InventoryListPanel.SelectedGuiItem == null;
+        this.selectButtonsBuyTable.Visible = noItemSelected && this.IsBuying;
+        this.selectButtonsSellTable.Visible = noItemSelected && !this.IsBuying;
         bool hasSelectedItem = InventoryListPanel.SelectedGuiItem != null;
         this.validateButtonsBuyTable.Visible = hasSelectedItem && this.IsBuying;
         this.validateButtonsSellTable.Visible = InventoryListPanel.SelectedGuiItem != null && !this.IsBuying;
         bool itemSelected = InventoryListPanel.SelectedGuiItem != null;
         this.buyAndEquipButton.Visible = (!itemSelected || !this.IsBuying ? false : currentCategorySelectedElement != null);
-        this.selectButtonBuy.Enable = (!this.selectButtonsBuyTable.Visible ? false : agePrimitive != null);
-        this.selectButtonSell.Enable = (!this.selectButtonsSellTable.Visible ? false : agePrimitive != null);
+        this.selectButtonBuy.Enable = (!this.selectButtonsBuyTable.Visible ? false : itemSelectable != null);
+        this.selectButtonSell.Enable = (!this.selectButtonsSellTable.Visible ? false : itemSelectable != null);
     }
 
     private void RefreshHeroStatItem(AgeTransform tableItem, Hero hero, int index)
