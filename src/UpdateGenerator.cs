@@ -6,7 +6,7 @@ public class UpdateGenerator : MonoBehaviour
 {
 	private void Awake()
 	{
-		float time = Time.time;
+		float time;
 		for (int i = 0; i < this.configs.Length; i++)
 		{
 			time = (!this.configs[i].IgnoreTimeScale) ? Time.time : Time.realtimeSinceStartup;
