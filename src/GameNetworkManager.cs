@@ -336,8 +336,8 @@ public class GameNetworkManager : MonoBehaviour
 			if (lagSamplesByPlayer[playerID][i] >= 0)
 			{
 				average += lagSamplesByPlayer[playerID][i];
+				validSampleCount++;
 			}
-			validSampleCount++;
 		}
 
 		if (validSampleCount == lagSampleCount)
