@@ -169,11 +169,11 @@ public class ConstructionControlPanel : GuiPanel
             {
                 if (kvp.Value.IsShowing)
                 {
-                    kvp.Value.Hide(false);
+                    kvp.Value.HideWhenFinishedShowing(false);
                 }
                 else
                 {
-                    kvp.Value.HideWhenFinishedShowing(false);
+                    kvp.Value.Hide(false);
                 }
             }
         }
