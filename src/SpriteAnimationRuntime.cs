@@ -205,7 +205,11 @@ public class SpriteAnimationRuntime : MonoBehaviour
             currentAnimDirection = newAnimDir;
 
 
-            Play(currentAnimBaseName, loop, nextAnimName, false, animSpeedModifier);
+            // The same animation goes on in the new direction: it keeps its end and interruption handlers, and is not interrupted.
+            AnimationInterruptionHandler onAnimInterruption = onCurrentAnimInterruption;
+            onCurrentAnimInterruption = null;
+            Play(currentAnimBaseName, loop, nextAnimName, false, animSpeedModifier, onCurrentAnimEnd, onAnimInterruption);
+            onCurrentAnimInterruption = onAnimInterruption;
         }
 
 
